@@ -1,0 +1,649 @@
+namespace RalvoBex.ReportMax
+{
+    using System;
+    using System.IO;
+    using System.Collections.Generic;
+    using System.Data;
+    using System.Drawing;
+    using System.Drawing.Imaging;
+    using System.Drawing.Printing;
+    using System.Windows.Forms;
+    using RalvoBex.ReportMax;
+    using System.ComponentModel;
+    using System.Drawing.Design;
+    using System.Windows.Forms.Design;
+    using iTextSharp.text;
+    using iTextSharp.text.pdf;
+
+    public partial class ReportMaxViewer : System.Windows.Forms.UserControl
+    {
+        #region Fields
+
+        public List<ReportMaxControl> m_aPartialControls = new List<ReportMaxControl>();
+        public List<ReportMaxControl> m_aSortedControls = new List<ReportMaxControl>();
+        public List<ReportMaxControl> m_aBackupSortedControls = new List<ReportMaxControl>();
+        public List<ReportMaxPage> m_aPrintPages = new List<ReportMaxPage>();
+        public string m_strReportFile = "";
+        public ReportMaxPage m_FilePage = new ReportMaxPage();
+        public bool m_bShowToolbar = true;
+        private System.Drawing.Rectangle _rcButton = System.Drawing.Rectangle.Empty;
+        public float m_nZoomPercentage = 1.0f;
+        public float m_nToolbarButtonIndex = -1;
+        public bool m_bAutoExecute = true;
+
+        #endregion Fields
+
+        #region Constructors
+
+        public ReportMaxViewer()
+        {
+            InitializeComponent();
+            txtGotoPage.Text = "1";
+        }
+
+        #endregion Constructors
+
+        #region Delegates and Events
+
+        public event SubReportDetailFormatHandler SubReport_Detail_Format
+        {
+            add { eg += value; }
+            remove { eg -= value; }
+        }
+
+        public void FireSubReportLoadEvent(string strReport)
+        {
+            if (ec != null)
+            {
+                ec(strReport);
+            }
+        }
+
+        public void FireSubReportStartEvent(string strReport, ReportMaxPage FilePage)
+        {
+            if (ed != null)
+            {
+                ed(strReport, FilePage);
+            }
+        }
+
+        public void FireSubReportSetDataSourceEvent(string strReport, DataRow row, ref DataSet DataSet)
+        {
+            if (ee != null)
+            {
+                ee(strReport, row, ref DataSet);
+            }
+        }
+
+        public void FireSubReportEndEvent(string strReport, ReportMaxPage PrintPage)
+        {
+            if (ef != null)
+            {
+                ef(strReport, PrintPage);
+            }
+        }
+
+        public void FireSubReportDetailFormatEvent(string strReport, ReportMaxSection Section, DataRow row)
+        {
+            if (eg != null)
+            {
+                eg(strReport, Section, row);
+            }
+        }
+
+        public event SubReportReportHeaderFormatHandler SubReport_ReportHeader_Format
+        {
+            add { eh += value; }
+            remove { eh -= value; }
+        }
+
+        public void FireSubReportReportHeaderFormat(string strReport, ReportMaxPage FilePage)
+        {
+            if (eh != null)
+            {
+                eh(strReport, FilePage);
+            }
+        }
+
+        public event SubReportReportFooterFormatHandler SubReport_ReportFooter_Format
+        {
+            add { ei += value; }
+            remove { ei -= value; }
+        }
+
+        public void FireSubReportReportFooterFormat(string strReport, ReportMaxPage FilePage)
+        {
+            if (ei != null)
+            {
+                ei(strReport, FilePage);
+            }
+        }
+
+        public event SubReportGroupHeaderFormatHandler SubReport_GroupHeader_Format
+        {
+            add { ej += value; }
+            remove { ej -= value; }
+        }
+
+        public void FireSubReportGroupHeaderFormat(string strReport, ReportMaxSection Detail, DataRow row, string strGroupName)
+        {
+            if (ej != null)
+            {
+                ej(strReport, Detail, row, strGroupName);
+            }
+        }
+
+        public event SubReportGroupFooterFormatHandler SubReport_GroupFooter_Format
+        {
+            add { ek += value; }
+            remove { ek -= value; }
+        }
+
+        public void FireSubReportGroupFooterFormat(string strReport, ReportMaxSection Detail, DataRow row, string strGroupName)
+        {
+            if (ek != null)
+            {
+                ek(strReport, Detail, row, strGroupName);
+            }
+        }
+
+        #endregion Delegates and Events
+
+        #region Properties
+
+        public bool AutoExecute
+        {
+            set { m_bAutoExecute = value; }
+            get { return m_bAutoExecute; }
+        }
+
+        [Editor(typeof(System.Windows.Forms.Design.FileNameEditor), typeof(System.Drawing.Design.UITypeEditor))]
+        public string ReportFile
+        {
+            set { m_strReportFile = value; }
+            get { return m_strReportFile; }
+        }
+
+        public int ReportIndex
+        {
+            set { m_nReportIndex = value; }
+            get { return m_nReportIndex; }
+        }
+
+        public rmOutputType OutputType
+        {
+            set
+            {
+                if (DesignMode)
+                {
+                    m_nOutputType = rmOutputType.rmOutputTypeWindow;
+                    return;
+                }
+
+                m_nOutputType = value;
+            }
+            get
+            {
+                if (DesignMode)
+                {
+                    return rmOutputType.rmOutputTypeWindow;
+                }
+                return m_nOutputType;
+            }
+        }
+
+        #endregion Properties
+
+        #region Methods
+
+        protected override void OnCreateControl()
+        {
+            base.OnCreateControl();
+
+            if (m_bAutoExecute)
+            {
+                if (m_strReportFile != "")
+                {
+                    if (LoadReportFromFile(m_strReportFile, m_nReportIndex) == 0)
+                    {
+                        ExecuteReport();
+                    }
+                }
+            }
+
+            if (false == m_bShowToolbar)
+            {
+                if (tbMain.Visible == true)
+                {
+                    tbMain.Visible = false;
+                    vScrollBar.Top = 0;
+                    vScrollBar.Height += tbMain.Height;
+                }
+            }
+
+            ReportMaxViewer_SizeChanged(null, new System.EventArgs());
+        }
+
+        public int DisplayReport(bool SelectExtension)
+        {
+            if (SelectExtension)
+            {
+                SaveFileDialog FileDialog = new SaveFileDialog();
+                FileDialog.AddExtension = true;
+                FileDialog.CheckPathExists = true;
+                FileDialog.OverwritePrompt = true;
+                FileDialog.Title = "Export";
+                FileDialog.Filter = "(PDF Files)|*.pdf|(Excel Files)|*.xlsx|(CSV Files)|*.csv||";
+                if (FileDialog.ShowDialog() == DialogResult.OK)
+                {
+                    switch (Path.GetExtension(FileDialog.FileName.ToUpper()))
+                    {
+                        case ".XLSX":
+                            HandleExportExcel(FileDialog.FileName);
+                            break;
+                        case ".CSV":
+                            HandleExportCSV(FileDialog.FileName);
+                            break;
+                        case ".PDF":
+                            HandleExportPDF(FileDialog.FileName);
+                            break;
+                    }
+                }
+
+            }
+            else
+            {
+                DisplayReport(m_nOutputType);
+            }
+
+            return 0;
+        }
+
+        public int DisplayReport(rmOutputType nOutputType)
+        {
+            switch (nOutputType)
+            {
+                case rmOutputType.rmOutputTypePrinter:
+                    HandlePrint(false);
+                    break;
+                case rmOutputType.rmOutputTypePDF:
+                    HandleExportPDF();
+                    break;
+                case rmOutputType.rmOutputTypeExcel:
+                    HandleExportExcel();
+                    break;
+                case rmOutputType.rmOutputTypeCSV:
+                    HandleExportCSV();
+                    break;
+                case rmOutputType.rmOutputTypeWindow:
+                    break;
+            }
+            return 0;
+        }
+
+        public int HandleExportPDF()
+        {
+            SaveFileDialog FileDialog = new SaveFileDialog();
+            FileDialog.AddExtension = true;
+            FileDialog.CheckPathExists = true;
+            FileDialog.DefaultExt = ".pdf";
+            FileDialog.OverwritePrompt = true;
+            FileDialog.Title = "Export to PDF";
+            FileDialog.Filter = "(PDF Files)|*.pdf||";
+            if (FileDialog.ShowDialog() == DialogResult.OK)
+            {
+                HandleExportPDF(FileDialog.FileName);
+            }
+            return 0;
+        }
+
+        public int HandleExportExcel()
+        {
+            SaveFileDialog FileDialog = new SaveFileDialog();
+            FileDialog.AddExtension = true;
+            FileDialog.CheckPathExists = true;
+            FileDialog.DefaultExt = ".xlsx";
+            FileDialog.OverwritePrompt = true;
+            FileDialog.Title = "Export to Excel";
+            FileDialog.Filter = "(Excel Files)|*.xlsx||";
+            if (FileDialog.ShowDialog() == DialogResult.OK)
+            {
+                HandleExportExcel(FileDialog.FileName);
+            }
+            return 0;
+        }
+
+        public int HandleExportCSV()
+        {
+            SaveFileDialog FileDialog = new SaveFileDialog();
+            FileDialog.AddExtension = true;
+            FileDialog.CheckPathExists = true;
+            FileDialog.DefaultExt = ".csv";
+            FileDialog.OverwritePrompt = true;
+            FileDialog.Title = "Export to CSV";
+            FileDialog.Filter = "(Comma Delimited Files)|*.csv||";
+            if (FileDialog.ShowDialog() == DialogResult.OK)
+            {
+                HandleExportCSV(FileDialog.FileName);
+            }
+            return 0;
+        }
+
+        public int HandleExportExcel(string strFileName)
+        {
+            try
+            {
+                ExcelHelper excelHelper = new ExcelHelper();
+                excelHelper.Create(strFileName, this);
+            }
+            catch (Exception)
+            {
+            }
+            return 0;
+        }
+
+        public int HandleExportCSV(string strFileName)
+        {
+            StreamWriter sw = new StreamWriter(strFileName);
+
+            for (int i = 0; i < m_aPrintPages.Count; i++)
+            {
+                ReportMaxPage PrintPage = m_aPrintPages[i];
+
+                for (int j = 0; j < PrintPage.m_aSections.Count; j++)
+                {
+                    ReportMaxSection Section = PrintPage.m_aSections[j];
+
+                    if (Section.SectionType != rmSectionType.rmPageHeader
+                        && Section.SectionType != rmSectionType.rmPageFooter)
+                    {
+                        for (int k = 0; k < Section.m_aFields.Count; k++)
+                        {
+                            ReportMaxControl Control = Section.m_aFields[k];
+                            if (Control.GetControlType() == rmReportFieldType.rmFieldLabel)
+                            {
+                                ReportMaxLabel Label = Control as ReportMaxLabel;
+                                if (k > 0)
+                                {
+                                    sw.Write(",");
+                                }
+                                sw.Write(Label.Text);
+                            }
+                            else if (Control.GetControlType() == rmReportFieldType.rmFieldTextbox)
+                            {
+                                ReportMaxTextbox Textbox = Control as ReportMaxTextbox;
+                                if (k > 0)
+                                {
+                                    sw.Write(",");
+                                }
+                                sw.Write(Textbox.Text);
+                            }
+                        }
+                        sw.WriteLine();
+                    }
+                }
+            }
+
+            sw.Close();
+            sw = null;
+            return 0;
+        }
+
+        public int HandleExportPDF(string strFileName)
+        {
+            Document Document = new Document((iTextSharp.text.Rectangle)Common.PageSizeIndexToEnum(m_FilePage, m_FilePage.m_nPageSizeIndex, m_FilePage.m_nOrientation));
+            if (Document == null)
+            {
+                return -1;
+            }
+
+            MemoryStream ms = new MemoryStream();
+
+            PdfWriter PdfWriter = PdfWriter.GetInstance(Document, ms);
+
+            Document.Open();
+
+            PdfContentByte cb = PdfWriter.DirectContent;
+
+            Graphics g = Graphics.FromHwnd((IntPtr)0);
+
+            ExportPagesToPDF(g, Document, PdfWriter, cb);
+
+            cb = null;
+
+            Document.Close();
+            PdfWriter.Close();
+            Document = null;
+            g.Dispose();
+            g = null;
+
+            try
+            {
+                FileStream file = new FileStream(strFileName, FileMode.Create);
+                file.Write(ms.ToArray(), 0, ms.ToArray().Length);
+                file.Close();
+            }
+            catch
+            {
+            }
+
+            ms = null;
+
+            return 0;
+        }
+
+        public int DisplayReport()
+        {
+            return DisplayReport(m_nOutputType);
+        }
+
+        public int LoadReport()
+        {
+            return LoadReportFromFile(m_strReportFile, m_nReportIndex);
+        }
+
+
+        public int GetBuddyDiffHeight(string strBuddyName)
+        {
+            String strControlName;
+            int nDiffHeight = 0;
+
+            for (int i = 0; i < m_aSortedControls.Count; i++)
+            {
+                ReportMaxControl Control = m_aSortedControls[i];
+                strControlName = Control.Name;
+                if (strControlName == strBuddyName)
+                {
+                    nDiffHeight = Control.m_nBuddyDiffHeight;
+                    break;
+                }
+            }
+            return nDiffHeight;
+        }
+
+        public int LoadReportFromFile(string sReportFile, int nPageIndex)
+        {
+            int ret = 0;
+            TextReader tr = null;
+
+            try
+            {
+                tr = new StreamReader(sReportFile);
+            }
+            catch (Exception)
+            {
+                return -2;
+            }
+
+            if (tr != null)
+            {
+                string strData = tr.ReadToEnd();
+                // only reset report file name if we are loading successfully
+                m_strReportFile = sReportFile;
+                ret = LoadReportFromMemory(strData, nPageIndex);
+                strData = null;
+                tr.Close();
+            }
+
+            return ret;
+        }
+
+        public int LoadReportFromMemory(string strData, int nPageIndex)
+        {
+            if (strData.IndexOf("<?xml version=\"1.0\" encoding=\"unicode\"?>\r\n", 0) != 0)
+            {
+                return -1;
+            }
+
+            if (strData.IndexOf("<REPORTMAX ") == -1)
+            {
+                return -1;
+            }
+
+            int nPrevTextLen;
+            nPrevTextLen = ("<?xml version=\"1.0\" encoding=\"unicode\"?>\r\n").Length;
+            if (strData.IndexOf("<REPORTMAX Version=\"1.0\" Compressed=\"0\">\n", nPrevTextLen) != nPrevTextLen)
+            {
+                if (strData.IndexOf("<REPORTMAX Version=\"1.0\" Compressed=\"1\">\n", nPrevTextLen) == nPrevTextLen)
+                {
+                    nPrevTextLen += ("<REPORTMAX Version=\"1.0\" Compressed=\"1\">\n").Length;
+                }
+                else
+                {
+                    return -1;
+                }
+            }
+
+            string strPage = "";
+
+            int nPtr1 = 0;
+
+            int nPtr2 = 0;
+            int nIndex = 0;
+            string strTmpScript = "";
+
+            for (; ; )
+            {
+                nPtr1 = strData.IndexOf("<PAGE ", nPrevTextLen);
+                nPtr2 = strData.IndexOf("</PAGE>", nPrevTextLen);
+                if ((nPtr1 == -1) || (nPtr2 == -1))
+                {
+                    break;
+                }
+                strPage = strData.Substring(nPtr1);
+
+                strTmpScript = strPage.Substring(0, nPtr2 - nPtr1 + 8);
+                if (nIndex == nPageIndex)
+                {
+                    m_FilePage.SetInfoScript(strTmpScript);
+                    break;
+                }
+
+                nPrevTextLen = nPtr2 + 8;
+                nIndex++;
+            }
+
+            strTmpScript = null;
+            return 0;
+        }
+
+        #endregion Methods
+
+        private void InitializeSortedControls(ReportMaxSection Section)
+        {
+            int vnBuddyDiffHeight;
+            m_aSortedControls.Clear();
+            bool bFound = false;
+            for (int j = 0; j < Section.m_aFields.Count; j++)
+            {
+                ReportMaxControl Control = Section.m_aFields[j];
+
+                bFound = false;
+                for (int k = 0; k < m_aSortedControls.Count; k++)
+                {
+                    if (m_aSortedControls[k] == Control)
+                    {
+                        bFound = true;
+                        break;
+                    }
+                }
+
+                if (false == bFound)
+                {
+                    String strBuddyName = Control.Buddy;
+
+
+                    if ("" == strBuddyName)
+                    {
+                        Control.m_nBuddyDiffHeight = 0;
+                        m_aSortedControls.Add(Control);
+                    }
+                    else
+                    {
+
+                        bool bParentPinned = false;
+                        for (int k = 0; k < m_aSortedControls.Count; ++k)
+                        {
+                            ReportMaxControl oBuddyControl = m_aSortedControls[k];
+                            string strControlName = oBuddyControl.Name;
+                            if (strControlName == strBuddyName)
+                            {
+                                bParentPinned = true;
+                                int nPrevHeight = oBuddyControl.m_nTop + oBuddyControl.m_nHeight;
+                                int nCurHeight = Control.m_nTop;
+                                vnBuddyDiffHeight = nCurHeight - nPrevHeight;
+                                Control.m_nBuddyDiffHeight = vnBuddyDiffHeight;
+                                m_aSortedControls.Insert(k + 1, Control);
+                                break;
+                            }
+                        }
+
+                        if (false == bParentPinned)
+                        {
+                            for (int k = 0; k < Section.m_aFields.Count; k++)
+                            {
+                                ReportMaxControl oBuddyControl = Section.m_aFields[k];
+                                string strControlName = oBuddyControl.Name;
+                                if (strControlName == strBuddyName)
+                                {
+                                    bParentPinned = true;
+                                    int nPrevHeight = oBuddyControl.m_nTop + oBuddyControl.m_nHeight;
+                                    int nCurHeight = Control.m_nTop;
+                                    vnBuddyDiffHeight = nCurHeight - nPrevHeight;
+                                    Control.m_nBuddyDiffHeight = vnBuddyDiffHeight;
+                                    m_aSortedControls.Add(oBuddyControl);
+                                    m_aSortedControls.Add(Control);
+                                    break;
+                                }
+                            }
+                        }
+
+                        if (false == bParentPinned)
+                        {
+                            Control.m_nBuddyDiffHeight = 0;
+                            m_aSortedControls.Add(Control);
+                        }
+                    }
+                }
+            }
+        }
+
+        private void PushSortedControls()
+        {
+            m_aBackupSortedControls.Clear();
+            for (int i = 0; i < m_aSortedControls.Count; i++)
+            {
+                m_aBackupSortedControls.Add(m_aSortedControls[i]);
+            }
+        }
+
+        private void PopSortedControls()
+        {
+            m_aSortedControls.Clear();
+            for (int i = 0; i < m_aBackupSortedControls.Count; i++)
+            {
+                m_aSortedControls.Add(m_aBackupSortedControls[i]);
+            }
+        }
+    }
+}
