@@ -390,7 +390,7 @@ namespace RalvoBex.ReportMax
 
 			switch(m_nShapeType)
 			{
-				case rmShapeType.rmShapeTypeRect:
+				case rmShapeType.rmShapeTypeRectangle:
 					if(m_bTransparent==false){
 						SolidBrush sb = new SolidBrush(m_crBackColor);
 						g.FillRectangle (sb, rcBounds);
@@ -495,7 +495,7 @@ namespace RalvoBex.ReportMax
 
 			switch(m_nShapeType)
 			{
-				case rmShapeType.rmShapeTypeRect:
+				case rmShapeType.rmShapeTypeRectangle:
 					if(m_bTransparent==false){
 						SolidBrush sb = new SolidBrush(m_crBackColor);
 						g.FillRectangle (sb, rcBounds);

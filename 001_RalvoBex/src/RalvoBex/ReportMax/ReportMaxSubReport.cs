@@ -1058,7 +1058,7 @@ namespace RalvoBex.ReportMax
 						for (int i=0;i < pSection.m_aFields.Count;i++ )
 						{
 							control = (ReportMaxControl)pSection.m_aFields[i];
-							if (control.m_nType == rmControlType.rmTextboxControl)
+							if (control.m_nType == rmReportFieldType.rmFieldText)
 							{
 								textbox = (ReportMaxTextbox)control;
 								String strText = textbox.Text;
@@ -1156,7 +1156,7 @@ namespace RalvoBex.ReportMax
 			for (int i=0;i < Section.m_aFields.Count;i++ )
 			{
 				control = (ReportMaxControl)Section.m_aFields[i];
-				if (control.m_nType == rmControlType.rmTextboxControl)
+				if (control.m_nType == rmReportFieldType.rmFieldText)
 				{
 					textbox = (ReportMaxTextbox)control;
                     textbox.m_nTotalCount = 0;
@@ -1208,7 +1208,7 @@ namespace RalvoBex.ReportMax
 			for (int i=0;i < Section.m_aFields.Count;i++ )
 			{
 				control = (ReportMaxControl)Section.m_aFields[i];
-				if (control.m_nType == rmControlType.rmTextboxControl)
+				if (control.m_nType == rmReportFieldType.rmFieldText)
 				{
 					textbox = (ReportMaxTextbox)control;
 					textbox.m_nTotalCount = 0;

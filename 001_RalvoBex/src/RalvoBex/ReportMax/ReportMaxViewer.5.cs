@@ -458,7 +458,7 @@ namespace RalvoBex.ReportMax
 					for (int i = 0; i < rmFooterSection.m_aFields.Count; i++)
 					{
 						pField = rmFooterSection.m_aFields[i];
-						if (pField.m_nType == rmControlType.rmTextbox)
+						if (pField.m_nType == rmReportFieldType.rmFieldText)
 						{
 							pTextbox = (ReportMaxTextbox)pField;
 

@@ -661,8 +661,8 @@ namespace RalvoBex.ReportMax
 			Rectangle controlRect = new Rectangle(limitRect.Left + page.m_nBorderLeftMargin, limitRect.Top + page.m_nBorderTopMargin,
                                                     nPageWidth - limitRect.Left - page.m_nBorderLeftMargin - page.m_nBorderRightMargin,
                                                     nPageHeight - limitRect.Top - page.m_nBorderTopMargin - page.m_nBorderBottomMargin);
-            if (page.m_nFrameStyle != rmFrameStyle.rmFrameStyleNone)
-                Common.ExportDrawShape(pdf, writer, cb, rmShapeType.rmShapeTypeRect, controlRect, page.m_nBorderWidth, page.m_crBorderColor, Color.White, true, 0, page.m_nFrameStyle);
+            if (page.m_nFrameStyle != rmBorderStyle.rmBorderStyleNone)
+                Common.ExportDrawShape(pdf, writer, cb, rmShapeType.rmShapeTypeRectangle, controlRect, page.m_nBorderWidth, page.m_crBorderColor, Color.White, true, 0, page.m_nFrameStyle);
         }
 
         private int ExportPageToPDF(Graphics g, ReportMaxPage page, iTextSharp.text.Document pdf, iTextSharp.text.pdf.PdfWriter writer, iTextSharp.text.pdf.PdfContentByte cb)
@@ -814,7 +814,7 @@ namespace RalvoBex.ReportMax
             if (Check.m_bVisible == false)
                 return 0;
 
-            Common.ExportDrawShape(pdf, writer, cb, rmShapeType.rmShapeTypeRect, rcBounds, Check.BorderWidth, Check.BorderColor, Color.White, true, 0, Check.BorderStyle);
+            Common.ExportDrawShape(pdf, writer, cb, rmShapeType.rmShapeTypeRectangle, rcBounds, Check.BorderWidth, Check.BorderColor, Color.White, true, 0, Check.BorderStyle);
 
             Bitmap checkBitmap = null;
             switch (Check.m_nChecked)

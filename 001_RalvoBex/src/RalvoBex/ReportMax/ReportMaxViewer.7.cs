@@ -32,7 +32,7 @@ namespace RalvoBex.ReportMax
 
             // The border and background are drawn before the clip is set, so the clip does not cut
             // them.
-            Common.ExportDrawShape(pdf, writer, cb, rmShapeType.rmShapeTypeRect, rcBounds, Image.BorderWidth, Image.BorderColor, Image.BackColor, Image.Transparent, 0, Image.BorderStyle);
+            Common.ExportDrawShape(pdf, writer, cb, rmShapeType.rmShapeTypeRectangle, rcBounds, Image.BorderWidth, Image.BorderColor, Image.BackColor, Image.Transparent, 0, Image.BorderStyle);
             float left = Common.PixelToPoint(g, rcBounds.Left);
             float right = Common.PixelToPoint(g, rcBounds.Right);
             float page_height = pdf.PageSize.Height;
@@ -54,7 +54,7 @@ namespace RalvoBex.ReportMax
             cb.NewPath();
 
             System.Drawing.Rectangle rc;
-            if (Image.SizeMode == rmSizeMode.rmSizeModeNormal)
+            if (Image.SizeMode == rmImageSizeMode.rmImageSizeModeNormal)
                 rc = new System.Drawing.Rectangle(rcBounds.Left, rcBounds.Top, rcBounds.Width, rcBounds.Height);
             else
                 rc = rcBounds;
@@ -116,7 +116,7 @@ namespace RalvoBex.ReportMax
         {
             cb.SaveState();
 
-            Common.ExportDrawShape(pdf, writer, cb, rmShapeType.rmShapeTypeRect, rcBounds, Label.BorderWidth, Label.BorderColor, Label.BackColor, Label.Transparent, 0, Label.BorderStyle);
+            Common.ExportDrawShape(pdf, writer, cb, rmShapeType.rmShapeTypeRectangle, rcBounds, Label.BorderWidth, Label.BorderColor, Label.BackColor, Label.Transparent, 0, Label.BorderStyle);
             // The clip is inset on each side by the larger of the border width and the margin, so
             // text cannot paint over the border. For example, border 2 and margin 5 give an inset
             // of 5, and margin 0 gives 2.
@@ -241,7 +241,7 @@ namespace RalvoBex.ReportMax
             // Only the fill is drawn here. With no border style the passed color is not used, and
             // the edges come from the separate lines below.
             if (!Table.Transparent)
-                Common.ExportDrawShape(pdf, writer, cb, rmShapeType.rmShapeTypeRect, rcBounds, 0, System.Drawing.Color.White, Table.BackColor, Table.Transparent, 0, rmBorderStyle.rmBorderStyleNone);
+                Common.ExportDrawShape(pdf, writer, cb, rmShapeType.rmShapeTypeRectangle, rcBounds, 0, System.Drawing.Color.White, Table.BackColor, Table.Transparent, 0, rmBorderStyle.rmBorderStyleNone);
 
             if(Table.ShowLeftLine)
                 Common.ExportDrawLine(pdf, writer, cb, rcBounds.Left, rcBounds.Top, rcBounds.Left, rcBounds.Bottom, Table.BorderWidth, Table.BorderColor, rmLineStyle.rmLineStyleSolid, rmLineEndCapStyle.rmLineEndCapStyleSquare);
@@ -429,7 +429,7 @@ namespace RalvoBex.ReportMax
         {
             cb.SaveState();
 
-            Common.ExportDrawShape(pdf, writer, cb, rmShapeType.rmShapeTypeRect, rcBounds, Text.BorderWidth, Text.BorderColor, Text.BackColor, Text.Transparent, 0, Text.BorderStyle);
+            Common.ExportDrawShape(pdf, writer, cb, rmShapeType.rmShapeTypeRectangle, rcBounds, Text.BorderWidth, Text.BorderColor, Text.BackColor, Text.Transparent, 0, Text.BorderStyle);
             float left = Common.PixelToPoint(g, rcBounds.Left + Math.Max(Text.m_nBorderWidth, Text.LeftMargin));
             float right = Common.PixelToPoint(g, rcBounds.Right - Math.Max(Text.m_nBorderWidth, Text.RightMargin));
             float page_height = pdf.PageSize.Height;

@@ -369,7 +369,7 @@ namespace RalvoBex.ReportMax
                                 }
                                 sw.Write(Label.Text);
                             }
-                            else if (Control.GetControlType() == rmReportFieldType.rmFieldTextbox)
+                            else if (Control.GetControlType() == rmReportFieldType.rmFieldText)
                             {
                                 ReportMaxTextbox Textbox = Control as ReportMaxTextbox;
                                 if (k > 0)

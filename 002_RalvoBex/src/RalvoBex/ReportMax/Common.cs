@@ -688,7 +688,7 @@ namespace RalvoBex.ReportMax
 		}
 		public static unsafe void ExportDrawImage(Document pdf, PdfWriter writer, PdfContentByte cb, Bitmap bmp, System.Drawing.Rectangle rcImage)
 		{
-			iTextSharp.text.Image img = iTextSharp.text.Image.GetInstance(bmp, System.Drawing.Imaging.ImageFormat.Bmp);
+			iTextSharp.text.Image img = iTextSharp.text.Image.GetInstance(PngBytes(bmp));
 			System.Drawing.Graphics g = System.Drawing.Graphics.FromHwnd(new IntPtr(0));
 			iTextSharp.text.Rectangle r = pdf.PageSize;
 
@@ -1002,7 +1002,7 @@ namespace RalvoBex.ReportMax
 		public static unsafe void ExportDrawImage(Document pdf, PdfWriter writer, PdfContentByte cb, Bitmap bmp, System.Drawing.Rectangle rcImage,
 			bool bTransparent, Color crTransparentColor, bool bTranslucent, float fTranslucent)
 		{
-			iTextSharp.text.Image img = iTextSharp.text.Image.GetInstance(bmp, System.Drawing.Imaging.ImageFormat.Bmp);
+			iTextSharp.text.Image img = iTextSharp.text.Image.GetInstance(PngBytes(bmp));
 			if (bTransparent)
 			{
 				MakeImageTransparent(bmp, img, crTransparentColor);
@@ -1144,7 +1144,7 @@ namespace RalvoBex.ReportMax
 					bf = BaseFont.CreateFont(strPath, "winansi", true);
 				}
 
-				iTextSharp.text.Color clr = new iTextSharp.text.Color(crForeColor);
+				iTextSharp.text.BaseColor clr = new iTextSharp.text.BaseColor(crForeColor);
 				cb.SetColorFill(clr);
 
 				iTextSharp.text.pdf.ColumnText ct = new iTextSharp.text.pdf.ColumnText(cb);
@@ -1196,7 +1196,7 @@ namespace RalvoBex.ReportMax
 			float fmY1 = pdf.PageSize.Height - PixelToPoint(g, (int)y1);
 			float fmY2 = pdf.PageSize.Height - PixelToPoint(g, (int)y2);
 
-			cb.SetRGBColorStroke(crColor.R, crColor.G, crColor.B);
+			cb.SetRgbColorStroke(crColor.R, crColor.G, crColor.B);
 			cb.SetLineWidth(PixelToPoint(g, (int)fWidth));
 
 			if (rmLineEndCapStyle.rmLineEndCapStyleSquare == LineCap)
@@ -1263,9 +1263,9 @@ namespace RalvoBex.ReportMax
 			// Check if the char'acter is within the Arabic char ranges
 			// CHAR_RANGE_ARABIC[0] contains the number of ranges
 			// so we start at index +1 and have to inrease the loop by twos
-			for (int i = 2; i < (int)BaseFont.CHAR_RANGE_ARABIC.Length; i += 2)
+			for (int i = 2; i < (int)BaseFont.CharRangeArabic.Length; i += 2)
 			{			
-				if (nChar >= BaseFont.CHAR_RANGE_ARABIC[i] && nChar <= BaseFont.CHAR_RANGE_ARABIC[i + 1])
+				if (nChar >= BaseFont.CharRangeArabic[i] && nChar <= BaseFont.CharRangeArabic[i + 1])
 				{
 					return true;
 				}
@@ -1277,9 +1277,9 @@ namespace RalvoBex.ReportMax
 			// Check if the char'acter is within the Hebrew char ranges
 			// CHAR_RANGE_HEBREW[0] contains the number of ranges
 			// so we start at index +1 and have to inrease the loop by twos
-			for (int i = 2; i < (int)BaseFont.CHAR_RANGE_HEBREW.Length; i += 2)
+			for (int i = 2; i < (int)BaseFont.CharRangeHebrew.Length; i += 2)
 			{
-				if (nChar >= BaseFont.CHAR_RANGE_HEBREW[i] && nChar <= BaseFont.CHAR_RANGE_HEBREW[i + 1])
+				if (nChar >= BaseFont.CharRangeHebrew[i] && nChar <= BaseFont.CharRangeHebrew[i + 1])
 				{
 					return true;
 				}
@@ -1291,9 +1291,9 @@ namespace RalvoBex.ReportMax
 			// Check if the char'acter is within the Cyrialic char ranges
 			// CHAR_RANGE_CYRILLIC[0] contains the number of ranges
 			// so we start at index +1 and have to inrease the loop by twos
-			for (int i = 2; i < (int)BaseFont.CHAR_RANGE_CYRILLIC.Length; i += 2)
+			for (int i = 2; i < (int)BaseFont.CharRangeCyrillic.Length; i += 2)
 			{
-				if (nChar >= BaseFont.CHAR_RANGE_CYRILLIC[i] && nChar <= BaseFont.CHAR_RANGE_CYRILLIC[i + 1])
+				if (nChar >= BaseFont.CharRangeCyrillic[i] && nChar <= BaseFont.CharRangeCyrillic[i + 1])
 				{
 					return true;
 				}
@@ -1305,9 +1305,9 @@ namespace RalvoBex.ReportMax
 			// Check if the char'acter is within the LATIN char ranges
 			// CHAR_RANGE_LATIN[0] contains the number of ranges
 			// so we start at index +1 and have to inrease the loop by twos
-			for (int i = 2; i < (int)BaseFont.CHAR_RANGE_LATIN.Length; i += 2)
+			for (int i = 2; i < (int)BaseFont.CharRangeLatin.Length; i += 2)
 			{
-				if (nChar >= BaseFont.CHAR_RANGE_LATIN[i] && nChar <= BaseFont.CHAR_RANGE_LATIN[i + 1])
+				if (nChar >= BaseFont.CharRangeLatin[i] && nChar <= BaseFont.CharRangeLatin[i + 1])
 				{
 					return true;
 				}
@@ -1328,7 +1328,7 @@ namespace RalvoBex.ReportMax
 
 			if (rmBorderStyle.rmBorderStyleNone != BorderStyle)
 			{
-				cb.SetRGBColorStrokeF(crBorderColor.R / 255f, crBorderColor.G / 255f, crBorderColor.B / 255f);
+				cb.SetRgbColorStrokeF(crBorderColor.R / 255f, crBorderColor.G / 255f, crBorderColor.B / 255f);
 			}
 
 			cb.SetLineWidth(fBorderWidth);
@@ -1360,7 +1360,7 @@ namespace RalvoBex.ReportMax
 			}
 			if (rmBorderStyle.rmBorderStyleNone != BorderStyle)
 			{
-				cb.ResetRGBColorStroke();
+				cb.ResetRgbColorStroke();
 			}
 			g.Dispose();
 			g = null;
@@ -1377,11 +1377,11 @@ namespace RalvoBex.ReportMax
 
 			if (rmBorderStyle.rmBorderStyleNone != BorderStyle)
 			{
-				cb.SetRGBColorStrokeF(crBorderColor.R / 255f, crBorderColor.G / 255f, crBorderColor.B / 255f);
+				cb.SetRgbColorStrokeF(crBorderColor.R / 255f, crBorderColor.G / 255f, crBorderColor.B / 255f);
 			}
 			if (!bTransparent)
 			{
-				cb.SetRGBColorFillF(crBGColor.R / 255f, crBGColor.G / 255f, crBGColor.B / 255f);
+				cb.SetRgbColorFillF(crBGColor.R / 255f, crBGColor.G / 255f, crBGColor.B / 255f);
 			}
 			cb.SetLineWidth(PixelToPoint(g, (int)fBorderWidth));
 
@@ -1424,17 +1424,26 @@ namespace RalvoBex.ReportMax
 			}
 			if (rmBorderStyle.rmBorderStyleNone != BorderStyle)
 			{
-				cb.ResetRGBColorStroke();
+				cb.ResetRgbColorStroke();
 			}
 			if (!bTransparent)
 			{
-				cb.ResetRGBColorFill();
+				cb.ResetRgbColorFill();
 			}
 			g.Dispose();
 			g = null;
 		}
 		#endregion
 
+		// The PDF library takes images as encoded bytes.
+		private static byte[] PngBytes(Bitmap bmp)
+		{
+			using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
+			{
+				bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+				return ms.ToArray();
+			}
+		}
 		public static int PixelToPoint(System.Drawing.Graphics g, int nPixel)
 		{
 			return (int)((nPixel * 72.0) / g.DpiY);

@@ -3,6 +3,8 @@ using DocumentFormat.OpenXml.Spreadsheet;
 using System;
 using System.Linq;
 using System.Drawing;
+using Color = System.Drawing.Color;
+using Font = DocumentFormat.OpenXml.Spreadsheet.Font;
 
 namespace RalvoBex.ReportMax
 {

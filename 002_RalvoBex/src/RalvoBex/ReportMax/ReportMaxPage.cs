@@ -514,7 +514,7 @@ namespace RalvoBex.ReportMax
 
             System.Drawing.GraphicsUnit unit = g.PageUnit;
 
-            if (this.UnitType == rmUnitType.rmUnitTypeInch)
+            if (this.UnitType == rmUnitType.rmUnitTypeInches)
             {
                 g.PageUnit = GraphicsUnit.Inch;
             }
@@ -542,7 +542,7 @@ namespace RalvoBex.ReportMax
 
             System.Drawing.GraphicsUnit unit = g.PageUnit;
 
-            if (this.UnitType == rmUnitType.rmUnitTypeInch)
+            if (this.UnitType == rmUnitType.rmUnitTypeInches)
             {
                 g.PageUnit = GraphicsUnit.Inch;
             }
@@ -574,7 +574,7 @@ namespace RalvoBex.ReportMax
 
             System.Drawing.GraphicsUnit unit = g.PageUnit;
 
-            if (this.UnitType == rmUnitType.rmUnitTypeInch)
+            if (this.UnitType == rmUnitType.rmUnitTypeInches)
             {
                 g.PageUnit = GraphicsUnit.Inch;
             }
@@ -600,7 +600,7 @@ namespace RalvoBex.ReportMax
 
             System.Drawing.GraphicsUnit unit = g.PageUnit;
 
-            if (this.UnitType == rmUnitType.rmUnitTypeInch)
+            if (this.UnitType == rmUnitType.rmUnitTypeInches)
             {
                 g.PageUnit = GraphicsUnit.Inch;
             }

@@ -401,7 +401,7 @@ namespace RalvoBex.ReportMax
 
 			switch (m_nShapeType)
 			{
-				case rmShapeType.rmShapeTypeRect:
+				case rmShapeType.rmShapeTypeRectangle:
 					if (!m_bTransparent)
 					{
 						SolidBrush brush = new SolidBrush(m_crBackColor);

@@ -347,7 +347,7 @@ namespace RalvoBex.ReportMax
 
 			strKeyValue = null;
 
-			if( (m_nReportType == rmSubReportType.rmExternal) && (m_strReportFile != "") )
+			if( (m_nReportType == rmSubReportType.rmNamed) && (m_strReportFile != "") )
 			{
 				this.LoadFromFile( m_strReportFile, m_nReportIndex );
 			}
@@ -1070,7 +1070,7 @@ namespace RalvoBex.ReportMax
 					for( int j=0; j<section.m_aFields.Count; j++ )
 					{
 						control = (ReportMaxControl) section.m_aFields[j];
-						if( control.m_nType == rmControlType.rmTextbox )
+						if( control.m_nType == rmReportFieldType.rmFieldText )
 						{
 							textbox = (ReportMaxTextbox) control;
 							strText = textbox.Text;
@@ -1155,7 +1155,7 @@ namespace RalvoBex.ReportMax
 			for( int i=0; i<Section.m_aFields.Count; i++ )
 			{
 				control = (ReportMaxControl) Section.m_aFields[i];
-				if( control.m_nType == rmControlType.rmTextbox )
+				if( control.m_nType == rmReportFieldType.rmFieldText )
 				{
 					textbox = (ReportMaxTextbox) control;
 					textbox.m_nTotalCount = 0;
@@ -1200,7 +1200,7 @@ namespace RalvoBex.ReportMax
 			for( int i=0; i<Section.m_aFields.Count; i++ )
 			{
 				control = (ReportMaxControl) Section.m_aFields[i];
-				if( control.m_nType == rmControlType.rmTextbox )
+				if( control.m_nType == rmReportFieldType.rmFieldText )
 				{
 					textbox = (ReportMaxTextbox) control;
 					textbox.m_nTotalCount = 0;

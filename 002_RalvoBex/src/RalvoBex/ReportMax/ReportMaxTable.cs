@@ -581,7 +581,7 @@ namespace RalvoBex.ReportMax
 		}
 
 		// 원본해상도에 의한 실제 프린팅시에 컨트롤의 출력 처리...
-		public override void Print(System.Web.UI.UserControl uc, Graphics g, Rectangle rcBounds, double nScaleX, double nScaleY, Region rgnSection)
+		public override void Print(System.Windows.Forms.UserControl uc, Graphics g, Rectangle rcBounds, double nScaleX, double nScaleY, Region rgnSection)
 		{
 			if(m_bPartial == true && m_nPartialEnd <= m_nPartialBegin)
 				return;

@@ -3,11 +3,11 @@ using System;
 namespace Org.BouncyCastle.X509.Store
 {
     /// <summary>
-    /// Adds no state. Each constructor passes its arguments to X509StoreException, so handlers
-    /// catching that base also catch this.
+    /// Adds no state. Each constructor passes its arguments to GeneralSecurityException (the
+    /// served BouncyCastle has no X509StoreException), so handlers catching that base also catch this.
     /// </summary>
     internal class NoSuchStoreException
-        : X509StoreException
+        : Org.BouncyCastle.Security.GeneralSecurityException
     {
         /**
 		 * Base constructor.
