@@ -7,7 +7,9 @@ dotnet build ReportMax.sln -c Release -nologo -v q
 runner="$(find "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472" -name xunit.console.exe | head -n 1)"
 out="tests/ReportMax.Tests/bin/Release/net48"
 status=0
-MONO_IOMAP=all xvfb-run -a mono "$runner" "$out/ReportMax.Tests.dll" -noshadow -xml "$out/results.xml" "$@" || status=$?
+# libgdiplus has no GdipTransformPoints: its stand-in from stubs/gdiplus is mapped in through MONO_CONFIG.
+bash stubs/gdiplus/build.sh "$out"
+MONO_CONFIG="$out/mono.config" MONO_IOMAP=all xvfb-run -a mono "$runner" "$out/ReportMax.Tests.dll" -noshadow -xml "$out/results.xml" "$@" || status=$?
 python3 - "$out/results.xml" <<'PY'
 import sys, xml.etree.ElementTree as ET
 a = ET.parse(sys.argv[1]).getroot().find("assembly")

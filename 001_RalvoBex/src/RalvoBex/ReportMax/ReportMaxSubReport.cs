@@ -41,14 +41,14 @@ namespace RalvoBex.ReportMax
             get 
             {
                 Graphics graph = Graphics.FromHwnd(IntPtr.Zero);
-                double nWidth = ReportMaxControl.PhysicalToLogicalPoint(graph,m_nLeft);
+                double nWidth = PhysicalToLogicalPoint(graph,m_nLeft);
                 graph.Dispose();
                 return nWidth;
             }
             set 
             {
                 Graphics graph = Graphics.FromHwnd(IntPtr.Zero);
-                m_nLeft = ReportMaxControl.LogicalToPhysicalPoint(graph,value);
+                m_nLeft = LogicalToPhysicalPoint(graph,value);
                 graph.Dispose();
             }
         }
@@ -58,14 +58,14 @@ namespace RalvoBex.ReportMax
             get 
             {
                 Graphics graph = Graphics.FromHwnd(IntPtr.Zero);
-                double nLeft = ReportMaxControl.PhysicalToLogicalPoint(graph,m_nTop);
+                double nLeft = PhysicalToLogicalPoint(graph,m_nTop);
                 graph.Dispose();
                 return nLeft;
             }
             set 
             {
                 Graphics graph = Graphics.FromHwnd(IntPtr.Zero);
-                m_nTop = ReportMaxControl.LogicalToPhysicalPoint(graph,value);
+                m_nTop = LogicalToPhysicalPoint(graph,value);
                 graph.Dispose();
             }
         }
@@ -75,14 +75,14 @@ namespace RalvoBex.ReportMax
             get 
             {
                 Graphics graph = Graphics.FromHwnd(IntPtr.Zero);
-                double nTop = ReportMaxControl.PhysicalToLogicalPoint(graph,m_nWidth);
+                double nTop = PhysicalToLogicalPoint(graph,m_nWidth);
                 graph.Dispose();
                 return nTop;
             }
             set 
             {
                 Graphics graph = Graphics.FromHwnd(IntPtr.Zero);
-                m_nWidth = ReportMaxControl.LogicalToPhysicalPoint(graph,value);
+                m_nWidth = LogicalToPhysicalPoint(graph,value);
                 graph.Dispose();
             }
         }
@@ -92,14 +92,14 @@ namespace RalvoBex.ReportMax
             get 
             {
                 Graphics graph = Graphics.FromHwnd(IntPtr.Zero);
-                double nHeight = ReportMaxControl.PhysicalToLogicalPoint(graph,m_nHeight);
+                double nHeight = PhysicalToLogicalPoint(graph,m_nHeight);
                 graph.Dispose();
                 return nHeight;
             }
             set 
             {
                 Graphics graph = Graphics.FromHwnd(IntPtr.Zero);
-                m_nHeight = ReportMaxControl.LogicalToPhysicalPoint(graph,value);
+                m_nHeight = LogicalToPhysicalPoint(graph,value);
                 m_nOriginalHeight = m_nHeight;
                 graph.Dispose();
             }

@@ -21,7 +21,7 @@ namespace RalvoBex.ReportMax
             Clone.SetData(this, row);
 
             bool Cancel = false;
-            if (this.dv != null) this.dv(NewPage, ref Cancel);
+            if (this.ReportReportHeaderFormat != null) this.ReportReportHeaderFormat(NewPage, ref Cancel);
             if (Cancel == true) throw new ReportMaxCancelException();
 
             NewPage = Clone.Format(this, row, ref NewPage);
@@ -54,7 +54,7 @@ namespace RalvoBex.ReportMax
                 {
                     this.PushSortedControls();
                     Clone = new ReportMaxSection();
-                    if (this.dx != null) this.dx(this.m_FilePage, ref Cancel);
+                    if (this.ReportPageFooterFormat != null) this.ReportPageFooterFormat(this.m_FilePage, ref Cancel);
                     if (Cancel == true) throw new ReportMaxCancelException();
                     footer.Clone(Clone, true, false);
                     NewPage.m_aSections.Add(Clone);
@@ -66,13 +66,13 @@ namespace RalvoBex.ReportMax
                 NewPage = new ReportMaxPage();
                 NewPage.m_Viewer = this;
                 this.m_aPrintPages.Add(NewPage);
-                if (this.ds != null) this.ds(this.m_FilePage, ref Cancel);
+                if (this.ReportNewPageFormat != null) this.ReportNewPageFormat(this.m_FilePage, ref Cancel);
                 if (Cancel == true) throw new ReportMaxCancelException();
                 m_FilePage.Clone(NewPage, false);
                 m_nAvailHeight = nPageHeight;
 
                 Clone = new ReportMaxSection();
-                if (this.dv != null) this.dv(this.m_FilePage, ref Cancel);
+                if (this.ReportReportHeaderFormat != null) this.ReportReportHeaderFormat(this.m_FilePage, ref Cancel);
                 if (Cancel == true) throw new ReportMaxCancelException();
                 Section.Clone(Clone, false, false);
                 NewPage.m_aSections.Add(Clone);
@@ -401,7 +401,7 @@ namespace RalvoBex.ReportMax
             Clone.SetData( this, row );
             
             bool Cancel = false;
-            if (this.dy != null) this.dy(Clone, strGroupName, ref Cancel);
+            if (this.ReportGroupHeaderFormat != null) this.ReportGroupHeaderFormat(Clone, strGroupName, ref Cancel);
             if (Cancel == true) throw new ReportMaxCancelException();
 
             ReportMaxTextbox NewField;
@@ -452,7 +452,7 @@ namespace RalvoBex.ReportMax
                 NewPage = new ReportMaxPage();
                 NewPage.m_Viewer = this;
                 this.m_aPrintPages.Add(NewPage);
-                if (this.ds != null) this.ds(this.m_FilePage, ref Cancel);
+                if (this.ReportNewPageFormat != null) this.ReportNewPageFormat(this.m_FilePage, ref Cancel);
                 if (Cancel == true) throw new ReportMaxCancelException();
                 m_FilePage.Clone(NewPage, false);
                 this.m_nAvailHeight = nPageHeight;

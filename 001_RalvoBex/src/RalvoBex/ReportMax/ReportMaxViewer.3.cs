@@ -4,7 +4,6 @@ using System.Data;
 using System.Windows.Forms;
 
 using WSrmGroups = System.Collections.Generic.SortedDictionary<string, System.Collections.Generic.SortedDictionary<double, System.Data.DataRow[]>>;
-using WSrmSortList = System.Collections.Generic.SortedList<string, RalvoBex.ReportMax.ReportMaxSort>;
 
 namespace RalvoBex.ReportMax
 {
@@ -20,9 +19,9 @@ namespace RalvoBex.ReportMax
             NewPage.m_aSections.Add(ReportSection);
             ReportSection.SetData(this, row);
             bool lCancel = false;
-            if (dz != null)
+            if (ReportReportFooterFormat != null)
             {
-                dz(NewPage, ref lCancel);
+                ReportReportFooterFormat(NewPage, ref lCancel);
             }
             if (lCancel)
             {
@@ -72,9 +71,9 @@ namespace RalvoBex.ReportMax
 				NewPage = new ReportMaxPage();
 				NewPage.m_Viewer = this;
                 m_aPrintPages.Add(NewPage);
-                if (ds != null)
+                if (ReportNewPageFormat != null)
                 {
-                    ds(m_FilePage, ref lCancel);
+                    ReportNewPageFormat(m_FilePage, ref lCancel);
                 }
                 if (lCancel)
                 {
@@ -409,9 +408,9 @@ namespace RalvoBex.ReportMax
             NewPage.m_aSections.Add(ReportSection);
             ReportSection.SetData(this, row);
             bool lCancel = false;
-            if (dx != null)
+            if (ReportPageFooterFormat != null)
             {
-                dx(NewPage, ref lCancel);
+                ReportPageFooterFormat(NewPage, ref lCancel);
             }
             if (lCancel)
             {
@@ -448,9 +447,9 @@ namespace RalvoBex.ReportMax
             NewPage.m_aSections.Add(ReportSection);
             ReportSection.SetData(this, row);
             bool lCancel = false;
-            if (ea != null)
+            if (ReportPageHeaderFormat != null)
             {
-                ea(NewPage, ref lCancel);
+                ReportPageHeaderFormat(NewPage, ref lCancel);
             }
             if (lCancel)
             {
@@ -495,9 +494,9 @@ namespace RalvoBex.ReportMax
 				NewPage = new ReportMaxPage();
 				NewPage.m_Viewer = this;
                 m_aPrintPages.Add(NewPage);
-                if (ds != null)
+                if (ReportNewPageFormat != null)
                 {
-                    ds(m_FilePage, ref lCancel);
+                    ReportNewPageFormat(m_FilePage, ref lCancel);
                 }
                 if (lCancel)
                 {

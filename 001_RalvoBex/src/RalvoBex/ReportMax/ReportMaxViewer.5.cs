@@ -28,7 +28,7 @@ namespace RalvoBex.ReportMax
 
 			bool bError = false;
 
-			if (dq != null) dq(m_FilePage, ref bError);
+			if (ReportStart != null) ReportStart(m_FilePage, ref bError);
 			if (bError) return -3;
 
 			int nReportWidth = 0;
@@ -63,7 +63,7 @@ namespace RalvoBex.ReportMax
 			OleDbDataAdapter dbAdapter;
 
             // The query runs only when both the connection string and the SQL are non-empty.
-            // Otherwise dataset stays null and the no-data branch is used, unless dr puts a
+            // Otherwise dataset stays null and the no-data branch is used, unless the Report_SetDataSource handler puts a
             // dataset in its place.
             if (sConnectionString != "" && sSQLQuery != "")
             {
@@ -82,9 +82,9 @@ namespace RalvoBex.ReportMax
                 }
             }
 
-			// dataset is passed by ref, so dr can replace or supply the data even when no query
+			// dataset is passed by ref, so the Report_SetDataSource handler can replace or supply the data even when no query
 			// ran.
-			if (dr != null)  dr(ref dataset, ref bError);
+			if (ReportSetDataSource != null)  ReportSetDataSource(ref dataset, ref bError);
 			if (bError)
 			{
 				if (dbConnection != null) dbConnection = null;
@@ -114,7 +114,7 @@ namespace RalvoBex.ReportMax
 				if (dataset == null || dataset.Tables.Count == 0 || dataset.Tables[0].Columns.Count == 0 ||
 					dataset.Tables[0].Rows.Count == 0)
 				{
-					if (ds != null) ds(m_FilePage, ref bError);
+					if (ReportNewPageFormat != null) ReportNewPageFormat(m_FilePage, ref bError);
 					if (bError)
 					{
 						if (dbConnection != null) dbConnection = null;
@@ -240,7 +240,7 @@ namespace RalvoBex.ReportMax
 				}
 				else
 				{
-					if (ds != null) ds(m_FilePage, ref bError);
+					if (ReportNewPageFormat != null) ReportNewPageFormat(m_FilePage, ref bError);
 					if (bError)
 					{
 						if (dbConnection != null) dbConnection = null;
@@ -474,7 +474,7 @@ namespace RalvoBex.ReportMax
 				}
 			}
 
-			if (du != null) du(m_aPrintPages);
+			if (ReportEnd != null) ReportEnd(m_aPrintPages);
 
 			if (dbConnection != null) dbConnection = null;
 			if (dataset != null) dataset = null;

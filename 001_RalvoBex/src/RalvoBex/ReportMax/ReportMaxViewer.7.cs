@@ -649,6 +649,16 @@ namespace RalvoBex.ReportMax
         public delegate void SubReportLoadHandler(string strReport);
 
         /// <summary>
+        /// Same order as rmCaptionHorizontalAlignment, whose values BarcodeBase compares with these.
+        /// </summary>
+        public enum ddControlAlignType { ddCAlignLeft, ddCAlignCenter, ddCAlignRight }
+
+        private const int VERTRES = 10;
+
+        [DllImport("gdi32.dll")]
+        private static extern int GetDeviceCaps(IntPtr hdc, int nIndex);
+
+        /// <summary>
         /// These values must match the Win32 message numbers they are compared with.
         /// </summary>
         private enum WM_MESSAGE

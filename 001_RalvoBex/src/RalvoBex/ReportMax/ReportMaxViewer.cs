@@ -30,6 +30,39 @@ namespace RalvoBex.ReportMax
         public float m_nZoomPercentage = 1.0f;
         public float m_nToolbarButtonIndex = -1;
         public bool m_bAutoExecute = true;
+        public int m_nReportIndex = 0;
+        public rmOutputType m_nOutputType = rmOutputType.rmOutputTypeWindow;
+        public int m_nAvailHeight = 0;
+        public System.Data.OleDb.OleDbConnection m_ds = null;
+        private int m_nCurrentPage = 0;
+        private int m_nCurrentPrintPage = 0;
+        private int m_nVerticalScroll = 0;
+        private int m_nHorizontalScroll = 0;
+        private bool m_bMouseDown = false;
+        private System.Drawing.Rectangle m_rcGotoImage = System.Drawing.Rectangle.Empty;
+        public bool m_bExportInProgress = false;
+        public int m_nTotalExportSteps = 0;
+        public int m_nCurrentExportStep = 0;
+
+        private ReportStartHandler ReportStart;
+        private ReportSetDataSourceHandler ReportSetDataSource;
+        private ReportNewPageFormatHandler ReportNewPageFormat;
+        private ReportReportHeaderFormatHandler ReportReportHeaderFormat;
+        private ReportPageHeaderFormatHandler ReportPageHeaderFormat;
+        private ReportGroupHeaderFormatHandler ReportGroupHeaderFormat;
+        private ReportDetailFormatHandler ReportDetailFormat;
+        private ReportPageFooterFormatHandler ReportPageFooterFormat;
+        private ReportReportFooterFormatHandler ReportReportFooterFormat;
+        private ReportEndHandler ReportEnd;
+        private SubReportLoadHandler SubReportLoad;
+        private SubReportStartHandler SubReportStart;
+        private SubReportSetDataSourceHandler SubReportSetDataSource;
+        private SubReportDetailFormatHandler SubReportDetailFormat;
+        private SubReportReportHeaderFormatHandler SubReportReportHeaderFormat;
+        private SubReportReportFooterFormatHandler SubReportReportFooterFormat;
+        private SubReportGroupHeaderFormatHandler SubReportGroupHeaderFormat;
+        private SubReportGroupFooterFormatHandler SubReportGroupFooterFormat;
+        private SubReportEndHandler SubReportEnd;
 
         #endregion Fields
 
@@ -45,105 +78,189 @@ namespace RalvoBex.ReportMax
 
         #region Delegates and Events
 
+        public event ReportStartHandler Report_Start
+        {
+            add { ReportStart += value; }
+            remove { ReportStart -= value; }
+        }
+
+        public event ReportSetDataSourceHandler Report_SetDataSource
+        {
+            add { ReportSetDataSource += value; }
+            remove { ReportSetDataSource -= value; }
+        }
+
+        public event ReportNewPageFormatHandler Report_NewPage_Format
+        {
+            add { ReportNewPageFormat += value; }
+            remove { ReportNewPageFormat -= value; }
+        }
+
+        public event ReportReportHeaderFormatHandler Report_ReportHeader_Format
+        {
+            add { ReportReportHeaderFormat += value; }
+            remove { ReportReportHeaderFormat -= value; }
+        }
+
+        public event ReportPageHeaderFormatHandler Report_PageHeader_Format
+        {
+            add { ReportPageHeaderFormat += value; }
+            remove { ReportPageHeaderFormat -= value; }
+        }
+
+        public event ReportGroupHeaderFormatHandler Report_GroupHeader_Format
+        {
+            add { ReportGroupHeaderFormat += value; }
+            remove { ReportGroupHeaderFormat -= value; }
+        }
+
+        public event ReportDetailFormatHandler Report_Detail_Format
+        {
+            add { ReportDetailFormat += value; }
+            remove { ReportDetailFormat -= value; }
+        }
+
+        public event ReportPageFooterFormatHandler Report_PageFooter_Format
+        {
+            add { ReportPageFooterFormat += value; }
+            remove { ReportPageFooterFormat -= value; }
+        }
+
+        public event ReportReportFooterFormatHandler Report_ReportFooter_Format
+        {
+            add { ReportReportFooterFormat += value; }
+            remove { ReportReportFooterFormat -= value; }
+        }
+
+        public event ReportEndHandler Report_End
+        {
+            add { ReportEnd += value; }
+            remove { ReportEnd -= value; }
+        }
+
+        public event SubReportLoadHandler SubReport_Load
+        {
+            add { SubReportLoad += value; }
+            remove { SubReportLoad -= value; }
+        }
+
+        public event SubReportStartHandler SubReport_Start
+        {
+            add { SubReportStart += value; }
+            remove { SubReportStart -= value; }
+        }
+
+        public event SubReportSetDataSourceHandler SubReport_SetDataSource
+        {
+            add { SubReportSetDataSource += value; }
+            remove { SubReportSetDataSource -= value; }
+        }
+
+        public event SubReportEndHandler SubReport_End
+        {
+            add { SubReportEnd += value; }
+            remove { SubReportEnd -= value; }
+        }
+
         public event SubReportDetailFormatHandler SubReport_Detail_Format
         {
-            add { eg += value; }
-            remove { eg -= value; }
+            add { SubReportDetailFormat += value; }
+            remove { SubReportDetailFormat -= value; }
         }
 
         public void FireSubReportLoadEvent(string strReport)
         {
-            if (ec != null)
+            if (SubReportLoad != null)
             {
-                ec(strReport);
+                SubReportLoad(strReport);
             }
         }
 
         public void FireSubReportStartEvent(string strReport, ReportMaxPage FilePage)
         {
-            if (ed != null)
+            if (SubReportStart != null)
             {
-                ed(strReport, FilePage);
+                SubReportStart(strReport, FilePage);
             }
         }
 
         public void FireSubReportSetDataSourceEvent(string strReport, DataRow row, ref DataSet DataSet)
         {
-            if (ee != null)
+            if (SubReportSetDataSource != null)
             {
-                ee(strReport, row, ref DataSet);
+                SubReportSetDataSource(strReport, row, ref DataSet);
             }
         }
 
         public void FireSubReportEndEvent(string strReport, ReportMaxPage PrintPage)
         {
-            if (ef != null)
+            if (SubReportEnd != null)
             {
-                ef(strReport, PrintPage);
+                SubReportEnd(strReport, PrintPage);
             }
         }
 
         public void FireSubReportDetailFormatEvent(string strReport, ReportMaxSection Section, DataRow row)
         {
-            if (eg != null)
+            if (SubReportDetailFormat != null)
             {
-                eg(strReport, Section, row);
+                SubReportDetailFormat(strReport, Section, row);
             }
         }
 
         public event SubReportReportHeaderFormatHandler SubReport_ReportHeader_Format
         {
-            add { eh += value; }
-            remove { eh -= value; }
+            add { SubReportReportHeaderFormat += value; }
+            remove { SubReportReportHeaderFormat -= value; }
         }
 
         public void FireSubReportReportHeaderFormat(string strReport, ReportMaxPage FilePage)
         {
-            if (eh != null)
+            if (SubReportReportHeaderFormat != null)
             {
-                eh(strReport, FilePage);
+                SubReportReportHeaderFormat(strReport, FilePage);
             }
         }
 
         public event SubReportReportFooterFormatHandler SubReport_ReportFooter_Format
         {
-            add { ei += value; }
-            remove { ei -= value; }
+            add { SubReportReportFooterFormat += value; }
+            remove { SubReportReportFooterFormat -= value; }
         }
 
         public void FireSubReportReportFooterFormat(string strReport, ReportMaxPage FilePage)
         {
-            if (ei != null)
+            if (SubReportReportFooterFormat != null)
             {
-                ei(strReport, FilePage);
+                SubReportReportFooterFormat(strReport, FilePage);
             }
         }
 
         public event SubReportGroupHeaderFormatHandler SubReport_GroupHeader_Format
         {
-            add { ej += value; }
-            remove { ej -= value; }
+            add { SubReportGroupHeaderFormat += value; }
+            remove { SubReportGroupHeaderFormat -= value; }
         }
 
         public void FireSubReportGroupHeaderFormat(string strReport, ReportMaxSection Detail, DataRow row, string strGroupName)
         {
-            if (ej != null)
+            if (SubReportGroupHeaderFormat != null)
             {
-                ej(strReport, Detail, row, strGroupName);
+                SubReportGroupHeaderFormat(strReport, Detail, row, strGroupName);
             }
         }
 
         public event SubReportGroupFooterFormatHandler SubReport_GroupFooter_Format
         {
-            add { ek += value; }
-            remove { ek -= value; }
+            add { SubReportGroupFooterFormat += value; }
+            remove { SubReportGroupFooterFormat -= value; }
         }
 
         public void FireSubReportGroupFooterFormat(string strReport, ReportMaxSection Detail, DataRow row, string strGroupName)
         {
-            if (ek != null)
+            if (SubReportGroupFooterFormat != null)
             {
-                ek(strReport, Detail, row, strGroupName);
+                SubReportGroupFooterFormat(strReport, Detail, row, strGroupName);
             }
         }
 

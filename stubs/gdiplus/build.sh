@@ -1,0 +1,7 @@
+#!/usr/bin/env bash
+# Builds the GdipTransformPoints stand-in (gdiplus_transform.c) into DIR and writes DIR/mono.config,
+# a copy of Mono's config whose gdiplus/gdi32 dllmaps point at it. Use: MONO_CONFIG=DIR/mono.config mono ...
+set -euo pipefail
+dir="$(cd "${1:?usage: build.sh DIR}" && pwd)"
+gcc -shared -fPIC -O2 -o "$dir/libgdiplus-transform.so" "$(dirname "$0")/gdiplus_transform.c" -Wl,--no-as-needed -l:libgdiplus.so.0
+sed "s#target=\"libgdiplus.so.0\"#target=\"$dir/libgdiplus-transform.so\"#" /etc/mono/config > "$dir/mono.config"
