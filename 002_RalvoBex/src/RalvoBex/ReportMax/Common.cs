@@ -775,7 +775,7 @@ namespace RalvoBex.ReportMax
 					}
 					else
 					{
-						return PageSize.InInches(11, 17);
+						return PageSize.InInches(17, 11);
 					}
 
 				case 1:
