@@ -443,11 +443,11 @@ namespace RalvoBex.ReportMax
                 if (viewer.m_ds != null)
                     con = viewer.m_ds;
                 else
-                    con = new OleDbConnection();
+                    con = null;
             }
             else
             {
-                con = new OleDbConnection();
+                con = null;
             }
 
             String strConnectionString = m_FilePage.ConnectionString;
@@ -624,6 +624,7 @@ namespace RalvoBex.ReportMax
 					if (m_FilePage.m_aSections[i].m_nType == rmSectionType.rmGroupHeader)
 					{
 						nGroupLevel ++;
+						m_FilePage.m_aSections[i].m_vCurrentDataFieldValue = null;
 					}
 				}
 
@@ -674,8 +675,8 @@ namespace RalvoBex.ReportMax
 
 								if (vColumnValue != null)
 								{
-									if ((vColumnValue.ToString() != groupHeader.m_vCurrentDataFieldValue.ToString())	
-										&& groupHeader.m_vCurrentDataFieldValue != null)
+									if ((groupHeader.m_vCurrentDataFieldValue != null)
+										&& (vColumnValue.ToString() != groupHeader.m_vCurrentDataFieldValue.ToString()))
 									{
                                         ReportMaxSection groupfooter = Common.LocateGroupFooter(m_FilePage, k);
 										if (groupfooter != null)
@@ -718,7 +719,7 @@ namespace RalvoBex.ReportMax
 
 							if (vColumnValue != null)
 							{
-								if (vColumnValue.ToString() !=	groupHeader.m_vCurrentDataFieldValue.ToString())
+								if ((groupHeader.m_vCurrentDataFieldValue == null) || (vColumnValue.ToString() !=	groupHeader.m_vCurrentDataFieldValue.ToString()))
 								{
 									AddGroupHeader(viewer,m_PrintPage,groupHeader,row,strGroupName);
 
@@ -768,7 +769,7 @@ namespace RalvoBex.ReportMax
 
 			viewer.m_nAvailHeight = nSaveAvailHeight;
 
-            if ((!m_FilePage.m_bUseReportConnection) || (viewer.m_ds != null))
+            if ((con != null) && ((!m_FilePage.m_bUseReportConnection) || (viewer.m_ds != null)))
             {
                 con.Close();
                 con = null;
@@ -825,7 +826,7 @@ namespace RalvoBex.ReportMax
                 }
                 else
                 {
-					nAvailHeight = FindNearestPoint(m_PrintPage,nAvailHeight);
+					nAvailHeight = FindNearestPoint(m_PrintPage,m_nPartialBegin + nAvailHeight) - m_nPartialBegin;
 					nHeight = nAvailHeight;
 					m_bPartial = true;
                     m_nPartialEnd = m_nPartialBegin + nHeight;

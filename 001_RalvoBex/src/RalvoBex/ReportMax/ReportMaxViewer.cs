@@ -652,6 +652,7 @@ namespace RalvoBex.ReportMax
                 strTmpScript = strPage.Substring(0, nPtr2 - nPtr1 + 8);
                 if (nIndex == nPageIndex)
                 {
+                    m_FilePage.m_Viewer = this;
                     m_FilePage.SetInfoScript(strTmpScript);
                     break;
                 }
