@@ -681,7 +681,7 @@ namespace RalvoBex.ReportMax
                                         ReportMaxSection groupfooter = Common.LocateGroupFooter(m_FilePage, k);
 										if (groupfooter != null)
 										{
-											AddGroupFooter(viewer,m_PrintPage, groupfooter , row,strGroupName);
+											AddGroupFooter(viewer,m_PrintPage, groupfooter , vSaveRow,strGroupName);
 										}
 									}
 								}
@@ -1050,9 +1050,9 @@ namespace RalvoBex.ReportMax
 				ReportMaxSection pSection;
             
 				//process summation
-				for (int j=0;j < (int)viewer.m_FilePage.m_aSections.Count ;j++ )
+				for (int j=0;j < (int)m_FilePage.m_aSections.Count ;j++ )
 				{
-					pSection = (ReportMaxSection)viewer.m_FilePage.m_aSections[j];
+					pSection = (ReportMaxSection)m_FilePage.m_aSections[j];
 					if ((pSection.m_nType == rmSectionType.rmPageFooter) || (pSection.m_nType == rmSectionType.rmGroupFooter)
 				    || (pSection.m_nType == rmSectionType.rmReportFooter))   
 					{					
