@@ -9,16 +9,175 @@ namespace ReportMax.Tests
 {
     public class ReportMaxViewerTests
     {
-        [Fact]
-        public void OrdersLayoutRunsIntoThreePages()
+        static string Textbox(string strName, string strField, double nTop, double nHeight, string strText = "")
         {
-            ReportMaxViewer viewer = ViewerFixture.Run("orders.rmx", ViewerFixture.Orders(6, 10));
+            return "<TEXTBOX Name=\"" + strName + "\" DataField=\"" + strField + "\" Text=\"" + strText + "\" Left=\"0.5\" Top=\"" + nTop.ToString(System.Globalization.CultureInfo.InvariantCulture)
+                + "\" Width=\"2\" Height=\"" + nHeight.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\" " + ViewerFixture.Font + "></TEXTBOX>";
+        }
 
-            List<string> pages = ViewerFixture.PageSections(viewer);
-            Assert.Equal(3, pages.Count);
-            Assert.StartsWith("ReportHeader|PageHeader|CustomerHeader|Detail|", pages[0]);
-            Assert.EndsWith("|Detail|ReportFooter|PageFooter", pages[2]);
-            Assert.Contains("Page 2 of 3", ViewerFixture.Texts(viewer.m_aPrintPages[1]));
+        static ReportMaxViewer Execute(string strLayout, DataSet ds, out int nResult)
+        {
+            ReportMaxViewer viewer = ViewerFixture.NewViewer(ds);
+            Assert.Equal(0, viewer.LoadReportFromMemory(strLayout, 0));
+            nResult = viewer.ExecuteReport();
+            return viewer;
+        }
+
+        static int Count(List<string> pages, string strSection)
+        {
+            int n = 0;
+            foreach (string p in pages)
+                foreach (string s in p.Split('|'))
+                    if (s == strSection) n++;
+            return n;
+        }
+
+        [Fact]
+        public void OrdersLayoutRunsIntoPagesWithEachBandWhereItBelongs()
+        {
+            using (ReportMaxViewer viewer = ViewerFixture.Run("orders.rmx", ViewerFixture.Orders(6, 10)))
+            {
+                List<string> pages = ViewerFixture.PageSections(viewer);
+                Assert.Equal(3, pages.Count);
+                Assert.StartsWith("ReportHeader|PageHeader|CustomerHeader|Detail|", pages[0]);
+                Assert.StartsWith("PageHeader|", pages[1]);
+                Assert.EndsWith("|Detail|ReportFooter|PageFooter", pages[2]);
+                Assert.Equal(1, Count(pages, "ReportHeader"));
+                Assert.Equal(3, Count(pages, "PageHeader"));
+                Assert.Equal(3, Count(pages, "PageFooter"));
+                Assert.Equal(6, Count(pages, "CustomerHeader"));
+                Assert.Equal(60, Count(pages, "Detail"));
+                List<string> texts = ViewerFixture.Texts(viewer.m_aPrintPages[0]);
+                Assert.Equal(new[] { "Customer A", "Product 1", "1" }, texts.GetRange(0, 3));
+                for (int i = 0; i < 3; i++)
+                    Assert.Equal("Page " + (i + 1) + " of 3", ViewerFixture.Texts(viewer.m_aPrintPages[i])[ViewerFixture.Texts(viewer.m_aPrintPages[i]).Count - 1]);
+            }
+        }
+
+        [Theory]
+        [InlineData("orders.rmx", 0)]
+        [InlineData("missing.rmx", -2)]
+        [InlineData("noheader.rmx", -1)]
+        public void LoadReportFromFileReturns(string strFile, int nExpected)
+        {
+            string strPath = ViewerFixture.DataPath(strFile);
+            if (strFile == "noheader.rmx")
+            {
+                strPath = Path.GetTempFileName();
+                File.WriteAllText(strPath, "<PAGE Name=\"P\"><IMG></IMG>\n</PAGE>\n");
+            }
+            using (ReportMaxViewer viewer = ViewerFixture.NewViewer(null))
+            {
+                Assert.Equal(nExpected, viewer.LoadReportFromFile(strPath, 0));
+                Assert.Equal(nExpected == 0 ? 6 : 0, viewer.m_FilePage.m_aSections.Count);
+            }
+        }
+
+        [Fact]
+        public void ReportIndexPicksThePageOfTheLayout()
+        {
+            string strTwo = ViewerFixture.Layout(ViewerFixture.Section("First", rmSectionType.rmDetail, 0.3, ""))
+                .Replace("</REPORTMAX>\n", "<PAGE Name=\"Second\"><IMG></IMG>\n" + ViewerFixture.Section("OnSecond", rmSectionType.rmDetail, 0.3, "") + "</PAGE>\n</REPORTMAX>\n");
+            using (ReportMaxViewer viewer = ViewerFixture.NewViewer(null))
+            {
+                viewer.ReportIndex = 1;
+
+                Assert.Equal(0, viewer.LoadReportFromMemory(strTwo, viewer.ReportIndex));
+                Assert.Equal("Second", viewer.m_FilePage.Name);
+                Assert.Equal("OnSecond", viewer.m_FilePage.m_aSections[0].Name);
+            }
+        }
+
+        [Fact]
+        public void PageBreakStartsANewPage()
+        {
+            string strLayout = ViewerFixture.Layout(ViewerFixture.Section("Detail", rmSectionType.rmDetail, 0.5, " KeepTogether=\"0\"",
+                Textbox("txtProduct", "Product", 0.05, 0.2), "<PAGEBREAK Name=\"pb\" Top=\"0.3\"></PAGEBREAK>"));
+            int nResult;
+            using (ReportMaxViewer viewer = Execute(strLayout, ViewerFixture.Orders(1, 3), out nResult))
+            {
+                Assert.Equal(0, nResult);
+                // Each row ends its page; the break after the last row leaves the last page empty.
+                Assert.Equal(4, viewer.m_aPrintPages.Count);
+                for (int i = 0; i < 3; i++)
+                    Assert.Equal(new[] { "Product " + (i + 1) }, ViewerFixture.Texts(viewer.m_aPrintPages[i]));
+                Assert.Empty(ViewerFixture.Texts(viewer.m_aPrintPages[3]));
+            }
+        }
+
+        [Fact]
+        public void ExecuteReportWithoutSectionsReturnsMinusOne()
+        {
+            int nResult;
+            using (ReportMaxViewer viewer = Execute(ViewerFixture.Layout(), ViewerFixture.Orders(1, 1), out nResult))
+            {
+                Assert.Equal(-1, nResult);
+                Assert.Empty(viewer.m_aPrintPages);
+            }
+        }
+
+        [Theory]
+        [InlineData("Start")]
+        [InlineData("SetDataSource")]
+        [InlineData("Detail")]
+        public void CancelFlagOfAHandlerStopsTheReport(string strEvent)
+        {
+            using (ReportMaxViewer viewer = ViewerFixture.NewViewer(ViewerFixture.Orders(2, 2)))
+            {
+                if (strEvent == "Start") viewer.Report_Start += (ReportMaxPage page, ref bool bCancel) => { bCancel = true; };
+                if (strEvent == "SetDataSource") viewer.Report_SetDataSource += (ref DataSet ds, ref bool bCancel) => { bCancel = true; };
+                if (strEvent == "Detail") viewer.Report_Detail_Format += (ReportMaxSection s, DataRow row, ref bool bCancel) => { bCancel = true; };
+                viewer.LoadReportFromFile(ViewerFixture.DataPath("orders.rmx"), 0);
+
+                Assert.Equal(-3, viewer.ExecuteReport());
+                Assert.Empty(viewer.m_aPrintPages);
+            }
+        }
+
+        [Fact]
+        public void EventsFireOnceWhereTheyBelong()
+        {
+            Dictionary<string, int> fired = new Dictionary<string, int>();
+            Action<string> hit = s => fired[s] = (fired.ContainsKey(s) ? fired[s] : 0) + 1;
+            string strLastDetail = "";
+            int nPagesAtEnd = 0;
+            using (ReportMaxViewer viewer = ViewerFixture.Run("orders.rmx", ViewerFixture.Orders(6, 10), v =>
+            {
+                v.Report_Start += (ReportMaxPage p, ref bool c) => hit("Start");
+                v.Report_SetDataSource += (ref DataSet d, ref bool c) => hit("SetDataSource");
+                v.Report_NewPage_Format += (ReportMaxPage p, ref bool c) => hit("NewPage");
+                v.Report_ReportHeader_Format += (ReportMaxPage p, ref bool c) => hit("ReportHeader");
+                v.Report_PageHeader_Format += (ReportMaxPage p, ref bool c) => hit("PageHeader");
+                v.Report_GroupHeader_Format += (ReportMaxSection s, string g, ref bool c) => hit("GroupHeader:" + g);
+                v.Report_Detail_Format += (ReportMaxSection s, DataRow r, ref bool c) => { hit("Detail"); strLastDetail = (string)r["Product"]; };
+                v.Report_PageFooter_Format += (ReportMaxPage p, ref bool c) => hit("PageFooter");
+                v.Report_ReportFooter_Format += (ReportMaxPage p, ref bool c) => hit("ReportFooter");
+                v.Report_End += a => { hit("End"); nPagesAtEnd = a.Count; };
+            }))
+            {
+                // A detail that does not fit is taken off the page and formatted again on the next one.
+                Assert.Equal(3, viewer.m_aPrintPages.Count);
+                Assert.Equal(new Dictionary<string, int> {
+                    { "Start", 1 }, { "SetDataSource", 1 }, { "NewPage", 3 }, { "ReportHeader", 1 }, { "PageHeader", 3 },
+                    { "GroupHeader:CustomerHeader", 6 }, { "Detail", 62 }, { "PageFooter", 3 }, { "ReportFooter", 1 }, { "End", 1 } }, fired);
+                Assert.Equal("Product 60", strLastDetail);
+                Assert.Equal(3, nPagesAtEnd);
+            }
+        }
+
+        [Fact]
+        public void CloseReportDropsLayoutAndPages()
+        {
+            using (ReportMaxViewer viewer = ViewerFixture.Run("orders.rmx", ViewerFixture.Orders(6, 10)))
+            {
+                Assert.Equal(3, viewer.m_aPrintPages.Count);
+
+                viewer.CloseReport();
+
+                Assert.Empty(viewer.m_aPrintPages);
+                Assert.Empty(viewer.m_FilePage.m_aSections);
+                Assert.Equal(-1, viewer.ExecuteReport());
+            }
         }
     }
 }

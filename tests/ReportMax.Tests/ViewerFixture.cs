@@ -36,6 +36,8 @@ namespace ReportMax.Tests
             return ds;
         }
 
+        // Dispose every viewer (using): under Mono its toolbar text box throws when left to the finalizer.
+
         /// <summary>A viewer with its handle made; ds is handed over in Report_SetDataSource.</summary>
         public static ReportMaxViewer NewViewer(DataSet ds)
         {
