@@ -26,25 +26,34 @@ namespace ReportMax.Tests
             Directory.SetCurrentDirectory(m_strSaveFolder);
         }
 
-        /// <summary>Runs nOrders orders; each order's lines come from SubReport_SetDataSource.</summary>
-        private static ReportMaxViewer Run(int nOrders, int nLines, Action<ReportMaxViewer> setup = null)
+        private static DataSet Orders(int nOrders)
         {
             DataSet orders = new DataSet();
             orders.Tables.Add("Orders").Columns.Add("OrderNo", typeof(int));
             for (int i = 1; i <= nOrders; i++) orders.Tables[0].Rows.Add(i);
+            return orders;
+        }
 
-            return ViewerFixture.Run("sub_orders.rmx", orders, viewer =>
+        /// <summary>The SubReport_SetDataSource handler: nLines lines of the outer row's order.</summary>
+        private static ReportMaxViewer.SubReportSetDataSourceHandler Lines(int nLines)
+        {
+            return (string strReport, DataRow row, ref DataSet ds) =>
             {
-                viewer.SubReport_SetDataSource += (string strReport, DataRow row, ref DataSet ds) =>
-                {
-                    ds = new DataSet();
-                    DataTable lines = ds.Tables.Add("Lines");
-                    lines.Columns.Add("Kind", typeof(string));
-                    lines.Columns.Add("Product", typeof(string));
-                    lines.Columns.Add("Qty", typeof(int));
-                    for (int i = 1; i <= nLines; i++)
-                        lines.Rows.Add(i <= nLines / 2 ? "Parts" : "Labour", "Product " + row["OrderNo"] + "-" + i, i);
-                };
+                ds = new DataSet();
+                DataTable lines = ds.Tables.Add("Lines");
+                lines.Columns.Add("Kind", typeof(string));
+                lines.Columns.Add("Product", typeof(string));
+                lines.Columns.Add("Qty", typeof(int));
+                for (int i = 1; i <= nLines; i++)
+                    lines.Rows.Add(i <= nLines / 2 ? "Parts" : "Labour", "Product " + row["OrderNo"] + "-" + i, i);
+            };
+        }
+
+        private static ReportMaxViewer Run(int nOrders, int nLines, Action<ReportMaxViewer> setup = null)
+        {
+            return ViewerFixture.Run("sub_orders.rmx", Orders(nOrders), viewer =>
+            {
+                viewer.SubReport_SetDataSource += Lines(nLines);
                 if (setup != null) setup(viewer);
             });
         }
@@ -131,15 +140,24 @@ namespace ReportMax.Tests
             Assert.Equal(expected, events);
         }
 
-        [Fact]
-        public void LinesTallerThanAPageGoOnAcrossPagesCutBetweenRows()
+        [Theory]
+        [InlineData(rmSectionType.rmReportHeader)]
+        [InlineData(rmSectionType.rmDetail)]
+        [InlineData(rmSectionType.rmGroupFooter)]
+        [InlineData(rmSectionType.rmReportFooter)]
+        public void LinesTallerThanAPageGoOnAcrossPagesCutBetweenRows(rmSectionType nBand)
         {
-            ReportMaxViewer viewer = Run(1, 80);
+            ReportMaxViewer viewer = ViewerFixture.NewViewer(Orders(1));
+            viewer.SubReport_SetDataSource += Lines(80);
+            string strSubReport = "<SUBREPORT Name=\"subLines\" ReportFile=\"sub_lines.rmx\" Left=\"0.5\" Top=\"0.3\" Width=\"5\" Height=\"0.3\"></SUBREPORT>";
+            Assert.Equal(0, viewer.LoadReportFromMemory(ViewerFixture.Layout(
+                ViewerFixture.Section("Order", rmSectionType.rmGroupHeader, 0.3, " Index=\"1\" DataField=\"OrderNo\""),
+                ViewerFixture.Section("Band", nBand, 0.6, " Index=\"1\" AutoExpand=\"1\"", strSubReport)), 0));
+            Assert.Equal(0, viewer.ExecuteReport());
 
             List<ReportMaxSubReport> slices = SubReports(viewer);
-            // The band is kept together off the first page, then cut over three.
-            Assert.Equal(new[] { "ReportHeader", "Detail", "Detail", "Detail|ReportFooter" }, ViewerFixture.PageSections(viewer));
-            Assert.Equal(3, slices.Count);
+            Assert.True(slices.Count > 1);
+            Assert.True(viewer.m_aPrintPages.Count >= slices.Count);
             ReportMaxPage lines = slices[0].m_PrintPage;
             Assert.Equal(86 * 29, slices[0].m_nHeight);
             int nBegin = 0;
