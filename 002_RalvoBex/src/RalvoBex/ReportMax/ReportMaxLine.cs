@@ -51,6 +51,11 @@ namespace RalvoBex.ReportMax
                 m_nBorderWidth = nWidth;
             }
         }
+        // The page whose units X1, Y1, X2 and Y2 are given in
+        ReportMaxPage Helper
+        {
+            get { return m_Page; }
+        }
         public double X1
         {
             get { return Helper.PhysicalToLogicalPoint(m_nLeft); }

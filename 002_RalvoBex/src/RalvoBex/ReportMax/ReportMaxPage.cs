@@ -619,6 +619,23 @@ namespace RalvoBex.ReportMax
             return nPoint;
         }
 
+        // The same conversions against the screen
+        public int LogicalToPhysicalPoint(double nValue)
+        {
+            Graphics g = Graphics.FromHwnd((IntPtr)0);
+            int nPoint = LogicalToPhysicalPoint(g, nValue);
+            g.Dispose();
+            return nPoint;
+        }
+
+        public double PhysicalToLogicalPoint(int nValue)
+        {
+            Graphics g = Graphics.FromHwnd((IntPtr)0);
+            double nPoint = PhysicalToLogicalPoint(g, nValue);
+            g.Dispose();
+            return nPoint;
+        }
+
         // Returns a pointer to control with name specified by sName
         public ReportMaxControl FindControl(string sName)
         {
