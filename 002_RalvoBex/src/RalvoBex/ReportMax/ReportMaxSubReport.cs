@@ -488,12 +488,12 @@ namespace RalvoBex.ReportMax
 				}
 				else
 				{
-					db = new OleDbConnection();
+					db = null;
 				}
 			}
 			else
 			{
-				db = new OleDbConnection();
+				db = null;
 			}
 
 			string strConnectionString;
@@ -725,7 +725,7 @@ namespace RalvoBex.ReportMax
 								{
 									oNewValue = null;
 								}
-								if( oNewValue!=null && oNewValue.ToString() != groupheader.m_vCurrentDataFieldValue.ToString() && groupheader.m_vCurrentDataFieldValue != null)
+								if( oNewValue!=null && groupheader.m_vCurrentDataFieldValue != null && oNewValue.ToString() != groupheader.m_vCurrentDataFieldValue.ToString() )
 								{
 									groupfooter = Common.LocateGroupFooter( m_FilePage, nGroupHeaderIndex);
 									if( groupfooter != null)
@@ -762,7 +762,7 @@ namespace RalvoBex.ReportMax
 								{
 									oNewValue = null;
 								}
-								if( oNewValue!=null && oNewValue.ToString() != groupheader.m_vCurrentDataFieldValue.ToString() )
+								if( oNewValue!=null && ( groupheader.m_vCurrentDataFieldValue == null || oNewValue.ToString() != groupheader.m_vCurrentDataFieldValue.ToString() ) )
 								{
 									AddGroupHeader( viewer, m_PrintPage, groupheader, row, strGroupName );
 									groupheader.m_vCurrentDataFieldValue = oNewValue;
@@ -814,7 +814,7 @@ namespace RalvoBex.ReportMax
 
 			viewer.m_nAvailHeight = nAvailHeight;
 
-			if( !m_FilePage.m_bUseReportConnection || viewer.m_ds != null )
+			if( db != null && ( !m_FilePage.m_bUseReportConnection || viewer.m_ds != null ) )
 			{
 				db.Close();
 				db = null;
@@ -966,7 +966,7 @@ namespace RalvoBex.ReportMax
 					ptLTW[2].Y = control.m_nTop + control.m_nHeight;
 
 					// prepare rcBounds
-					rcControl = new Rectangle(ptLTW[0].X, top + ptLTW[0].Y, ptLTW[2].X-ptLTW[0].X, ptLTW[2].Y-ptLTW[0].Y);
+					rcControl = new Rectangle(rcBounds.Left + ptLTW[0].X, top + ptLTW[0].Y, ptLTW[2].X-ptLTW[0].X, ptLTW[2].Y-ptLTW[0].Y);
 					control.Paint( viewer, writer, rcControl );
 				}
 				top += section.m_nHeight;
