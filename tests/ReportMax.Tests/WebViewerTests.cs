@@ -1,0 +1,108 @@
+extern alias web;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Web.UI;
+using web::RalvoBex.ReportMax;
+using Xunit;
+
+// Part 2: ReportMaxWebViewer runs a layout against a DataSet and renders its print pages as HTML.
+public class WebViewerTests
+{
+    static readonly string Dir = Path.Combine(Path.GetDirectoryName(typeof(WebViewerTests).Assembly.Location), "data");
+
+    static ReportMaxWebViewer Viewer(DataSet data)
+    {
+        var viewer = new ReportMaxWebViewer();
+        viewer.Report_SetDataSource += delegate (ref DataSet ds, ref bool bCancel) { ds = data; };
+        // The subreport's layout is loaded by the program when its load event names it.
+        viewer.SubReport_Load += name => ((ReportMaxSubReport)viewer.m_FilePage.FindControl(name)).LoadFromFile(Path.Combine(Dir, "web_sub.rmd"), 0);
+        viewer.SubReport_SetDataSource += delegate (string name, DataRow row, ref DataSet ds)
+        {
+            ds = new DataSet();
+            DataTable lines = ds.Tables.Add();
+            lines.Columns.Add("Line");
+            for (int i = 0; i < 3; i++) lines.Rows.Add("Sub line " + i);
+        };
+        return viewer;
+    }
+
+    [Fact]
+    public void RendersEveryPageWithItsDataAtTheLayoutsPlaces()
+    {
+        DataSet data = new DataSet();
+        DataTable t = data.Tables.Add();
+        t.Columns.Add("Region"); t.Columns.Add("Item"); t.Columns.Add("Qty", typeof(int));
+        for (int i = 0; i < 30; i++) t.Rows.Add("Region " + (i / 10), "Item " + i, i * 3);
+        ReportMaxWebViewer viewer = Viewer(data);
+        Assert.Equal(0, viewer.LoadReportFromFile(Path.Combine(Dir, "web_report.rmd"), 0));
+        Assert.Equal(0, viewer.ExecuteReport());
+
+        var sw = new StringWriter();
+        viewer.RenderControl(new HtmlTextWriter(sw));
+        string html = sw.ToString();
+        Assert.Contains(".rmwvcss1 {", html);
+
+        // Layout units are inches; a textbox draws its text 3px inside its left and top edges.
+        float dpi;
+        using (Graphics g = Graphics.FromHwnd(IntPtr.Zero)) dpi = g.DpiX;
+        Func<double, int> px = inch => (int)Math.Round(inch * dpi);
+        string[] pages = html.Split(new[] { "class=\"rmwvpage\"" }, StringSplitOptions.None).Skip(1).ToArray();
+        Assert.Equal(3, pages.Length);
+
+        var items = new List<string>();
+        var regions = new List<string>();
+        for (int p = 0; p < pages.Length; p++)
+        {
+            var texts = Regex.Matches(pages[p], @"left:(\d+)px;top:(\d+)px;[^>]*>\s*([^<]*?)\s*<").Cast<Match>()
+                .Select(m => new { Left = int.Parse(m.Groups[1].Value), Top = int.Parse(m.Groups[2].Value), Text = m.Groups[3].Value.Replace("&nbsp;", " ") })
+                .Where(x => x.Text != "").ToList();
+            // the page footer's page number, on the bottom margin: 8.5in page, 0.5in footer and margin
+            Assert.Contains(texts, x => x.Text == (p + 1).ToString() && x.Left == px(4) + 3 && x.Top == px(8.5) - 2 * px(0.5) + px(0.25) + 2);
+            foreach (var item in texts.Where(x => x.Text.StartsWith("Item ")))
+            {
+                Assert.Equal(px(1) + 3, item.Left);
+                var qty = texts.Single(x => x.Left == px(3.5) + 3 && x.Top == item.Top);
+                Assert.Equal(int.Parse(item.Text.Substring(5)) * 3, int.Parse(qty.Text));
+                items.Add(item.Text);
+            }
+            regions.AddRange(texts.Where(x => x.Text.StartsWith("Region ") && x.Left == px(0.5) + 3).Select(x => x.Text));
+        }
+        Assert.Equal(Enumerable.Range(0, 30).Select(i => "Item " + i), items);
+        Assert.Equal(new[] { "Region 0", "Region 1", "Region 2" }, regions);
+
+        // the report footer's subreport rows, one detail (0.25in) apart, inside the subreport's left
+        var sub = Regex.Matches(pages[2], @"left:(\d+)px;top:(\d+)px;[^>]*>\s*Sub&nbsp;line&nbsp;(\d)").Cast<Match>().ToList();
+        Assert.Equal(new[] { "0", "1", "2" }, sub.Select(m => m.Groups[3].Value));
+        Assert.All(sub, m => Assert.Equal(px(0.75) + 3, int.Parse(m.Groups[1].Value)));
+        Assert.Equal(px(0.25), int.Parse(sub[1].Groups[2].Value) - int.Parse(sub[0].Groups[2].Value));
+
+        // the report header's image, as a PNG data URI in a box at the layout's place
+        Match img = Regex.Match(pages[0], "left:(\\d+)px;top:(\\d+)px;[^>]*>\\s*<img [^>]*src=\"data:image/png;base64,([^\"]+)\"");
+        Assert.True(img.Success);
+        Assert.Equal(px(0.5), int.Parse(img.Groups[1].Value));
+        Assert.Equal(px(0.5) + px(0.25), int.Parse(img.Groups[2].Value));
+        using (var bmp = new Bitmap(new MemoryStream(Convert.FromBase64String(img.Groups[3].Value))))
+        {
+            Assert.Equal(8, bmp.Width);
+            Assert.Equal(Color.FromArgb(200, 30, 30).ToArgb(), bmp.GetPixel(4, 4).ToArgb());
+        }
+    }
+
+    [Fact]
+    public void LoadAndRunReturnTheirErrorCodes()
+    {
+        var viewer = new ReportMaxWebViewer();
+        Assert.Equal(-2, viewer.LoadReportFromFile(Path.Combine(Dir, "web_none.rmd"), 0));
+        Assert.Equal(-1, viewer.LoadReportFromMemory("<REPORTMAX Version=\"1.0\" Compressed=\"0\">\n", 0));
+        Assert.Equal(-1, viewer.ExecuteReport());
+
+        Assert.Equal(0, viewer.LoadReportFromFile(Path.Combine(Dir, "web_report.rmd"), 0));
+        viewer.Report_Start += delegate (ReportMaxPage page, ref bool bCancel) { bCancel = true; };
+        Assert.Equal(-3, viewer.ExecuteReport());
+    }
+}
