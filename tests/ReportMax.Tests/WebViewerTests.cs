@@ -63,6 +63,8 @@ public class WebViewerTests
                 .Where(x => x.Text != "").ToList();
             // the page footer's page number, on the bottom margin: 8.5in page, 0.5in footer and margin
             Assert.Contains(texts, x => x.Text == (p + 1).ToString() && x.Left == px(4) + 3 && x.Top == px(8.5) - 2 * px(0.5) + px(0.25) + 2);
+            // the page header's line from x 0.5in to 5in, 2px thick, centred on its y
+            Assert.Matches(string.Format("left:{0}px;top:\\d+px;width:{1}px;height:2px;background-color:#000000", px(0.5) - 1, px(4.5)), pages[p]);
             foreach (var item in texts.Where(x => x.Text.StartsWith("Item ")))
             {
                 Assert.Equal(px(1) + 3, item.Left);
