@@ -342,38 +342,6 @@ namespace RalvoBex.ReportMax
 			return strFormat;
 		}
 		
-		// Graphics.TransformPoints between page and device space, worked out from the page unit,
-		// page scale and resolution, since Mono's libgdiplus does not implement it.
-		public static void TransformPoints(Graphics g, System.Drawing.Drawing2D.CoordinateSpace destSpace, System.Drawing.Drawing2D.CoordinateSpace srcSpace, PointF[] points)
-		{
-			float fX = g.PageScale, fY = g.PageScale;
-			switch (g.PageUnit)
-			{
-				case GraphicsUnit.Inch: fX *= g.DpiX; fY *= g.DpiY; break;
-				case GraphicsUnit.Millimeter: fX *= g.DpiX / 25.4f; fY *= g.DpiY / 25.4f; break;
-				case GraphicsUnit.Point: fX *= g.DpiX / 72f; fY *= g.DpiY / 72f; break;
-				case GraphicsUnit.Document: fX *= g.DpiX / 300f; fY *= g.DpiY / 300f; break;
-			}
-			if (destSpace == System.Drawing.Drawing2D.CoordinateSpace.Page)
-			{
-				fX = 1 / fX; fY = 1 / fY;
-			}
-			for (int i = 0; i < points.Length; i++)
-			{
-				points[i] = new PointF(points[i].X * fX, points[i].Y * fY);
-			}
-		}
-
-		public static void TransformPoints(Graphics g, System.Drawing.Drawing2D.CoordinateSpace destSpace, System.Drawing.Drawing2D.CoordinateSpace srcSpace, Point[] points)
-		{
-			PointF[] aPoints = Array.ConvertAll(points, pt => (PointF)pt);
-			TransformPoints(g, destSpace, srcSpace, aPoints);
-			for (int i = 0; i < points.Length; i++)
-			{
-				points[i] = Point.Round(aPoints[i]);
-			}
-		}
-
 		public static void GetPageSizeDims(ReportMaxPage Page, ref int nPageWidth, ref int nPageHeight)
 		{
 			int	nWidth;
@@ -393,7 +361,7 @@ namespace RalvoBex.ReportMax
 					System.Drawing.PointF[] aPoints = new System.Drawing.PointF[] { new System.Drawing.PointF(dWidth, dHeight) };
 					System.Drawing.Graphics gScreen = System.Drawing.Graphics.FromHwnd(new IntPtr(0));
 					gScreen.PageUnit = GraphicsUnit.Inch;
-					Common.TransformPoints(gScreen, System.Drawing.Drawing2D.CoordinateSpace.Device, System.Drawing.Drawing2D.CoordinateSpace.Page, aPoints);
+					gScreen.TransformPoints(System.Drawing.Drawing2D.CoordinateSpace.Device, System.Drawing.Drawing2D.CoordinateSpace.Page, aPoints);
 					gScreen.Dispose();
 					gScreen = null;
 					nPageWidth = (int)aPoints[0].X;
@@ -422,7 +390,7 @@ namespace RalvoBex.ReportMax
 					System.Drawing.PointF[] aPoints = new System.Drawing.PointF[] { new System.Drawing.PointF(dWidth, dHeight) };
 					System.Drawing.Graphics gScreen = System.Drawing.Graphics.FromHwnd(new IntPtr(0));
 					gScreen.PageUnit = GraphicsUnit.Inch;
-					Common.TransformPoints(gScreen, System.Drawing.Drawing2D.CoordinateSpace.Device, System.Drawing.Drawing2D.CoordinateSpace.Page, aPoints);
+					gScreen.TransformPoints(System.Drawing.Drawing2D.CoordinateSpace.Device, System.Drawing.Drawing2D.CoordinateSpace.Page, aPoints);
 					gScreen.Dispose();
 					gScreen = null;
 					nPageWidth = (int)aPoints[0].X;

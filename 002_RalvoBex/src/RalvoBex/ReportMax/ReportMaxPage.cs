@@ -523,7 +523,7 @@ namespace RalvoBex.ReportMax
                 g.PageUnit = GraphicsUnit.Millimeter;
             }
 
-            Common.TransformPoints(g, System.Drawing.Drawing2D.CoordinateSpace.Device, System.Drawing.Drawing2D.CoordinateSpace.Page, points);
+            g.TransformPoints(System.Drawing.Drawing2D.CoordinateSpace.Device, System.Drawing.Drawing2D.CoordinateSpace.Page, points);
 
             for (i = 0; i < points.Length; i++)
             {
@@ -551,7 +551,7 @@ namespace RalvoBex.ReportMax
                 g.PageUnit = GraphicsUnit.Millimeter;
             }
 
-            Common.TransformPoints(g, System.Drawing.Drawing2D.CoordinateSpace.Page, System.Drawing.Drawing2D.CoordinateSpace.Device, points);
+            g.TransformPoints(System.Drawing.Drawing2D.CoordinateSpace.Page, System.Drawing.Drawing2D.CoordinateSpace.Device, points);
 
             for (int i = 0; i < points.Length; i++)
             {
@@ -583,7 +583,7 @@ namespace RalvoBex.ReportMax
                 g.PageUnit = GraphicsUnit.Millimeter;
             }
 
-            Common.TransformPoints(g, System.Drawing.Drawing2D.CoordinateSpace.Device, System.Drawing.Drawing2D.CoordinateSpace.Page, points);
+            g.TransformPoints(System.Drawing.Drawing2D.CoordinateSpace.Device, System.Drawing.Drawing2D.CoordinateSpace.Page, points);
 
             int nPoint = (int)Math.Round(points[0].X);
 
@@ -609,7 +609,7 @@ namespace RalvoBex.ReportMax
                 g.PageUnit = GraphicsUnit.Millimeter;
             }
 
-            Common.TransformPoints(g, System.Drawing.Drawing2D.CoordinateSpace.Page, System.Drawing.Drawing2D.CoordinateSpace.Device, points);
+            g.TransformPoints(System.Drawing.Drawing2D.CoordinateSpace.Page, System.Drawing.Drawing2D.CoordinateSpace.Device, points);
 
             double nPoint = this.UnitType == rmUnitType.rmUnitTypeCentimeter ? points[0].X / 10.0 : points[0].X;
 
