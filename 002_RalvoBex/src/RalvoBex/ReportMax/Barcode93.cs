@@ -170,12 +170,6 @@ namespace RalvoBex.ReportMax
             while (i > -1)
             {
                 P_AscIItoCode93Sequence(pszCode[i], ref iFirst, ref iSecond);
-                iLoop += iValue * iFirst;
-                iValue++;
-                if (iValue > (int)20)
-                {
-                    iValue = 1;
-                }
                 if (iSecond != -1)
                 {
                     iLoop += iValue * iSecond;
@@ -184,6 +178,12 @@ namespace RalvoBex.ReportMax
                     {
                         iValue = 1;
                     }
+                }
+                iLoop += iValue * iFirst;
+                iValue++;
+                if (iValue > (int)20)
+                {
+                    iValue = 1;
                 }
 
                 i--;
@@ -200,12 +200,6 @@ namespace RalvoBex.ReportMax
             while (i > -1)
             {
                 P_AscIItoCode93Sequence(pszCode[i], ref iFirst, ref iSecond);
-                iLoop += iValue * iFirst;
-                iValue++;
-                if (iValue > (int)15)
-                {
-                    iValue = 1;
-                }
                 if (iSecond != -1)
                 {
                     iLoop += iValue * iSecond;
@@ -214,6 +208,12 @@ namespace RalvoBex.ReportMax
                     {
                         iValue = 1;
                     }
+                }
+                iLoop += iValue * iFirst;
+                iValue++;
+                if (iValue > (int)15)
+                {
+                    iValue = 1;
                 }
                 i--;
             }
