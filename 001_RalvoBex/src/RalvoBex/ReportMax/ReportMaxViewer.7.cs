@@ -649,9 +649,9 @@ namespace RalvoBex.ReportMax
         public delegate void SubReportLoadHandler(string strReport);
 
         /// <summary>
-        /// Same order as rmCaptionHorizontalAlignment, whose values BarcodeBase compares with these.
+        /// The numbers part 2's BarcodeBase compares with (centre 2, right 1); BarcodeGenerator passes them.
         /// </summary>
-        public enum ddControlAlignType { ddCAlignLeft, ddCAlignCenter, ddCAlignRight }
+        public enum ddControlAlignType { ddCAlignLeft, ddCAlignRight, ddCAlignCenter }
 
         private const int VERTRES = 10;
 
