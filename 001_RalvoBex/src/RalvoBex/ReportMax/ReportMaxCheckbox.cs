@@ -949,7 +949,7 @@ namespace RalvoBex.ReportMax
             {
 				rc = new Rectangle(rcText.Left, rcText.Top + (rcText.Height - nOriginHeight) / 2, rcText.Width, nOriginHeight);
 				Region rgn = new Region(rcText);
-                g.SetClip(rgn, System.Drawing.Drawing2D.CombineMode.Replace);
+                g.SetClip(rgn, System.Drawing.Drawing2D.CombineMode.Intersect);
                 if (this.m_bRightToLeft)
                 {
 					if ((this.m_bWrap)||(this.m_bMultiline))
@@ -970,7 +970,8 @@ namespace RalvoBex.ReportMax
 						g.DrawString(this.m_strCaption,pLogFontNew,hb,rcf2,drawFormat2);
 					}
 				}
-                g.ResetClip();
+                g.SetClip(rgnSection, System.Drawing.Drawing2D.CombineMode.Replace);
+                g.SetClip(rgnCheckbox, System.Drawing.Drawing2D.CombineMode.Intersect);
                 rgn.Dispose();
                 rgn = null;
             }
