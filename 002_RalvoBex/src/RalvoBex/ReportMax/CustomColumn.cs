@@ -13,6 +13,8 @@ namespace RalvoBex.ReportMax
         {
             this.Min = startColumnIndex;
             this.Max = endColumnIndex;
+            this.Width = columnWidth;
+            this.CustomWidth = true;
         }
     }
 }

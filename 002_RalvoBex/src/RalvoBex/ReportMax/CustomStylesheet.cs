@@ -28,6 +28,7 @@ namespace RalvoBex.ReportMax
             font0.FontSize = fontSize1;
 
             fonts0.Append(font0);
+            fonts0.Append(new Font() { Bold = new Bold(), FontSize = new FontSize() { Val = 11 }, FontName = new FontName() { Val = "Arial" } });
             fonts0.Count = UInt32Value.FromUInt32((uint)fonts0.ChildElements.Count);
 
             Fills fills0 = new Fills();
@@ -64,6 +65,27 @@ namespace RalvoBex.ReportMax
             this.Append(fills0);
             this.Append(borders0);
             this.Append(cellStyleFormats0);
+
+            // CellFormats: the cells name 1 (DateCell: short date), 2 (FormatedNumberCell and
+            // FomulaCell: #,##0.00) and 11 (HeaderCell: bold); the others are plain.
+            CellFormats cellFormats0 = new CellFormats();
+            for (int i = 0; i < 12; i++)
+            {
+                CellFormat cellFormat = new CellFormat() { NumberFormatId = 0, FontId = 0, FillId = 0, BorderId = 0, FormatId = 0 };
+                if (i == 1 || i == 2)
+                {
+                    cellFormat.NumberFormatId = (i == 1) ? 14U : 4U;
+                    cellFormat.ApplyNumberFormat = true;
+                }
+                else if (i == 11)
+                {
+                    cellFormat.FontId = 1;
+                    cellFormat.ApplyFont = true;
+                }
+                cellFormats0.Append(cellFormat);
+            }
+            cellFormats0.Count = UInt32Value.FromUInt32((uint)cellFormats0.ChildElements.Count);
+            this.Append(cellFormats0);
 
             CellStyles cellStyles0 = new CellStyles();
             CellStyle cellStyle0 = new CellStyle() { Name = StringValue.FromString("Normal"), FormatId = 0, BuiltinId = 0 };
