@@ -9,7 +9,9 @@ out="tests/ReportMax.Tests/bin/Release/net48"
 status=0
 # libgdiplus has no GdipTransformPoints: its stand-in from stubs/gdiplus is mapped in through MONO_CONFIG.
 bash stubs/gdiplus/build.sh "$out"
-MONO_CONFIG="$out/mono.config" MONO_IOMAP=all xvfb-run -a mono "$runner" "$out/ReportMax.Tests.dll" -noshadow -xml "$out/results.xml" "$@" || status=$?
+# The Windows font table the PDF export reads: its stand-in from stubs/winfonts, through MONO_REGISTRY_PATH and windir.
+bash stubs/winfonts/setup.sh "$out"
+MONO_REGISTRY_PATH="$out/registry" windir="$out/windows" MONO_CONFIG="$out/mono.config" MONO_IOMAP=all xvfb-run -a mono "$runner" "$out/ReportMax.Tests.dll" -noshadow -xml "$out/results.xml" "$@" || status=$?
 python3 - "$out/results.xml" <<'PY'
 import sys, xml.etree.ElementTree as ET
 a = ET.parse(sys.argv[1]).getroot().find("assembly")

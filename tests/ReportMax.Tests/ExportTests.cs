@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using Control = System.Windows.Forms.Control;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
+using DocumentFormat.OpenXml.Validation;
+using RalvoBex.ReportMax;
+using Xunit;
+
+namespace ReportMax.Tests
+{
+    /// <summary>The exports of the orders report: 6 customers of 10 orders, 3 print pages.</summary>
+    public class ExportTests : IDisposable
+    {
+        private readonly ReportMaxViewer m_Viewer = ViewerFixture.Run("orders.rmx", ViewerFixture.Orders(6, 10));
+
+        public void Dispose()
+        {
+            m_Viewer.Dispose();
+        }
+
+        private static string NewFile(string strExtension)
+        {
+            string strDir = Path.Combine(Path.GetTempPath(), "rm-export-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(strDir);
+            return Path.Combine(strDir, "orders" + strExtension);
+        }
+
+        // The texts a PDF page shows: the strings of its content's Tj operators (the port has no text extractor).
+        private static string PdfPageText(iTextSharp.text.pdf.PdfReader reader, int nPage)
+        {
+            string strContent = Encoding.GetEncoding(1252).GetString(reader.GetPageContent(nPage));
+            return string.Join("\n", Regex.Matches(strContent, @"\(((?:\\.|[^\\)])*)\)\s*Tj").Cast<Match>().Select(m => m.Groups[1].Value));
+        }
+
+        [Fact]
+        public void PdfExportWritesEachPrintPageWithItsTexts()
+        {
+            string strFile = NewFile(".pdf");
+            m_Viewer.HandleExportPDF(strFile);
+
+            iTextSharp.text.pdf.PdfReader reader = new iTextSharp.text.pdf.PdfReader(strFile);
+            Assert.Equal(3, reader.NumberOfPages);
+            Assert.Equal(612f, reader.GetPageSize(2).Width);   // PageSize 18: letter
+            string strPage1 = PdfPageText(reader, 1);
+            string strPage3 = PdfPageText(reader, 3);
+            Assert.Contains("Orders\nProduct\nQty\nCustomer:\nCustomer A\nProduct 1\n1\nProduct 2\n2", strPage1);
+            Assert.Contains("Page 1 of 3", strPage1);
+            Assert.Contains("Product 60\n10\nEnd of orders", strPage3);
+            reader.Close();
+        }
+
+        [Fact]
+        public void ExcelExportWritesABandARowOfValidCells()
+        {
+            string strFile = NewFile(".xlsx");
+            m_Viewer.HandleExportExcel(strFile);
+
+            using (SpreadsheetDocument document = SpreadsheetDocument.Open(strFile, false))
+            {
+                Assert.Empty(new OpenXmlValidator().Validate(document));
+                List<Row> rows = document.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Row>().ToList();
+                Assert.Equal(1 + 6 * 11 + 1, rows.Count);
+                Func<int, string> row = n => string.Join(",", rows[n].Elements<Cell>().Select(c => c.CellReference + "=" + c.InnerText + "/" + (c.StyleIndex ?? 0U)));
+                Assert.Equal("A1=Orders/11", row(0));
+                Assert.Equal("A2=Customer:/11,B2=Customer A/0", row(1));
+                Assert.Equal("A3=Product 1/0,B3=1/0", row(2));
+                Assert.Equal(DocumentFormat.OpenXml.Spreadsheet.CellValues.Number, rows[2].Elements<Cell>().Last().DataType.Value);
+                Assert.Equal("A68=End of orders/11", row(67));
+            }
+        }
+
+        [Fact]
+        public void CsvExportWritesALineABandLeavingOutPageHeadersAndFooters()
+        {
+            string strFile = NewFile(".csv");
+            m_Viewer.HandleExportCSV(strFile);
+
+            string[] aLines = File.ReadAllLines(strFile);
+            Assert.Equal(1 + 6 * 11 + 1, aLines.Length);
+            Assert.Equal(new[] { "Orders", "Customer:,Customer A", "Product 1,1" }, aLines.Take(3));
+            Assert.Equal(new[] { "Customer:,Customer F", "Product 51,1" }, aLines.Skip(56).Take(2));
+            Assert.Equal("End of orders", aLines.Last());
+            Assert.DoesNotContain(aLines, s => s.StartsWith("Page ") || s == "Product,Qty");
+        }
+
+        // Answers the next modal dialog (Mono's SaveFileDialog form) with a file name, as a person would.
+        private static void AnswerSaveDialog(string strFileName)
+        {
+            Timer timer = new Timer() { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                if (dialog == null) return;
+                timer.Stop();
+                Control[] aControls = dialog.Controls.Cast<Control>().ToArray();
+                ComboBox fileName = aControls.OfType<ComboBox>().FirstOrDefault(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
+                Button save = aControls.OfType<Button>().FirstOrDefault(c => c.Text == "Save");
+                if (fileName == null || save == null)
+                {
+                    dialog.DialogResult = DialogResult.Cancel;   // not the dialog expected: no file, the test fails
+                    return;
+                }
+                fileName.Text = strFileName;
+                save.PerformClick();
+            };
+            timer.Start();
+        }
+
+        [Theory]
+        [InlineData(rmOutputType.rmOutputTypePDF, ".pdf", "%PDF")]
+        [InlineData(rmOutputType.rmOutputTypeExcel, ".xlsx", "PK")]
+        [InlineData(rmOutputType.rmOutputTypeCSV, ".csv", "Orders")]
+        public void SaveButtonAndOutputTypeExportToTheChosenFile(rmOutputType nType, string strExtension, string strStart)
+        {
+            // The toolbar's Save button: DisplayReport(true) picks the export by the file's extension.
+            string strFile = NewFile(strExtension);
+            AnswerSaveDialog(strFile);
+            m_Viewer.Controls.OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>().Single(i => i.ToolTipText == "Export").PerformClick();
+            Assert.StartsWith(strStart, File.ReadAllText(strFile));
+
+            // OutputType, then DisplayReport(): DisplayReport(nType) asks for the file of that export.
+            strFile = NewFile(strExtension);
+            m_Viewer.OutputType = nType;
+            AnswerSaveDialog(strFile);
+            m_Viewer.DisplayReport();
+            Assert.StartsWith(strStart, File.ReadAllText(strFile));
+        }
+    }
+}
