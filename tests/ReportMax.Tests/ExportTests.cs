@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -19,16 +22,18 @@ namespace ReportMax.Tests
     {
         private readonly ReportMaxViewer m_Viewer = ViewerFixture.Run("orders.rmx", ViewerFixture.Orders(6, 10));
 
+        private readonly string m_strDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "rm-export-" + Guid.NewGuid().ToString("N"))).FullName;
+        private int m_nFiles = 0;
+
         public void Dispose()
         {
             m_Viewer.Dispose();
+            Directory.Delete(m_strDir, true);
         }
 
-        private static string NewFile(string strExtension)
+        private string NewFile(string strExtension)
         {
-            string strDir = Path.Combine(Path.GetTempPath(), "rm-export-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(strDir);
-            return Path.Combine(strDir, "orders" + strExtension);
+            return Path.Combine(m_strDir, "orders" + (++m_nFiles) + strExtension);
         }
 
         // The texts a PDF page shows: the strings of its content's Tj operators (the port has no text extractor).
@@ -56,6 +61,36 @@ namespace ReportMax.Tests
         }
 
         [Fact]
+        public void PdfExportDrawsImagesAsImages()
+        {
+            DataTable table = new DataTable("Photos");
+            table.Columns.Add("Photo", typeof(byte[]));
+            using (Bitmap bmp = new Bitmap(8, 8))
+            using (MemoryStream ms = new MemoryStream())
+            {
+                bmp.SetPixel(1, 1, System.Drawing.Color.Red);
+                bmp.Save(ms, ImageFormat.Png);
+                table.Rows.Add(ms.ToArray());
+                table.Rows.Add(ms.ToArray());
+            }
+            DataSet ds = new DataSet();
+            ds.Tables.Add(table);
+            string strFile = NewFile(".pdf");
+            using (ReportMaxViewer viewer = ViewerFixture.NewViewer(ds))
+            {
+                viewer.LoadReportFromMemory(ViewerFixture.Layout(ViewerFixture.Section("Detail", rmSectionType.rmDetail, 0.5, "",
+                    "<IMAGE Name=\"imgPhoto\" DataField=\"Photo\" Left=\"0.1\" Top=\"0.1\" Width=\"0.3\" Height=\"0.3\"><IMG></IMG></IMAGE>")), 0);
+                viewer.ExecuteReport();
+                viewer.HandleExportPDF(strFile);
+            }
+
+            iTextSharp.text.pdf.PdfReader reader = new iTextSharp.text.pdf.PdfReader(strFile);
+            string strContent = Encoding.GetEncoding(1252).GetString(reader.GetPageContent(1));
+            Assert.Equal(2, Regex.Matches(strContent, @"/\w+ Do\b").Count);
+            reader.Close();
+        }
+
+        [Fact]
         public void ExcelExportWritesABandARowOfValidCells()
         {
             string strFile = NewFile(".xlsx");
@@ -72,6 +107,33 @@ namespace ReportMax.Tests
                 Assert.Equal("A3=Product 1/0,B3=1/0", row(2));
                 Assert.Equal(DocumentFormat.OpenXml.Spreadsheet.CellValues.Number, rows[2].Elements<Cell>().Last().DataType.Value);
                 Assert.Equal("A68=End of orders/11", row(67));
+            }
+        }
+
+        [Theory]
+        [InlineData(5, 0, "5/0/n")]                    // a plain number
+        [InlineData(1234.5, 5, "1234.5/2/n")]          // a number formatted "1,234.5"
+        [InlineData("Pen, blue", 0, "Pen, blue/0/inlineStr")]
+        public void ExcelExportTurnsATextboxIntoANumberOrTextCell(object value, int nFormat, string strCell)
+        {
+            DataTable table = new DataTable("T");
+            table.Columns.Add("Value", value.GetType());
+            table.Rows.Add(value);
+            DataSet ds = new DataSet();
+            ds.Tables.Add(table);
+            string strFile = NewFile(".xlsx");
+            using (ReportMaxViewer viewer = ViewerFixture.NewViewer(ds))
+            {
+                viewer.LoadReportFromMemory(ViewerFixture.Layout(ViewerFixture.Section("Detail", rmSectionType.rmDetail, 0.3, "",
+                    "<TEXTBOX Name=\"txtValue\" DataField=\"Value\" Format=\"" + nFormat + "\" FormatType=\"0\" Left=\"0.1\" Top=\"0\" Width=\"2\" Height=\"0.25\" " + ViewerFixture.Font + "></TEXTBOX>")), 0);
+                viewer.ExecuteReport();
+                viewer.HandleExportExcel(strFile);
+            }
+
+            using (SpreadsheetDocument document = SpreadsheetDocument.Open(strFile, false))
+            {
+                Cell cell = document.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Cell>().Single();
+                Assert.Equal(strCell, cell.InnerText + "/" + (cell.StyleIndex ?? 0U) + "/" + cell.DataType.InnerText);
             }
         }
 

@@ -9,7 +9,7 @@ namespace RalvoBex.ReportMax
     /// <summary>
     /// Writes the viewer's print pages into an Excel workbook of one sheet. As HandleExportCSV
     /// writes its lines, each band other than the page header and footer is one row holding its
-    /// labels (header cells) and textboxes (number, date or text cells) in their order.
+    /// labels (header cells) and textboxes (number or text cells) in their order.
     /// </summary>
     public class ExcelHelper
     {
@@ -77,20 +77,14 @@ namespace RalvoBex.ReportMax
             }
         }
 
-        // A textbox's text was formatted by SetData: a formatted date goes back into a date cell,
-        // a formatted number or currency into a number cell of two decimals, any other number into
-        // a number cell and the rest stays text.
+        // A textbox's text was formatted by SetData: a formatted number or currency goes back into
+        // a number cell of two decimals, any other number into a number cell, and the rest (dates
+        // too, whose formats are fixed patterns) stays text.
         private static Cell CreateCell(ReportMaxTextbox Textbox, string strColumn, int nRow)
         {
             double nValue;
-            DateTime dtValue;
             string strText = Textbox.Text;
 
-            if (Textbox.Format != 0 && Textbox.FormatType == rmFormatType.rmFormatDate
-                && DateTime.TryParse(strText, CultureInfo.CurrentCulture, DateTimeStyles.None, out dtValue))
-            {
-                return new DateCell(strColumn, dtValue, nRow);
-            }
             if (Textbox.Format != 0 && Textbox.FormatType <= rmFormatType.rmFormatCurrency
                 && double.TryParse(strText, NumberStyles.Any, CultureInfo.CurrentCulture, out nValue))
             {
