@@ -106,6 +106,26 @@ namespace ReportMax.Tests
         }
 
         [Fact]
+        public void ControlTooTallForTheRestOfThePageContinuesOnTheNext()
+        {
+            string strLayout = ViewerFixture.Layout(
+                ViewerFixture.Section("Detail", rmSectionType.rmDetail, 0.3, "", Textbox("txtProduct", "Product", 0.05, 0.2)),
+                ViewerFixture.Section("ReportFooter", rmSectionType.rmReportFooter, 3.2, "", Textbox("txtTall", "", 0.1, 3, "tall")));
+            int nResult;
+            using (ReportMaxViewer viewer = Execute(strLayout, ViewerFixture.Orders(1, 28), out nResult))
+            {
+                Assert.Equal(0, nResult);
+                Assert.Equal(2, viewer.m_aPrintPages.Count);
+                Assert.DoesNotContain("tall", ViewerFixture.Texts(viewer.m_aPrintPages[0]));
+                ReportMaxSection footer = viewer.m_aPrintPages[1].m_aSections[0];
+                Assert.Equal("ReportFooter", footer.Name);
+                Assert.Equal("tall", ((ReportMaxTextbox)footer.m_aFields[0]).Text);
+                Assert.Equal(0, footer.m_aFields[0].m_nTop);
+                Assert.False(footer.m_aFields[0].m_bPartial);
+            }
+        }
+
+        [Fact]
         public void ExecuteReportWithoutSectionsReturnsMinusOne()
         {
             int nResult;
@@ -162,6 +182,31 @@ namespace ReportMax.Tests
                     { "GroupHeader:CustomerHeader", 6 }, { "Detail", 62 }, { "PageFooter", 3 }, { "ReportFooter", 1 }, { "End", 1 } }, fired);
                 Assert.Equal("Product 60", strLastDetail);
                 Assert.Equal(3, nPagesAtEnd);
+            }
+        }
+
+        [Fact]
+        public void ToolbarButtonsAndResizeReachTheirHandlers()
+        {
+            using (ReportMaxViewer viewer = ViewerFixture.Run("orders.rmx", ViewerFixture.Orders(6, 10)))
+            {
+                System.Windows.Forms.ToolStrip toolbar = null;
+                System.Windows.Forms.VScrollBar vScroll = null;
+                foreach (System.Windows.Forms.Control c in viewer.Controls)
+                {
+                    if (c is System.Windows.Forms.ToolStrip) toolbar = (System.Windows.Forms.ToolStrip)c;
+                    if (c is System.Windows.Forms.VScrollBar) vScroll = (System.Windows.Forms.VScrollBar)c;
+                }
+                System.Windows.Forms.ToolStripItem goTo = null;
+                foreach (System.Windows.Forms.ToolStripItem item in toolbar.Items)
+                {
+                    if (item.ToolTipText == "Next page") { item.PerformClick(); item.PerformClick(); item.PerformClick(); }
+                    if (item is System.Windows.Forms.ToolStripTextBox) goTo = item;
+                }
+                Assert.Equal("3", goTo.Text);
+
+                viewer.Size = new System.Drawing.Size(500, 400);
+                Assert.Equal(500 - 18, vScroll.Left);
             }
         }
 
