@@ -50,7 +50,10 @@ namespace ReportMax.Tests
                 List<string> texts = ViewerFixture.Texts(viewer.m_aPrintPages[0]);
                 Assert.Equal(new[] { "Customer A", "Product 1", "1" }, texts.GetRange(0, 3));
                 for (int i = 0; i < 3; i++)
-                    Assert.Equal("Page " + (i + 1) + " of 3", ViewerFixture.Texts(viewer.m_aPrintPages[i])[ViewerFixture.Texts(viewer.m_aPrintPages[i]).Count - 1]);
+                {
+                    List<string> footer = ViewerFixture.Texts(viewer.m_aPrintPages[i]);
+                    Assert.Equal("Page " + (i + 1) + " of 3", footer[footer.Count - 1]);
+                }
             }
         }
 
