@@ -78,6 +78,37 @@ namespace ReportMax.Tests
             Assert.Empty(leaks);
         }
 
+        [Theory]
+        [InlineData("TEXTBOX"), InlineData("LABEL"), InlineData("SHAPE"), InlineData("IMAGE"), InlineData("TABLE"), InlineData("BARCODE"), InlineData("CHECKBOX")]
+        public void ASplitControlPrintsItsSliceAlone(string strTag)
+        {
+            // A black control 100 high, split so that rows 30 to 70 of it belong to this page.
+            ReportMaxSection section = new ReportMaxSection();
+            section.m_Page = new ReportMaxPage();
+            section.SetInfoScript(ViewerFixture.Section("S", rmSectionType.rmDetail, 2, "", "<" + strTag + " Name=\"c\" Text=\"\" Left=\"0.1\" Top=\"0\" Width=\"0.5\" Height=\"1\" BackColor=\"0 0 0\" Transparent=\"0\""
+                + " BorderStyle=\"1\" BorderWidth=\"3\" BorderColor=\"0 0 0\" Wrap=\"1\" " + ViewerFixture.Font + ">" + (strTag == "IMAGE" ? "<IMG></IMG>" : "") + "</" + strTag + ">"));
+            ReportMaxControl c = section.m_aFields[0];
+            c.m_bPartial = true;
+            c.m_nPartialBegin = 30;
+            c.m_nPartialEnd = 70;
+            c.m_bPartialFinished = false;
+            Rectangle rc = new Rectangle(20, 20, 48, 100);
+
+            using (Bitmap bmp = new Bitmap(100, 150))
+            {
+                using (Graphics g = Graphics.FromImage(bmp))
+                using (Region rgnSection = new Region(new Rectangle(0, 0, 100, 150)))
+                {
+                    g.Clear(Color.White);
+                    c.Print(null, g, rc, 1, 1, rgnSection);
+                }
+                Func<int, bool> row = y => Dark(bmp, rc.Left + rc.Width / 2, y) || Dark(bmp, rc.Left + 1, y);
+                Assert.True(row(rc.Top + 50), "nothing printed in the slice");
+                Assert.False(row(rc.Top + 20), "printed above the slice");
+                Assert.False(row(rc.Top + 80), "printed below the slice");
+            }
+        }
+
         static bool Dark(Bitmap bmp, int x, int y)
         {
             return bmp.GetPixel(x, y).GetBrightness() < 0.5;
