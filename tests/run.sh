@@ -7,6 +7,7 @@ dotnet build ReportMax.sln -c Release -nologo -v q
 runner="$(find "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472" -name xunit.console.exe | head -n 1)"
 out="tests/ReportMax.Tests/bin/Release/net48"
 status=0
+rm -f "$out/results.xml"
 # libgdiplus has no GdipTransformPoints: its stand-in from stubs/gdiplus is mapped in through MONO_CONFIG.
 bash stubs/gdiplus/build.sh "$out"
 # The Windows font table the PDF export reads: its stand-in from stubs/winfonts, through MONO_REGISTRY_PATH and windir.

@@ -54,9 +54,9 @@ namespace ReportMax.Tests
             Assert.Equal(612f, reader.GetPageSize(2).Width);   // PageSize 18: letter
             string strPage1 = PdfPageText(reader, 1);
             string strPage3 = PdfPageText(reader, 3);
-            Assert.Contains("Orders\nProduct\nQty\nCustomer:\nCustomer A\nProduct 1\n1\nProduct 2\n2", strPage1);
+            Assert.Contains("Orders\nProduct\nQty\nCustomer:\nCustomer A\nProduct 1\n1\npcs\nProduct 2\n2", strPage1);
             Assert.Contains("Page 1 of 3", strPage1);
-            Assert.Contains("Product 60\n10\nEnd of orders", strPage3);
+            Assert.Contains("Product 60\n10\npcs\nEnd of orders", strPage3);
             reader.Close();
         }
 
@@ -104,8 +104,8 @@ namespace ReportMax.Tests
                 Func<int, string> row = n => string.Join(",", rows[n].Elements<Cell>().Select(c => c.CellReference + "=" + c.InnerText + "/" + (c.StyleIndex ?? 0U)));
                 Assert.Equal("A1=Orders/11", row(0));
                 Assert.Equal("A2=Customer:/11,B2=Customer A/0", row(1));
-                Assert.Equal("A3=Product 1/0,B3=1/0", row(2));
-                Assert.Equal(DocumentFormat.OpenXml.Spreadsheet.CellValues.Number, rows[2].Elements<Cell>().Last().DataType.Value);
+                Assert.Equal("A3=Product 1/0,B3=1/0,C3=pcs/11", row(2));
+                Assert.Equal(DocumentFormat.OpenXml.Spreadsheet.CellValues.Number, rows[2].Elements<Cell>().ElementAt(1).DataType.Value);
                 Assert.Equal("A68=End of orders/11", row(67));
             }
         }
@@ -145,8 +145,8 @@ namespace ReportMax.Tests
 
             string[] aLines = File.ReadAllLines(strFile);
             Assert.Equal(1 + 6 * 11 + 1, aLines.Length);
-            Assert.Equal(new[] { "Orders", "Customer:,Customer A", "Product 1,1" }, aLines.Take(3));
-            Assert.Equal(new[] { "Customer:,Customer F", "Product 51,1" }, aLines.Skip(56).Take(2));
+            Assert.Equal(new[] { "Orders", "Customer:,Customer A", "Product 1,1,pcs" }, aLines.Take(3));
+            Assert.Equal(new[] { "Customer:,Customer F", "Product 51,1,pcs" }, aLines.Skip(56).Take(2));
             Assert.Equal("End of orders", aLines.Last());
             Assert.DoesNotContain(aLines, s => s.StartsWith("Page ") || s == "Product,Qty");
         }

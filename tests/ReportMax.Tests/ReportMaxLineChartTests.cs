@@ -32,27 +32,29 @@ namespace ReportMax.Tests
                     "<CHART Name=\"ch\" Left=\"1\" Top=\"0.25\" Width=\"2\" Height=\"1\"></CHART>",
                     "<LINE Name=\"ln\" X1=\"0.5\" Y1=\"1.5\" X2=\"4\" Y2=\"1.5\" LineWidth=\"4\" LineColor=\"0 0 255\"></LINE>"),
                 ViewerFixture.Section("Detail", rmSectionType.rmDetail, 0.3, ""));
-            ReportMaxViewer viewer = ViewerFixture.NewViewer(ViewerFixture.Orders(1, 1));
-            Assert.Equal(0, viewer.LoadReportFromMemory(strLayout, 0));
-            ReportMaxChart chart = (ReportMaxChart)viewer.m_FilePage.m_aSections[0].m_aFields[0];
-            ReportMaxLine line = (ReportMaxLine)viewer.m_FilePage.m_aSections[0].m_aFields[1];
-            // Mono's Chart draws only its background: the print pages' copies share this one.
-            chart.GetChart().BackColor = Color.Red;
-            Assert.Equal(0, viewer.ExecuteReport());
+            using (ReportMaxViewer viewer = ViewerFixture.NewViewer(ViewerFixture.Orders(1, 1)))
+            {
+                Assert.Equal(0, viewer.LoadReportFromMemory(strLayout, 0));
+                ReportMaxChart chart = (ReportMaxChart)viewer.m_FilePage.m_aSections[0].m_aFields[0];
+                ReportMaxLine line = (ReportMaxLine)viewer.m_FilePage.m_aSections[0].m_aFields[1];
+                // Mono's Chart draws only its background: the print pages' copies share this one.
+                chart.GetChart().BackColor = Color.Red;
+                Assert.Equal(0, viewer.ExecuteReport());
 
-            viewer.Size = new Size(900, 700);
-            Bitmap bmp = new Bitmap(900, 700);
-            viewer.DrawToBitmap(bmp, new Rectangle(0, 0, 900, 700));
+                viewer.Size = new Size(900, 700);
+                Bitmap bmp = new Bitmap(900, 700);
+                viewer.DrawToBitmap(bmp, new Rectangle(0, 0, 900, 700));
 
-            // Inches at 96 dpi: the chart 2 x 1 at (1, 0.25), the line from x 0.5 to 4 at y 1.5.
-            Assert.Equal(new Rectangle(96, 24, 192, 96), new Rectangle(chart.m_nLeft, chart.m_nTop, chart.m_nWidth, chart.m_nHeight));
-            Assert.Equal(new Rectangle(48, 144, 336, 0), new Rectangle(line.m_nLeft, line.m_nTop, line.m_nWidth, line.m_nHeight));
-            Rectangle rcChart = Find(bmp, Color.Red);
-            Assert.Equal(new Size(192, 96), rcChart.Size);
-            // The line lies where the layout puts it against the chart; its round caps reach half
-            // its width of 4 past each end.
-            Point ptOrigin = new Point(rcChart.Left - 96, rcChart.Top - 24);
-            Assert.Equal(new Rectangle(ptOrigin.X + 48 - 2, ptOrigin.Y + 144 - 2, 336 + 4, 4), Find(bmp, Color.Blue));
+                // Inches at 96 dpi: the chart 2 x 1 at (1, 0.25), the line from x 0.5 to 4 at y 1.5.
+                Assert.Equal(new Rectangle(96, 24, 192, 96), new Rectangle(chart.m_nLeft, chart.m_nTop, chart.m_nWidth, chart.m_nHeight));
+                Assert.Equal(new Rectangle(48, 144, 336, 0), new Rectangle(line.m_nLeft, line.m_nTop, line.m_nWidth, line.m_nHeight));
+                Rectangle rcChart = Find(bmp, Color.Red);
+                Assert.Equal(new Size(192, 96), rcChart.Size);
+                // The line lies where the layout puts it against the chart; its round caps reach half
+                // its width of 4 past each end.
+                Point ptOrigin = new Point(rcChart.Left - 96, rcChart.Top - 24);
+                Assert.Equal(new Rectangle(ptOrigin.X + 48 - 2, ptOrigin.Y + 144 - 2, 336 + 4, 4), Find(bmp, Color.Blue));
+            }
         }
 
         // A line 150 wide and 10 thick along y 30: nGaps counts the breaks along y 26, near its
