@@ -20,7 +20,7 @@ namespace RalvoBex.ReportMax
         private rmCaptionVerticalAlignment m_nVerticalAlignment = rmCaptionVerticalAlignment.rmVAlignCenter;
         private Color m_crBackColor = Color.FromArgb(255, 255, 255);
         private Color m_crBorderColor = Color.FromArgb(192, 192, 192);
-        private Color m_crForeColor = Color.FromArgb(0);
+        private Color m_crForeColor = Color.FromArgb(0, 0, 0);
         private Font m_Font;
         private rmBorderStyle m_nBorderStyle;
         private bool m_bWrap = false;

@@ -118,7 +118,7 @@ namespace RalvoBex.ReportMax
 					case 1:
 						if (strCustomFormat.Length > 0 && strCustomFormat[strCustomFormat.Length - 1] == '0')
 						{
-							nLeadingZero = -1;
+							nLeadingZero = 1;
 						}
 						else
 						{
@@ -126,7 +126,7 @@ namespace RalvoBex.ReportMax
 						}
 						if (strCustomFormat.IndexOf("(") > -1 && strCustomFormat.IndexOf(")") > -1)
 						{
-							nUseParanthesis = -1;
+							nUseParanthesis = 1;
 						}
 						else
 						{
@@ -134,7 +134,7 @@ namespace RalvoBex.ReportMax
 						}
 						if (strCustomFormat.IndexOf(",") > -1)
 						{
-							nGroupThousands = -1;
+							nGroupThousands = 1;
 						}
 						else
 						{
@@ -196,7 +196,7 @@ namespace RalvoBex.ReportMax
 						nNumberOfDecimals = 1;
 						nLeadingZero = 0;
 						nUseParanthesis = 0;
-						nGroupThousands = -1;
+						nGroupThousands = 1;
 						break;
 					default:
 						break;
