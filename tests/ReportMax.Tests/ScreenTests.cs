@@ -34,6 +34,12 @@ namespace ReportMax.Tests
                 .Invoke(target, new object[] { new KeyEventArgs(keys) });
         }
 
+        static void Wheel(ReportMaxViewer viewer, int nDelta)
+        {
+            typeof(ReportMaxViewer).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(viewer, new object[] { new MouseEventArgs(MouseButtons.None, 0, 0, 0, nDelta) });
+        }
+
         static ReportMaxViewer Orders()
         {
             ReportMaxViewer viewer = ViewerFixture.Run("orders.rmx", ViewerFixture.Orders(6, 10));
@@ -43,7 +49,7 @@ namespace ReportMax.Tests
         }
 
         [Fact]
-        public void ButtonsGoToBoxAndKeysSelectThePage()
+        public void ButtonsGoToBoxKeysAndWheelSelectThePage()
         {
             ReportMaxViewer viewer = Orders();
             ToolStripTextBox txtGotoPage = (ToolStripTextBox)Field(viewer, "txtGotoPage");
@@ -80,6 +86,11 @@ namespace ReportMax.Tests
             Key(viewer, Keys.PageUp);
             Assert.Equal(0, CurrentPage(viewer));
             Assert.Equal("1", txtGotoPage.Text);
+            // PageUp left page 1 at its foot: the wheel turns down from a foot, up from a top
+            Wheel(viewer, -120);
+            Assert.Equal(1, CurrentPage(viewer));
+            Wheel(viewer, 120);
+            Assert.Equal(0, CurrentPage(viewer));
             viewer.Dispose();
         }
 
