@@ -110,6 +110,22 @@ namespace ReportMax.Tests
             viewer.Dispose();
         }
 
+        [Fact]
+        public void ReportRunAfterClosingOneOnItsLastPageShowsItsFirstPage()
+        {
+            ReportMaxViewer viewer = Orders();
+            Key(viewer, Keys.End | Keys.Control);
+            viewer.CloseReport();
+            Assert.Equal(0, viewer.LoadReportFromFile(ViewerFixture.DataPath("screen_page.rmx"), 0));
+            Assert.Equal(0, viewer.ExecuteReport());
+
+            Bitmap bmp = new Bitmap(900, 600);
+            viewer.DrawToBitmap(bmp, new Rectangle(0, 0, 900, 600));
+            Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(20 + 100, 40 + 72 + 10).ToArgb());
+            Assert.Equal("1", ((ToolStripTextBox)Field(viewer, "txtGotoPage")).Text);
+            viewer.Dispose();
+        }
+
         // screen_page.rmx: top margin 0.5 in, a report header 1 in high holding a red rectangle at
         // (1, 0.25) and a blue textbox at (3, 0.25), each 0.5 in high; 96 pixels an inch. The page
         // is drawn 20 pixels right and 40 down from the viewer's corner, scaled by the zoom.

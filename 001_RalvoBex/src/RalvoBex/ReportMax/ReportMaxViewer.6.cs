@@ -402,6 +402,8 @@ namespace RalvoBex.ReportMax
 
             m_FilePage = null;
             m_FilePage = new ReportMaxPage();
+            m_nCurrentPage = 0;
+            txtGotoPage.Text = "1";
 
         }
 
