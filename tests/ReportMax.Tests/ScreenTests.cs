@@ -123,6 +123,7 @@ namespace ReportMax.Tests
             viewer.DrawToBitmap(bmp, new Rectangle(0, 0, 900, 600));
             Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(20 + 100, 40 + 72 + 10).ToArgb());
             Assert.Equal("1", ((ToolStripTextBox)Field(viewer, "txtGotoPage")).Text);
+            Assert.Equal(" of 1", ((ToolStripLabel)Field(viewer, "lblOf")).Text);
             viewer.Dispose();
         }
 
