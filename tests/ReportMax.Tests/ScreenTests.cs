@@ -101,8 +101,11 @@ namespace ReportMax.Tests
 
             for (int i = 0; i < 15; i++) Click(viewer, "cmdZoomIn");
             Assert.Equal(2.0f, viewer.m_nZoomPercentage);
+            // scrolled to the foot of the last page at 2.0, the page still scrolls at 0.5
+            Key(viewer, Keys.End | Keys.Control);
             for (int i = 0; i < 20; i++) Key(viewer, Keys.Subtract);
             Assert.Equal(0.5f, viewer.m_nZoomPercentage);
+            Key(viewer, Keys.Up);
             Click(viewer, "cmdZoomIn");
             Assert.Equal(0.6f, viewer.m_nZoomPercentage, 4);
             Click(viewer, "cmdRefresh");

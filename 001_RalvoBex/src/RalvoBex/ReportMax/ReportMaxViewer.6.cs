@@ -50,6 +50,8 @@ namespace RalvoBex.ReportMax
                 new Rectangle(this.ClientRectangle.Left, this.ClientRectangle.Top, scrollDims.X, scrollDims.Y);
             SetVerticalScrollRange(this.ClientRectangle, imageDrawRect);
             SetHorizontalScrollRange(this.ClientRectangle, imageDrawRect);
+            m_nVerticalScroll = System.Math.Min(m_nVerticalScroll, vScrollBar.Maximum / 2);
+            m_nHorizontalScroll = System.Math.Min(m_nHorizontalScroll, hScrollBar.Maximum / 2);
         }
 
         private void cmdSave_Click(object sender, System.EventArgs e)
