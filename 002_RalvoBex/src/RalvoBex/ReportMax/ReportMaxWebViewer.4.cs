@@ -484,7 +484,7 @@ namespace RalvoBex.ReportMax
 
             int nPageTop = NewPage.m_nTopMargin;
 
-            if (m_aPartialControls.Count > 0)
+            if (m_aPartialControls.Count > 0 && Section.m_bKeepTogether == true)
             {
                 if (Section.m_bKeepTogether == true)
                 {
