@@ -50,6 +50,8 @@ namespace RalvoBex.ReportMax
                 new Rectangle(this.ClientRectangle.Left, this.ClientRectangle.Top, scrollDims.X, scrollDims.Y);
             SetVerticalScrollRange(this.ClientRectangle, imageDrawRect);
             SetHorizontalScrollRange(this.ClientRectangle, imageDrawRect);
+            m_nVerticalScroll = System.Math.Min(m_nVerticalScroll, vScrollBar.Maximum / 2);
+            m_nHorizontalScroll = System.Math.Min(m_nHorizontalScroll, hScrollBar.Maximum / 2);
         }
 
         private void cmdSave_Click(object sender, System.EventArgs e)
@@ -402,6 +404,8 @@ namespace RalvoBex.ReportMax
 
             m_FilePage = null;
             m_FilePage = new ReportMaxPage();
+            m_nCurrentPage = 0;
+            txtGotoPage.Text = "1";
 
         }
 
