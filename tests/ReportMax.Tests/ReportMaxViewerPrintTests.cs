@@ -54,8 +54,7 @@ namespace ReportMax.Tests
             string[] aNames = { "TEXTBOX", "LABEL", "SHAPE", "IMAGE", "TABLE", "BARCODE", "CHECKBOX" };
             List<string> controls = new List<string>();
             for (int i = 0; i < aNames.Length; i++)
-                controls.Add("<" + aNames[i] + " Name=\"c" + i + "\" Text=\"\" Left=\"" + (0.2 + i) + "\" Top=\"0\" Width=\"0.8\" Height=\"1.5\" BackColor=\"0 0 0\" Transparent=\"0\""
-                    + " BorderStyle=\"1\" BorderWidth=\"3\" BorderColor=\"0 0 0\" Wrap=\"1\" " + ViewerFixture.Font + ">" + (aNames[i] == "IMAGE" ? "<IMG></IMG>" : "") + "</" + aNames[i] + ">");
+                controls.Add(BlackControl(aNames[i], 0.2 + i, 0.8, 1.5));
             string strFile = Path.Combine(Path.GetTempPath(), "rm-print-clip.rmx");
             File.WriteAllText(strFile, ViewerFixture.Layout(
                 ViewerFixture.Section("Band", rmSectionType.rmDetail, 0.5, "", controls.ToArray()),
@@ -85,8 +84,7 @@ namespace ReportMax.Tests
             // A black control 100 high, split so that rows 30 to 70 of it belong to this page.
             ReportMaxSection section = new ReportMaxSection();
             section.m_Page = new ReportMaxPage();
-            section.SetInfoScript(ViewerFixture.Section("S", rmSectionType.rmDetail, 2, "", "<" + strTag + " Name=\"c\" Text=\"\" Left=\"0.1\" Top=\"0\" Width=\"0.5\" Height=\"1\" BackColor=\"0 0 0\" Transparent=\"0\""
-                + " BorderStyle=\"1\" BorderWidth=\"3\" BorderColor=\"0 0 0\" Wrap=\"1\" " + ViewerFixture.Font + ">" + (strTag == "IMAGE" ? "<IMG></IMG>" : "") + "</" + strTag + ">"));
+            section.SetInfoScript(ViewerFixture.Section("S", rmSectionType.rmDetail, 2, "", BlackControl(strTag, 0.1, 0.5, 1)));
             ReportMaxControl c = section.m_aFields[0];
             c.m_bPartial = true;
             c.m_nPartialBegin = 30;
@@ -107,6 +105,15 @@ namespace ReportMax.Tests
                 Assert.False(row(rc.Top + 20), "printed above the slice");
                 Assert.False(row(rc.Top + 80), "printed below the slice");
             }
+        }
+
+        /// <summary>A control tag filled and bordered in black (a checkbox has the border alone).</summary>
+        static string BlackControl(string strTag, double nLeft, double nWidth, double nHeight)
+        {
+            System.Globalization.CultureInfo inv = System.Globalization.CultureInfo.InvariantCulture;
+            return "<" + strTag + " Name=\"" + strTag + "\" Text=\"\" Left=\"" + nLeft.ToString(inv) + "\" Top=\"0\" Width=\"" + nWidth.ToString(inv) + "\" Height=\"" + nHeight.ToString(inv) + "\""
+                + " BackColor=\"0 0 0\" Transparent=\"0\" BorderStyle=\"1\" BorderWidth=\"3\" BorderColor=\"0 0 0\" Wrap=\"1\" " + ViewerFixture.Font + ">"
+                + (strTag == "IMAGE" ? "<IMG></IMG>" : "") + "</" + strTag + ">";
         }
 
         static bool Dark(Bitmap bmp, int x, int y)
