@@ -71,47 +71,43 @@ namespace ReportMax.Tests
         [Fact]
         public void EachOrderBandHoldsItsOwnLinesAndGrowsWithThem()
         {
-            ReportMaxViewer viewer = Run(2, 2);
-
-            Assert.Equal(new[] { "ReportHeader|Detail|Detail|ReportFooter" }, ViewerFixture.PageSections(viewer));
-            List<ReportMaxSubReport> subs = SubReports(viewer);
-            Assert.Equal(2, subs.Count);
-            for (int n = 1; n <= 2; n++)
+            using (ReportMaxViewer viewer = Run(2, 2))
             {
-                ReportMaxSubReport sub = subs[n - 1];
-                // Group footers get the last row of their own group.
-                Assert.Equal(new[] { "Parts", "Product " + n + "-1", "1", "Parts", "Labour", "Product " + n + "-2", "2", "Labour" },
-                    ViewerFixture.Texts(sub.m_PrintPage));
-                Assert.Equal("LinesHeader|KindHeader|LineDetail|KindFooter|KindHeader|LineDetail|KindFooter|LinesFooter",
-                    string.Join("|", sub.m_PrintPage.m_aSections.ConvertAll(s => s.Name)));
-                // Eight sections of 0.3 inch; the 0.6 inch band grows to hold them below the order number.
-                Assert.Equal(8 * 29, sub.m_nHeight);
-                Assert.Equal(sub.m_nTop + sub.m_nHeight, viewer.m_aPrintPages[0].m_aSections[n].m_nHeight);
+                Assert.Equal(new[] { "ReportHeader|Detail|Detail|ReportFooter" }, ViewerFixture.PageSections(viewer));
+                List<ReportMaxSubReport> subs = SubReports(viewer);
+                Assert.Equal(2, subs.Count);
+                for (int n = 1; n <= 2; n++)
+                {
+                    ReportMaxSubReport sub = subs[n - 1];
+                    // Group footers get the last row of their own group.
+                    Assert.Equal(new[] { "Parts", "Product " + n + "-1", "1", "Parts", "Labour", "Product " + n + "-2", "2", "Labour" },
+                        ViewerFixture.Texts(sub.m_PrintPage));
+                    Assert.Equal("LinesHeader|KindHeader|LineDetail|KindFooter|KindHeader|LineDetail|KindFooter|LinesFooter",
+                        string.Join("|", sub.m_PrintPage.m_aSections.ConvertAll(s => s.Name)));
+                    // Eight sections of 0.3 inch; the 0.6 inch band grows to hold them below the order number.
+                    Assert.Equal(8 * 29, sub.m_nHeight);
+                    Assert.Equal(sub.m_nTop + sub.m_nHeight, viewer.m_aPrintPages[0].m_aSections[n].m_nHeight);
+                }
+                // The lines' rows are not counted in the outer report's totals.
+                Assert.Contains("2 orders", ViewerFixture.Texts(viewer.m_aPrintPages[0]));
             }
-            // The lines' rows are not counted in the outer report's totals.
-            Assert.Contains("2 orders", ViewerFixture.Texts(viewer.m_aPrintPages[0]));
         }
 
         [Fact]
         public void LinesAreInThePdfExport()
         {
-            ReportMaxViewer viewer = Run(2, 2);
             string strFile = Path.GetTempFileName();
-            try
+            using (ReportMaxViewer viewer = Run(2, 2))
             {
                 viewer.HandleExportPDF(strFile);
-
-                iTextSharp.text.pdf.PdfReader reader = new iTextSharp.text.pdf.PdfReader(strFile);
-                Assert.Equal(1, reader.NumberOfPages);
-                string strContent = Encoding.GetEncoding(1252).GetString(reader.GetPageContent(1));
-                reader.Close();
-                foreach (string strText in new[] { "Product 1-1", "Product 1-2", "Product 2-1", "Product 2-2", "Labour" })
-                    Assert.Contains("(" + strText + ")", strContent);
             }
-            finally
-            {
-                File.Delete(strFile);
-            }
+            iTextSharp.text.pdf.PdfReader reader = new iTextSharp.text.pdf.PdfReader(strFile);
+            string strContent = Encoding.GetEncoding(1252).GetString(reader.GetPageContent(1));
+            Assert.Equal(1, reader.NumberOfPages);
+            reader.Close();
+            File.Delete(strFile);
+            foreach (string strText in new[] { "Product 1-1", "Product 1-2", "Product 2-1", "Product 2-2", "Labour" })
+                Assert.Contains("(" + strText + ")", strContent);
         }
 
         [Fact]
@@ -129,7 +125,7 @@ namespace ReportMax.Tests
                 viewer.SubReport_GroupFooter_Format += (s, section, row, g) => events.Add("GroupFooter " + row["Product"]);
                 viewer.SubReport_ReportFooter_Format += (s, page) => events.Add("ReportFooter " + s);
                 viewer.SubReport_End += (s, page) => events.Add("End " + s + " " + page.m_aSections.Count);
-            });
+            }).Dispose();
 
             List<string> expected = new List<string> { "Load subLines" };
             for (int n = 1; n <= 2; n++)
@@ -147,35 +143,37 @@ namespace ReportMax.Tests
         [InlineData(rmSectionType.rmReportFooter)]
         public void LinesTallerThanAPageGoOnAcrossPagesCutBetweenRows(rmSectionType nBand)
         {
-            ReportMaxViewer viewer = ViewerFixture.NewViewer(Orders(1));
-            viewer.SubReport_SetDataSource += Lines(80);
             string strSubReport = "<SUBREPORT Name=\"subLines\" ReportFile=\"sub_lines.rmx\" Left=\"0.5\" Top=\"0.3\" Width=\"5\" Height=\"0.3\"></SUBREPORT>";
-            Assert.Equal(0, viewer.LoadReportFromMemory(ViewerFixture.Layout(
-                ViewerFixture.Section("Order", rmSectionType.rmGroupHeader, 0.3, " Index=\"1\" DataField=\"OrderNo\""),
-                ViewerFixture.Section("Band", nBand, 0.6, " Index=\"1\" AutoExpand=\"1\"", strSubReport)), 0));
-            Assert.Equal(0, viewer.ExecuteReport());
-
-            List<ReportMaxSubReport> slices = SubReports(viewer);
-            Assert.True(slices.Count > 1);
-            Assert.True(viewer.m_aPrintPages.Count >= slices.Count);
-            ReportMaxPage lines = slices[0].m_PrintPage;
-            Assert.Equal(86 * 29, slices[0].m_nHeight);
-            int nBegin = 0;
-            for (int i = 0; i < slices.Count; i++)
+            using (ReportMaxViewer viewer = ViewerFixture.NewViewer(Orders(1)))
             {
-                Assert.Equal(nBegin, slices[i].m_nPartialBegin);
-                Assert.Equal(i == slices.Count - 1, slices[i].m_bPartialFinished);
-                nBegin = slices[i].m_nPartialEnd;
-                // No line's textbox is split by the cut.
-                int nSectionTop = 0;
-                foreach (ReportMaxSection section in lines.m_aSections)
+                viewer.SubReport_SetDataSource += Lines(80);
+                Assert.Equal(0, viewer.LoadReportFromMemory(ViewerFixture.Layout(
+                    ViewerFixture.Section("Order", rmSectionType.rmGroupHeader, 0.3, " Index=\"1\" DataField=\"OrderNo\""),
+                    ViewerFixture.Section("Band", nBand, 0.6, " Index=\"1\" AutoExpand=\"1\"", strSubReport)), 0));
+                Assert.Equal(0, viewer.ExecuteReport());
+
+                List<ReportMaxSubReport> slices = SubReports(viewer);
+                Assert.True(slices.Count > 1);
+                Assert.True(viewer.m_aPrintPages.Count >= slices.Count);
+                ReportMaxPage lines = slices[0].m_PrintPage;
+                Assert.Equal(86 * 29, slices[0].m_nHeight);
+                int nBegin = 0;
+                for (int i = 0; i < slices.Count; i++)
                 {
-                    foreach (ReportMaxControl control in section.m_aFields)
-                        Assert.False(nSectionTop + control.m_nTop < nBegin && nBegin < nSectionTop + control.m_nTop + control.m_nHeight);
-                    nSectionTop += section.m_nHeight;
+                    Assert.Equal(nBegin, slices[i].m_nPartialBegin);
+                    Assert.Equal(i == slices.Count - 1, slices[i].m_bPartialFinished);
+                    nBegin = slices[i].m_nPartialEnd;
+                    // No line's textbox is split by the cut.
+                    int nSectionTop = 0;
+                    foreach (ReportMaxSection section in lines.m_aSections)
+                    {
+                        foreach (ReportMaxControl control in section.m_aFields)
+                            Assert.False(nSectionTop + control.m_nTop < nBegin && nBegin < nSectionTop + control.m_nTop + control.m_nHeight);
+                        nSectionTop += section.m_nHeight;
+                    }
                 }
+                Assert.Equal(86 * 29, nBegin);
             }
-            Assert.Equal(86 * 29, nBegin);
         }
 
         [Fact]
