@@ -177,6 +177,9 @@ namespace RalvoBex.ReportMax
                             NewSubReport = new ReportMaxSubReport();
                             cField = NewSubReport;
                             NewField.Clone(ref cField, false);
+                            NewSubReport.m_nTop = nTopMargin - NewField.m_nPartialEnd;
+                            if (NewField.m_nPartialEnd < 0) NewSubReport.m_nPartialBegin = 0; else NewSubReport.m_nPartialBegin = NewField.m_nPartialEnd;
+                            NewSubReport.m_nPartialEnd = -1;
                             Clone.m_aFields.Add(NewSubReport);
 
                             break;
@@ -569,6 +572,9 @@ namespace RalvoBex.ReportMax
                             NewSubReport = new ReportMaxSubReport();
                             cField = NewSubReport;
                             NewField2.Clone(ref cField, false);
+                            NewSubReport.m_nTop = nTopMargin - NewField2.m_nPartialEnd;
+                            if (NewField2.m_nPartialEnd < 0) NewSubReport.m_nPartialBegin = 0; else NewSubReport.m_nPartialBegin = NewField2.m_nPartialEnd;
+                            NewSubReport.m_nPartialEnd = -1;
                             Clone.m_aFields.Add(NewSubReport);
 
                             break;

@@ -219,6 +219,16 @@ namespace RalvoBex.ReportMax
                             c7 = new ReportMaxSubReport();
 							c = c7;
                             c1.Clone(ref c, false);
+                            c7.m_nTop = nPageTopMargin - c1.m_nPartialEnd;
+                            if (c1.m_nPartialEnd < 0)
+                            {
+                                c7.m_nPartialBegin = 0;
+                            }
+                            else
+                            {
+                                c7.m_nPartialBegin = c1.m_nPartialEnd;
+                            }
+                            c7.m_nPartialEnd = -1;
                             ReportSection.m_aFields.Add(c7);
 							break;
                         case rmReportFieldType.rmFieldText:
@@ -634,6 +644,16 @@ namespace RalvoBex.ReportMax
                             c7 = new ReportMaxSubReport();
 							c = c7;
                             c1.Clone(ref c, false);
+                            c7.m_nTop = nPageTopMargin - c1.m_nPartialEnd;
+                            if (c1.m_nPartialEnd < 0)
+                            {
+                                c7.m_nPartialBegin = 0;
+                            }
+                            else
+                            {
+                                c7.m_nPartialBegin = c1.m_nPartialEnd;
+                            }
+                            c7.m_nPartialEnd = -1;
                             ReportSection.m_aFields.Add(c7);
 	                      break;
                         case rmReportFieldType.rmFieldText:
