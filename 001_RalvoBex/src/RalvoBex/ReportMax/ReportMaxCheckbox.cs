@@ -771,9 +771,7 @@ namespace RalvoBex.ReportMax
 				// height in the middle of the text area.
 				rc = new Rectangle(rcText.Left, rcText.Top + (rcText.Height - nOriginHeight) / 2, rcText.Width, nOriginHeight);
 				Region rgn = new Region(rcText);
-                // Replace discards the section clip set earlier, so wrapped text is clipped only
-                // to its own text rectangle.
-                g.SetClip(rgn, System.Drawing.Drawing2D.CombineMode.Replace);
+                g.SetClip(rgn, System.Drawing.Drawing2D.CombineMode.Intersect);
 
                 if (this.m_bRightToLeft)
                 {
@@ -795,7 +793,8 @@ namespace RalvoBex.ReportMax
 						g.DrawString(this.m_strCaption,pLogFontNew,hb,rcf2,drawFormat2);
 					}
 				}
-                g.ResetClip();
+                g.SetClip(rgnSection, System.Drawing.Drawing2D.CombineMode.Replace);
+                g.SetClip(rgnCheckbox, System.Drawing.Drawing2D.CombineMode.Intersect);
                 rgn.Dispose();
                 rgn = null;
             }
