@@ -1435,8 +1435,8 @@ namespace RalvoBex.ReportMax
 		}
 		#endregion
 
-		// The PDF library takes images as encoded bytes.
-		private static byte[] PngBytes(Bitmap bmp)
+		// The PDF library and the web page take images as encoded bytes.
+		internal static byte[] PngBytes(Bitmap bmp)
 		{
 			using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
 			{

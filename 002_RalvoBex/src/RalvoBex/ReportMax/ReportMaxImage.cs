@@ -2,9 +2,7 @@ using System;
 using System.Data;
 using System.Text;
 using System.Drawing;
-using System.IO;
 using System.Web.UI;
-using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 
 namespace RalvoBex.ReportMax
@@ -548,8 +546,6 @@ namespace RalvoBex.ReportMax
 				Bitmap im = new Bitmap(m_image);
 				if(!m_bTranslucent)
 					im.MakeTransparent(m_crTransparentColor);
-				MemoryStream mstream = new MemoryStream();
-				im.Save(mstream, ImageFormat.Png);
 
 				int nWidth = rcBounds.Width, nHeight = rcBounds.Height;
 				if(m_nSizeMode != rmImageSizeMode.rmImageSizeModeStretched)
@@ -568,12 +564,11 @@ namespace RalvoBex.ReportMax
 					writer.AddStyleAttribute("opacity", (m_nTranslucencyLevel / 255.0).ToString(System.Globalization.CultureInfo.InvariantCulture));
 				writer.AddAttribute(HtmlTextWriterAttribute.Width, nWidth.ToString());
 				writer.AddAttribute(HtmlTextWriterAttribute.Height, nHeight.ToString());
-				writer.AddAttribute(HtmlTextWriterAttribute.Src, "data:image/png;base64," + Convert.ToBase64String(mstream.ToArray()));
+				writer.AddAttribute(HtmlTextWriterAttribute.Src, "data:image/png;base64," + Convert.ToBase64String(Common.PngBytes(im)));
 				writer.AddAttribute(HtmlTextWriterAttribute.Alt, m_strName);
 				writer.RenderBeginTag(HtmlTextWriterTag.Img);
 				writer.RenderEndTag();
 
-				mstream = null;
 				im.Dispose();
 				im = null;
 			}
