@@ -36,11 +36,6 @@ namespace RalvoBex.ReportMax
 
         #endregion Fields
 
-        public ReportMaxWebViewer()
-        {
-            m_FilePage.m_Viewer = this;
-        }
-
         #region Delegates and Events
 
         public event ReportStartHandler Report_Start;
@@ -289,6 +284,7 @@ namespace RalvoBex.ReportMax
                 strTmpScript = strPage.Substring(0, nPtr2 - nPtr1 + 8);
                 if (nIndex == nPageIndex)
                 {
+                    m_FilePage.m_Viewer = this;
                     m_FilePage.SetInfoScript(strTmpScript);
                     break;
                 }
