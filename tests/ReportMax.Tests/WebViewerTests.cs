@@ -15,7 +15,7 @@ public class WebViewerTests
 {
     static readonly string Dir = Path.Combine(Path.GetDirectoryName(typeof(WebViewerTests).Assembly.Location), "data");
 
-    static ReportMaxWebViewer Viewer(DataSet data)
+    static ReportMaxWebViewer Viewer(DataSet data, int nLines = 3)
     {
         var viewer = new ReportMaxWebViewer();
         viewer.Report_SetDataSource += delegate (ref DataSet ds, ref bool bCancel) { ds = data; };
@@ -26,7 +26,7 @@ public class WebViewerTests
             ds = new DataSet();
             DataTable lines = ds.Tables.Add();
             lines.Columns.Add("Line");
-            for (int i = 0; i < 3; i++) lines.Rows.Add("Sub line " + i);
+            for (int i = 0; i < nLines; i++) lines.Rows.Add("Sub line " + i);
         };
         return viewer;
     }
@@ -93,6 +93,26 @@ public class WebViewerTests
             Assert.Equal(8, bmp.Width);
             Assert.Equal(Color.FromArgb(200, 30, 30).ToArgb(), bmp.GetPixel(4, 4).ToArgb());
         }
+    }
+
+    // The report footer's subreport of 60 rows goes on over the next pages: each page writes only its slice.
+    [Fact]
+    public void SubreportCutAcrossPagesWritesEachRowOnce()
+    {
+        DataSet data = new DataSet();
+        DataTable t = data.Tables.Add();
+        t.Columns.Add("Region"); t.Columns.Add("Item"); t.Columns.Add("Qty", typeof(int));
+        t.Rows.Add("Region 0", "Item 0", 0);
+        ReportMaxWebViewer viewer = Viewer(data, 60);
+        Assert.Equal(0, viewer.LoadReportFromFile(Path.Combine(Dir, "web_report.rmd"), 0));
+        Assert.Equal(0, viewer.ExecuteReport());
+
+        var sw = new StringWriter();
+        viewer.RenderControl(new HtmlTextWriter(sw));
+        string[] pages = sw.ToString().Split(new[] { "class=\"rmwvpage\"" }, StringSplitOptions.None).Skip(1).ToArray();
+        Assert.True(pages.Length > 1);
+        var rows = pages.SelectMany(p => Regex.Matches(p, @"Sub&nbsp;line&nbsp;(\d+)").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)));
+        Assert.Equal(Enumerable.Range(0, 60), rows);
     }
 
     [Fact]

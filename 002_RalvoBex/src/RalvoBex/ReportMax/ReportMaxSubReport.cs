@@ -967,6 +967,11 @@ namespace RalvoBex.ReportMax
 
 					// prepare rcBounds
 					rcControl = new Rectangle(rcBounds.Left + ptLTW[0].X, top + ptLTW[0].Y, ptLTW[2].X-ptLTW[0].X, ptLTW[2].Y-ptLTW[0].Y);
+					// HTML has no clip: only the rows of this page's slice are written.
+					if( rcControl.Top < rcSubReport.Top || rcControl.Bottom > rcSubReport.Bottom )
+					{
+						continue;
+					}
 					control.Paint( viewer, writer, rcControl );
 				}
 				top += section.m_nHeight;
