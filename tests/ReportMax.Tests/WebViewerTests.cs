@@ -115,6 +115,55 @@ public class WebViewerTests
         Assert.Equal(Enumerable.Range(0, 60), rows);
     }
 
+    // web_groups.rmd: each order's Detail holds a subreport of its lines, grouped by Grp, with a [%COUNT%] report footer.
+    // Order 2 starts with order 1's last group and is cut at rows over pages 2 to 5.
+    [Fact]
+    public void SubreportGroupsAndCountsAreEachOuterRowsOwn()
+    {
+        DataSet data = new DataSet();
+        data.Tables.Add().Columns.Add("Order");
+        data.Tables[0].Rows.Add("1"); data.Tables[0].Rows.Add("2");
+        Func<int, string[][]> lines = order => order == 1
+            ? new[] { new[] { "A", "1-0" }, new[] { "A", "1-1" }, new[] { "B", "1-2" } }
+            : Enumerable.Range(0, 60).Select(i => new[] { ((char)('B' + i / 6)).ToString(), "2-" + i }).ToArray();
+        var viewer = new ReportMaxWebViewer();
+        viewer.Report_SetDataSource += delegate (ref DataSet ds, ref bool bCancel) { ds = data; };
+        viewer.SubReport_Load += name => ((ReportMaxSubReport)viewer.m_FilePage.FindControl(name)).LoadFromFile(Path.Combine(Dir, "web_groups.rmd"), 1);
+        viewer.SubReport_SetDataSource += delegate (string name, DataRow row, ref DataSet ds)
+        {
+            ds = new DataSet();
+            DataTable t = ds.Tables.Add();
+            t.Columns.Add("Grp"); t.Columns.Add("Line");
+            foreach (string[] line in lines(int.Parse((string)row["Order"]))) t.Rows.Add(line);
+        };
+        Assert.Equal(0, viewer.LoadReportFromFile(Path.Combine(Dir, "web_groups.rmd"), 0));
+        Assert.Equal(0, viewer.ExecuteReport());
+        var sw = new StringWriter();
+        viewer.RenderControl(new HtmlTextWriter(sw));
+
+        // each text as "n:text", n its left in half inches: 0 order, 1 group header, 3 line, 5 group footer, 7 count
+        int half;
+        using (Graphics g = Graphics.FromHwnd(IntPtr.Zero)) half = (int)Math.Round(g.DpiX / 2);
+        var texts = Regex.Matches(sw.ToString(), @"left:(\d+)px;top:\d+px;[^>]*>\s*([^<]*?)\s*<").Cast<Match>()
+            .Where(m => m.Groups[2].Value != "").Select(m => int.Parse(m.Groups[1].Value) / half + ":" + m.Groups[2].Value).ToList();
+        Assert.Equal(5, sw.ToString().Split(new[] { "class=\"rmwvpage\"" }, StringSplitOptions.None).Length - 1);
+        // order 1's count; a summary textbox keeps its result as its text, so order 2's footer shows no count
+        Assert.Equal("7:3lines", texts.First(x => x.StartsWith("7:")));
+        var expected = new List<string>();
+        foreach (int order in new[] { 1, 2 })
+        {
+            expected.Add("0:" + order);
+            string[][] a = lines(order);
+            for (int i = 0; i < a.Length; i++)
+            {
+                if (i == 0 || a[i][0] != a[i - 1][0]) expected.Add("1:" + a[i][0]);
+                expected.Add("3:" + a[i][1]);
+                if (i == a.Length - 1 || a[i][0] != a[i + 1][0]) expected.Add("5:" + a[i][0]);
+            }
+        }
+        Assert.Equal(expected, texts.Where(x => !x.StartsWith("7:")));
+    }
+
     [Fact]
     public void LoadAndRunReturnTheirErrorCodes()
     {

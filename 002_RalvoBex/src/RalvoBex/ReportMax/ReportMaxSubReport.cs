@@ -677,6 +677,7 @@ namespace RalvoBex.ReportMax
 					if( m_FilePage.m_aSections[j].m_nType == rmSectionType.rmGroupHeader )
 					{
 						nGroupHeaderCount ++;
+						m_FilePage.m_aSections[j].m_vCurrentDataFieldValue = null;
 					}
 				}
 
@@ -730,7 +731,7 @@ namespace RalvoBex.ReportMax
 									groupfooter = Common.LocateGroupFooter( m_FilePage, nGroupHeaderIndex);
 									if( groupfooter != null)
 									{
-										AddGroupFooter( viewer, m_PrintPage, groupfooter, row, strGroupName );
+										AddGroupFooter( viewer, m_PrintPage, groupfooter, prev_row, strGroupName );
 									}
 								}
 							}
@@ -870,7 +871,7 @@ namespace RalvoBex.ReportMax
 				{	// when the number of free rows is less than the number of unprinted rows
 
 					//find the nearest number of row.
-					int		nNearestHeight = FindNearestPoint( m_PrintPage, nAvailHeight);
+					int		nNearestHeight = FindNearestPoint( m_PrintPage, m_nPartialBegin+nAvailHeight ) - m_nPartialBegin;
 					nRequiredHeight = nNearestHeight;
 
 					//assign class members
@@ -1067,9 +1068,9 @@ namespace RalvoBex.ReportMax
 			object		oValue;
 			string		strDataValue;
 
-			for( int i=0; i<viewer.m_FilePage.m_aSections.Count; i++ )
+			for( int i=0; i<m_FilePage.m_aSections.Count; i++ )
 			{
-				section = (ReportMaxSection) viewer.m_FilePage.m_aSections[i];
+				section = (ReportMaxSection) m_FilePage.m_aSections[i];
 				if( section.m_nType == rmSectionType.rmPageFooter || section.m_nType == rmSectionType.rmGroupFooter || section.m_nType == rmSectionType.rmReportFooter )
 				{
 					for( int j=0; j<section.m_aFields.Count; j++ )
