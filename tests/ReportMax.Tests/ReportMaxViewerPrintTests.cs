@@ -20,25 +20,27 @@ namespace ReportMax.Tests
         [Fact]
         public void PrintButtonPrintsEveryPageWithItsData()
         {
-            ReportMaxViewer viewer = ViewerFixture.Run("orders.rmx", ViewerFixture.Orders(6, 10));
-            ToolStripItem print = viewer.Controls.OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripItem>()).First(i => i.ToolTipText == "Print");
+            using (ReportMaxViewer viewer = ViewerFixture.Run("orders.rmx", ViewerFixture.Orders(6, 10)))
+            {
+                ToolStripItem print = viewer.Controls.OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripItem>()).First(i => i.ToolTipText == "Print");
 
-            List<string> pages = Printed(() => print.PerformClick(), null, "txtwrite", "txt").Select(File.ReadAllText).ToList();
+                List<string> pages = Printed(() => print.PerformClick(), null, "txtwrite", "txt").Select(File.ReadAllText).ToList();
 
-            viewer.Dispose();
-            Assert.Equal(3, pages.Count);
-            for (int i = 0; i < 3; i++)
-                foreach (string s in ViewerFixture.Texts(viewer.m_aPrintPages[i]))
-                    Assert.Contains(s, pages[i]);
+                Assert.Equal(3, pages.Count);
+                for (int i = 0; i < 3; i++)
+                    foreach (string s in ViewerFixture.Texts(viewer.m_aPrintPages[i]))
+                        Assert.Contains(s, pages[i]);
+            }
         }
 
         [Fact]
         public void PageRangeTwoToThreePrintsTwoPages()
         {
-            ReportMaxViewer viewer = ViewerFixture.Run("orders.rmx", ViewerFixture.Orders(6, 10));
-
-            List<string> pages = Printed(() => viewer.DisplayReport(rmOutputType.rmOutputTypePrinter), "2-3", "txtwrite", "txt").Select(File.ReadAllText).ToList();
-            viewer.Dispose();
+            List<string> pages;
+            using (ReportMaxViewer viewer = ViewerFixture.Run("orders.rmx", ViewerFixture.Orders(6, 10)))
+            {
+                pages = Printed(() => viewer.DisplayReport(rmOutputType.rmOutputTypePrinter), "2-3", "txtwrite", "txt").Select(File.ReadAllText).ToList();
+            }
 
             Assert.Equal(2, pages.Count);
             Assert.Contains("Page 2 of 3", pages[0]);
@@ -59,21 +61,21 @@ namespace ReportMax.Tests
             File.WriteAllText(strFile, ViewerFixture.Layout(
                 ViewerFixture.Section("Band", rmSectionType.rmDetail, 0.5, "", controls.ToArray()),
                 ViewerFixture.Section("Blank", rmSectionType.rmReportFooter, 2, "")));
-            ReportMaxViewer viewer = ViewerFixture.Run(strFile, ViewerFixture.Orders(1, 1));
-
-            string strPng = Printed(() => viewer.HandlePrint(true), null, "pnggray -r100", "png").Single();
-
-            ReportMaxPage page = viewer.m_aPrintPages[0];
-            int nBandBottom = page.m_nTopMargin + page.m_aSections[0].m_nHeight;
             List<string> leaks = new List<string>();
-            using (Bitmap bmp = new Bitmap(strPng))
-                foreach (ReportMaxControl c in page.m_aSections[0].m_aFields)
-                {
-                    Assert.True(Dark(bmp, c.m_nLeft + c.m_nWidth / 2, nBandBottom - 5) || Dark(bmp, c.m_nLeft + 1, nBandBottom - 5), c.Name + " printed nothing in its band");
-                    if (Dark(bmp, c.m_nLeft + c.m_nWidth / 2, nBandBottom + 5) || Dark(bmp, c.m_nLeft + 1, nBandBottom + 5))
-                        leaks.Add(c.Name);
-                }
-            viewer.Dispose();
+            using (ReportMaxViewer viewer = ViewerFixture.Run(strFile, ViewerFixture.Orders(1, 1)))
+            {
+                string strPng = Printed(() => viewer.HandlePrint(true), null, "pnggray -r100", "png").Single();
+
+                ReportMaxPage page = viewer.m_aPrintPages[0];
+                int nBandBottom = page.m_nTopMargin + page.m_aSections[0].m_nHeight;
+                using (Bitmap bmp = new Bitmap(strPng))
+                    foreach (ReportMaxControl c in page.m_aSections[0].m_aFields)
+                    {
+                        Assert.True(Dark(bmp, c.m_nLeft + c.m_nWidth / 2, nBandBottom - 5) || Dark(bmp, c.m_nLeft + 1, nBandBottom - 5), c.Name + " printed nothing in its band");
+                        if (Dark(bmp, c.m_nLeft + c.m_nWidth / 2, nBandBottom + 5) || Dark(bmp, c.m_nLeft + 1, nBandBottom + 5))
+                            leaks.Add(c.Name);
+                    }
+            }
             Assert.Empty(leaks);
         }
 

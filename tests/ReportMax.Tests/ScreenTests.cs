@@ -51,83 +51,85 @@ namespace ReportMax.Tests
         [Fact]
         public void ButtonsGoToBoxKeysAndWheelSelectThePage()
         {
-            ReportMaxViewer viewer = Orders();
-            ToolStripTextBox txtGotoPage = (ToolStripTextBox)Field(viewer, "txtGotoPage");
+            using (ReportMaxViewer viewer = Orders())
+            {
+                ToolStripTextBox txtGotoPage = (ToolStripTextBox)Field(viewer, "txtGotoPage");
 
-            Click(viewer, "cmdPageDown");
-            Assert.Equal(1, CurrentPage(viewer));
-            Click(viewer, "cmdPageDown");
-            Click(viewer, "cmdPageDown");
-            Assert.Equal(2, CurrentPage(viewer));
-            Click(viewer, "cmdPageUp");
-            Assert.Equal(1, CurrentPage(viewer));
+                Click(viewer, "cmdPageDown");
+                Assert.Equal(1, CurrentPage(viewer));
+                Click(viewer, "cmdPageDown");
+                Click(viewer, "cmdPageDown");
+                Assert.Equal(2, CurrentPage(viewer));
+                Click(viewer, "cmdPageUp");
+                Assert.Equal(1, CurrentPage(viewer));
 
-            // a page past the end goes to the last; text that is not a number stays put
-            txtGotoPage.Text = "9";
-            Click(viewer, "cmdGotoPage");
-            Assert.Equal(2, CurrentPage(viewer));
-            Assert.Equal("3", txtGotoPage.Text);
-            txtGotoPage.Text = "1";
-            Key(txtGotoPage, Keys.Return);
-            Assert.Equal(0, CurrentPage(viewer));
-            txtGotoPage.Text = "two";
-            Key(txtGotoPage, Keys.Return);
-            Assert.Equal(0, CurrentPage(viewer));
-            Assert.Equal("1", txtGotoPage.Text);
+                // a page past the end goes to the last; text that is not a number stays put
+                txtGotoPage.Text = "9";
+                Click(viewer, "cmdGotoPage");
+                Assert.Equal(2, CurrentPage(viewer));
+                Assert.Equal("3", txtGotoPage.Text);
+                txtGotoPage.Text = "1";
+                Key(txtGotoPage, Keys.Return);
+                Assert.Equal(0, CurrentPage(viewer));
+                txtGotoPage.Text = "two";
+                Key(txtGotoPage, Keys.Return);
+                Assert.Equal(0, CurrentPage(viewer));
+                Assert.Equal("1", txtGotoPage.Text);
 
-            Key(viewer, Keys.End | Keys.Control);
-            Assert.Equal(2, CurrentPage(viewer));
-            Key(viewer, Keys.Home | Keys.Control);
-            Assert.Equal(0, CurrentPage(viewer));
-            // the page fits the viewer: one key scrolls to its foot, the next turns the page
-            Key(viewer, Keys.PageDown);
-            Key(viewer, Keys.PageDown);
-            Assert.Equal(1, CurrentPage(viewer));
-            Key(viewer, Keys.PageUp);
-            Assert.Equal(0, CurrentPage(viewer));
-            Assert.Equal("1", txtGotoPage.Text);
-            // PageUp left page 1 at its foot: the wheel turns down from a foot, up from a top
-            Wheel(viewer, -120);
-            Assert.Equal(1, CurrentPage(viewer));
-            Wheel(viewer, 120);
-            Assert.Equal(0, CurrentPage(viewer));
-            viewer.Dispose();
+                Key(viewer, Keys.End | Keys.Control);
+                Assert.Equal(2, CurrentPage(viewer));
+                Key(viewer, Keys.Home | Keys.Control);
+                Assert.Equal(0, CurrentPage(viewer));
+                // the page fits the viewer: one key scrolls to its foot, the next turns the page
+                Key(viewer, Keys.PageDown);
+                Key(viewer, Keys.PageDown);
+                Assert.Equal(1, CurrentPage(viewer));
+                Key(viewer, Keys.PageUp);
+                Assert.Equal(0, CurrentPage(viewer));
+                Assert.Equal("1", txtGotoPage.Text);
+                // PageUp left page 1 at its foot: the wheel turns down from a foot, up from a top
+                Wheel(viewer, -120);
+                Assert.Equal(1, CurrentPage(viewer));
+                Wheel(viewer, 120);
+                Assert.Equal(0, CurrentPage(viewer));
+            }
         }
 
         [Fact]
         public void ZoomStaysWithinHalfAndDouble()
         {
-            ReportMaxViewer viewer = Orders();
-
-            for (int i = 0; i < 15; i++) Click(viewer, "cmdZoomIn");
-            Assert.Equal(2.0f, viewer.m_nZoomPercentage);
-            // scrolled to the foot of the last page at 2.0, the page still scrolls at 0.5
-            Key(viewer, Keys.End | Keys.Control);
-            for (int i = 0; i < 20; i++) Key(viewer, Keys.Subtract);
-            Assert.Equal(0.5f, viewer.m_nZoomPercentage);
-            Key(viewer, Keys.Up);
-            Click(viewer, "cmdZoomIn");
-            Assert.Equal(0.6f, viewer.m_nZoomPercentage, 4);
-            Click(viewer, "cmdRefresh");
-            Assert.Equal(1.0f, viewer.m_nZoomPercentage);
-            viewer.Dispose();
+            using (ReportMaxViewer viewer = Orders())
+            {
+                for (int i = 0; i < 15; i++) Click(viewer, "cmdZoomIn");
+                Assert.Equal(2.0f, viewer.m_nZoomPercentage);
+                // scrolled to the foot of the last page at 2.0, the page still scrolls at 0.5
+                Key(viewer, Keys.End | Keys.Control);
+                for (int i = 0; i < 20; i++) Key(viewer, Keys.Subtract);
+                Assert.Equal(0.5f, viewer.m_nZoomPercentage);
+                Key(viewer, Keys.Up);
+                Click(viewer, "cmdZoomIn");
+                Assert.Equal(0.6f, viewer.m_nZoomPercentage, 4);
+                Click(viewer, "cmdRefresh");
+                Assert.Equal(1.0f, viewer.m_nZoomPercentage);
+            }
         }
 
         [Fact]
         public void ReportRunAfterClosingOneOnItsLastPageShowsItsFirstPage()
         {
-            ReportMaxViewer viewer = Orders();
-            Key(viewer, Keys.End | Keys.Control);
-            viewer.CloseReport();
-            Assert.Equal(0, viewer.LoadReportFromFile(ViewerFixture.DataPath("screen_page.rmx"), 0));
-            Assert.Equal(0, viewer.ExecuteReport());
+            using (ReportMaxViewer viewer = Orders())
+            {
+                Key(viewer, Keys.End | Keys.Control);
+                viewer.CloseReport();
+                Assert.Equal(0, viewer.LoadReportFromFile(ViewerFixture.DataPath("screen_page.rmx"), 0));
+                Assert.Equal(0, viewer.ExecuteReport());
 
-            Bitmap bmp = new Bitmap(900, 600);
-            viewer.DrawToBitmap(bmp, new Rectangle(0, 0, 900, 600));
-            Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(20 + 100, 40 + 72 + 10).ToArgb());
-            Assert.Equal("1", ((ToolStripTextBox)Field(viewer, "txtGotoPage")).Text);
-            Assert.Equal(" of 1", ((ToolStripLabel)Field(viewer, "lblOf")).Text);
-            viewer.Dispose();
+                Bitmap bmp = new Bitmap(900, 600);
+                viewer.DrawToBitmap(bmp, new Rectangle(0, 0, 900, 600));
+                Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(20 + 100, 40 + 72 + 10).ToArgb());
+                Assert.Equal("1", ((ToolStripTextBox)Field(viewer, "txtGotoPage")).Text);
+                Assert.Equal(" of 1", ((ToolStripLabel)Field(viewer, "lblOf")).Text);
+            }
         }
 
         // screen_page.rmx: top margin 0.5 in, a report header 1 in high holding a red rectangle at
@@ -138,26 +140,27 @@ namespace ReportMax.Tests
         [InlineData(1.5f)]
         public void PaintedPageHoldsTheShapeAndTextboxWhereTheLayoutPutsThem(float nZoom)
         {
-            ReportMaxViewer viewer = ViewerFixture.Run("screen_page.rmx", ViewerFixture.Orders(1, 3));
-            viewer.Size = new Size(1000, 800);
-            viewer.m_nZoomPercentage = nZoom;
-            Bitmap bmp = new Bitmap(1000, 800);
-            viewer.DrawToBitmap(bmp, new Rectangle(0, 0, 1000, 800));
+            using (ReportMaxViewer viewer = ViewerFixture.Run("screen_page.rmx", ViewerFixture.Orders(1, 3)))
+            {
+                viewer.Size = new Size(1000, 800);
+                viewer.m_nZoomPercentage = nZoom;
+                Bitmap bmp = new Bitmap(1000, 800);
+                viewer.DrawToBitmap(bmp, new Rectangle(0, 0, 1000, 800));
 
-            Func<double, double, Color> At = (x, y) => bmp.GetPixel(20 + (int)(nZoom * x * 96), 40 + (int)(nZoom * (0.5 + y) * 96));
-            Assert.Equal(Color.Red.ToArgb(), At(1.05, 0.3).ToArgb());
-            Assert.Equal(Color.Red.ToArgb(), At(1.95, 0.7).ToArgb());
-            Assert.Equal(Color.White.ToArgb(), At(2.05, 0.5).ToArgb());
-            Assert.Equal(Color.Blue.ToArgb(), At(3.02, 0.3).ToArgb());
-            Assert.Equal(Color.Blue.ToArgb(), At(4.95, 0.7).ToArgb());
-            Assert.Equal(Color.White.ToArgb(), At(3.5, 0.2).ToArgb());
-            // the detail rows' text is drawn (black) under the header
-            bool bText = false;
-            for (int x = 0; x < 96 && !bText; x++)
-                for (int y = 0; y < 29 && !bText; y++)
-                    bText = At(1 + x / 96.0, 1 + y / 96.0).R < 128;
-            Assert.True(bText);
-            viewer.Dispose();
+                Func<double, double, Color> At = (x, y) => bmp.GetPixel(20 + (int)(nZoom * x * 96), 40 + (int)(nZoom * (0.5 + y) * 96));
+                Assert.Equal(Color.Red.ToArgb(), At(1.05, 0.3).ToArgb());
+                Assert.Equal(Color.Red.ToArgb(), At(1.95, 0.7).ToArgb());
+                Assert.Equal(Color.White.ToArgb(), At(2.05, 0.5).ToArgb());
+                Assert.Equal(Color.Blue.ToArgb(), At(3.02, 0.3).ToArgb());
+                Assert.Equal(Color.Blue.ToArgb(), At(4.95, 0.7).ToArgb());
+                Assert.Equal(Color.White.ToArgb(), At(3.5, 0.2).ToArgb());
+                // the detail rows' text is drawn (black) under the header
+                bool bText = false;
+                for (int x = 0; x < 96 && !bText; x++)
+                    for (int y = 0; y < 29 && !bText; y++)
+                        bText = At(1 + x / 96.0, 1 + y / 96.0).R < 128;
+                Assert.True(bText);
+            }
         }
 
         // One detail textbox bound to column V, or holding a function, formatted by its keys.
@@ -182,12 +185,13 @@ namespace ReportMax.Tests
             string strLayout = ViewerFixture.Layout(ViewerFixture.Section("Detail", rmSectionType.rmDetail, 0.3, "",
                 "<TEXTBOX Name=\"txtV\" " + strDataField + strKeys + " Left=\"1\" Top=\"0\" Width=\"2\" Height=\"0.25\" " + ViewerFixture.Font + "></TEXTBOX>"));
 
-            ReportMaxViewer viewer = ViewerFixture.NewViewer(ds);
-            Assert.Equal(0, viewer.LoadReportFromMemory(strLayout, 0));
-            Assert.Equal(0, viewer.ExecuteReport());
+            using (ReportMaxViewer viewer = ViewerFixture.NewViewer(ds))
+            {
+                Assert.Equal(0, viewer.LoadReportFromMemory(strLayout, 0));
+                Assert.Equal(0, viewer.ExecuteReport());
 
-            Assert.Equal(string.Format(strExpected, DateTime.Now), ViewerFixture.Texts(viewer.m_aPrintPages[0])[0]);
-            viewer.Dispose();
+                Assert.Equal(string.Format(strExpected, DateTime.Now), ViewerFixture.Texts(viewer.m_aPrintPages[0])[0]);
+            }
         }
     }
 }
