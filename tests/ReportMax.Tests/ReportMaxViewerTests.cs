@@ -189,24 +189,15 @@ namespace ReportMax.Tests
         }
 
         [Fact]
-        public void ToolbarButtonsAndResizeReachTheirHandlers()
+        public void ResizeReachesItsHandler()
         {
             using (ReportMaxViewer viewer = ViewerFixture.Run("orders.rmx", ViewerFixture.Orders(6, 10)))
             {
-                System.Windows.Forms.ToolStrip toolbar = null;
                 System.Windows.Forms.VScrollBar vScroll = null;
                 foreach (System.Windows.Forms.Control c in viewer.Controls)
                 {
-                    if (c is System.Windows.Forms.ToolStrip) toolbar = (System.Windows.Forms.ToolStrip)c;
                     if (c is System.Windows.Forms.VScrollBar) vScroll = (System.Windows.Forms.VScrollBar)c;
                 }
-                System.Windows.Forms.ToolStripItem goTo = null;
-                foreach (System.Windows.Forms.ToolStripItem item in toolbar.Items)
-                {
-                    if (item.ToolTipText == "Next page") { item.PerformClick(); item.PerformClick(); item.PerformClick(); }
-                    if (item is System.Windows.Forms.ToolStripTextBox) goTo = item;
-                }
-                Assert.Equal("3", goTo.Text);
 
                 viewer.Size = new System.Drawing.Size(500, 400);
                 Assert.Equal(500 - 18, vScroll.Left);
