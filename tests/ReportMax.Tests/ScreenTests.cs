@@ -44,6 +44,7 @@ namespace ReportMax.Tests
         {
             ReportMaxViewer viewer = ViewerFixture.Run("orders.rmx", ViewerFixture.Orders(6, 10));
             viewer.Size = new Size(900, 1200);
+            if (viewer.m_aPrintPages.Count != 3) viewer.Dispose();   // the assertion below fails: not left to the finalizer
             Assert.Equal(3, viewer.m_aPrintPages.Count);
             return viewer;
         }
