@@ -2,7 +2,7 @@
  * unimplemented (it prints "NOT IMPLEMENTED YET" and returns the points unchanged, so
  * Graphics.TransformPoints turns inches into inches instead of pixels under Mono).
  * Built as a small library that links libgdiplus, so every other Gdip* call resolves to
- * libgdiplus itself; Mono is pointed at it through a dllmap (see tests/run.sh). */
+ * libgdiplus itself; Mono is pointed at it through a dllmap (see build.sh). */
 typedef int GpStatus;
 typedef struct { float X, Y; } GpPointF;
 typedef struct { int X, Y; } GpPoint;
