@@ -57,7 +57,8 @@ namespace RalvoBex.ReportMax
             hints[EncodeHintType.MARGIN] = 0;
             hints[EncodeHintType.ERROR_CORRECTION] = (int)m_nPDF417ErrorLevel;
             hints[EncodeHintType.PDF417_DIMENSIONS] = new Dimensions(m_nPDF417ColCount, m_nPDF417ColCount, m_nPDF417RowCount, m_nPDF417RowCount);
-            // The writer turns the matrix when the asked height is over the width and the matrix is not.
+            // The writer turns the matrix when the asked shape (taller than wide or not) differs from the
+            // matrix's (17 modules a column plus 69 wide, 4 pixel rows a row high): ask for the matrix's own.
             int nTall = 17 * m_nPDF417ColCount + 69 < 4 * m_nPDF417RowCount ? 1 : 0;
             ZXing.Common.BitMatrix matrix = new PDF417Writer().encode(text, BarcodeFormat.PDF_417, 0, nTall, hints);
 
