@@ -91,6 +91,40 @@ namespace ReportMax.Tests
         }
 
         [Fact]
+        public void PdfExportEndsThePathOfAFrameItDoesNotPaint()
+        {
+            // A transparent shape with no border over a label, and a checkbox (its frame: transparent, no border).
+            string strFile = NewFile(".pdf");
+            using (ReportMaxViewer viewer = ViewerFixture.NewViewer(ViewerFixture.Orders(1, 1)))
+            {
+                viewer.LoadReportFromMemory(ViewerFixture.Layout(
+                    ViewerFixture.Section("Header", rmSectionType.rmReportHeader, 0.5, "",
+                        "<LABEL Name=\"lblUnder\" Text=\"under\" Left=\"0.1\" Top=\"0.1\" Width=\"1\" Height=\"0.25\" " + ViewerFixture.Font + "></LABEL>",
+                        "<SHAPE Name=\"shpOver\" Type=\"0\" Left=\"0.1\" Top=\"0.1\" Width=\"1\" Height=\"0.3\" Transparent=\"1\" BorderStyle=\"0\"></SHAPE>"),
+                    ViewerFixture.Section("Detail", rmSectionType.rmDetail, 0.3, "",
+                        "<CHECKBOX Name=\"chkStock\" Caption=\"in stock\" Left=\"0.1\" Top=\"0\" Width=\"2\" Height=\"0.25\" " + ViewerFixture.Font + "></CHECKBOX>")), 0);
+                viewer.ExecuteReport();
+                viewer.HandleExportPDF(strFile);
+            }
+
+            iTextSharp.text.pdf.PdfReader reader = new iTextSharp.text.pdf.PdfReader(strFile);
+            string strContent = Encoding.GetEncoding(1252).GetString(reader.GetPageContent(1));
+            Assert.Contains("in stock", PdfPageText(reader, 1));
+            reader.Close();
+            // The content's operators, strings left out: a path begun is painted or ended (n) before any other operator.
+            string[] aOperators = Regex.Split(Regex.Replace(strContent, @"\((?:\\.|[^\\)])*\)", " "), @"[\s\[\]<>]+")
+                .Where(t => Regex.IsMatch(t, @"^[A-Za-z'""][A-Za-z*]*$")).ToArray();
+            string strOpen = null;
+            foreach (string strOperator in aOperators)
+            {
+                if (Regex.IsMatch(strOperator, @"^(re|m|l|c|v|y|h)$")) strOpen = strOperator;
+                else if (Regex.IsMatch(strOperator, @"^(S|s|f|F|f\*|B|B\*|b|b\*|n)$")) strOpen = null;
+                else if (strOperator != "W" && strOperator != "W*") Assert.True(strOpen == null, "path begun with " + strOpen + " left open before " + strOperator);
+            }
+            Assert.Null(strOpen);
+        }
+
+        [Fact]
         public void ExcelExportWritesABandARowOfValidCells()
         {
             string strFile = NewFile(".xlsx");

@@ -80,7 +80,7 @@ namespace ReportMax.Tests
                 {
                     ReportMaxSubReport sub = subs[n - 1];
                     // Group footers get the last row of their own group.
-                    Assert.Equal(new[] { "Parts", "Product " + n + "-1", "1", "Parts", "Labour", "Product " + n + "-2", "2", "Labour" },
+                    Assert.Equal(new[] { "Parts", "Product " + n + "-1", "1", "Parts", "1 over 1", "Labour", "Product " + n + "-2", "2", "Labour", "2 over 1", "qty 3 over 2" },
                         ViewerFixture.Texts(sub.m_PrintPage));
                     Assert.Equal("LinesHeader|KindHeader|LineDetail|KindFooter|KindHeader|LineDetail|KindFooter|LinesFooter",
                         string.Join("|", sub.m_PrintPage.m_aSections.ConvertAll(s => s.Name)));
@@ -108,6 +108,22 @@ namespace ReportMax.Tests
             File.Delete(strFile);
             foreach (string strText in new[] { "Product 1-1", "Product 1-2", "Product 2-1", "Product 2-2", "Labour" })
                 Assert.Contains("(" + strText + ")", strContent);
+        }
+
+        [Fact]
+        public void FootersSumAndCountTheLinesOfEachOuterRow()
+        {
+            // Order n has n + 1 lines of n, 2n, ...: the first half Parts, the rest Labour.
+            ReportMaxViewer.SubReportSetDataSourceHandler lines = (string strReport, DataRow row, ref DataSet ds) =>
+            {
+                Lines((int)row["OrderNo"] + 1)(strReport, row, ref ds);
+                foreach (DataRow line in ds.Tables[0].Rows) line["Qty"] = (int)line["Qty"] * (int)row["OrderNo"];
+            };
+            using (ReportMaxViewer viewer = ViewerFixture.Run("sub_orders.rmx", Orders(3), v => v.SubReport_SetDataSource += lines))
+            {
+                List<string> footers = SubReports(viewer).ConvertAll(sub => string.Join(", ", ViewerFixture.Texts(sub.m_PrintPage).FindAll(t => t.Contains("over"))));
+                Assert.Equal(new[] { "1 over 1, 2 over 1, qty 3 over 2", "2 over 1, 10 over 2, qty 12 over 3", "9 over 2, 21 over 2, qty 30 over 4" }, footers);
+            }
         }
 
         [Fact]

@@ -1105,15 +1105,16 @@ namespace RalvoBex.ReportMax
 					}
 				}
 
-            //Setting data once only for all the detail label and textboxes
-            Section.SetData(viewer,row);
-
-			String strName = this.Name;
-			viewer.FireSubReportDetailFormatEvent(strName, Section,row);
-
             ReportMaxSection pInfo = new ReportMaxSection();
 			Section.Clone(pInfo,true,false);
 			Page.m_aSections.Add(pInfo);
+
+            //Setting data on the copy: the layout's section serves every outer row
+            pInfo.SetData(viewer,row);
+
+			String strName = this.Name;
+			viewer.FireSubReportDetailFormatEvent(strName, pInfo,row);
+
             pInfo.Format(viewer,row,ref Page);
 
         }
@@ -1121,12 +1122,10 @@ namespace RalvoBex.ReportMax
 
         private void AddReportHeader( ReportMaxViewer viewer, ReportMaxPage Page, ReportMaxSection Section, DataRow row )
         {
-            //Setting data once only for all the detail label and textboxes
-            Section.SetData(viewer,row);
-
             ReportMaxSection pInfo = new ReportMaxSection();
 			Section.Clone(pInfo,true,false);
 			Page.m_aSections.Add(pInfo);
+            pInfo.SetData(viewer,row);
 
 			String strName = this.Name;
             viewer.FireSubReportReportHeaderFormat(strName,Page);
@@ -1138,12 +1137,10 @@ namespace RalvoBex.ReportMax
 
         private void AddReportFooter( ReportMaxViewer viewer, ReportMaxPage Page, ReportMaxSection Section, DataRow row )
         {
-            //Setting data once only for all the detail label and textboxes
-            Section.SetData(viewer,row);
-
             ReportMaxSection pInfo = new ReportMaxSection();
             Section.Clone(pInfo,true,false);
 			Page.m_aSections.Add(pInfo);
+            pInfo.SetData(viewer,row);
 
 			String strName = this.Name;
 			viewer.FireSubReportReportFooterFormat(strName,Page);
@@ -1171,16 +1168,13 @@ namespace RalvoBex.ReportMax
         private void AddGroupHeader( ReportMaxViewer viewer, ReportMaxPage Page, ReportMaxSection Section, DataRow row, String strGroupName )
         {
 
-             //Setting data once only for all the detail label and textboxes
-            Section.SetData(viewer,row);
-
-
-            String strName = this.Name;
-            viewer.FireSubReportGroupHeaderFormat(strName,Section,row,strGroupName);
-
             ReportMaxSection pInfo = new ReportMaxSection();
 			Section.Clone(pInfo,true,false);
 			Page.m_aSections.Add(pInfo);
+            pInfo.SetData(viewer,row);
+
+            String strName = this.Name;
+            viewer.FireSubReportGroupHeaderFormat(strName,pInfo,row,strGroupName);
 
 			pInfo.Format(viewer,row,ref Page);
         }
@@ -1191,17 +1185,13 @@ namespace RalvoBex.ReportMax
 			ReportMaxControl control;
 			ReportMaxTextbox textbox;
 
-            //Setting data once only for all the detail label and textboxes
-            Section.SetData(viewer,row);
-
-        
-            String strName = this.Name;
-            viewer.FireSubReportGroupFooterFormat(strName,Section,row,strGroupName);
-        
-
 			ReportMaxSection pInfo = new ReportMaxSection();
 			Section.Clone(pInfo,true,false);
 			Page.m_aSections.Add(pInfo);
+            pInfo.SetData(viewer,row);
+
+            String strName = this.Name;
+            viewer.FireSubReportGroupFooterFormat(strName,pInfo,row,strGroupName);
 
 			pInfo.Format(viewer,row,ref Page);			
 

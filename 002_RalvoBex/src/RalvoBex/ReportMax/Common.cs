@@ -1422,6 +1422,10 @@ namespace RalvoBex.ReportMax
 			{
 				cb.Stroke();
 			}
+			else
+			{
+				cb.NewPath();
+			}
 			if (rmBorderStyle.rmBorderStyleNone != BorderStyle)
 			{
 				cb.ResetRgbColorStroke();

@@ -1114,26 +1114,24 @@ namespace RalvoBex.ReportMax
 				}
 			}
 
-			Section.SetData( viewer, row );
-
-			//Format event
-			string strSectionName = this.Name;
-			viewer.FireSubReportDetailFormatEvent( strSectionName, Section, row );
-
 			ReportMaxSection		section_temp = new ReportMaxSection();
 			Section.Clone( section_temp, true, false );
 			Page.m_aSections.Add( section_temp );
+			section_temp.SetData( viewer, row );
+
+			//Format event
+			string strSectionName = this.Name;
+			viewer.FireSubReportDetailFormatEvent( strSectionName, section_temp, row );
 			
 			section_temp.Format( viewer, row, ref Page );
 		}
 
 		private void AddReportHeader( ReportMaxWebViewer viewer, ReportMaxPage Page, ReportMaxSection Section, DataRow row )
 		{
-			Section.SetData( viewer, row );
-			
 			ReportMaxSection		section_temp = new ReportMaxSection();
 			Section.Clone( section_temp, true, false );
 			Page.m_aSections.Add( section_temp );
+			section_temp.SetData( viewer, row );
 			
 			string strSubReportName = this.Name;
 			viewer.FireSubReportReportHeaderFormat( strSubReportName, Page );
@@ -1143,11 +1141,10 @@ namespace RalvoBex.ReportMax
 	
 		private void AddReportFooter( ReportMaxWebViewer viewer, ReportMaxPage Page, ReportMaxSection Section, DataRow row )
 		{
-			Section.SetData( viewer, row );
-			
 			ReportMaxSection		section_temp = new ReportMaxSection();
 			Section.Clone( section_temp, true, false );
 			Page.m_aSections.Add( section_temp );
+			section_temp.SetData( viewer, row );
 
 			string strSubReportName = this.Name;
 			viewer.FireSubReportReportFooterFormat( strSubReportName, Page );
@@ -1172,30 +1169,28 @@ namespace RalvoBex.ReportMax
 
 		private void AddGroupHeader( ReportMaxWebViewer viewer, ReportMaxPage Page, ReportMaxSection Section, DataRow row, string strGroupName )
 		{
-			Section.SetData( viewer, row );
-				
-			//Format event
-			string strSectionName = this.Name;
-			viewer.FireSubReportGroupHeaderFormat( strSectionName, Section, row, strGroupName);
-
 			ReportMaxSection		section_temp = new ReportMaxSection();
 			Section.Clone( section_temp, true, false );
 			Page.m_aSections.Add( section_temp );
+			section_temp.SetData( viewer, row );
+				
+			//Format event
+			string strSectionName = this.Name;
+			viewer.FireSubReportGroupHeaderFormat( strSectionName, section_temp, row, strGroupName);
 			
 			section_temp.Format( viewer, row, ref Page );
 		}
 		
 		private void AddGroupFooter( ReportMaxWebViewer viewer, ReportMaxPage Page, ReportMaxSection Section, DataRow row, string strGroupName )
 		{
-			Section.SetData( viewer, row );
-			
-			//Format event
-			string strSectionName = this.Name;
-			viewer.FireSubReportGroupFooterFormat( strSectionName, Section, row, strGroupName );
-
 			ReportMaxSection		section_temp = new ReportMaxSection();
 			Section.Clone( section_temp, true, false );
 			Page.m_aSections.Add( section_temp );
+			section_temp.SetData( viewer, row );
+			
+			//Format event
+			string strSectionName = this.Name;
+			viewer.FireSubReportGroupFooterFormat( strSectionName, section_temp, row, strGroupName );
 			
 			section_temp.Format( viewer, row, ref Page );
 			
