@@ -1019,6 +1019,7 @@ namespace RalvoBex.ReportMax
 
             font.Dispose();
             font = null;
+            textBrush.Dispose();
 
             g.ResetClip();
             region.Dispose();
@@ -1181,6 +1182,7 @@ namespace RalvoBex.ReportMax
 
             font.Dispose();
             font = null;
+            textBrush.Dispose();
 
             g.ResetClip();
             region.Dispose();

@@ -975,12 +975,14 @@ namespace RalvoBex.ReportMax
 
             font.Dispose();
             font = null;
+            pMyForeBrush.Dispose();
 
             g.ResetClip();
 
             rgnView.Dispose();
             rgnView = null;
 
+            stringFormat.Dispose();
             stringFormat = null;
 
             m_nBottomMargin = bMargin;
@@ -1139,12 +1141,14 @@ namespace RalvoBex.ReportMax
 
             font.Dispose();
             font = null;
+            pMyForeBrush.Dispose();
 
             g.ResetClip();
 
             rgnView.Dispose();
             rgnView = null;
 
+            stringFormat.Dispose();
             stringFormat = null;
 
             m_nBottomMargin = bMargin;

@@ -1572,10 +1572,12 @@ namespace RalvoBex.ReportMax
 
             f.Dispose();
             f = null;
+            brForeColor.Dispose();
 
             g.ResetClip();
             rgnClip.Dispose();
             rgnClip = null;
+            sf.Dispose();
             sf = null;
 
             m_nBottomMargin = nV;
@@ -1728,10 +1730,12 @@ namespace RalvoBex.ReportMax
 
             f.Dispose();
             f = null;
+            brForeColor.Dispose();
 
             g.ResetClip();
             rgnClip.Dispose();
             rgnClip = null;
+            sf.Dispose();
             sf = null;
 
             m_nBottomMargin = nV;

@@ -613,6 +613,7 @@ namespace RalvoBex.ReportMax
             // The catch above lets every exception through to this point, so the font is always
             // released.
             font.Dispose(); font = null;
+            barbrush.Dispose();
 
             Common.ExportDrawImage(pdf, writer, cb, bitmap, rcBounds, Barcode.Transparent, Barcode.BackColor, false, 0f);
             

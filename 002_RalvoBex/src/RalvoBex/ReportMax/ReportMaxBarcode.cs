@@ -983,6 +983,7 @@ namespace RalvoBex.ReportMax
 
 			printfont.Dispose();
 			printfont = null;
+			fgbrush.Dispose();
 			// ResetClip leaves no clip at all, not the clip that was in place before Print.
 			g.ResetClip();
 			rgnRect.Dispose();

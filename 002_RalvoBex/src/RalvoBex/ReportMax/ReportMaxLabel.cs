@@ -1040,12 +1040,14 @@ namespace RalvoBex.ReportMax
 
             newF.Dispose();
             newF = null;
+            fcBrush.Dispose();
 
             g.ResetClip();
 
             rgnLabel.Dispose();
             rgnLabel = null;
 
+            sf.Dispose();
             sf = null;
 
             m_nBottomMargin = nBottomMargin;

@@ -1513,10 +1513,12 @@ namespace RalvoBex.ReportMax
 
             font.Dispose();
             font = null;
+            brush.Dispose();
 
             g.ResetClip();
             region.Dispose();
             region = null;
+            sfXFormat.Dispose();
             sfXFormat = null;
 
             m_nBottomMargin = nSavedMarginBottom;
