@@ -318,6 +318,8 @@ namespace RalvoBex.ReportMax
 				
 			// Draws border
 			Pen pen = new Pen(m_crBorderColor, (float)(m_nBorderWidth * dblPercent));
+			try
+			{
 
 			// Transparent
 
@@ -456,6 +458,9 @@ namespace RalvoBex.ReportMax
 					}
 				}
 	
+			}
+			finally
+			{
 			// Pen and region are created per call and disposed here; ResetClip clears the clip
 			// entirely rather than restoring the caller's.
 			pen.Dispose();
@@ -466,6 +471,7 @@ namespace RalvoBex.ReportMax
 
 			rgnPartialShow.Dispose();
 			rgnPartialShow = null;
+			}
 		}
 
 		// Print method
@@ -506,6 +512,8 @@ namespace RalvoBex.ReportMax
 			
 			// Draws border
 			Pen pen = new Pen(m_crBorderColor, (float)(m_nBorderWidth * nScaleY));
+			try
+			{
 
 			// Transparent
 
@@ -634,6 +642,9 @@ namespace RalvoBex.ReportMax
 					}
 				}
 	
+			}
+			finally
+			{
 			pen.Dispose();
 			pen = null;
 
@@ -642,6 +653,7 @@ namespace RalvoBex.ReportMax
 
 			rgnPartialShow.Dispose();
 			rgnPartialShow = null;
+			}
 		}
 	};
 }

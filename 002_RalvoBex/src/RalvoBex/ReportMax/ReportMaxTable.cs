@@ -615,6 +615,8 @@ namespace RalvoBex.ReportMax
 
 			g.SetClip(rgnBorder, CombineMode.Intersect); // 해당 컨트롤's 보더로 진입...
 			Pen pen = new Pen(m_crBorderColor, (float)(m_nBorderWidth * nScaleY));
+			try
+			{
 
 			// Render Background;
 			if(m_bTransparent == false)
@@ -742,12 +744,16 @@ namespace RalvoBex.ReportMax
 				}
 			}
 
+			}
+			finally
+			{
 			pen.Dispose();
 			pen = null;
 
 			g.ResetClip();
 			rgnBorder.Dispose();
 			rgnBorder = null;
+			}
 		}
 
 		#endregion
