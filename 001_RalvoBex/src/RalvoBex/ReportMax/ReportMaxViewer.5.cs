@@ -683,8 +683,8 @@ namespace RalvoBex.ReportMax
 			bmp.MakeTransparent(Color.FromArgb(255, 255, 255));
 			// Centres the icon vertically in the 20 high band. For example, a 16 high icon starts
 			// 2 below the top.
-			rcButton = new Rectangle(nLeftPos, rcBounds.Top + (20 - bmp.Height) / 2, nLeftPos + bmp.Width,
-				rcBounds.Top + (20 - bmp.Height) / 2 + bmp.Height);
+			rcButton = new Rectangle(nLeftPos, rcBounds.Top + (20 - bmp.Height) / 2, bmp.Width,
+				bmp.Height);
 
 			g.DrawImageUnscaled(bmp, rcButton.Left, rcButton.Top);
 
@@ -709,12 +709,12 @@ namespace RalvoBex.ReportMax
 			// print button
 			bmp = (Bitmap)Main.ResourceManager.GetObject("IDB_PRINT");
 			bmp.MakeTransparent(Color.FromArgb(255, 255, 255));
-			rcButton = new Rectangle(nLeftPos, rcBounds.Top + (20 - bmp.Height) / 2, nLeftPos + bmp.Width,
-				rcBounds.Top + (20 - bmp.Height) / 2 + bmp.Height);
+			rcButton = new Rectangle(nLeftPos, rcBounds.Top + (20 - bmp.Height) / 2, bmp.Width,
+				bmp.Height);
 
 			g.DrawImageUnscaled(bmp, rcButton.Left, rcButton.Top);
 
-			if (m_nToolbarButtonIndex == 0)
+			if (m_nToolbarButtonIndex == 1)
 			{
 				rcButton.Inflate(2, 2);
 				if (m_bMouseDown)
@@ -734,12 +734,12 @@ namespace RalvoBex.ReportMax
 			// page up button
 			bmp = (Bitmap)Main.ResourceManager.GetObject("IDB_PAGEUP");
 			bmp.MakeTransparent(Color.FromArgb(255, 255, 255));
-			rcButton = new Rectangle(nLeftPos, rcBounds.Top + (20 - bmp.Height) / 2, nLeftPos + bmp.Width,
-				rcBounds.Top + (20 - bmp.Height) / 2 + bmp.Height);
+			rcButton = new Rectangle(nLeftPos, rcBounds.Top + (20 - bmp.Height) / 2, bmp.Width,
+				bmp.Height);
 
 			g.DrawImageUnscaled(bmp, rcButton.Left, rcButton.Top);
 
-			if (m_nToolbarButtonIndex == 0)
+			if (m_nToolbarButtonIndex == 2)
 			{
 				rcButton.Inflate(2, 2);
 				if (m_bMouseDown)
@@ -760,12 +760,12 @@ namespace RalvoBex.ReportMax
 			// page down button
 			bmp = (Bitmap)Main.ResourceManager.GetObject("IDB_PAGEDOWN");
 			bmp.MakeTransparent(Color.FromArgb(255, 255, 255));
-			rcButton = new Rectangle(nLeftPos, rcBounds.Top + (20 - bmp.Height) / 2, nLeftPos + bmp.Width,
-				rcBounds.Top + (20 - bmp.Height) / 2 + bmp.Height);
+			rcButton = new Rectangle(nLeftPos, rcBounds.Top + (20 - bmp.Height) / 2, bmp.Width,
+				bmp.Height);
 
 			g.DrawImageUnscaled(bmp, rcButton.Left, rcButton.Top);
 
-			if (m_nToolbarButtonIndex == 0)
+			if (m_nToolbarButtonIndex == 3)
 			{
 				rcButton.Inflate(2, 2);
 				if (m_bMouseDown)
@@ -788,12 +788,12 @@ namespace RalvoBex.ReportMax
 			// The zoom icons use a near-white colour as their transparent key, unlike the other
 			// buttons, which use pure white.
 			bmp.MakeTransparent(Color.FromArgb(252, 254, 252));
-			rcButton = new Rectangle(nLeftPos, rcBounds.Top + (20 - bmp.Height) / 2, nLeftPos + bmp.Width,
-				rcBounds.Top + (20 - bmp.Height) / 2 + bmp.Height);
+			rcButton = new Rectangle(nLeftPos, rcBounds.Top + (20 - bmp.Height) / 2, bmp.Width,
+				bmp.Height);
 
 			g.DrawImageUnscaled(bmp, rcButton.Left, rcButton.Top);
 
-			if (m_nToolbarButtonIndex == 0)
+			if (m_nToolbarButtonIndex == 4)
 			{
 				rcButton.Inflate(2, 2);
 				if (m_bMouseDown)
@@ -813,12 +813,12 @@ namespace RalvoBex.ReportMax
 			// zoom out button
 			bmp = (Bitmap)Main.ResourceManager.GetObject("IDB_ZOOMOUT");
 			bmp.MakeTransparent(Color.FromArgb(252, 254, 252));
-			rcButton = new Rectangle(nLeftPos, rcBounds.Top + (20 - bmp.Height) / 2, nLeftPos + bmp.Width,
-				rcBounds.Top + (20 - bmp.Height) / 2 + bmp.Height);
+			rcButton = new Rectangle(nLeftPos, rcBounds.Top + (20 - bmp.Height) / 2, bmp.Width,
+				bmp.Height);
 
 			g.DrawImageUnscaled(bmp, rcButton.Left, rcButton.Top);
 
-			if (m_nToolbarButtonIndex == 0)
+			if (m_nToolbarButtonIndex == 5)
 			{
 				rcButton.Inflate(2, 2);
 				if (m_bMouseDown)
@@ -838,12 +838,12 @@ namespace RalvoBex.ReportMax
 			// refresh button
 			bmp = (Bitmap)Main.ResourceManager.GetObject("IDB_REFRESH");
 			bmp.MakeTransparent(Color.FromArgb(255, 255, 255));
-			rcButton = new Rectangle(nLeftPos, rcBounds.Top + (20 - bmp.Height) / 2, nLeftPos + bmp.Width,
-				rcBounds.Top + (20 - bmp.Height) / 2 + bmp.Height);
+			rcButton = new Rectangle(nLeftPos, rcBounds.Top + (20 - bmp.Height) / 2, bmp.Width,
+				bmp.Height);
 
 			g.DrawImageUnscaled(bmp, rcButton.Left, rcButton.Top);
 
-			if (m_nToolbarButtonIndex == 0)
+			if (m_nToolbarButtonIndex == 6)
 			{
 				rcButton.Inflate(2, 2);
 				if (m_bMouseDown)
@@ -878,12 +878,12 @@ namespace RalvoBex.ReportMax
 			// go to button
 			bmp = (Bitmap)Main.ResourceManager.GetObject("IDB_GOTO");
 			bmp.MakeTransparent(Color.FromArgb(255, 255, 255));
-			rcButton = new Rectangle(nLeftPos, rcBounds.Top + (20 - bmp.Height) / 2, nLeftPos + bmp.Width,
-				rcBounds.Top + (20 - bmp.Height) / 2 + bmp.Height);
+			rcButton = new Rectangle(nLeftPos, rcBounds.Top + (20 - bmp.Height) / 2, bmp.Width,
+				bmp.Height);
 
 			g.DrawImageUnscaled(bmp, rcButton.Left, rcButton.Top);
 
-			if (m_nToolbarButtonIndex == 0)
+			if (m_nToolbarButtonIndex == 7)
 			{
 				rcButton.Inflate(2, 2);
 				if (m_bMouseDown)
@@ -912,8 +912,8 @@ namespace RalvoBex.ReportMax
 			{
 				Rectangle rcProgressRange = new Rectangle(rcBounds.Left + rcBounds.Width - 100,
 					rcBounds.Top + 1,
-					rcBounds.Left + rcBounds.Width - 5,
-					rcBounds.Top + 19);
+					95,
+					18);
 				g.DrawRectangle(blackPen, rcProgressRange);
 
 				int nPos = 0;
@@ -926,8 +926,8 @@ namespace RalvoBex.ReportMax
 
 				Rectangle rcProgressPos = new Rectangle(rcBounds.Left + rcBounds.Width - 100,
 					rcBounds.Top + 1,
-					rcBounds.Left + rcBounds.Width - 100 + nPos,
-					rcBounds.Top + 19);
+					nPos,
+					18);
 
 				g.FillRectangle(blackBrush, rcProgressPos);
 				// The flag is cleared once the bar is drawn, so the bar appears only on the paint
