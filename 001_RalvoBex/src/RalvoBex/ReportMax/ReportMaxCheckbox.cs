@@ -781,6 +781,7 @@ namespace RalvoBex.ReportMax
 						drawFormat1.LineAlignment = StringAlignment.Center;
 						RectangleF rcf2 = new RectangleF(rc.Left, rc.Top, rc.Width, rc.Height);
 						g.DrawString(this.m_strCaption,pLogFontNew,hb,rcf2,drawFormat1);
+						drawFormat1.Dispose();
 					}
 				}
 				else
@@ -791,6 +792,7 @@ namespace RalvoBex.ReportMax
 						drawFormat2.LineAlignment = StringAlignment.Center;
 						RectangleF rcf2 = new RectangleF(rc.Left, rc.Top, rc.Width, rc.Height);
 						g.DrawString(this.m_strCaption,pLogFontNew,hb,rcf2,drawFormat2);
+						drawFormat2.Dispose();
 					}
 				}
                 g.SetClip(rgnSection, System.Drawing.Drawing2D.CombineMode.Replace);
@@ -806,6 +808,7 @@ namespace RalvoBex.ReportMax
 					drawFormat3.LineAlignment = StringAlignment.Center;
 					RectangleF rcf3 = new RectangleF(rcText.Left, rcText.Top , rcText.Width, rcText.Height);
 					g.DrawString(this.m_strCaption,pLogFontNew,hb,rcf3,drawFormat3);
+					drawFormat3.Dispose();
 				}
 				else
 				{
@@ -813,6 +816,7 @@ namespace RalvoBex.ReportMax
 					drawFormat4.LineAlignment = StringAlignment.Center;
 					RectangleF rcf3 = new RectangleF(rcText.Left, rcText.Top , rcText.Width, rcText.Height);
 					g.DrawString(this.m_strCaption,pLogFontNew,hb,rcf3,drawFormat4);
+					drawFormat4.Dispose();
 				}
 			}
 
@@ -957,6 +961,7 @@ namespace RalvoBex.ReportMax
 						drawFormat1.LineAlignment = StringAlignment.Center;
 						RectangleF rcf2 = new RectangleF(rc.Left, rc.Top, rc.Width, rc.Height);
 						g.DrawString(this.m_strCaption,pLogFontNew,hb,rcf2,drawFormat1);
+						drawFormat1.Dispose();
 					}
 				}
 				else
@@ -967,6 +972,7 @@ namespace RalvoBex.ReportMax
 						drawFormat2.LineAlignment = StringAlignment.Center;
 						RectangleF rcf2 = new RectangleF(rc.Left, rc.Top, rc.Width, rc.Height);
 						g.DrawString(this.m_strCaption,pLogFontNew,hb,rcf2,drawFormat2);
+						drawFormat2.Dispose();
 					}
 				}
                 g.SetClip(rgnSection, System.Drawing.Drawing2D.CombineMode.Replace);
@@ -982,6 +988,7 @@ namespace RalvoBex.ReportMax
 					drawFormat3.LineAlignment = StringAlignment.Center;
 					RectangleF rcf3 = new RectangleF(rcText.Left, rcText.Top , rcText.Width, rcText.Height);
 					g.DrawString(this.m_strCaption,pLogFontNew,hb,rcf3,drawFormat3);
+					drawFormat3.Dispose();
 				}
 				else
 				{
@@ -989,6 +996,7 @@ namespace RalvoBex.ReportMax
 					drawFormat4.LineAlignment = StringAlignment.Center;
 					RectangleF rcf3 = new RectangleF(rcText.Left, rcText.Top , rcText.Width, rcText.Height);
 					g.DrawString(this.m_strCaption,pLogFontNew,hb,rcf3,drawFormat4);
+					drawFormat4.Dispose();
 				}
 			}
 			

@@ -865,7 +865,7 @@ namespace RalvoBex.ReportMax
             writer.AddStyleAttribute(HtmlTextWriterStyle.Color, sColor);
 
             writer.AddStyleAttribute(HtmlTextWriterStyle.FontFamily, m_font.Name);
-            writer.AddStyleAttribute(HtmlTextWriterStyle.FontSize, m_font.Size.ToString() + "pt");
+            writer.AddStyleAttribute(HtmlTextWriterStyle.FontSize, m_font.Size.ToString(System.Globalization.CultureInfo.InvariantCulture) + "pt");
             if ( m_font.Bold )
             {
                 writer.AddStyleAttribute(HtmlTextWriterStyle.FontWeight, "bold" );

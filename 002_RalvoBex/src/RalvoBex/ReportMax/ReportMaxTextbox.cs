@@ -1340,7 +1340,7 @@ namespace RalvoBex.ReportMax
             strAttr = Common.ColorToJavascript(m_crForeColor);
             writer.AddStyleAttribute(HtmlTextWriterStyle.Color, strAttr);
             writer.AddStyleAttribute(HtmlTextWriterStyle.FontFamily, m_Font.Name);
-            writer.AddStyleAttribute(HtmlTextWriterStyle.FontSize, m_Font.Size.ToString()+ "pt");
+            writer.AddStyleAttribute(HtmlTextWriterStyle.FontSize, m_Font.Size.ToString(System.Globalization.CultureInfo.InvariantCulture)+ "pt");
             if(m_Font.Bold == true)
             {
                 writer.AddStyleAttribute(HtmlTextWriterStyle.FontWeight, "bold");
