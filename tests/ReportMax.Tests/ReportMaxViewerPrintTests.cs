@@ -109,6 +109,25 @@ namespace ReportMax.Tests
             }
         }
 
+        [Fact]
+        public void HiddenShapeIsNeitherPrintedNorPainted()
+        {
+            ReportMaxShape shape = new ReportMaxShape();
+            shape.BackColor = Color.Black;
+            shape.Transparent = false;
+            shape.Visible = false;
+            using (Bitmap bmp = new Bitmap(100, 100))
+            using (Graphics g = Graphics.FromImage(bmp))
+            using (Region rgnSection = new Region(new Rectangle(0, 0, 100, 100)))
+            {
+                g.Clear(Color.White);
+                shape.Print(null, g, new Rectangle(10, 10, 30, 30), 1, 1, rgnSection);
+                shape.Paint(g, new Rectangle(50, 50, 30, 30), 1, rgnSection);
+                Assert.False(Dark(bmp, 25, 25), "printed");
+                Assert.False(Dark(bmp, 65, 65), "painted");
+            }
+        }
+
         /// <summary>A control tag filled and bordered in black (a checkbox has the border alone).</summary>
         static string BlackControl(string strTag, double nLeft, double nWidth, double nHeight)
         {

@@ -1,7 +1,9 @@
 using System;
 using System.Data;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.Globalization;
+using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using RalvoBex.ReportMax;
@@ -192,6 +194,89 @@ namespace ReportMax.Tests
                 Assert.Equal(0, viewer.ExecuteReport());
 
                 Assert.Equal(string.Format(strExpected, DateTime.Now), ViewerFixture.Texts(viewer.m_aPrintPages[0])[0]);
+            }
+        }
+
+        static Bitmap Solid(Color color)
+        {
+            Bitmap bmp = new Bitmap(20, 20);
+            using (Graphics g = Graphics.FromImage(bmp)) g.Clear(color);
+            return bmp;
+        }
+
+        // A cloned image control or page has a bitmap of its own: a new image on one of them
+        // (SetData, the Image setter) leaves the other drawing its old one.
+        [Fact]
+        public void ClonedImageAndPageKeepTheirBitmapWhenTheOtherGetsANewOne()
+        {
+            ReportMaxImage image = new ReportMaxImage();
+            image.DataField = "Pic";
+            image.Image = Solid(Color.Red);
+            ReportMaxControl copy = new ReportMaxImage();
+            image.Clone(ref copy, false);
+            DataTable table = new DataTable("T");
+            table.Columns.Add("Pic", typeof(byte[]));
+            using (MemoryStream ms = new MemoryStream())
+            {
+                Solid(Color.Blue).Save(ms, ImageFormat.Png);
+                table.Rows.Add(ms.ToArray());
+            }
+            copy.SetData(null, table.Rows[0]);
+
+            ReportMaxPage page = new ReportMaxPage();
+            page.Image = Solid(Color.Red);
+            ReportMaxPage pageCopy = new ReportMaxPage();
+            page.Clone(pageCopy, false);
+            page.Image = Solid(Color.Blue);
+
+            using (Bitmap bmp = new Bitmap(120, 60))
+            using (Graphics g = Graphics.FromImage(bmp))
+            using (Region rgn = new Region(new Rectangle(0, 0, 120, 60)))
+            {
+                g.Clear(Color.White);
+                image.Paint(g, new Rectangle(0, 0, 60, 60), 1, rgn);
+                copy.Paint(g, new Rectangle(60, 0, 60, 60), 1, rgn);
+                g.ResetClip();
+                g.DrawImage(pageCopy.Image, 0, 0);
+                Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(30, 30).ToArgb());
+                Assert.Equal(Color.Blue.ToArgb(), bmp.GetPixel(90, 30).ToArgb());
+                Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(5, 5).ToArgb());
+            }
+        }
+
+        // Margins and control positions read back in fractions of the page's unit, not rounded
+        // to whole inches or millimetres.
+        [Fact]
+        public void MarginsAndPositionsReadBackInFractionsOfTheirUnit()
+        {
+            string strLayout = ViewerFixture.Layout(ViewerFixture.Section("Detail", rmSectionType.rmDetail, 0.3, "",
+                "<SHAPE Name=\"shp\" Left=\"1.3\" Top=\"0\" Width=\"2\" Height=\"0.25\"></SHAPE>"));
+            using (ReportMaxViewer viewer = ViewerFixture.NewViewer(ViewerFixture.Orders(1, 1)))
+            {
+                Assert.Equal(0, viewer.LoadReportFromMemory(strLayout, 0));
+                ReportMaxPage page = viewer.m_FilePage;
+                Assert.InRange(page.TopMargin, 0.49, 0.51);
+                Assert.InRange(((ReportMaxShape)page.FindControl("shp")).Left, 1.29, 1.31);
+                page.UnitType = rmUnitType.rmUnitTypeCentimeter;
+                page.LeftMargin = 1.25;
+                Assert.InRange(page.LeftMargin, 1.24, 1.26);
+            }
+        }
+
+        // A barcode given no Font draws with the default font instead of throwing.
+        [Fact]
+        public void BarcodeWithoutAFontPaintsItsBars()
+        {
+            ReportMaxBarcode barcode = new ReportMaxBarcode();
+            barcode.BarcodeType = rmBarcodeType.rmBarcodeTypeCode93;
+            barcode.Text = "NOFONT";
+            using (Bitmap bmp = new Bitmap(600, 200))
+            using (Graphics g = Graphics.FromImage(bmp))
+            using (Region rgn = new Region(new Rectangle(0, 0, 600, 200)))
+            {
+                g.Clear(Color.White);
+                barcode.Paint(g, new Rectangle(0, 0, 600, 200), 1, rgn);
+                Assert.Equal("NOFONT", new ZXing.BarcodeReader().Decode(bmp).Text);
             }
         }
     }

@@ -29,5 +29,20 @@ namespace ReportMax.Tests
                 Assert.InRange(nFirst - (bmp.Width - 1 - nLast), -4, 4);
             }
         }
+
+        [Fact]
+        public void PrintWithoutAFontDrawsTheBarcode()
+        {
+            ReportMaxBarcode barcode = new ReportMaxBarcode();
+            barcode.BarcodeType = rmBarcodeType.rmBarcodeTypeCode93;
+            barcode.Text = "NOFONT";
+            using (Bitmap bmp = new Bitmap(600, 200))
+            using (Graphics g = Graphics.FromImage(bmp))
+            {
+                g.Clear(Color.White);
+                barcode.Print(null, g, new Rectangle(0, 0, 600, 200), 1, 1, new Region(new Rectangle(0, 0, 600, 200)));
+                Assert.Equal("NOFONT", new BarcodeReader().Decode(bmp).Text);
+            }
+        }
     }
 }

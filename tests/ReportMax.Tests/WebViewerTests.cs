@@ -176,4 +176,56 @@ public class WebViewerTests
         viewer.Report_Start += delegate (ReportMaxPage page, ref bool bCancel) { bCancel = true; };
         Assert.Equal(-3, viewer.ExecuteReport());
     }
+
+    // A cloned page has a background bitmap of its own: a new Image on the original leaves the
+    // copy drawing its old one. Margins read back in fractions of the page's unit.
+    [Fact]
+    public void ClonedPageKeepsItsImageAndMarginsReadBackInTheirUnit()
+    {
+        var page = new ReportMaxPage();
+        var red = new Bitmap(20, 20);
+        using (Graphics g = Graphics.FromImage(red)) g.Clear(Color.Red);
+        page.Image = red;
+        var copy = new ReportMaxPage();
+        page.Clone(copy, false);
+        page.Image = new Bitmap(20, 20);
+        using (var bmp = new Bitmap(20, 20))
+        using (Graphics g = Graphics.FromImage(bmp))
+        {
+            g.DrawImage(copy.Image, 0, 0);
+            Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(10, 10).ToArgb());
+        }
+
+        page.UnitType = rmUnitType.rmUnitTypeInches;
+        page.LeftMargin = 0.3;
+        Assert.InRange(page.LeftMargin, 0.29, 0.31);
+        page.UnitType = rmUnitType.rmUnitTypeCentimeter;
+        page.ImageLeft = 1.25;
+        Assert.InRange(page.ImageLeft, 1.24, 1.26);
+    }
+
+    // A hidden control stays hidden in its clone (FormatControl gives it no height), and a
+    // hidden shape prints nothing.
+    [Fact]
+    public void HiddenControlsStayHiddenWhenClonedAndPrinted()
+    {
+        var page = new ReportMaxPage();
+        ReportMaxControl chart = new ReportMaxChart();
+        chart.m_bVisible = false;
+        ReportMaxControl copy = new ReportMaxChart();
+        chart.Clone(ref copy, false);
+        ReportMaxPage pageOut = null;
+        Assert.Equal(0, copy.FormatControl(null, page, ref pageOut));
+
+        var shape = new ReportMaxShape();
+        shape.BackColor = Color.Black;
+        shape.Visible = false;
+        using (var bmp = new Bitmap(50, 50))
+        using (Graphics g = Graphics.FromImage(bmp))
+        {
+            g.Clear(Color.White);
+            shape.Print(null, g, new Rectangle(10, 10, 30, 30), 1, 1, new Region(new Rectangle(0, 0, 50, 50)));
+            Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(25, 25).ToArgb());
+        }
+    }
 }

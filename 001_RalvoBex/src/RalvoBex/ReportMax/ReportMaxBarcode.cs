@@ -16,7 +16,7 @@ namespace RalvoBex.ReportMax
 
         internal string m_strText = "";
         internal string m_strName = "";
-        internal Font m_font = null;
+        internal Font m_font = SystemFonts.DefaultFont;
         internal rmCaptionHorizontalAlignment m_nAlignment = rmCaptionHorizontalAlignment.rmHAlignCenter;
         internal Color m_crBackColor = Color.White;
         internal Color m_crBorderColor = Color.LightGray;

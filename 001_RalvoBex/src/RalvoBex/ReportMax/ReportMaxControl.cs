@@ -51,6 +51,7 @@ namespace RalvoBex.ReportMax
             copy.m_nHeight = m_nHeight;
             copy.m_nOriginalHeight = m_nOriginalHeight;
             copy.m_nBorderWidth = m_nBorderWidth;
+            copy.m_bVisible = m_bVisible;
             copy.m_bOriginal = false;
             copy.m_bPartial = m_bPartial;
             copy.m_nPartialBegin = m_nPartialBegin;

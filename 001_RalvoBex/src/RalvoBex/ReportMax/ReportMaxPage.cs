@@ -793,8 +793,8 @@ namespace RalvoBex.ReportMax
         /// </summary>
         public double PhysicalToLogicalPoint(Graphics g, int nValue)
         {
-            System.Drawing.Point[] poiBuffer;
-            poiBuffer = new Point[] { new Point(nValue, 0) };
+            System.Drawing.PointF[] poiBuffer;
+            poiBuffer = new PointF[] { new PointF(nValue, 0) };
             GraphicsUnit graphicsUnit;
             graphicsUnit = g.PageUnit;
             if (m_nUnitType == rmUnitType.rmUnitTypeInches)
@@ -1175,8 +1175,9 @@ namespace RalvoBex.ReportMax
             copy.m_nPageSizeIndex = m_nPageSizeIndex;
             copy.m_nMaxRows = m_nMaxRows;
             copy.m_DatasourcePage = m_DatasourcePage;
-            // The copy refers to the same Bitmap object, not a duplicate.
-            copy.m_Image = m_Image;
+            // The copy gets its own duplicate of the Bitmap, so setting Image on either page
+            // disposes only that page's bitmap.
+            copy.m_Image = (m_Image == null) ? null : (Bitmap)m_Image.Clone();
             copy.m_bInsideFrame = m_bInsideFrame;
             copy.m_nImageStyle = m_nImageStyle;
             copy.m_nLeft = m_nLeft;

@@ -325,6 +325,8 @@ namespace RalvoBex.ReportMax
 		public override void Paint(Graphics g,Rectangle rcBounds,float nPercentage,Region rgnSection)
 		{
 			double scaleY = (double)nPercentage ; // don't use m_dbViewerHeight,because ChartViewer height ruins the report.
+			if(m_bVisible==false)
+				return ;
 			// A partial slice with no height draws nothing.
 			if(m_bPartial==true && m_nPartialEnd <= m_nPartialBegin)
 				return ;
@@ -444,6 +446,8 @@ namespace RalvoBex.ReportMax
 		// Painting phase
 		public override void Print(UserControl uc,Graphics g,Rectangle rcBounds,double nScaleX,double nScaleY,Region rgnSection)
 		{
+			if(m_bVisible==false)
+				return ;
 			if(m_bPartial==true && m_nPartialEnd <= m_nPartialBegin)
 				return ;
 

@@ -217,6 +217,9 @@ namespace RalvoBex.ReportMax
                                          PdfWriter writer,
                                          PdfContentByte cb)
         {
+            if (!Shape.Visible)
+                return 0;
+
             // The rounded corner size is the mean of the two curve sizes. For example, 20 and 10
             // give 15.
             float w = (Shape.RoundRectCurveHeight + Shape.RoundRectCurveWidth) / 2;

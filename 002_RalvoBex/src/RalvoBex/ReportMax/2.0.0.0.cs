@@ -653,7 +653,7 @@ namespace RalvoBex.ReportMax
             {
                 rcLabel = new Rectangle(rcBounds.Left + bmp.Width + 5,
                     rcBounds.Top,
-                    rcBounds.Width - bmp.Width,
+                    rcBounds.Width - bmp.Width - 5,
                     rcBounds.Height);
             }
             bmp = null;
@@ -678,11 +678,11 @@ namespace RalvoBex.ReportMax
             {
                 Rectangle rcText = new Rectangle(rcLabel.Left, rcLabel.Top, rcLabel.Width, rcLabel.Height);
                 iUsedHeight = rcText.Height;
-                rcText.X = rcLabel.Top + (iUsedHeight - nTextHeight) / 2;
+                rcText.Y = rcLabel.Top + (iUsedHeight - nTextHeight) / 2;
+                rcText.Height = nTextHeight;
                 Region rText = new Region(rcLabel);
-                // The clip becomes the label rectangle alone, replacing the section and slice clip
-                // set above.
-                g.SetClip(rText, CombineMode.Replace);
+                // The clip narrows the section and slice clip set above to the label rectangle.
+                g.SetClip(rText, CombineMode.Intersect);
                 if (m_bRightToLeft)
                 {
                     if ((m_bWrap) || (m_bMultiline))
@@ -691,6 +691,7 @@ namespace RalvoBex.ReportMax
                         strFormat.LineAlignment = StringAlignment.Center;
                         RectangleF rcl = new RectangleF(rcText.Left, rcText.Top, rcText.Width, rcText.Height);
                         g.DrawString(m_strCaption, m_font, brCaption, rcl, strFormat);
+                        strFormat.Dispose();
                     };
                 }
                 else
@@ -701,9 +702,11 @@ namespace RalvoBex.ReportMax
                         strFormat.LineAlignment = StringAlignment.Center;
                         RectangleF rcl = new RectangleF(rcText.Left, rcText.Top, rcText.Width, rcText.Height);
                         g.DrawString(m_strCaption, m_font, brCaption, rcl, strFormat);
+                        strFormat.Dispose();
                     };
                 }
-                g.ResetClip();
+                g.SetClip(rgnSection, CombineMode.Replace);
+                g.SetClip(r, CombineMode.Intersect);
                 rText.Dispose();
                 rText = null;
             }
@@ -713,6 +716,7 @@ namespace RalvoBex.ReportMax
                 strFormat.LineAlignment = StringAlignment.Center;
                 RectangleF rcl = new RectangleF(rcLabel.Left, rcLabel.Top, rcLabel.Width, rcLabel.Height);
                 g.DrawString(m_strCaption, m_font, brCaption, rcl, strFormat);
+                strFormat.Dispose();
             }
             else
             { 
@@ -720,6 +724,7 @@ namespace RalvoBex.ReportMax
                 strFormat.LineAlignment = StringAlignment.Center;
                 RectangleF rcl = new RectangleF(rcLabel.Left, rcLabel.Top, rcLabel.Width, rcLabel.Height);
                 g.DrawString(m_strCaption, m_font, brCaption, rcl, strFormat);
+                strFormat.Dispose();
             }                
             m_font.Dispose();
             m_font = null;

@@ -19,7 +19,7 @@ namespace RalvoBex.ReportMax
 		internal System.Drawing.Color m_crBackColor = System.Drawing.Color.White;
         internal System.Drawing.Color m_crBorderColor = System.Drawing.Color.LightGray;
         internal System.Drawing.Color m_crForeColor = System.Drawing.Color.Black;
-		internal System.Drawing.Font m_font;
+		internal System.Drawing.Font m_font = SystemFonts.DefaultFont;
         internal rmBorderStyle m_nBorderStyle;
 		/// <summary>
 		/// The margin setters compare these with m_nWidth and m_nHeight, so margins are in the same
@@ -922,7 +922,7 @@ namespace RalvoBex.ReportMax
 
 			Brush fgbrush = new SolidBrush(m_crForeColor);
 
-			// m_font must be set before printing; its size is scaled by nScaleY only.
+			// The font size is scaled by nScaleY only.
 			Font printfont = new Font(m_font.FontFamily, m_font.Size * (float)nScaleY, m_font.Style);
 			Rectangle rcdrawrect = new Rectangle(rcText.Left, rcText.Top, rcText.Width, rcText.Height);
 

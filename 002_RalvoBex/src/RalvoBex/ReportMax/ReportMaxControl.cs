@@ -45,6 +45,7 @@ namespace RalvoBex.ReportMax
 			copy.m_nHeight          = this.m_nHeight;   
 			copy.m_nOriginalHeight  = this.m_nOriginalHeight;  
 			copy.m_nBorderWidth     = this.m_nBorderWidth;
+			copy.m_bVisible         = this.m_bVisible;
 			copy.m_bOriginal		= false;
 
 			copy.m_bPartial         = this.m_bPartial;

@@ -244,7 +244,7 @@ namespace RalvoBex.ReportMax
 			nTagInfoBegin = strInfoData.IndexOf("<IMG>");
 			nTagInfoEnd = strInfoData.IndexOf("</IMG>");
 			string  strData2 = strInfoData.Substring(nTagInfoBegin);
-			strData = strInfoData.Substring(nTagInfoEnd);
+			strData = (nTagInfoEnd > -1) ? strInfoData.Substring(nTagInfoEnd) : "";
 			strInfo = "" ;
 			if(nTagInfoBegin > -1 && nTagInfoEnd > -1)
 				strInfo = strData2.Substring(5, nTagInfoEnd-nTagInfoBegin-5);
@@ -434,7 +434,7 @@ namespace RalvoBex.ReportMax
 			imgNew.m_bTranslucent = Translucent;
 			imgNew.TransparentColor = TransparentColor;
 			imgNew.Scale = Scale;
-			imgNew.m_image = Image;
+			imgNew.m_image = (Image == null) ? null : (Bitmap)Image.Clone();
 		
 
 			imgNew.TranslucencyLevel = TranslucencyLevel;
@@ -639,7 +639,7 @@ namespace RalvoBex.ReportMax
 			Rectangle rcImage;
  			Bitmap im = m_image;
 			
-			if(im != null && nScaleY != 1 && m_nSizeMode != rmImageSizeMode.rmImageSizeModeStretched)
+			if(im != null && (nScaleX != 1 || nScaleY != 1) && m_nSizeMode != rmImageSizeMode.rmImageSizeModeStretched)
 			{
 				Bitmap	imgScale = new Bitmap((int)(im.Width * nScaleX), (int)(im.Height * nScaleY));
 				Graphics gScale= Graphics.FromImage(imgScale);
@@ -683,7 +683,7 @@ namespace RalvoBex.ReportMax
 						Common.DrawImage(g, im, rcImage, m_crTransparentColor);        
 				}
 
-				if(nScaleY != 1 && m_nSizeMode != rmImageSizeMode.rmImageSizeModeStretched)
+				if((nScaleX != 1 || nScaleY != 1) && m_nSizeMode != rmImageSizeMode.rmImageSizeModeStretched)
 				{
 					im.Dispose();
 					im = null;

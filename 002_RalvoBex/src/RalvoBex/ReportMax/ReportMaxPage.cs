@@ -596,7 +596,7 @@ namespace RalvoBex.ReportMax
         // Conversion functions
         public double PhysicalToLogicalPoint(Graphics g, int nValue)
         {
-            Point[] points = { new Point(nValue, 0) };
+            PointF[] points = { new PointF(nValue, 0) };
 
             System.Drawing.GraphicsUnit unit = g.PageUnit;
 
@@ -944,7 +944,7 @@ namespace RalvoBex.ReportMax
             copy.m_nPageSizeIndex = this.m_nPageSizeIndex;
             copy.m_nMaxRows = this.m_nMaxRows;
             copy.m_DatasourcePage = this.m_DatasourcePage;
-            copy.m_Image = this.m_Image;
+            copy.m_Image = (this.m_Image == null) ? null : (Bitmap)this.m_Image.Clone();
             copy.m_bInsideFrame = this.m_bInsideFrame;
             copy.m_nImageStyle = this.m_nImageStyle;
             copy.m_nLeft = this.m_nLeft;

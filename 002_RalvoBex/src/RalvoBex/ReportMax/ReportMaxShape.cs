@@ -344,6 +344,10 @@ namespace RalvoBex.ReportMax
 						break;
 				}
 			}
+			if (m_nShapeType == rmShapeType.rmShapeTypeRoundRect)
+				writer.AddStyleAttribute("border-radius", Math.Max(m_nRoundRectCurveHeight, m_nRoundRectCurveWidth).ToString() + "px");
+			else if (m_nShapeType == rmShapeType.rmShapeTypeCircle)
+				writer.AddStyleAttribute("border-radius", "50%");
 			writer.AddAttribute(HtmlTextWriterAttribute.Class, "rmwvcss1");
 			writer.AddStyleAttribute(HtmlTextWriterStyle.Left, rc.Left.ToString() + "px");
 			writer.AddStyleAttribute(HtmlTextWriterStyle.Top, rc.Top.ToString() + "px");
@@ -358,6 +362,8 @@ namespace RalvoBex.ReportMax
 
 		public override void Print(System.Windows.Forms.UserControl uc, Graphics g, Rectangle rcBounds, double nScaleX, double nScaleY, Region rgnSection)
 		{
+			if (!m_bVisible)
+				return;
 			if (m_bPartial && m_nPartialEnd <= m_nPartialBegin)
 				return;
 
