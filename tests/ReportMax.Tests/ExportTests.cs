@@ -185,6 +185,32 @@ namespace ReportMax.Tests
             Assert.DoesNotContain(aLines, s => s.StartsWith("Page ") || s == "Product,Qty");
         }
 
+        [Fact]
+        public void CsvExportQuotesAValueHoldingACommaOrQuote()
+        {
+            DataSet ds = ViewerFixture.Orders(1, 1);
+            ds.Tables[0].Rows[0]["Product"] = "Bolt \"M6\", zinc";
+            string strFile = NewFile(".csv");
+            using (ReportMaxViewer viewer = ViewerFixture.NewViewer(ds))
+            {
+                viewer.LoadReportFromMemory(ViewerFixture.Layout(ViewerFixture.Section("Detail", rmSectionType.rmDetail, 0.3, "",
+                    "<TEXTBOX Name=\"txtProduct\" DataField=\"Product\" Left=\"0\" Top=\"0\" Width=\"2\" Height=\"0.25\" " + ViewerFixture.Font + "></TEXTBOX>",
+                    "<TEXTBOX Name=\"txtQty\" DataField=\"Qty\" Left=\"2\" Top=\"0\" Width=\"1\" Height=\"0.25\" " + ViewerFixture.Font + "></TEXTBOX>")), 0);
+                viewer.ExecuteReport();
+                viewer.HandleExportCSV(strFile);
+            }
+            Assert.Equal(new[] { "\"Bolt \"\"M6\"\", zinc\",1" }, File.ReadAllLines(strFile));
+        }
+
+        [Fact]
+        public void ExportToAFolderThatIsNotThereReturnsMinusOne()
+        {
+            string strMissing = Path.Combine(m_strDir, "missing");
+            Assert.Equal(-1, m_Viewer.HandleExportPDF(Path.Combine(strMissing, "orders.pdf")));
+            Assert.Equal(-1, m_Viewer.HandleExportExcel(Path.Combine(strMissing, "orders.xlsx")));
+            Assert.Equal(0, m_Viewer.HandleExportPDF(NewFile(".pdf")));
+        }
+
         // Answers the next modal dialog (Mono's SaveFileDialog form) with a file name, as a person would.
         private static void AnswerSaveDialog(string strFileName)
         {

@@ -88,6 +88,7 @@ namespace ReportMax.Tests
                 Assert.Equal(0, viewer.LoadReportFromMemory(strTwo, viewer.ReportIndex));
                 Assert.Equal("Second", viewer.m_FilePage.Name);
                 Assert.Equal("OnSecond", viewer.m_FilePage.m_aSections[0].Name);
+                Assert.Equal(-1, viewer.LoadReportFromMemory(strTwo, 2));
             }
         }
 

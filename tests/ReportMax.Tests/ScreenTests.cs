@@ -172,6 +172,8 @@ namespace ReportMax.Tests
         [InlineData("FormatType=\"0\" Format=\"1\" CustomFormat=\"0.00\"", "0.5", "System.Double", "0.50")]
         [InlineData("FormatType=\"1\" Format=\"2\"", "1234.5", "System.Double", "$1234.5")]
         [InlineData("FormatType=\"1\" Format=\"1\" CustomFormat=\"$1,000.00\"", "1234.5", "System.Double", "$1,234.50")]
+        [InlineData("FormatType=\"1\" Format=\"1\" CustomFormat=\"($#,##0.00)\"", "1234.5", "System.Double", "$1,234.50")]
+        [InlineData("Text=\"[%SUM%]|[%AVERAGE%]\"", "1", "System.Int32", "0|0")]
         [InlineData("FormatType=\"2\" Format=\"4\"", "2026-03-05 14:07:09", "System.DateTime", "2026-03-05")]
         [InlineData("FormatType=\"3\" Format=\"3\"", "2026-03-05 14:07:09", "System.DateTime", "14:07:09")]
         [InlineData("FormatType=\"4\" Format=\"3\"", "2026-03-05 14:07:09", "System.DateTime", "05/03/26 14:07:09")]

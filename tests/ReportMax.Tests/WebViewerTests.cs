@@ -228,4 +228,35 @@ public class WebViewerTests
             Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(25, 25).ToArgb());
         }
     }
+
+    // Every row and column of a table is written, each row's cells at the configured widths.
+    [Fact]
+    public void TableWritesEveryRowAndColumnAtItsWidths()
+    {
+        var table = new ReportMaxTable();
+        table.RowCount = 3;
+        table.ColCount = 2;
+        table.RowWidth = "20;20;20";
+        table.ColWidth = "40;60";
+        var sw = new StringWriter();
+        table.Paint(null, new HtmlTextWriter(sw), new Rectangle(0, 0, 100, 60));
+        string[] rows = Regex.Matches(sw.ToString(), @"<tr[\s\S]*?</tr>").Cast<Match>().Select(m => m.Value).ToArray();
+        Assert.Equal(3, rows.Length);
+        foreach (string row in rows)
+        {
+            // The last column takes the rest of the width.
+            Assert.Equal(2, Regex.Matches(row, "<td").Count);
+            Assert.Equal(new[] { "40" }, Regex.Matches(row, @"<td width=""(\d+)px""").Cast<Match>().Select(m => m.Groups[1].Value));
+        }
+    }
+
+    // A total with no row behind it (an empty report's footer) shows its value, not its token.
+    [Fact]
+    public void SummaryTextboxWithoutARowShowsItsTotals()
+    {
+        var textbox = new ReportMaxTextbox();
+        textbox.Text = "[%SUM%]|[%AVERAGE%]|[%COUNT%]";
+        textbox.SetData(null, null);
+        Assert.Equal("0|0|0", textbox.Text);
+    }
 }

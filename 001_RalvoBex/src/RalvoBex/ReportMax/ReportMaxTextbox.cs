@@ -1209,8 +1209,6 @@ namespace RalvoBex.ReportMax
                 // Even if there is no record, a footer box may have a non-default value. 
                 if (strText.IndexOf("[%COUNT%]") > -1)
                 {
-                    // Only COUNT, PAGE_NUMBER and NOW are substituted on this path. Any other
-                    // token stays in the text as written.
                     if (m_nFormat != 0)
                     {
                         if (m_nFormatType == rmFormatType.rmFormatNumber)
@@ -1243,6 +1241,8 @@ namespace RalvoBex.ReportMax
                     }
                     strText = strText.Replace("[%COUNT%]", strColumnText);
                 }
+                strText = strText.Replace("[%SUM%]", this.m_nTotalSum.ToString());
+                strText = strText.Replace("[%AVERAGE%]", (this.m_nTotalCount > 0 ? this.m_nTotalSum / this.m_nTotalCount : 0).ToString());
                 if (strText.IndexOf("[%PAGE_NUMBER%]") > -1)
                 {
                     strText = strText.Replace("[%PAGE_NUMBER%]", viewer.m_aPrintPages.Count.ToString());
@@ -1265,7 +1265,7 @@ namespace RalvoBex.ReportMax
                     strText = strText.Replace("[%NOW%]", strColumnText);
                 }
                 // This also runs when row is null, so a box with no record still gets its count,
-                // page number or time.
+                // totals, page number or time.
                 Text = strText;
                 strText = null;
         }

@@ -869,6 +869,7 @@ namespace RalvoBex.ReportMax
             Rectangle rect = new Rectangle(rcText.Left, rcText.Top, rcText.Width, rcText.Height);
             SizeF layoutSize = new SizeF(rect.Width, rect.Height);
             SizeF stringSize = g.MeasureString(Check.Caption, font, layoutSize);
+            font.Dispose();
             int nHeight = (int)stringSize.Height;
             Check.m_nTextWidth = (int)stringSize.Width;		// set w
             if (Check.Wrap == true || Check.Multiline == true)

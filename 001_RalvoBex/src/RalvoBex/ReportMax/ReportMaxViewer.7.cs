@@ -145,6 +145,7 @@ namespace RalvoBex.ReportMax
             // Passing the layout size limits the width, so wrapped lines are counted in the
             // height.
             SizeF size2 = g.MeasureString(Label.Text, font, size1);
+            font.Dispose();
             int caption_height = (int)size2.Height;
             // The measured width is written back to the label as a side effect of exporting.
             Label.m_nTextWidth = (int)size2.Width;
@@ -458,6 +459,7 @@ namespace RalvoBex.ReportMax
                 size2 = g.MeasureString(Text.Text, font, size1);
             else
                 size2 = g.MeasureString(Text.Text, font);
+            font.Dispose();
             int caption_height = (int)size2.Height;
             Text.m_nTextWidth = (int)size2.Width;
 

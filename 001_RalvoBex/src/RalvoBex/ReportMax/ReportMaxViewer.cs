@@ -455,6 +455,7 @@ namespace RalvoBex.ReportMax
             }
             catch (Exception)
             {
+                return -1;
             }
             return 0;
         }
@@ -484,7 +485,7 @@ namespace RalvoBex.ReportMax
                                 {
                                     sw.Write(",");
                                 }
-                                sw.Write(Label.Text);
+                                sw.Write(CsvField(Label.Text));
                             }
                             else if (Control.GetControlType() == rmReportFieldType.rmFieldText)
                             {
@@ -493,7 +494,7 @@ namespace RalvoBex.ReportMax
                                 {
                                     sw.Write(",");
                                 }
-                                sw.Write(Textbox.Text);
+                                sw.Write(CsvField(Textbox.Text));
                             }
                         }
                         sw.WriteLine();
@@ -504,6 +505,13 @@ namespace RalvoBex.ReportMax
             sw.Close();
             sw = null;
             return 0;
+        }
+
+        // A CSV field holding a comma, quote or line break goes in quotes, its quotes doubled.
+        private static string CsvField(string strValue)
+        {
+            if (strValue.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) == -1) return strValue;
+            return "\"" + strValue.Replace("\"", "\"\"") + "\"";
         }
 
         public int HandleExportPDF(string strFileName)
@@ -542,6 +550,7 @@ namespace RalvoBex.ReportMax
             }
             catch
             {
+                return -1;
             }
 
             ms = null;
@@ -595,11 +604,11 @@ namespace RalvoBex.ReportMax
             if (tr != null)
             {
                 string strData = tr.ReadToEnd();
+                tr.Close();
                 // only reset report file name if we are loading successfully
                 m_strReportFile = sReportFile;
                 ret = LoadReportFromMemory(strData, nPageIndex);
                 strData = null;
-                tr.Close();
             }
 
             return ret;
@@ -661,6 +670,11 @@ namespace RalvoBex.ReportMax
                 nIndex++;
             }
 
+            // No page of that index: nothing was loaded.
+            if (nPtr1 == -1 || nPtr2 == -1)
+            {
+                return -1;
+            }
             strTmpScript = null;
             return 0;
         }

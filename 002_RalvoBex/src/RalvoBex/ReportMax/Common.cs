@@ -73,7 +73,10 @@ namespace RalvoBex.ReportMax
 								{
 									break;
 								}
-								nNumberOfDecimals++;
+								if (char.IsDigit(strCustomFormat[i]) || strCustomFormat[i] == '#')
+								{
+									nNumberOfDecimals++;
+								}
 							}
 						}
 						break;
@@ -149,7 +152,10 @@ namespace RalvoBex.ReportMax
 								{
 									break;
 								}
-								nNumberOfDecimals++;
+								if (char.IsDigit(strCustomFormat[i]) || strCustomFormat[i] == '#')
+								{
+									nNumberOfDecimals++;
+								}
 							}
 						}
 
@@ -162,7 +168,12 @@ namespace RalvoBex.ReportMax
 
 						for (i = 0; i < strCustomFormat.Length; i++)
 						{
+							if (strCustomFormat[i] == '(' || strCustomFormat[i] == ')')
+							{
+								continue;
+							}
 							if (strCustomFormat[i] >= '0' && strCustomFormat[i] <= '9' ||
+								strCustomFormat[i] == '#' ||
 								strCustomFormat[i] == '.' ||
 								strCustomFormat[i] == ',' )
 							{
@@ -454,21 +465,20 @@ namespace RalvoBex.ReportMax
 			Bitmap bmpScaled = new Bitmap((int)(bmp.Width * dScale / 100.0), (int)(bmp.Height * dScale / 100.0));
 			Graphics gScaled = Graphics.FromImage(bmpScaled);
 
-			gMask.DrawImageUnscaled(bmp, rcOriginal);
 			if (bStretched)
 			{
 				bmp.MakeTransparent(crTransparentColor);
-				gMask.DrawImageUnscaled(bmp, rcOriginal);
+				gMask.DrawImage(bmp, 0, 0, rcOriginal.Width, rcOriginal.Height);
 			}
 			else
 			{
 				System.Drawing.Rectangle rc = new System.Drawing.Rectangle(0, 0, nWidth, nHeight);
-				gScaled.DrawImageUnscaled(bmp, rc);
+				gScaled.DrawImage(bmp, rc);
 
 				bmpScaled.MakeTransparent(crTransparentColor);
 
-				rc = new System.Drawing.Rectangle(rcOriginal.Left + (rcOriginal.Width - nWidth) / 2,
-					rcOriginal.Top + (rcOriginal.Height - nHeight) / 2,
+				rc = new System.Drawing.Rectangle((rcOriginal.Width - nWidth) / 2,
+					(rcOriginal.Height - nHeight) / 2,
 					nWidth, nHeight);
 
 				gMask.DrawImageUnscaled(bmpScaled, rc);
@@ -693,7 +703,7 @@ namespace RalvoBex.ReportMax
 			iTextSharp.text.Rectangle r = pdf.PageSize;
 
 			double nLeft = PixelToPoint(g, rcImage.Left);
-			double nTop = r.Height - (PixelToPoint(g, rcImage.Top) - PixelToPoint(g, bmp.Height));
+			double nTop = r.Height - (PixelToPoint(g, rcImage.Top) + PixelToPoint(g, rcImage.Height));
 
 			img.SetAbsolutePosition((float)nLeft, (float)nTop);
 			cb.AddImage(img, (float)PixelToPoint(g, rcImage.Width), 0, 0, (float)PixelToPoint(g, rcImage.Height), (float)nLeft, (float)nTop);
@@ -1013,6 +1023,7 @@ namespace RalvoBex.ReportMax
 				PdfGState gstate = new PdfGState();
 
 				gstate.FillOpacity = (fTranslucent / 255.0f);
+				cb.SaveState();
 				cb.SetGState(gstate);
 			}
 
@@ -1023,6 +1034,10 @@ namespace RalvoBex.ReportMax
 
 			img.SetAbsolutePosition((float)nLeft, (float)nTop);
 			cb.AddImage(img, (float)PixelToPoint(g, rcImage.Width), 0, 0, (float)PixelToPoint(g, rcImage.Height), (float)nLeft, (float)nTop);
+			if (bTranslucent)
+			{
+				cb.RestoreState();
+			}
 
 			g.Dispose();
 			g = null;
@@ -1045,7 +1060,7 @@ namespace RalvoBex.ReportMax
 
 					// Set the 1 element of the mask array if this pixel is the color we are trying to mask out
 
-					if (clrPixel == clr)
+					if (clrPixel.ToArgb() == clr.ToArgb())
 					{
 						data[nIndex++] = 0;
 					}
@@ -1360,7 +1375,12 @@ namespace RalvoBex.ReportMax
 			}
 			if (rmBorderStyle.rmBorderStyleNone != BorderStyle)
 			{
+				cb.Stroke();
 				cb.ResetRgbColorStroke();
+			}
+			else
+			{
+				cb.NewPath();
 			}
 			g.Dispose();
 			g = null;
@@ -1392,6 +1412,10 @@ namespace RalvoBex.ReportMax
 			else if (rmBorderStyle.rmBorderStyleDot == BorderStyle)
 			{
 				cb.SetLineDash(1, 3, 3);
+			}
+			else if (rmBorderStyle.rmBorderStyleSolid == BorderStyle)
+			{
+				cb.SetLineDash(0);
 			}
 
 			if (rmShapeType.rmShapeTypeRectangle == ShapeType)

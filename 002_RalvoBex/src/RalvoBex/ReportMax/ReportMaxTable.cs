@@ -490,7 +490,7 @@ namespace RalvoBex.ReportMax
 
 			int rc;			
 
-			for(r1 = 0; r1 < m_sRowCount - 1; r1++)
+			for(r1 = 0; r1 < m_sRowCount; r1++)
 			{
 				// Prepare for parsing
 				if(idx >= m_strRowWidth.Length) // 더이상 파라미터가 없음
@@ -527,7 +527,10 @@ namespace RalvoBex.ReportMax
 
 				writer.RenderBeginTag(HtmlTextWriterTag.Tr);
 
-				for(c1 = 0; c1 < m_sColCount - 1; c1 ++)
+				// Each row's cells take the column widths from the first.
+				cIdx = 0;
+				nWidth = 0;
+				for(c1 = 0; c1 < m_sColCount; c1 ++)
 				{
 					// Prepare for parsing
 					if(cIdx >= m_strColWidth.Length) // 더이상 파라미터가 없음

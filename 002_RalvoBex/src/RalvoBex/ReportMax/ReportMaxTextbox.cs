@@ -1124,6 +1124,8 @@ namespace RalvoBex.ReportMax
 
                     strText = strText.Replace("[%COUNT%]", strData);
                 }
+                strText = strText.Replace("[%SUM%]", m_nTotalSum.ToString());
+                strText = strText.Replace("[%AVERAGE%]", (m_nTotalCount > 0 ? m_nTotalSum / m_nTotalCount : 0).ToString());
 
                 if(strText.IndexOf("[%PAGE_NUMBER%]") > -1)
                 {

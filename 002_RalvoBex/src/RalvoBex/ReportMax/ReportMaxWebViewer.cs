@@ -227,11 +227,11 @@ namespace RalvoBex.ReportMax
             if (tr != null)
             {
                 string strData = tr.ReadToEnd();
+                tr.Close();
                 // only reset report file name if we are loading successfully
                 m_strReportFile = sReportFile;
                 ret = LoadReportFromMemory(strData, nPageIndex);
                 strData = null;
-                tr.Close();
             }
 
             return ret;
@@ -293,6 +293,11 @@ namespace RalvoBex.ReportMax
                 nIndex++;
             }
 
+            // No page of that index: nothing was loaded.
+            if (nPtr1 == -1 || nPtr2 == -1)
+            {
+                return -1;
+            }
             strTmpScript = null;
             return 0;
         }
