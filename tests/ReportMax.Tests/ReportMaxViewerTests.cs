@@ -92,6 +92,34 @@ namespace ReportMax.Tests
             }
         }
 
+        // Sections apart by more than one character, a layout ending at its last section, a list
+        // element among the controls and a decimal-comma culture all load every control in place.
+        [Fact]
+        public void LayoutLoadsEachSectionAndControlInAnyCulture()
+        {
+            string strPage = ViewerFixture.Layout(
+                ViewerFixture.Section("Header", rmSectionType.rmReportHeader, 0.5, "",
+                    "<LIST Name=\"lst\" Left=\"0\" Top=\"0\" Width=\"1\" Height=\"0.2\"></LIST>", Textbox("txtA", "", 0.25, 0.2, "a")) + "\r\n\r\n",
+                ViewerFixture.Section("Detail", rmSectionType.rmDetail, 0.5, "", "<PAGEBREAK Name=\"pb\" Top=\"0.3\"></PAGEBREAK>"));
+            string strLayout = strPage.Substring(0, strPage.LastIndexOf("</SECTION>") + "</SECTION>".Length);
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                using (ReportMaxViewer viewer = ViewerFixture.NewViewer(null))
+                {
+                    viewer.m_FilePage.SetInfoScript(strLayout.Substring(strLayout.IndexOf("<PAGE ")));
+                    Assert.Equal(new[] { "Header", "Detail" }, viewer.m_FilePage.m_aSections.ConvertAll(s => s.Name));
+                    Assert.Equal(0.25, ((ReportMaxTextbox)viewer.m_FilePage.FindControl("txtA")).Top, 2);
+                    Assert.Equal(0.3, ((ReportMaxPageBreak)viewer.m_FilePage.FindControl("pb")).Top, 2);
+                }
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
         [Fact]
         public void PageBreakStartsANewPage()
         {

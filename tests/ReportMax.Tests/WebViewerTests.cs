@@ -259,4 +259,16 @@ public class WebViewerTests
         textbox.SetData(null, null);
         Assert.Equal("0|0|0", textbox.Text);
     }
+
+    // Sections apart by more than one character, and a script ending at its last section, load whole.
+    [Fact]
+    public void PageLoadsEachSectionWhateverSeparatesThem()
+    {
+        string strSection = "<SECTION Name=\"{0}\" Type=\"3\" Height=\"0.5\"><CONTROLS>\n"
+            + "<LABEL Name=\"lbl{0}\" Text=\"{0}\" Left=\"0\" Top=\"0.1\" Width=\"1\" Height=\"0.2\"></LABEL>\n</CONTROLS>\n</SECTION>";
+        var page = new ReportMaxPage();
+        page.SetInfoScript("<PAGE Name=\"P\" UnitType=\"0\"><IMG></IMG>\n" + string.Format(strSection, "First") + "\r\n\r\n" + string.Format(strSection, "Second"));
+        Assert.Equal(new[] { "First", "Second" }, page.m_aSections.Select(s => s.Name));
+        Assert.Equal(new[] { "lblFirst", "lblSecond" }, page.m_aSections.Select(s => s.m_aFields[0].Name));
+    }
 }

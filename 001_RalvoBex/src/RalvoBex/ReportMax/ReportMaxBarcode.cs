@@ -616,19 +616,19 @@ namespace RalvoBex.ReportMax
                     }
                     else if (strKey == "Left")
                     {
-                        Left = Convert.ToDouble(sbValue.ToString());
+                        Left = Convert.ToDouble(sbValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (strKey == "Top")
                     {
-                        Top = Convert.ToDouble(sbValue.ToString());
+                        Top = Convert.ToDouble(sbValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (strKey == "Width")
                     {
-                        Width = Convert.ToDouble(sbValue.ToString());
+                        Width = Convert.ToDouble(sbValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (strKey == "Height")
                     {
-                        Height = Convert.ToDouble(sbValue.ToString());
+                        Height = Convert.ToDouble(sbValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (strKey == "Font")
                     {

@@ -496,24 +496,24 @@ namespace RalvoBex.ReportMax
                     {
                         // Parsed with the current culture, so the decimal separator follows the
                         // thread culture; the setter converts to physical units.
-                        this.Left = Convert.ToDouble(_sb.ToString());
+                        this.Left = Convert.ToDouble(_sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                         continue;
                     }
                     if (strKey == "Top")
                     {
-                        this.Top = Convert.ToDouble(_sb.ToString());
+                        this.Top = Convert.ToDouble(_sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                         continue;
                     }
                     if (strKey == "Width")
                     {
-                        this.Width = Convert.ToDouble(_sb.ToString());
+                        this.Width = Convert.ToDouble(_sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                         continue;
                     }
                     if (strKey == "Height")
                     {
                         // Going through the Height setter also resets the original height to this
                         // value.
-                        this.Height = Convert.ToDouble(_sb.ToString());
+                        this.Height = Convert.ToDouble(_sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                         continue;
                     }
 

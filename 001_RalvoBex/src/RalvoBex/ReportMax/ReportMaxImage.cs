@@ -340,19 +340,19 @@ namespace RalvoBex.ReportMax
 					}
 					else if(strKeyType == "Left")
 					{
-						Left = System.Convert.ToDouble(strKey.ToString());
+						Left = System.Convert.ToDouble(strKey.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if(strKeyType == "Top")
 					{
-						Top = System.Convert.ToDouble(strKey.ToString());
+						Top = System.Convert.ToDouble(strKey.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if(strKeyType == "Width")
 					{
-						Width = System.Convert.ToDouble(strKey.ToString());
+						Width = System.Convert.ToDouble(strKey.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if(strKeyType == "Height")
 					{
-						Height = System.Convert.ToDouble(strKey.ToString());
+						Height = System.Convert.ToDouble(strKey.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if(strKeyType == "Buddy")
 					{
@@ -388,7 +388,7 @@ namespace RalvoBex.ReportMax
 					}
 					else if(strKeyType == "Scale")
 					{
-						Scale = System.Convert.ToDouble(strKey.ToString());			
+						Scale = System.Convert.ToDouble(strKey.ToString(), System.Globalization.CultureInfo.InvariantCulture);			
 					}
 					else if(strKeyType == "TransparentColor")
 					{

@@ -233,22 +233,22 @@ namespace RalvoBex.ReportMax
                                                 else
                                                     if (strKey == "X1")
                                                     {
-                                                        X1 = Convert.ToDouble(sb.ToString());
+                                                        X1 = Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                                                     }
                                                     else
                                                         if (strKey == "Y1")
                                                         {
-                                                            Y1 = Convert.ToDouble(sb.ToString());
+                                                            Y1 = Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                                                         }
                                                         else
                                                             if (strKey == "X2")
                                                             {
-                                                                X2 = Convert.ToDouble(sb.ToString());
+                                                                X2 = Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                                                             }
                                                             else
                                                                 if (strKey == "Y2")
                                                                 {
-                                                                    Y2 = Convert.ToDouble(sb.ToString());
+                                                                    Y2 = Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                                                                 }
                 }
                 else

@@ -942,17 +942,16 @@ namespace RalvoBex.ReportMax
 
             while (iPtrBegin > -1 && iPtrHeaderEnd > -1)
             {
-                // 11 is the length of "</SECTION>" plus one, so each block takes the closing tag
-                // and the character after it. The search for the next block starts past that
-                // character.
-                strKeyValue = strSections.Substring(nIMGEnd, (iPtrHeaderEnd - iPtrBegin) + 11);
+                // 10 is the length of "</SECTION>", so each block runs from its own start tag to its
+                // closing tag. The search for the next block starts past that tag.
+                strKeyValue = strSections.Substring(iPtrBegin, (iPtrHeaderEnd - iPtrBegin) + 10);
                 sc = new ReportMaxSection();
                 // The section gets its page and joins the list before its own script is parsed.
                 // The page header values are already applied by this point.
                 sc.m_Page = this;
                 m_aSections.Add(sc);
                 sc.SetInfoScript(strKeyValue);
-                nIMGEnd = iPtrHeaderEnd + 11;
+                nIMGEnd = iPtrHeaderEnd + 10;
                 iPtrBegin = strSections.IndexOf("<SECTION ",
                     nIMGEnd);
                 iPtrHeaderEnd = strSections.IndexOf("</SECTION>",
@@ -1091,47 +1090,47 @@ namespace RalvoBex.ReportMax
                     }
                     else if (strKeyBuffer == "PrintWidth")
                     {
-                        PrintWidth = Convert.ToDouble(strBuffer);
+                        PrintWidth = Convert.ToDouble(strBuffer, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (strKeyBuffer == "FrameLeftMargin")
                     {
-                        FrameLeftMargin = Convert.ToDouble(strBuffer);
+                        FrameLeftMargin = Convert.ToDouble(strBuffer, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (strKeyBuffer == "FrameTopMargin")
                     {
-                        FrameTopMargin = Convert.ToDouble(strBuffer);
+                        FrameTopMargin = Convert.ToDouble(strBuffer, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (strKeyBuffer == "FrameRightMargin")
                     {
-                        FrameRightMargin = Convert.ToDouble(strBuffer);
+                        FrameRightMargin = Convert.ToDouble(strBuffer, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (strKeyBuffer == "FrameBottomMargin")
                     {
-                        FrameBottomMargin = Convert.ToDouble(strBuffer);
+                        FrameBottomMargin = Convert.ToDouble(strBuffer, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (strKeyBuffer == "LeftMargin")
                     {
-                        LeftMargin = Convert.ToDouble(strBuffer);
+                        LeftMargin = Convert.ToDouble(strBuffer, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (strKeyBuffer == "TopMargin")
                     {
-                        TopMargin = Convert.ToDouble(strBuffer);
+                        TopMargin = Convert.ToDouble(strBuffer, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (strKeyBuffer == "RightMargin")
                     {
-                        RightMargin = Convert.ToDouble(strBuffer);
+                        RightMargin = Convert.ToDouble(strBuffer, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (strKeyBuffer == "BottomMargin")
                     {
-                        BottomMargin = Convert.ToDouble(strBuffer);
+                        BottomMargin = Convert.ToDouble(strBuffer, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (strKeyBuffer == "ImageLeft")
                     {
-                        ImageLeft = Convert.ToDouble(strBuffer);
+                        ImageLeft = Convert.ToDouble(strBuffer, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (strKeyBuffer == "ImageTop")
                     {
-                        ImageTop = Convert.ToDouble(strBuffer);
+                        ImageTop = Convert.ToDouble(strBuffer, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (strKeyBuffer == "PageSize")
                     {

@@ -104,7 +104,7 @@ namespace RalvoBex.ReportMax
 					else if(strKey == "Enabled")
 						Enabled = (Convert.ToInt16(stb.ToString()) == 0)? false:true;	
 					else if(strKey == "Top")
-						Top = Convert.ToDouble(stb.ToString());	
+						Top = Convert.ToDouble(stb.ToString(), System.Globalization.CultureInfo.InvariantCulture);	
 					}
 				else
 					{

@@ -322,6 +322,8 @@ namespace RalvoBex.ReportMax
                 }
                 else if (strBuffer.IndexOf("<LIST ") == 0)
                 {
+                    // No list control is built; the cut passes over its element.
+                    nEndControls = strBuffer.IndexOf("</LIST>") + "</LIST>".Length + 1;
                 }
                 else if (strBuffer.IndexOf("<CHECKBOX ") == 0)
                 {
@@ -418,7 +420,7 @@ namespace RalvoBex.ReportMax
                     }
                     else if (strKey == "Height")
                     {
-                        Height = System.Convert.ToDouble(strBuffer);
+                        Height = System.Convert.ToDouble(strBuffer, System.Globalization.CultureInfo.InvariantCulture);
                     }
                 }
                 else

@@ -261,19 +261,19 @@ namespace RalvoBex.ReportMax
 					}
 					else if(strKey == "Left")
 					{
-						Left = (double)Convert.ToDouble(sb.ToString());
+						Left = (double)Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if(strKey == "Top")
 					{
-						Top = (double)Convert.ToDouble(sb.ToString());
+						Top = (double)Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if(strKey == "Width")
 					{
-						Width = (double)Convert.ToDouble(sb.ToString());
+						Width = (double)Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if(strKey == "Height")
 					{
-						Height = (double)Convert.ToDouble(sb.ToString());
+						Height = (double)Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 				}
 				else

@@ -166,10 +166,10 @@ namespace RalvoBex.ReportMax
             if (reader != null)
             {
                 String strRead = reader.ReadToEnd();
+                reader.Close();
                 m_strReportFile = strFilePath;
                 nRetVal = LoadFromMemory(strRead, strRead.Length,nPageIndex);
                 strRead = null;
-                reader.Close();
             }
             return nRetVal;
         }
@@ -383,19 +383,19 @@ namespace RalvoBex.ReportMax
 					}
 					else if (strKey == "Left")
 					{
-						Left = Convert.ToDouble(strTemp.ToString());
+						Left = Convert.ToDouble(strTemp.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if (strKey == "Top")
 					{
-						Top = Convert.ToDouble(strTemp.ToString());
+						Top = Convert.ToDouble(strTemp.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if (strKey == "Width")
                     {
-                        Width = Convert.ToDouble(strTemp.ToString());
+                        Width = Convert.ToDouble(strTemp.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if (strKey == "Height")
 					{
-					    Height = Convert.ToDouble(strTemp.ToString());
+					    Height = Convert.ToDouble(strTemp.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 				}
 				else
@@ -541,15 +541,20 @@ namespace RalvoBex.ReportMax
                         if (con != null)
                         {
                             OleDbDataAdapter ada = new OleDbDataAdapter(strRecordSource, con);	
+                            try
+                            {
                             if (ada != null)
                             {	
                                 ada.Fill(m_Dataset);
                                 ada = null;
                             }
-
+                            }
+                            finally
+                            {
                             if (!m_FilePage.m_bUseReportConnection)
                             {
                                 con.Close();
+                            }
                             }
                         }
                     }
@@ -661,6 +666,7 @@ namespace RalvoBex.ReportMax
 							String strDataField = groupHeader.DataField;
 							if (strDataField != "")
 							{
+								vColumnValue = null;
 								try
 								{
 									if (row.Table.Columns.IndexOf(strDataField) > -1)
@@ -769,7 +775,7 @@ namespace RalvoBex.ReportMax
 
 			viewer.m_nAvailHeight = nSaveAvailHeight;
 
-            if ((con != null) && ((!m_FilePage.m_bUseReportConnection) || (viewer.m_ds != null)))
+            if ((con != null) && (!m_FilePage.m_bUseReportConnection))
             {
                 con.Close();
                 con = null;
@@ -810,7 +816,7 @@ namespace RalvoBex.ReportMax
 				nHeight = nLogicalSectionHeight;
 			}
 
-			m_nHeight = nLogicalSectionHeight;
+			m_nHeight = nHeight;
 
             if (m_bPartial)
             {

@@ -211,13 +211,13 @@ namespace RalvoBex.ReportMax
 						strRGB = null;
 					}
 					else if(strKey == "Left")
-						Left = Convert.ToDouble(stb.ToString());	
+						Left = Convert.ToDouble(stb.ToString(), System.Globalization.CultureInfo.InvariantCulture);	
 					else if(strKey == "Top")
-						Top = Convert.ToDouble(stb.ToString());	
+						Top = Convert.ToDouble(stb.ToString(), System.Globalization.CultureInfo.InvariantCulture);	
 					else if(strKey == "Width")
-						Width = Convert.ToDouble(stb.ToString());	
+						Width = Convert.ToDouble(stb.ToString(), System.Globalization.CultureInfo.InvariantCulture);	
 					else if(strKey == "Height")
-						Height = Convert.ToDouble(stb.ToString());	
+						Height = Convert.ToDouble(stb.ToString(), System.Globalization.CultureInfo.InvariantCulture);	
 					else if(strKey == "ColCount")
 						ColCount = Convert.ToInt16(stb.ToString());	
 					else if(strKey == "RowCount")

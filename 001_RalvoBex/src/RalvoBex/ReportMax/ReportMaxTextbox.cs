@@ -622,21 +622,21 @@ namespace RalvoBex.ReportMax
                         }
                         else if (strKey == "Left")
                         {
-                            this.Left = Convert.ToDouble(strValue.ToString());
+                            this.Left = Convert.ToDouble(strValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                         }
                         else if (strKey == "Top")
                         {
-                            this.Top = Convert.ToDouble(strValue.ToString());
+                            this.Top = Convert.ToDouble(strValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                         }
                         else if (strKey == "Width")
                         {
-                            this.Width = Convert.ToDouble(strValue.ToString());
+                            this.Width = Convert.ToDouble(strValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                         }
                         else if (strKey == "Height")
                         {
                             // Setting Height also resets m_nOriginalHeight, the base from which
                             // FormatControl grows or shrinks the box.
-                            this.Height = Convert.ToDouble(strValue.ToString());
+                            this.Height = Convert.ToDouble(strValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                         }
                         else if (strKey == "LeftMargin")
                         {

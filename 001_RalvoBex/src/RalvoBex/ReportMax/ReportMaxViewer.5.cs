@@ -87,7 +87,7 @@ namespace RalvoBex.ReportMax
 			if (ReportSetDataSource != null)  ReportSetDataSource(ref dataset, ref bError);
 			if (bError)
 			{
-				if (dbConnection != null) dbConnection = null;
+				if (dbConnection != null) { dbConnection.Dispose(); dbConnection = null; }
 				if (dataset != null) dataset = null;
 				m_ds = null;
 				return -3;
@@ -117,7 +117,7 @@ namespace RalvoBex.ReportMax
 					if (ReportNewPageFormat != null) ReportNewPageFormat(m_FilePage, ref bError);
 					if (bError)
 					{
-						if (dbConnection != null) dbConnection = null;
+						if (dbConnection != null) { dbConnection.Dispose(); dbConnection = null; }
 						if (dataset != null) dataset = null;
 						m_ds = null;
 						return -3;
@@ -243,7 +243,7 @@ namespace RalvoBex.ReportMax
 					if (ReportNewPageFormat != null) ReportNewPageFormat(m_FilePage, ref bError);
 					if (bError)
 					{
-						if (dbConnection != null) dbConnection = null;
+						if (dbConnection != null) { dbConnection.Dispose(); dbConnection = null; }
 						if (dataset != null) dataset = null;
 						m_ds = null;
 						return -3;
@@ -433,7 +433,7 @@ namespace RalvoBex.ReportMax
 				// A failure part way through discards every page built so far, so no partial
 				// report is kept.
 				m_aPrintPages.Clear();
-				if (dbConnection != null) dbConnection = null;
+				if (dbConnection != null) { dbConnection.Dispose(); dbConnection = null; }
 				if (dataset != null) dataset = null;
 				m_ds = null;
 				return -3;
@@ -476,7 +476,7 @@ namespace RalvoBex.ReportMax
 
 			if (ReportEnd != null) ReportEnd(m_aPrintPages);
 
-			if (dbConnection != null) dbConnection = null;
+			if (dbConnection != null) { dbConnection.Dispose(); dbConnection = null; }
 			if (dataset != null) dataset = null;
 			m_ds = null;
 

@@ -370,22 +370,22 @@ namespace RalvoBex.ReportMax
                     }
                     if (strKey == "Left")
                     {                      
-                            Left = System.Convert.ToDouble(sb.ToString());
+                            Left = System.Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                         continue;
                     }
                     if (strKey == "Top")
                     {                      
-                            Top = System.Convert.ToDouble(sb.ToString());
+                            Top = System.Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                         continue;
                     }
                     if (strKey == "Width")
                     {                       
-                            Width = System.Convert.ToDouble(sb.ToString());
+                            Width = System.Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                         continue;
                     }
                     if (strKey == "Height")
                     {                      
-                            Height = System.Convert.ToDouble(sb.ToString());
+                            Height = System.Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                         continue;
                     }
                     if (strKey == "Checked")

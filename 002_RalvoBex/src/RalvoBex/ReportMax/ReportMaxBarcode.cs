@@ -603,19 +603,19 @@ namespace RalvoBex.ReportMax
 					{
 						// Script positions are logical units; the property setters convert them to
 						// physical units through the screen Graphics.
-						this.Left = Convert.ToDouble(sbBuffer.ToString());
+						this.Left = Convert.ToDouble(sbBuffer.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if (strKey == "Top")
 					{
-						this.Top = Convert.ToDouble(sbBuffer.ToString());
+						this.Top = Convert.ToDouble(sbBuffer.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if (strKey == "Width")
 					{
-						this.Width = Convert.ToDouble(sbBuffer.ToString());
+						this.Width = Convert.ToDouble(sbBuffer.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if (strKey == "Height")
 					{
-						this.Height = Convert.ToDouble(sbBuffer.ToString());
+						this.Height = Convert.ToDouble(sbBuffer.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if (strKey == "Font")
 					{

@@ -211,13 +211,13 @@ namespace RalvoBex.ReportMax
                     else if (strCurKey == "Buddy")
                         Buddy = sb.ToString();
                     else if (strCurKey == "Left")
-                        Left = Convert.ToDouble(sb.ToString());
+                        Left = Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                     else if (strCurKey == "Top")
-                        Top = Convert.ToDouble(sb.ToString());
+                        Top = Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                     else if (strCurKey == "Width")
-                        Width = Convert.ToDouble(sb.ToString());
+                        Width = Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                     else if (strCurKey == "Height")
-                        Height = Convert.ToDouble(sb.ToString());
+                        Height = Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {

@@ -545,19 +545,19 @@ namespace RalvoBex.ReportMax
                     }
                     else if ( strKey == "Left" )
                     {
-                        Left = Convert.ToDouble( sb.ToString() );
+                        Left = Convert.ToDouble( sb.ToString(), System.Globalization.CultureInfo.InvariantCulture );
                     }
                     else if ( strKey == "Top" )
                     {
-                        Top = Convert.ToDouble( sb.ToString() );
+                        Top = Convert.ToDouble( sb.ToString(), System.Globalization.CultureInfo.InvariantCulture );
                     }
                     else if ( strKey == "Width" )
                     {
-                        Width = Convert.ToDouble( sb.ToString() );
+                        Width = Convert.ToDouble( sb.ToString(), System.Globalization.CultureInfo.InvariantCulture );
                     }
                     else if ( strKey == "Height" )
                     {
-                        Height = Convert.ToDouble( sb.ToString() );
+                        Height = Convert.ToDouble( sb.ToString(), System.Globalization.CultureInfo.InvariantCulture );
                     }
                     else if ( strKey == "BorderWidth" )
                     {

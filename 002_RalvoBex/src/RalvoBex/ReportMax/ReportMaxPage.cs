@@ -774,13 +774,13 @@ namespace RalvoBex.ReportMax
             ReportMaxSection section;
             while (nClipRectBegin > -1 && nClipRectEnd > -1)
             {
-                strSection = strImage.Substring(nClipPageEnd, nClipRectEnd - nClipRectBegin + 11);
+                strSection = strImage.Substring(nClipRectBegin, nClipRectEnd - nClipRectBegin + 10);
                 section = new ReportMaxSection();
                 section.m_Page = this;
                 this.m_aSections.Add(section);
                 section.SetInfoScript(strSection);
 
-                nClipPageEnd = nClipRectEnd + 11;
+                nClipPageEnd = nClipRectEnd + 10;
                 nClipRectBegin = strImage.IndexOf("<SECTION ", nClipPageEnd);
                 nClipRectEnd = strImage.IndexOf("</SECTION>", nClipPageEnd);
             }
@@ -898,17 +898,17 @@ namespace RalvoBex.ReportMax
                         cols = null;
                     }
                     else if (key == "GridSpacing") GridSpacing = Convert.ToInt16(strKeyValue);
-                    else if (key == "PrintWidth") PrintWidth = Convert.ToDouble(strKeyValue);
-                    else if (key == "FrameLeftMargin") FrameLeftMargin = Convert.ToDouble(strKeyValue);
-                    else if (key == "FrameTopMargin") FrameTopMargin = Convert.ToDouble(strKeyValue);
-                    else if (key == "FrameRightMargin") FrameRightMargin = Convert.ToDouble(strKeyValue);
-                    else if (key == "FrameBottomMargin") FrameBottomMargin = Convert.ToDouble(strKeyValue);
-                    else if (key == "LeftMargin") LeftMargin = Convert.ToDouble(strKeyValue);
-                    else if (key == "TopMargin") TopMargin = Convert.ToDouble(strKeyValue);
-                    else if (key == "RightMargin") RightMargin = Convert.ToDouble(strKeyValue);
-                    else if (key == "BottomMargin") BottomMargin = Convert.ToDouble(strKeyValue);
-                    else if (key == "ImageLeft") ImageLeft = Convert.ToDouble(strKeyValue);
-                    else if (key == "ImageTop") ImageTop = Convert.ToDouble(strKeyValue);
+                    else if (key == "PrintWidth") PrintWidth = Convert.ToDouble(strKeyValue, System.Globalization.CultureInfo.InvariantCulture);
+                    else if (key == "FrameLeftMargin") FrameLeftMargin = Convert.ToDouble(strKeyValue, System.Globalization.CultureInfo.InvariantCulture);
+                    else if (key == "FrameTopMargin") FrameTopMargin = Convert.ToDouble(strKeyValue, System.Globalization.CultureInfo.InvariantCulture);
+                    else if (key == "FrameRightMargin") FrameRightMargin = Convert.ToDouble(strKeyValue, System.Globalization.CultureInfo.InvariantCulture);
+                    else if (key == "FrameBottomMargin") FrameBottomMargin = Convert.ToDouble(strKeyValue, System.Globalization.CultureInfo.InvariantCulture);
+                    else if (key == "LeftMargin") LeftMargin = Convert.ToDouble(strKeyValue, System.Globalization.CultureInfo.InvariantCulture);
+                    else if (key == "TopMargin") TopMargin = Convert.ToDouble(strKeyValue, System.Globalization.CultureInfo.InvariantCulture);
+                    else if (key == "RightMargin") RightMargin = Convert.ToDouble(strKeyValue, System.Globalization.CultureInfo.InvariantCulture);
+                    else if (key == "BottomMargin") BottomMargin = Convert.ToDouble(strKeyValue, System.Globalization.CultureInfo.InvariantCulture);
+                    else if (key == "ImageLeft") ImageLeft = Convert.ToDouble(strKeyValue, System.Globalization.CultureInfo.InvariantCulture);
+                    else if (key == "ImageTop") ImageTop = Convert.ToDouble(strKeyValue, System.Globalization.CultureInfo.InvariantCulture);
                     else if (key == "PageSize") m_nPageSizeIndex = Convert.ToInt32(strKeyValue);
                 }
                 else

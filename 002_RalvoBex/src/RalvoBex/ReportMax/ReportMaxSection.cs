@@ -419,6 +419,8 @@ namespace RalvoBex.ReportMax
                 }
                 else if (lpBufferSection.IndexOf("<LIST ") == 0)
                 {
+                    // No list control is built; the cut passes over its element.
+                    nPoint2 = lpBufferSection.IndexOf("</LIST>") + "</LIST>".Length + 1;
                 }
                 else if (lpBufferSection.IndexOf("<CHECKBOX ") == 0)
                 {
@@ -559,7 +561,7 @@ namespace RalvoBex.ReportMax
                     }
                     else if (strKey == "Height")
                     {
-                        Height = Convert.ToDouble(lpBuffer);
+                        Height = Convert.ToDouble(lpBuffer, System.Globalization.CultureInfo.InvariantCulture);
                     }
                 }
                 else

@@ -255,16 +255,16 @@ namespace RalvoBex.ReportMax
 							break;
 						}
 						case "Left":
-							Left = Convert.ToDouble(strValue);
+							Left = Convert.ToDouble(strValue, System.Globalization.CultureInfo.InvariantCulture);
 							break;
 						case "Top":
-							Top = Convert.ToDouble(strValue);
+							Top = Convert.ToDouble(strValue, System.Globalization.CultureInfo.InvariantCulture);
 							break;
 						case "Width":
-							Width = Convert.ToDouble(strValue);
+							Width = Convert.ToDouble(strValue, System.Globalization.CultureInfo.InvariantCulture);
 							break;
 						case "Height":
-							Height = Convert.ToDouble(strValue);
+							Height = Convert.ToDouble(strValue, System.Globalization.CultureInfo.InvariantCulture);
 							break;
 					}
 				}

@@ -427,19 +427,19 @@ namespace RalvoBex.ReportMax
 					// double
 					else if( strKey == "Left" )
 					{
-						this.Left = Convert.ToDouble( sb.ToString() );
+						this.Left = Convert.ToDouble( sb.ToString(), System.Globalization.CultureInfo.InvariantCulture );
 					}
 					else if( strKey == "Top" )
 					{
-						this.Top = Convert.ToDouble( sb.ToString() );
+						this.Top = Convert.ToDouble( sb.ToString(), System.Globalization.CultureInfo.InvariantCulture );
 					}
 					else if( strKey == "Width" )
 					{
-						this.Width = Convert.ToDouble( sb.ToString() );
+						this.Width = Convert.ToDouble( sb.ToString(), System.Globalization.CultureInfo.InvariantCulture );
 					}
 					else if( strKey == "Height" )
 					{
-						this.Height = Convert.ToDouble( sb.ToString() );
+						this.Height = Convert.ToDouble( sb.ToString(), System.Globalization.CultureInfo.InvariantCulture );
 					}
 
 				}
@@ -516,7 +516,7 @@ namespace RalvoBex.ReportMax
 				{
 					while( Start > -1 )
 					{
-						f = strSQL.Substring( Last, Start-Last );
+						f += strSQL.Substring( Last, Start-Last );
 
 						Start += "parent.".Length;
 				
@@ -588,6 +588,8 @@ namespace RalvoBex.ReportMax
 							da = new OleDbDataAdapter( strSQL
 														, db );
 																				
+							try
+							{
 							if( da != null )
 							{
 								foreach( object oParameter in aParameters )
@@ -598,9 +600,13 @@ namespace RalvoBex.ReportMax
 
 								da = null;
 							}
+							}
+							finally
+							{
 							if( !m_FilePage.m_bUseReportConnection )
 							{
 								db.Close();
+							}
 							}
 						}
 					}
@@ -617,7 +623,7 @@ namespace RalvoBex.ReportMax
 			nAvailHeight = viewer.m_nAvailHeight;
 			viewer.m_nAvailHeight = int.MaxValue;
 
-			if( m_Dataset == null || m_Dataset.Tables[0].Columns.Count == 0 || m_Dataset.Tables[0].Rows.Count == 0 )
+			if( m_Dataset == null || m_Dataset.Tables.Count == 0 || m_Dataset.Tables[0].Columns.Count == 0 || m_Dataset.Tables[0].Rows.Count == 0 )
 			{	// adds subreport to driver region
 
 				// clone the file page structure to print page structure
@@ -815,7 +821,7 @@ namespace RalvoBex.ReportMax
 
 			viewer.m_nAvailHeight = nAvailHeight;
 
-			if( db != null && ( !m_FilePage.m_bUseReportConnection || viewer.m_ds != null ) )
+			if( db != null && !m_FilePage.m_bUseReportConnection )
 			{
 				db.Close();
 				db = null;
@@ -850,7 +856,7 @@ namespace RalvoBex.ReportMax
 			{
 				nRequiredHeight = nTotalHeight;
 			}
-			m_nHeight = nTotalHeight;
+			m_nHeight = nRequiredHeight;
 			
 			if( m_bPartial == true )
 			{

@@ -337,19 +337,19 @@ namespace RalvoBex.ReportMax
 					}
 					else if(strKey == "Left")
 					{
-						Left					= System.Convert.ToDouble(strBuf.ToString());
+						Left					= System.Convert.ToDouble(strBuf.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if(strKey == "Top")
 					{
-						Top						= System.Convert.ToDouble(strBuf.ToString());
+						Top						= System.Convert.ToDouble(strBuf.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if(strKey == "Width")
 					{
-						Width					= System.Convert.ToDouble(strBuf.ToString());
+						Width					= System.Convert.ToDouble(strBuf.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if(strKey == "Height")
 					{
-						Height					= System.Convert.ToDouble(strBuf.ToString());
+						Height					= System.Convert.ToDouble(strBuf.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
 					else if(strKey == "ColCount")
 					{

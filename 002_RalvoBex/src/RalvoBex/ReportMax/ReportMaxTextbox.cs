@@ -611,7 +611,7 @@ namespace RalvoBex.ReportMax
 
                         // Set Left
 
-                        double dbLeft = Convert.ToDouble(sbKeyValue.ToString());
+                        double dbLeft = Convert.ToDouble(sbKeyValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
                         Left = dbLeft;
 
@@ -619,7 +619,7 @@ namespace RalvoBex.ReportMax
 
                         // Set Top
 
-                        double dbTop = Convert.ToDouble(sbKeyValue.ToString());
+                        double dbTop = Convert.ToDouble(sbKeyValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
                         Top = dbTop;
 
@@ -627,7 +627,7 @@ namespace RalvoBex.ReportMax
 
                         // Set Width
 
-                        double dbWidth = Convert.ToDouble(sbKeyValue.ToString());
+                        double dbWidth = Convert.ToDouble(sbKeyValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
                         Width = dbWidth;
 
@@ -635,7 +635,7 @@ namespace RalvoBex.ReportMax
 
                         // Set Height
 
-                        double dbHeight = Convert.ToDouble(sbKeyValue.ToString());
+                        double dbHeight = Convert.ToDouble(sbKeyValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
                         Height = dbHeight;
 

@@ -81,7 +81,7 @@ namespace RalvoBex.ReportMax
 			if (Report_SetDataSource != null)  Report_SetDataSource(ref dataset, ref bError);
 			if (bError)
 			{
-				if (dbConnection != null) dbConnection = null;
+				if (dbConnection != null) { dbConnection.Dispose(); dbConnection = null; }
 				if (dataset != null) dataset = null;
 				m_ds = null;
 				return -3;
@@ -111,7 +111,7 @@ namespace RalvoBex.ReportMax
 					if (Report_NewPage_Format != null) Report_NewPage_Format(m_FilePage, ref bError);
 					if (bError)
 					{
-						if (dbConnection != null) dbConnection = null;
+						if (dbConnection != null) { dbConnection.Dispose(); dbConnection = null; }
 						if (dataset != null) dataset = null;
 						m_ds = null;
 						return -3;
@@ -237,7 +237,7 @@ namespace RalvoBex.ReportMax
 					if (Report_NewPage_Format != null) Report_NewPage_Format(m_FilePage, ref bError);
 					if (bError)
 					{
-						if (dbConnection != null) dbConnection = null;
+						if (dbConnection != null) { dbConnection.Dispose(); dbConnection = null; }
 						if (dataset != null) dataset = null;
 						m_ds = null;
 						return -3;
@@ -427,7 +427,7 @@ namespace RalvoBex.ReportMax
 				// A failure part way through discards every page built so far, so no partial
 				// report is kept.
 				m_aPrintPages.Clear();
-				if (dbConnection != null) dbConnection = null;
+				if (dbConnection != null) { dbConnection.Dispose(); dbConnection = null; }
 				if (dataset != null) dataset = null;
 				m_ds = null;
 				return -3;
@@ -470,7 +470,7 @@ namespace RalvoBex.ReportMax
 
 			if (Report_End != null) Report_End(m_aPrintPages);
 
-			if (dbConnection != null) dbConnection = null;
+			if (dbConnection != null) { dbConnection.Dispose(); dbConnection = null; }
 			if (dataset != null) dataset = null;
 			m_ds = null;
 

@@ -262,7 +262,7 @@ namespace RalvoBex.ReportMax
                     }
                     else if (strKey == "Top")
                     {
-                        this.Top = (double)Convert.ToDouble(sb.ToString());
+                        this.Top = (double)Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                     }
 
                 }
