@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Drawing;
 using System.IO;
 using RalvoBex.ReportMax;
 using Xunit;
@@ -154,6 +155,50 @@ namespace ReportMax.Tests
                 Assert.Equal("tall", ((ReportMaxTextbox)footer.m_aFields[0]).Text);
                 Assert.Equal(0, footer.m_aFields[0].m_nTop);
                 Assert.False(footer.m_aFields[0].m_bPartial);
+            }
+        }
+
+        [Theory]
+        [InlineData("TEXTBOX"), InlineData("LABEL"), InlineData("SHAPE")]
+        public void ControlTallerThanAPageFinishesOnTheNextPageWithItsLastSliceAlone(string strTag)
+        {
+            // 12in in a report footer, on pages with 10in for the bands: a first slice on a page of
+            // its own, then the rest, which fits the next page.
+            string strTall = "<" + strTag + " Name=\"tall\" Text=\"\" Left=\"0.5\" Top=\"0.1\" Width=\"1\" Height=\"12\" BackColor=\"0 0 0\" Transparent=\"0\" "
+                + ViewerFixture.Font + "></" + strTag + ">";
+            string strLayout = ViewerFixture.Layout(
+                ViewerFixture.Section("Detail", rmSectionType.rmDetail, 0.3, "", Textbox("txtProduct", "Product", 0.05, 0.2)),
+                ViewerFixture.Section("ReportFooter", rmSectionType.rmReportFooter, 12.2, "", strTall));
+            using (ReportMaxViewer viewer = ViewerFixture.NewViewer(ViewerFixture.Orders(1, 2)))
+            {
+                // A control that never finishes adds pages without end: the handler stops the report.
+                int nPages = 0;
+                viewer.Report_NewPage_Format += (ReportMaxPage page, ref bool bCancel) => { bCancel = ++nPages > 5; };
+                Assert.Equal(0, viewer.LoadReportFromMemory(strLayout, 0));
+
+                Assert.Equal(0, viewer.ExecuteReport());
+                Assert.Equal(3, viewer.m_aPrintPages.Count);
+                ReportMaxControl first = viewer.m_aPrintPages[1].m_aSections[0].m_aFields[0];
+                ReportMaxControl last = viewer.m_aPrintPages[2].m_aSections[0].m_aFields[0];
+                Assert.Equal(0, first.m_nPartialBegin);
+                Assert.False(first.m_bPartialFinished);
+                Assert.Equal(first.m_nPartialEnd, last.m_nPartialBegin);
+                Assert.Equal(last.m_nHeight, last.m_nPartialEnd);
+                Assert.True(last.m_bPartialFinished);
+
+                // The last slice prints its own rows only, not again those of the first slice.
+                using (Bitmap bmp = new Bitmap(60, last.m_nHeight + 20))
+                {
+                    Rectangle rc = new Rectangle(10, 10, 40, last.m_nHeight);
+                    using (Graphics g = Graphics.FromImage(bmp))
+                    using (Region rgnSection = new Region(new Rectangle(0, 0, bmp.Width, bmp.Height)))
+                    {
+                        g.Clear(Color.White);
+                        last.Print(null, g, rc, 1, 1, rgnSection);
+                    }
+                    Assert.True(bmp.GetPixel(30, rc.Top + (last.m_nPartialBegin + last.m_nHeight) / 2).GetBrightness() < 0.5, "nothing printed in the slice");
+                    Assert.False(bmp.GetPixel(30, rc.Top + last.m_nPartialBegin / 2).GetBrightness() < 0.5, "printed above the slice");
+                }
             }
         }
 

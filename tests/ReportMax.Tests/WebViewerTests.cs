@@ -164,6 +164,39 @@ public class WebViewerTests
         Assert.Equal(expected, texts.Where(x => !x.StartsWith("7:")));
     }
 
+    // A label taller than a page in the report footer: a first slice on a page of its own, then the rest, which fits the next page.
+    [Fact]
+    public void LabelTallerThanAPageFinishesOnTheNextPageWithItsLastSliceAlone()
+    {
+        DataSet data = new DataSet();
+        data.Tables.Add().Columns.Add("Item");
+        data.Tables[0].Rows.Add("Item 0");
+        var viewer = new ReportMaxWebViewer();
+        viewer.Report_SetDataSource += delegate (ref DataSet ds, ref bool bCancel) { ds = data; };
+        // A label that never finishes adds pages without end: the handler stops the report.
+        int nPages = 0;
+        viewer.Report_NewPage_Format += delegate (ReportMaxPage page, ref bool bCancel) { bCancel = ++nPages > 5; };
+        string strFooter = "<SECTION Name=\"ReportFooter\" Type=\"6\" Height=\"12.2\"><CONTROLS>\n<LABEL Name=\"tall\" Text=\"tall\" Left=\"0.5\" Top=\"0.1\" Width=\"1\" Height=\"12\" "
+            + ReportMax.Tests.ViewerFixture.Font + "></LABEL>\n</CONTROLS>\n</SECTION>\n";
+        Assert.Equal(0, viewer.LoadReportFromMemory(ReportMax.Tests.ViewerFixture.Layout(strFooter), 0));
+
+        Assert.Equal(0, viewer.ExecuteReport());
+        Assert.Equal(3, viewer.m_aPrintPages.Count);
+        ReportMaxControl first = viewer.m_aPrintPages[1].m_aSections[0].m_aFields[0];
+        ReportMaxControl last = viewer.m_aPrintPages[2].m_aSections[0].m_aFields[0];
+        Assert.Equal(0, first.m_nPartialBegin);
+        Assert.Equal(first.m_nPartialEnd, last.m_nPartialBegin);
+        Assert.Equal(last.m_nHeight, last.m_nPartialEnd);
+        Assert.True(last.m_bPartialFinished);
+        // the last slice writes only its own rows, from its begin down (one pixel more each side, less the margins)
+        var sw = new StringWriter();
+        last.Paint(viewer, new HtmlTextWriter(sw), new Rectangle(0, 0, 96, last.m_nHeight));
+        Match box = Regex.Match(sw.ToString(), @"top:(\d+)px;width:\d+px;height:(\d+)px");
+        Assert.True(box.Success);
+        Assert.True(int.Parse(box.Groups[1].Value) >= last.m_nPartialBegin, "written above the slice");
+        Assert.True(int.Parse(box.Groups[2].Value) <= last.m_nHeight - last.m_nPartialBegin + 2, "written taller than the slice");
+    }
+
     [Fact]
     public void LoadAndRunReturnTheirErrorCodes()
     {

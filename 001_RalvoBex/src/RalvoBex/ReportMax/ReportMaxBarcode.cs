@@ -821,13 +821,13 @@ namespace RalvoBex.ReportMax
             {
                 m_bPartialBegan = false;
                 int nLeftHeight = nDisplayHeight - m_nPartialBegin;
-                int nAvailHeight = viewer.m_nAvailHeight - m_nTop-m_nPartialBegin;
+                int nAvailHeight = viewer.m_nAvailHeight - m_nTop;
                 if (nAvailHeight >= nLeftHeight)
                 {
                     nDisplayHeight = nLeftHeight;
                     m_nPartialEnd = m_nPartialBegin + nLeftHeight;
                     m_bPartialFinished = true;
-                    m_bPartial = false;
+                    m_bPartial = m_nPartialBegin > 0;
                 }
                 else
                 {

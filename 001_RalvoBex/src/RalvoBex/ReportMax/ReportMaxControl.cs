@@ -74,13 +74,13 @@ namespace RalvoBex.ReportMax
             {
                 m_bPartialBegan             = false;
 			    int nNewHeight  = nHeight - m_nPartialBegin;
-			    int nAvailHeight = (int)viewer.m_nAvailHeight - nTop - (int)m_nPartialBegin;
+			    int nAvailHeight = (int)viewer.m_nAvailHeight - nTop;
 			    if(nAvailHeight >= nNewHeight)
 			    {
 				    nHeight				    = nNewHeight;
 				    m_nPartialEnd		    = (int)(m_nPartialBegin + nNewHeight);
 				    m_bPartialFinished	    = true;
-				    m_bPartial			    = false;
+				    m_bPartial			    = m_nPartialBegin > 0;
 			    }
 			    else
 			    {

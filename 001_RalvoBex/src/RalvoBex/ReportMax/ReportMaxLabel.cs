@@ -715,14 +715,14 @@ namespace RalvoBex.ReportMax
             // Continuing a label split by an earlier page break. The slice runs from
             // m_nPartialBegin. If the rest fits below m_nTop, it finishes here. Otherwise only the
             // part that fits is taken, and the label is queued again. Example: top 100, height
-            // 300, begin 150, avail 400 gives page room 400-100-150 = 150 ≥ 150 left, so end = 300
+            // 300, begin 150, avail 400 gives page room 400-100 = 300 ≥ 150 left, so end = 300
             // and it returns 100+150+150 = 400.
             if (m_bPartial)
             {
                 m_bPartialBegan = false;
 
                 int ControlRemainingHeight = myHeight - m_nPartialBegin;
-                int PageRemainingHeight = viewer.m_nAvailHeight - m_nTop - m_nPartialBegin;
+                int PageRemainingHeight = viewer.m_nAvailHeight - m_nTop;
 
                 if (PageRemainingHeight >= ControlRemainingHeight)
                 {
@@ -734,7 +734,7 @@ namespace RalvoBex.ReportMax
 
 
                     m_bPartialFinished = true;
-                    m_bPartial = false;
+                    m_bPartial = m_nPartialBegin > 0;
 
                 }
                 else

@@ -1338,19 +1338,19 @@ namespace RalvoBex.ReportMax
 
             // m_nPartialBegin is the part of the box already placed on earlier pages, and only the
             // rest is fitted here. Example: height 100, begin 40, available 120, top 10 gives need
-            // 60 and remain 70, so the box finishes with end 100.
+            // 60 and remain 110, so the box finishes with end 100.
             if (m_bPartial == true)         // Continue from last partial state, m_nPartialBegin unchanged
             {
                 m_bPartialBegan = false;
 
                 int nSpaceNeed = nHeight - m_nPartialBegin;
-                int nSpaceRemain = viewer.m_nAvailHeight - m_nTop - m_nPartialBegin;
+                int nSpaceRemain = viewer.m_nAvailHeight - m_nTop;
                 if (nSpaceRemain >= nSpaceNeed)         // Finished within this page
                 {
                     nHeight = nSpaceNeed;
                     m_nPartialEnd = m_nPartialBegin + nSpaceNeed;
                     m_bPartialFinished = true;
-                    m_bPartial = false;
+                    m_bPartial = m_nPartialBegin > 0;
                 }
                 else    // Go on to next page
                 {

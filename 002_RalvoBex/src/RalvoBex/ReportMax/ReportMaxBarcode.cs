@@ -781,17 +781,17 @@ namespace RalvoBex.ReportMax
 			if (m_bPartial)
             {
 				m_bPartialBegan = false; 
-				// Example: height 100, begin 40, top 10 and m_nAvailHeight 80 give 60 remaining
+				// Example: height 100, begin 40, top 10 and m_nAvailHeight 40 give 60 remaining
 				// but only 30 available. So 30 units are laid out, m_nPartialEnd becomes 70, and
 				// the return is 10 + 30 + 40 = 80.
 				Int32 nRemainHeight = nBarcodeHeight - m_nPartialBegin;
-				Int32 nAvailableHeight = viewer.m_nAvailHeight - m_nTop - m_nPartialBegin;
+				Int32 nAvailableHeight = viewer.m_nAvailHeight - m_nTop;
                 if (nAvailableHeight >= nRemainHeight)
                 {
                     nBarcodeHeight = nRemainHeight;
 					m_nPartialEnd = m_nPartialBegin + nRemainHeight;
 					m_bPartialFinished = true;
-					m_bPartial = false;
+					m_bPartial = m_nPartialBegin > 0;
                 }
                 else
                 {

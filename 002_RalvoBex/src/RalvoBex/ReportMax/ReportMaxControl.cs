@@ -79,14 +79,14 @@ namespace RalvoBex.ReportMax
 			{
 				m_bPartialBegan = false;
 				int nRemainHeight = nHeight - m_nPartialBegin;
-				int nLeftPageHeight = viewer.m_nAvailHeight - m_nTop - m_nPartialBegin;
+				int nLeftPageHeight = viewer.m_nAvailHeight - m_nTop;
 				if(nLeftPageHeight >= nRemainHeight)
 				{
 					// Okay this partial control ended within this page...
 					nHeight = nRemainHeight;
 					m_nPartialEnd = m_nPartialBegin + nRemainHeight;
 					m_bPartialFinished = true;
-					m_bPartial = false;
+					m_bPartial = m_nPartialBegin > 0;
 				}
 				else
 				{

@@ -732,14 +732,14 @@ namespace RalvoBex.ReportMax
             {
                 m_bPartialBegan = false;
                 int nPartialLeftHeight = ht - m_nPartialBegin;
-                int nHeigthTobeUsed = viewer.m_nAvailHeight - m_nTop - m_nPartialBegin;
+                int nHeigthTobeUsed = viewer.m_nAvailHeight - m_nTop;
 
                 if (nHeigthTobeUsed >= nPartialLeftHeight )
                 {
                     ht = nPartialLeftHeight;
                     m_nPartialEnd = m_nPartialBegin + nPartialLeftHeight;
                     m_bPartialFinished = true;
-                    m_bPartial = false;
+                    m_bPartial = m_nPartialBegin > 0;
                 }
                 else
                 {

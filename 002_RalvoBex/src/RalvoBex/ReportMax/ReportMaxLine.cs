@@ -283,13 +283,13 @@ namespace RalvoBex.ReportMax
             int nOutsideY;
             // Continues a line split in an earlier section, where m_nPartialBegin is the height
             // already shown. For example, height 300, begin 120, m_nAvailHeight 400 and top 50
-            // leave 180 to draw with 230 available, so the line finishes and 230 is returned.
+            // leave 180 to draw with 350 available, so the line finishes and 230 is returned.
             if (m_bPartial) // was partial
             {
                 m_bPartialBegan = false;
                 int nRealHeight = Math.Abs(nHeight);
                 int nHeightRemain = nRealHeight - m_nPartialBegin;
-                int nHeightAvailInCurrentSection = viewer.m_nAvailHeight - m_nTop - m_nPartialBegin;
+                int nHeightAvailInCurrentSection = viewer.m_nAvailHeight - m_nTop;
                 if (nHeightAvailInCurrentSection >= nHeightRemain)
                 {
                     m_bPartialFinished = true;

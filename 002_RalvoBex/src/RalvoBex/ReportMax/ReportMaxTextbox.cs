@@ -1213,14 +1213,14 @@ namespace RalvoBex.ReportMax
                 m_bPartialBegan = false;
 
                 int nPartialHeight = nHeight - m_nPartialBegin;
-                int nAvailHeight = viewer.m_nAvailHeight - m_nTop - m_nPartialBegin;
+                int nAvailHeight = viewer.m_nAvailHeight - m_nTop;
 
                 if(nAvailHeight >= nPartialHeight)
                 {
                     nHeight = nPartialHeight;
                     m_nPartialEnd = m_nPartialBegin + nPartialHeight;
                     m_bPartialFinished = true;
-                    m_bPartial = false;
+                    m_bPartial = m_nPartialBegin > 0;
                 }else{
                     nHeight = nAvailHeight;
                     m_bPartial = true;
