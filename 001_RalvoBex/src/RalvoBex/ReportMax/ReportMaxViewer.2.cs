@@ -633,7 +633,7 @@ namespace RalvoBex.ReportMax
 
                 if (nTopMost != Int32.MaxValue) Clone.m_nHeight -= nTopMost;
 
-                ReportMaxSection NewSection = Common.LocateSection(m_FilePage, rmSectionType.rmGroupFooter);
+                ReportMaxSection NewSection = Section;
 
                 bool bRepeated = false;
                 ReportMaxControl OldField;

@@ -494,6 +494,8 @@ namespace RalvoBex.ReportMax
     			{
 					PushSortedControls();
     				// Skip a page header. We don't want it on the overflow page.
+                    // The footer's reserved height is given back before it is laid out, as AddPageFooter does.
+                    m_nAvailHeight += MeasurePageFooter(m_FilePage, PageFooter, row, nPageHeight);
                     ReportSection = new ReportMaxSection();
                     PageFooter.Clone(ReportSection, true, false);
                     NewPage.m_aSections.Add(ReportSection);
