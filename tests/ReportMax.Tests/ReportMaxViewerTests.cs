@@ -202,6 +202,33 @@ namespace ReportMax.Tests
             }
         }
 
+        // An inner group footer that runs onto the next page brings its own buddy along, not the
+        // first group footer's.
+        [Fact]
+        public void GroupFooterContinuedOnTheNextPageKeepsItsBuddy()
+        {
+            string strLayout = ViewerFixture.Layout(
+                ViewerFixture.Section("CustomerHeader", rmSectionType.rmGroupHeader, 0.3, " Index=\"1\" DataField=\"Customer\"", Textbox("txtCustomer", "Customer", 0.05, 0.2)),
+                ViewerFixture.Section("ProductHeader", rmSectionType.rmGroupHeader, 7, " Index=\"2\" DataField=\"Product\"", Textbox("txtProduct", "Product", 0.05, 0.2)),
+                ViewerFixture.Section("Detail", rmSectionType.rmDetail, 0.3, "", Textbox("txtQty", "Qty", 0.05, 0.2)),
+                ViewerFixture.Section("CustomerFooter", rmSectionType.rmGroupFooter, 0.3, " Index=\"1\"", Textbox("txtEnd", "", 0.05, 0.2, "end")),
+                ViewerFixture.Section("ProductFooter", rmSectionType.rmGroupFooter, 5.6, " Index=\"2\"", Textbox("txtTall", "", 0.1, 5, "tall"),
+                    "<LABEL Name=\"lblAfter\" Buddy=\"txtTall\" Text=\"after\" Left=\"0.5\" Top=\"5.2\" Width=\"1\" Height=\"0.2\" " + ViewerFixture.Font + "></LABEL>"));
+            using (ReportMaxViewer viewer = ViewerFixture.NewViewer(ViewerFixture.Orders(1, 1)))
+            {
+                int nPages = 0;
+                viewer.Report_NewPage_Format += (ReportMaxPage page, ref bool bCancel) => { bCancel = ++nPages > 5; };
+                Assert.Equal(0, viewer.LoadReportFromMemory(strLayout, 0));
+                Assert.Equal(0, viewer.ExecuteReport());
+                List<string> labels = new List<string>();
+                foreach (ReportMaxPage page in viewer.m_aPrintPages)
+                    foreach (ReportMaxSection section in page.m_aSections)
+                        foreach (ReportMaxControl c in section.m_aFields)
+                            if (c is ReportMaxLabel) labels.Add(section.Name + ":" + ((ReportMaxLabel)c).Text);
+                Assert.Equal(new[] { "ProductFooter:after" }, labels);
+            }
+        }
+
         [Fact]
         public void ExecuteReportWithoutSectionsReturnsMinusOne()
         {
