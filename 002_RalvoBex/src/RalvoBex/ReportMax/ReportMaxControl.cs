@@ -200,7 +200,7 @@ namespace RalvoBex.ReportMax
 		public bool m_bVisible = true;
 		public int			m_nDiffHeight = 0;
 		public bool			m_bOriginal = true;
-		public bool			m_bPartial = false; // This control is partialed... true when This control id eigher m_bPartialBegan == true or m_bPartialFinished == false
+		public bool			m_bPartial = false; // This control is partialed... true when This control id eigher m_bPartialBegan == true or m_bPartialFinished == false, or it is the last slice of a control begun on an earlier page
 		public int			m_nPartialBegin = 0;
 		public int			m_nPartialEnd = 0;
 		public bool			m_bPartialBegan = false;

@@ -56,6 +56,7 @@ namespace RalvoBex.ReportMax
                     Clone = new ReportMaxSection();
                     if (this.Report_PageFooter_Format != null) this.Report_PageFooter_Format(this.m_FilePage, ref Cancel);
                     if (Cancel == true) throw new ReportMaxCancelException();
+                    m_nAvailHeight += MeasurePageFooter(m_FilePage, footer, row, nPageHeight);
                     footer.Clone(Clone, true, false);
                     NewPage.m_aSections.Add(Clone);
                     Clone.SetData(this, row);

@@ -266,7 +266,7 @@ namespace RalvoBex.ReportMax
                 if (nMinTop != System.Int32.MaxValue)
                     newSection.m_nHeight -= nMinTop;
 
-                ReportMaxSection groupHeader = Common.LocateSection(m_FilePage, rmSectionType.rmGroupHeader);
+                ReportMaxSection groupHeader = Section;
                 bool bAdded = false;
                 int nCount2 = newSection.m_aFields.Count;
 
