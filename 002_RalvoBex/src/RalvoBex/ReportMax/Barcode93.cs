@@ -142,7 +142,7 @@ namespace RalvoBex.ReportMax
             BarcodeBase.IntString s = str93[ch];
 
             int i = 0;
-            for (i = 0; i < (int)9; i++)
+            for (i = 0; i < 9; i++)
             {
                 if (s.psz[i] == 'b')
                 {
@@ -174,28 +174,28 @@ namespace RalvoBex.ReportMax
                 {
                     iLoop += iValue * iSecond;
                     iValue++;
-                    if (iValue > (int)20)
+                    if (iValue > 20)
                     {
                         iValue = 1;
                     }
                 }
                 iLoop += iValue * iFirst;
                 iValue++;
-                if (iValue > (int)20)
+                if (iValue > 20)
                 {
                     iValue = 1;
                 }
 
                 i--;
             }
-            nIndex = P_GetBarSpace93(nIndex, iLoop % (int)47);
+            nIndex = P_GetBarSpace93(nIndex, iLoop % 47);
             if (nIndex == 0)
                 return 0;
 
             // 번들링 K
             //---
             iValue = 2;
-            iLoop = iLoop % (int)47;
+            iLoop = iLoop % 47;
             i = l - 1;
             while (i > -1)
             {
@@ -204,20 +204,20 @@ namespace RalvoBex.ReportMax
                 {
                     iLoop += iValue * iSecond;
                     iValue++;
-                    if (iValue > (int)15)
+                    if (iValue > 15)
                     {
                         iValue = 1;
                     }
                 }
                 iLoop += iValue * iFirst;
                 iValue++;
-                if (iValue > (int)15)
+                if (iValue > 15)
                 {
                     iValue = 1;
                 }
                 i--;
             }
-            nIndex = P_GetBarSpace93(nIndex, iLoop % (int)47);
+            nIndex = P_GetBarSpace93(nIndex, iLoop % 47);
             if (nIndex == 0)
                 return 0;
 
@@ -225,7 +225,7 @@ namespace RalvoBex.ReportMax
         }
         private bool P_AscIItoCode93Sequence(int iValue, ref int iFirst, ref int iSecond)
         {
-            if (iValue < 0 || iValue > (int)127)
+            if (iValue < 0 || iValue > 127)
                 return false;
 
             I3[] c93Struct = {

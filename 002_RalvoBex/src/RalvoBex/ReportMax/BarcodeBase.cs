@@ -64,8 +64,8 @@ namespace RalvoBex.ReportMax
         internal int DrawBarcode(Graphics g, int iX, int iY0, int iY10, int iY11,
             Color clrBar, Color clrSpace, int iPenW, int nWidth, int nAlignment)
         {
-            Pen objPenBar = new System.Drawing.Pen(clrBar, (float)iPenW);
-            Pen objPenSpace = new System.Drawing.Pen(clrSpace, (float)iPenW);
+            Pen objPenBar = new System.Drawing.Pen(clrBar, iPenW);
+            Pen objPenSpace = new System.Drawing.Pen(clrSpace, iPenW);
             int i = 0;
             int j;
             int icx = this.i_LenBuf;

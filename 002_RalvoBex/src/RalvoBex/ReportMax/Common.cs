@@ -17,7 +17,7 @@ namespace RalvoBex.ReportMax
 			int i;
 			for (i = 0; i < m_aFontResources.Count; i++)
 			{
-				System.Drawing.Font fm = (System.Drawing.Font)m_aFontResources[i];
+				System.Drawing.Font fm = m_aFontResources[i];
 				if (fm.Equals(font))
 				{
 					return fm;
@@ -424,7 +424,7 @@ namespace RalvoBex.ReportMax
 		{
 			System.Drawing.Imaging.ColorMatrix clrMatrix = new System.Drawing.Imaging.ColorMatrix();
 
-			float dLevel = (float)nTranslucencyLevel / 255.0F;
+			float dLevel = nTranslucencyLevel / 255.0F;
 			clrMatrix.Matrix33 = dLevel;
 			System.Drawing.Imaging.ImageAttributes imgAttributes = new System.Drawing.Imaging.ImageAttributes();
 			imgAttributes.SetColorMatrix(clrMatrix, System.Drawing.Imaging.ColorMatrixFlag.Default, System.Drawing.Imaging.ColorAdjustType.Bitmap);
@@ -439,7 +439,7 @@ namespace RalvoBex.ReportMax
 		{
 			System.Drawing.Imaging.ColorMatrix clrMatrix = new System.Drawing.Imaging.ColorMatrix();
 
-			float dLevel = (float)nTranslucencyLevel / 255.0F;
+			float dLevel = nTranslucencyLevel / 255.0F;
 			clrMatrix.Matrix33 = dLevel;
 			System.Drawing.Imaging.ImageAttributes imgAttributes = new System.Drawing.Imaging.ImageAttributes();
 			imgAttributes.SetColorMatrix(clrMatrix, System.Drawing.Imaging.ColorMatrixFlag.Default, System.Drawing.Imaging.ColorAdjustType.Bitmap);
@@ -493,7 +493,7 @@ namespace RalvoBex.ReportMax
 			{
 				System.Drawing.Imaging.ColorMatrix clrMatrix = new System.Drawing.Imaging.ColorMatrix();
 
-				float dLevel = (float)nTranslucencyLevel / 255.0F;
+				float dLevel = nTranslucencyLevel / 255.0F;
 				clrMatrix.Matrix33 = dLevel;
 				System.Drawing.Imaging.ImageAttributes imgAttributes = new System.Drawing.Imaging.ImageAttributes();
 				imgAttributes.SetColorMatrix(clrMatrix, System.Drawing.Imaging.ColorMatrixFlag.Default, System.Drawing.Imaging.ColorAdjustType.Bitmap);
@@ -618,7 +618,7 @@ namespace RalvoBex.ReportMax
 			for (int i = 0; i < Page.m_aSections.Count; i++)
 			{
 				Section = Page.m_aSections[i];
-				nSectionType = (rmSectionType)Section.SectionType;
+				nSectionType = Section.SectionType;
 				if (nSectionType == nType)
 				{
 					return Section;
@@ -634,7 +634,7 @@ namespace RalvoBex.ReportMax
 			for (int i = 0; i < Page.m_aSections.Count; i++)
 			{
 				Section = Page.m_aSections[i];
-				nSectionType = (rmSectionType)Section.SectionType;
+				nSectionType = Section.SectionType;
 				if (nSectionType == rmSectionType.rmGroupHeader)
 				{
 					if (Section.m_nIndex == nGroupIndex)
@@ -653,7 +653,7 @@ namespace RalvoBex.ReportMax
 			for (int i = 0; i < Page.m_aSections.Count; i++)
 			{
 				Section = Page.m_aSections[i];
-				nSectionType = (rmSectionType)Section.SectionType;
+				nSectionType = Section.SectionType;
 				if (nSectionType == rmSectionType.rmGroupFooter)
 				{
 					if (Section.m_nIndex == nGroupIndex)
@@ -706,7 +706,7 @@ namespace RalvoBex.ReportMax
 			double nTop = r.Height - (PixelToPoint(g, rcImage.Top) + PixelToPoint(g, rcImage.Height));
 
 			img.SetAbsolutePosition((float)nLeft, (float)nTop);
-			cb.AddImage(img, (float)PixelToPoint(g, rcImage.Width), 0, 0, (float)PixelToPoint(g, rcImage.Height), (float)nLeft, (float)nTop);
+			cb.AddImage(img, PixelToPoint(g, rcImage.Width), 0, 0, PixelToPoint(g, rcImage.Height), (float)nLeft, (float)nTop);
 
 			g.Dispose();
 			g = null;
@@ -1033,7 +1033,7 @@ namespace RalvoBex.ReportMax
 			double nTop = pdf.PageSize.Height - PixelToPoint(g, rcImage.Top) - PixelToPoint(g, rcImage.Height);
 
 			img.SetAbsolutePosition((float)nLeft, (float)nTop);
-			cb.AddImage(img, (float)PixelToPoint(g, rcImage.Width), 0, 0, (float)PixelToPoint(g, rcImage.Height), (float)nLeft, (float)nTop);
+			cb.AddImage(img, PixelToPoint(g, rcImage.Width), 0, 0, PixelToPoint(g, rcImage.Height), (float)nLeft, (float)nTop);
 			if (bTranslucent)
 			{
 				cb.RestoreState();
@@ -1278,7 +1278,7 @@ namespace RalvoBex.ReportMax
 			// Check if the char'acter is within the Arabic char ranges
 			// CHAR_RANGE_ARABIC[0] contains the number of ranges
 			// so we start at index +1 and have to inrease the loop by twos
-			for (int i = 2; i < (int)BaseFont.CharRangeArabic.Length; i += 2)
+			for (int i = 2; i < BaseFont.CharRangeArabic.Length; i += 2)
 			{			
 				if (nChar >= BaseFont.CharRangeArabic[i] && nChar <= BaseFont.CharRangeArabic[i + 1])
 				{
@@ -1292,7 +1292,7 @@ namespace RalvoBex.ReportMax
 			// Check if the char'acter is within the Hebrew char ranges
 			// CHAR_RANGE_HEBREW[0] contains the number of ranges
 			// so we start at index +1 and have to inrease the loop by twos
-			for (int i = 2; i < (int)BaseFont.CharRangeHebrew.Length; i += 2)
+			for (int i = 2; i < BaseFont.CharRangeHebrew.Length; i += 2)
 			{
 				if (nChar >= BaseFont.CharRangeHebrew[i] && nChar <= BaseFont.CharRangeHebrew[i + 1])
 				{
@@ -1306,7 +1306,7 @@ namespace RalvoBex.ReportMax
 			// Check if the char'acter is within the Cyrialic char ranges
 			// CHAR_RANGE_CYRILLIC[0] contains the number of ranges
 			// so we start at index +1 and have to inrease the loop by twos
-			for (int i = 2; i < (int)BaseFont.CharRangeCyrillic.Length; i += 2)
+			for (int i = 2; i < BaseFont.CharRangeCyrillic.Length; i += 2)
 			{
 				if (nChar >= BaseFont.CharRangeCyrillic[i] && nChar <= BaseFont.CharRangeCyrillic[i + 1])
 				{
@@ -1320,7 +1320,7 @@ namespace RalvoBex.ReportMax
 			// Check if the char'acter is within the LATIN char ranges
 			// CHAR_RANGE_LATIN[0] contains the number of ranges
 			// so we start at index +1 and have to inrease the loop by twos
-			for (int i = 2; i < (int)BaseFont.CharRangeLatin.Length; i += 2)
+			for (int i = 2; i < BaseFont.CharRangeLatin.Length; i += 2)
 			{
 				if (nChar >= BaseFont.CharRangeLatin[i] && nChar <= BaseFont.CharRangeLatin[i + 1])
 				{

@@ -655,7 +655,7 @@ namespace RalvoBex.ReportMax
 							fs = fs | FontStyle.Strikeout;
 						}
 						// Token 7 holds the size times 10000: 100000 gives 10 points.
-						Font fontInfo = new Font(strFontName, (float)nFontSize / (float)10000, fs, System.Drawing.GraphicsUnit.Point);
+						Font fontInfo = new Font(strFontName, nFontSize / (float)10000, fs, System.Drawing.GraphicsUnit.Point);
 						this.Font = fontInfo;
 						fontInfo.Dispose();
 						fontInfo = null;
@@ -668,19 +668,19 @@ namespace RalvoBex.ReportMax
                     }
                     else if (strKey == "PDF417ColCount")
                     {
-                        this.PDF417ColCount = (Int16)(Convert.ToInt16(sbBuffer.ToString()));
+                        this.PDF417ColCount = Convert.ToInt16(sbBuffer.ToString());
                     }
                     else if (strKey == "PDF417RowCount")
                     {
-                        this.PDF417RowCount = (Int16)(Convert.ToInt16(sbBuffer.ToString()));
+                        this.PDF417RowCount = Convert.ToInt16(sbBuffer.ToString());
                     }
                     else if (strKey == "PDF417ErrorLevel")
                     {
-                        this.PDF417ErrorLevel = (Int16)(Convert.ToInt16(sbBuffer.ToString()));
+                        this.PDF417ErrorLevel = Convert.ToInt16(sbBuffer.ToString());
                     }
                     else if (strKey == "BarWidth")
                     {
-                        this.BarWidth = (Int16)(Convert.ToInt16(sbBuffer.ToString()));
+                        this.BarWidth = Convert.ToInt16(sbBuffer.ToString());
                     }
                     else if (strKey == "ShowText")
                     {

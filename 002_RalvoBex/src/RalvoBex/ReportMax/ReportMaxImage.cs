@@ -590,8 +590,8 @@ namespace RalvoBex.ReportMax
 			{
 				if(m_bPartialFinished)
 				{
-					RectangleF rc =	new RectangleF((float)rcBounds.Left, 
-						rcBounds.Top+(float)(m_nPartialBegin * nScaleY), (float)rcBounds.Width,
+					RectangleF rc =	new RectangleF(rcBounds.Left, 
+						rcBounds.Top+(float)(m_nPartialBegin * nScaleY), rcBounds.Width,
 						rcBounds.Height - (float)(m_nPartialBegin * nScaleY)) ;
 								
 					rc.Inflate(1, 1);
@@ -599,9 +599,9 @@ namespace RalvoBex.ReportMax
 				}
 				else
 				{
-					RectangleF rc =	new RectangleF((float)rcBounds.Left, 
+					RectangleF rc =	new RectangleF(rcBounds.Left, 
 						rcBounds.Top+(float)(m_nPartialBegin * nScaleY), 
-						(float)rcBounds.Width, 
+						rcBounds.Width, 
 						(float)((m_nPartialEnd - m_nPartialBegin) * nScaleY)) ;
 								
 					rc.Inflate(1, 1);
@@ -611,10 +611,10 @@ namespace RalvoBex.ReportMax
 			}
 			else
 			{
-				RectangleF rc =	new RectangleF((float)rcBounds.Left, 
-					(float)rcBounds.Top, 
-					(float)rcBounds.Width, 
-					(float)rcBounds.Height) ;
+				RectangleF rc =	new RectangleF(rcBounds.Left, 
+					rcBounds.Top, 
+					rcBounds.Width, 
+					rcBounds.Height) ;
 				rc.Inflate(1, 1);
 				rgnClip = new Region(rc);
 			}

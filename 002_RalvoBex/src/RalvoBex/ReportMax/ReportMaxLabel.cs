@@ -261,7 +261,7 @@ namespace RalvoBex.ReportMax
             {
                 if ( value > 10 )
                 {
-                    m_nBorderWidth = (short)10;
+                    m_nBorderWidth = 10;
                 }
                 else
                 {
@@ -968,7 +968,7 @@ namespace RalvoBex.ReportMax
             }
 
             Rectangle rcInner = new Rectangle( rcBounds.Left + (int)(m_nLeftMargin * nScaleX), rcBounds.Top + (int)(m_nTopMargin * nScaleY),
-                                                rcBounds.Width - (int)((float)(m_nRightMargin + m_nLeftMargin) * nScaleX), rcBounds.Height - (int)((float)(m_nBottomMargin + m_nTopMargin) * nScaleY) );
+                                                rcBounds.Width - (int)((m_nRightMargin + m_nLeftMargin) * nScaleX), rcBounds.Height - (int)((m_nBottomMargin + m_nTopMargin) * nScaleY) );
 
             if ( m_bTransparent == false )
             {

@@ -850,11 +850,11 @@ namespace RalvoBex.ReportMax
                     }
                     else if (key == "FrameWidth")
                     {
-                        FrameWidth = (Int16)Convert.ToInt16(strKeyValue);
+                        FrameWidth = Convert.ToInt16(strKeyValue);
                     }
                     else if (key == "FrameCurveWidth")
                     {
-                        FrameCurveWidth = (Int16)Convert.ToInt16(strKeyValue);
+                        FrameCurveWidth = Convert.ToInt16(strKeyValue);
                     }
                     else if (key == "FrameCurveHeight")
                     {
@@ -962,9 +962,9 @@ namespace RalvoBex.ReportMax
             {
                 ReportMaxSection sectionCopy, sectionTemp;
 
-                for (int i = 0; i < (int)this.m_aSections.Count; i++)
+                for (int i = 0; i < m_aSections.Count; i++)
                 {
-                    sectionTemp = (ReportMaxSection)this.m_aSections[i];
+                    sectionTemp = this.m_aSections[i];
                     sectionCopy = new ReportMaxSection();
                     sectionTemp.Clone(sectionCopy, true, true);
                     copy.m_aSections.Add(sectionCopy);

@@ -372,9 +372,9 @@ namespace RalvoBex.ReportMax
 			{
 				RectangleF rcPart;
 				if (m_bPartialFinished)
-					rcPart = new RectangleF((float)rcBounds.Left, rcBounds.Top + (float)(m_nPartialBegin * nScaleY), (float)rcBounds.Width, rcBounds.Height - (float)(m_nPartialBegin * nScaleY));
+					rcPart = new RectangleF(rcBounds.Left, rcBounds.Top + (float)(m_nPartialBegin * nScaleY), rcBounds.Width, rcBounds.Height - (float)(m_nPartialBegin * nScaleY));
 				else
-					rcPart = new RectangleF((float)rcBounds.Left, rcBounds.Top + (float)(m_nPartialBegin * nScaleY), (float)rcBounds.Width, (float)((m_nPartialEnd - m_nPartialBegin) * nScaleY));
+					rcPart = new RectangleF(rcBounds.Left, rcBounds.Top + (float)(m_nPartialBegin * nScaleY), rcBounds.Width, (float)((m_nPartialEnd - m_nPartialBegin) * nScaleY));
 				rgnClip = new Region(rcPart);
 			}
 			else

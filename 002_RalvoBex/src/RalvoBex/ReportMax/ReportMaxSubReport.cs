@@ -408,7 +408,7 @@ namespace RalvoBex.ReportMax
 					}
 					else if( strKey == "ReportIndex" )
 					{
-						this.ReportIndex = (Int16)(Convert.ToInt16( sb.ToString() ));
+						this.ReportIndex = Convert.ToInt16(sb.ToString());
 					}
 					else if( strKey == "AutoExpand" )
 					{
@@ -484,7 +484,7 @@ namespace RalvoBex.ReportMax
 			{
 				if( viewer.m_ds != null )
 				{
-					db = (OleDbConnection)viewer.m_ds;
+					db = viewer.m_ds;
 				}
 				else
 				{
@@ -579,7 +579,7 @@ namespace RalvoBex.ReportMax
 						}
 						else
 						{
-							db = (OleDbConnection)viewer.m_ds;
+							db = viewer.m_ds;
 						}
 
 						if( db != null )
@@ -634,7 +634,7 @@ namespace RalvoBex.ReportMax
 				section = null;
 				for( i=0; i<m_FilePage.m_aSections.Count; i++ )
 				{
-					section = (ReportMaxSection) m_FilePage.m_aSections[i];
+					section = m_FilePage.m_aSections[i];
 					switch( section.m_nType )
 					{
 						case rmSectionType.rmReportHeader:
@@ -844,7 +844,7 @@ namespace RalvoBex.ReportMax
 			
 			for( i=0; i<m_PrintPage.m_aSections.Count; i++ )
 			{
-				section = (ReportMaxSection) m_PrintPage.m_aSections[i];
+				section = m_PrintPage.m_aSections[i];
 				nTotalHeight += section.m_nHeight;
 			}
 			nRequiredHeight = m_nHeight;		// the real control height
@@ -960,11 +960,11 @@ namespace RalvoBex.ReportMax
 			int			top = rcBounds.Top;
 			for( int i=0; i<m_PrintPage.m_aSections.Count; i++ )
 			{
-				section = (ReportMaxSection) m_PrintPage.m_aSections[i];
+				section = m_PrintPage.m_aSections[i];
 
 				for( int j=0; j<section.m_aFields.Count; j++ )	// process all the sub report's sections
 				{
-					control = (ReportMaxControl) section.m_aFields[j];
+					control = section.m_aFields[j];
 					ptLTW[0].X = control.m_nLeft;
 					ptLTW[0].Y = control.m_nTop;
 					ptLTW[1].X = control.m_nWidth;
@@ -1027,13 +1027,13 @@ namespace RalvoBex.ReportMax
 			Rectangle	rcControl;
 			for( int i=0; i<m_PrintPage.m_aSections.Count; i++ )
 			{
-				section = (ReportMaxSection) m_PrintPage.m_aSections[i];
+				section = m_PrintPage.m_aSections[i];
 				// adjust the bound to the 'section' clipping region
 				Rectangle	rcTemp = new Rectangle( rcBounds.Left, top, rcBounds.Width, (int)(section.m_nHeight*nScaleY) );
 				rgnTemp = new Region( rcTemp );
 				for( int j=0; j<section.m_aFields.Count; j++ ) //print all the sub report's sections
 				{
-					control = (ReportMaxControl) section.m_aFields[j];
+					control = section.m_aFields[j];
 					g.SetClip( rgnSection, System.Drawing.Drawing2D.CombineMode.Replace );
 					
 					g.SetClip( rgnSubReport, System.Drawing.Drawing2D.CombineMode.Intersect );
@@ -1076,12 +1076,12 @@ namespace RalvoBex.ReportMax
 
 			for( int i=0; i<m_FilePage.m_aSections.Count; i++ )
 			{
-				section = (ReportMaxSection) m_FilePage.m_aSections[i];
+				section = m_FilePage.m_aSections[i];
 				if( section.m_nType == rmSectionType.rmPageFooter || section.m_nType == rmSectionType.rmGroupFooter || section.m_nType == rmSectionType.rmReportFooter )
 				{
 					for( int j=0; j<section.m_aFields.Count; j++ )
 					{
-						control = (ReportMaxControl) section.m_aFields[j];
+						control = section.m_aFields[j];
 						if( control.m_nType == rmReportFieldType.rmFieldText )
 						{
 							textbox = (ReportMaxTextbox) control;
@@ -1163,7 +1163,7 @@ namespace RalvoBex.ReportMax
 			// reset 'm_nTotalCount' and 'm_nTotalSum'
 			for( int i=0; i<Section.m_aFields.Count; i++ )
 			{
-				control = (ReportMaxControl) Section.m_aFields[i];
+				control = Section.m_aFields[i];
 				if( control.m_nType == rmReportFieldType.rmFieldText )
 				{
 					textbox = (ReportMaxTextbox) control;
@@ -1206,7 +1206,7 @@ namespace RalvoBex.ReportMax
 			// reset 'm_nTotalCount' and 'm_nTotalSum'
 			for( int i=0; i<Section.m_aFields.Count; i++ )
 			{
-				control = (ReportMaxControl) Section.m_aFields[i];
+				control = Section.m_aFields[i];
 				if( control.m_nType == rmReportFieldType.rmFieldText )
 				{
 					textbox = (ReportMaxTextbox) control;
@@ -1226,10 +1226,10 @@ namespace RalvoBex.ReportMax
 			//find the nearest number of row.
 			for( int i=0; i<Page.m_aSections.Count; i++ )
 			{
-				section = (ReportMaxSection)Page.m_aSections[i];
+				section = Page.m_aSections[i];
 				for( int j=0; j<section.m_aFields.Count; j++ )
 				{
-					control = (ReportMaxControl)section.m_aFields[j];
+					control = section.m_aFields[j];
 					if( (control.m_nTop + nCurRow <= nAvailHeight) &&
 						(control.m_nTop + control.m_nHeight + nCurRow>= nAvailHeight) )
 					{

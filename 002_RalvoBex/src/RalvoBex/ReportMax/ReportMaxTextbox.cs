@@ -1175,7 +1175,7 @@ namespace RalvoBex.ReportMax
             if(m_bWrap == true || m_bMultiline == true)
             {
                 Rectangle rcLayout = new Rectangle(rcBounds.Left, rcBounds.Top, rcBounds.Width, rcBounds.Height);
-                SizeF szLayout = new SizeF((float)rcLayout.Width, (float)rcLayout.Height);
+                SizeF szLayout = new SizeF(rcLayout.Width, rcLayout.Height);
                 SizeF szText = g.MeasureString(m_strText, m_Font, szLayout);
                 m_nTextHeight = (int)szText.Height;
                 m_nTextWidth = (int)szText.Width;

@@ -134,14 +134,14 @@ namespace RalvoBex.ReportMax
 							rmHeaderSection = RalvoBex.ReportMax.Common.LocateSection(m_FilePage, rmSectionType.rmReportHeader);
 							if (rmHeaderSection != null)
 							{
-								AddReportHeader(newPage, rmHeaderSection, null, (int)nTotalHeight);
+								AddReportHeader(newPage, rmHeaderSection, null, nTotalHeight);
 							}
 						}
 
 						rmHeaderSection = RalvoBex.ReportMax.Common.LocateSection(m_FilePage, rmSectionType.rmPageHeader);
 						if (rmHeaderSection != null)
 						{
-							newPage = AddPageHeader(newPage, rmHeaderSection, null, (int)nTotalHeight);
+							newPage = AddPageHeader(newPage, rmHeaderSection, null, nTotalHeight);
 						}
 
 						// With m_nMaxRows at 0, no group or detail sections are laid out, even
@@ -160,7 +160,7 @@ namespace RalvoBex.ReportMax
 							sGroupName = rmGroupHeaderSection.Name;
 
 							// add it to output document
-							newPage = AddGroupHeader(newPage, rmGroupHeaderSection, null, (int)nTotalHeight,
+							newPage = AddGroupHeader(newPage, rmGroupHeaderSection, null, nTotalHeight,
 								sGroupName);
 
 							// Group headers are numbered from 1 upward. The loop ends at the first
@@ -179,7 +179,7 @@ namespace RalvoBex.ReportMax
 							// add it to output document
 							if (rmDetailSection != null)
 							{
-								newPage = AddDetail(newPage, rmDetailSection, null, (int)nTotalHeight);
+								newPage = AddDetail(newPage, rmDetailSection, null, nTotalHeight);
 							}
 
 							#endregion
@@ -193,7 +193,7 @@ namespace RalvoBex.ReportMax
 							while (rmGroupFooterSection != null)
 							{
 								sGroupName = rmGroupFooterSection.Name;
-								newPage = AddGroupFooter(newPage, rmGroupFooterSection, null, (int)nTotalHeight,
+								newPage = AddGroupFooter(newPage, rmGroupFooterSection, null, nTotalHeight,
 									sGroupName);
 								// the next lower group footer
 								nGroup--;
@@ -209,7 +209,7 @@ namespace RalvoBex.ReportMax
 						// add it to output document
 						if (rmFooterSection != null)
 						{
-							AddReportFooter(newPage, rmFooterSection, null, (int)nTotalHeight);
+							AddReportFooter(newPage, rmFooterSection, null, nTotalHeight);
 						}
 
 						#endregion
@@ -225,7 +225,7 @@ namespace RalvoBex.ReportMax
 							m_nAvailHeight += nFooterHeight;
 
 							// add it to output document
-							AddPageFooter(newPage, rmFooterSection, null, (int)nTotalHeight);
+							AddPageFooter(newPage, rmFooterSection, null, nTotalHeight);
 						}
 
 						#endregion
@@ -260,14 +260,14 @@ namespace RalvoBex.ReportMax
 						rmHeaderSection = RalvoBex.ReportMax.Common.LocateSection(m_FilePage, rmSectionType.rmReportHeader);
 						if (rmHeaderSection != null)
 						{
-							newPage = AddReportHeader(newPage, rmHeaderSection, dataRow, (int)nTotalHeight);
+							newPage = AddReportHeader(newPage, rmHeaderSection, dataRow, nTotalHeight);
 						}
 					}
 
 					rmHeaderSection = RalvoBex.ReportMax.Common.LocateSection(m_FilePage, rmSectionType.rmPageHeader);
 					if (rmHeaderSection != null)
 					{
-						newPage = AddPageHeader(newPage, rmHeaderSection, dataRow, (int)nTotalHeight);
+						newPage = AddPageHeader(newPage, rmHeaderSection, dataRow, nTotalHeight);
 					}
 
 					if (m_FilePage.m_nMaxRows != 0)
@@ -314,7 +314,7 @@ namespace RalvoBex.ReportMax
 												rmGroupFooterSection = RalvoBex.ReportMax.Common.LocateGroupFooter(m_FilePage, nGroup);
 												if (rmGroupFooterSection != null)
 												{
-													newPage = AddGroupFooter(newPage, rmGroupFooterSection, previousDataRow, (int)nTotalHeight, sGroupName);
+													newPage = AddGroupFooter(newPage, rmGroupFooterSection, previousDataRow, nTotalHeight, sGroupName);
 												}
 											}
 										}
@@ -343,7 +343,7 @@ namespace RalvoBex.ReportMax
 										if (rmGroupHeaderSection.m_vCurrentDataFieldValue == null ||
 											dataFieldValue.ToString() != rmGroupHeaderSection.m_vCurrentDataFieldValue.ToString())
 										{
-											newPage = AddGroupHeader(newPage, rmGroupHeaderSection, dataRow, (int)nTotalHeight,
+											newPage = AddGroupHeader(newPage, rmGroupHeaderSection, dataRow, nTotalHeight,
 												sGroupName);
 											rmGroupHeaderSection.m_vCurrentDataFieldValue = dataFieldValue;
 										}
@@ -355,7 +355,7 @@ namespace RalvoBex.ReportMax
 							rmDetailSection = RalvoBex.ReportMax.Common.LocateSection(m_FilePage, rmSectionType.rmDetail);
 							if (rmDetailSection != null)
 							{
-								newPage = AddDetail(newPage, rmDetailSection, dataRow, (int)nTotalHeight);
+								newPage = AddDetail(newPage, rmDetailSection, dataRow, nTotalHeight);
 							}
 
 							nRow++;
@@ -388,7 +388,7 @@ namespace RalvoBex.ReportMax
 						while (rmGroupFooterSection != null)
 						{
 							sGroupName = rmGroupFooterSection.Name;
-							newPage = AddGroupFooter(newPage, rmGroupFooterSection, dataRow, (int)nTotalHeight, sGroupName);
+							newPage = AddGroupFooter(newPage, rmGroupFooterSection, dataRow, nTotalHeight, sGroupName);
 
 							// the next lower group footer
 							nGroup--;
@@ -402,7 +402,7 @@ namespace RalvoBex.ReportMax
 					// add it to output document
 					if (rmFooterSection != null)
 					{
-						newPage = AddReportFooter(newPage, rmFooterSection, dataRow, (int)nTotalHeight);
+						newPage = AddReportFooter(newPage, rmFooterSection, dataRow, nTotalHeight);
 					}
 
 					rmFooterSection = RalvoBex.ReportMax.Common.LocateSection(m_FilePage, rmSectionType.rmPageFooter);
@@ -411,7 +411,7 @@ namespace RalvoBex.ReportMax
 						m_nAvailHeight += nFooterHeight;
 
 						// add it to output document
-						AddPageFooter(newPage, rmFooterSection, dataRow, (int)nTotalHeight);
+						AddPageFooter(newPage, rmFooterSection, dataRow, nTotalHeight);
 					}
 					if (dataRow != null)
 					{
