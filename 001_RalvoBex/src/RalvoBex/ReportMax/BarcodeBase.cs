@@ -56,7 +56,7 @@ namespace RalvoBex.ReportMax
             k = 0;
             for (i = 0; i < i_LenBuf; i++)
             {
-                k = (ia_Buf[c] & (byte)2) != 0 ? i_Ratio * step : step;
+                k = (ia_Buf[c] & 2) != 0 ? i_Ratio * step : step;
                 for ( j=0; j< k; j++)
                     nDrawWidth += iPenW;
                 c++;
@@ -76,9 +76,9 @@ namespace RalvoBex.ReportMax
 
             for (i = 0; i < i_LenBuf; i++)
             {
-                flag = (byte)(ia_Buf[c] & (byte)1);
-                k = (ia_Buf[c] & (byte)2) != 0 ? i_Ratio * step : step;
-                j = (ia_Buf[c] & (byte)4) != 0 ? iY11 : iY10;
+                flag = (byte)(ia_Buf[c] & 1);
+                k = (ia_Buf[c] & 2) != 0 ? i_Ratio * step : step;
+                j = (ia_Buf[c] & 4) != 0 ? iY11 : iY10;
                 for (int w = 0; w < k; w++)
                 {
                     if (flag != 0)

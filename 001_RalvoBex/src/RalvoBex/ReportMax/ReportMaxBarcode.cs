@@ -1075,8 +1075,8 @@ namespace RalvoBex.ReportMax
             rcText = new Rectangle(
                 rcBounds.Left + (int)(m_nLeftMargin * nScaleX),
                 rcBounds.Top + (int)(m_nTopMargin * nScaleY),
-                rcBounds.Width - (int)((float)(m_nRightMargin + m_nLeftMargin) * nScaleX),
-                rcBounds.Height - (int)((float)(m_nBottomMargin + m_nTopMargin) * nScaleY)
+                rcBounds.Width - (int)((m_nRightMargin + m_nLeftMargin) * nScaleX),
+                rcBounds.Height - (int)((m_nBottomMargin + m_nTopMargin) * nScaleY)
                 );
 
             // draw the background

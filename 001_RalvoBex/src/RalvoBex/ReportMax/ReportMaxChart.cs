@@ -290,9 +290,9 @@ namespace RalvoBex.ReportMax
             {
                 if (m_bPartialFinished == true)
                 {
-                    RectangleF  rcFinish = new RectangleF((float)(rcBounds.Left),
+                    RectangleF  rcFinish = new RectangleF(rcBounds.Left,
                         (float)(rcBounds.Top + (m_nPartialBegin * nScaleY)),
-                        (float)(rcBounds.Width),
+                        rcBounds.Width,
                         (float)(rcBounds.Height - (m_nPartialBegin * nScaleY)));
                     // Growing the clip by one pixel on each side keeps the chart's edge lines from
                     // being cut off.
@@ -301,9 +301,9 @@ namespace RalvoBex.ReportMax
                 }
                 else
                 {
-                    RectangleF  rcBegin = new RectangleF((float)(rcBounds.Left),
+                    RectangleF  rcBegin = new RectangleF(rcBounds.Left,
                                          (float)(rcBounds.Top + (m_nPartialBegin * nScaleY)),
-                                        (float)(rcBounds.Width),
+                                        rcBounds.Width,
                                         (float)((m_nPartialEnd - m_nPartialBegin) * nScaleY));
                     rcBegin.Inflate(1f, 1f);
                     rgn = new Region(rcBegin);
@@ -311,10 +311,10 @@ namespace RalvoBex.ReportMax
             }
             else
             {
-                RectangleF  rc = new RectangleF((float)(rcBounds.Left),
-                                    (float)(rcBounds.Top),
-                                    (float)(rcBounds.Width),
-                                    (float)(rcBounds.Height));
+                RectangleF  rc = new RectangleF(rcBounds.Left,
+                                    rcBounds.Top,
+                                    rcBounds.Width,
+                                    rcBounds.Height);
                 rc.Inflate(1f, 1f);
                 rgn = new Region(rc);
             }

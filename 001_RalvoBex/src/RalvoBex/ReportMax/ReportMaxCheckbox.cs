@@ -116,7 +116,7 @@ namespace RalvoBex.ReportMax
                     m_nBorderWidth = 10;
                     return;
                 }
-                m_nBorderWidth = (short)value;
+                m_nBorderWidth = value;
             }
         }
 
@@ -346,7 +346,7 @@ namespace RalvoBex.ReportMax
                     continue;
                 }
 
-                if ((nNum == 0) && ((Char)(strScript[i]) == (Char)(' ')))
+                if ((nNum == 0) && (strScript[i] == ' '))
                 {
                     continue;
                 }
@@ -377,14 +377,14 @@ namespace RalvoBex.ReportMax
             {
                 // Only the first '=' splits key from value, so an '=' inside the quoted value
                 // stays part of the value.
-                if (bBegin && ((Char)(strKeyValue[i]) == (Char)('=')))
+                if (bBegin && (strKeyValue[i] == '='))
                 {
                     strKey = _sb.ToString();
                     bBegin = false;
                     // The token handed in by SetInfoScript always ends with a quote, so a
                     // character after '=' exists. Skipping the opening quote keeps it out of the
                     // value.
-                    if ((Char)(strKeyValue[i + 1]) == (Char)('\"'))
+                    if (strKeyValue[i + 1] == '\"')
                         i++;
                     nNum = 0;
                     _sb = null;
@@ -394,7 +394,7 @@ namespace RalvoBex.ReportMax
 
                 // An empty value such as Caption="" arrives here as an empty string; the text keys
                 // accept it, while the numeric keys throw FormatException.
-                if (!bBegin && ((Char)(strKeyValue[i]) == (Char)('\"')))
+                if (!bBegin && (strKeyValue[i] == '\"'))
                 {
                     // parse different key
                     if (strKey == "Section")
@@ -691,16 +691,16 @@ namespace RalvoBex.ReportMax
                 //this is the end parital
                 if (this.m_bPartialFinished)
                 {
-                    rcf = new RectangleF((float)rcBounds.Left, rcBounds.Top + (float)m_nPartialBegin * nPercentage, (float)rcBounds.Width, ((float)rcBounds.Height - (float)m_nPartialBegin * nPercentage));
+                    rcf = new RectangleF(rcBounds.Left, rcBounds.Top + m_nPartialBegin * nPercentage, rcBounds.Width, (rcBounds.Height - m_nPartialBegin * nPercentage));
                 }
                 else
                 {
-                    rcf = new RectangleF((float)rcBounds.Left, rcBounds.Top + (float)m_nPartialBegin * nPercentage, (float)rcBounds.Width, ((float)m_nPartialEnd - (float)m_nPartialBegin) * nPercentage);
+                    rcf = new RectangleF(rcBounds.Left, rcBounds.Top + m_nPartialBegin * nPercentage, rcBounds.Width, (m_nPartialEnd - (float)m_nPartialBegin) * nPercentage);
                 }
             }
             else
             {
-                rcf = new RectangleF((float)rcBounds.Left, (float)rcBounds.Top, (float)rcBounds.Width, (float)rcBounds.Height);
+                rcf = new RectangleF(rcBounds.Left, rcBounds.Top, rcBounds.Width, rcBounds.Height);
             }
             // Growing the clip by one pixel on every side lets the border stroke along the edge of
             // the bounds show.
@@ -759,7 +759,7 @@ namespace RalvoBex.ReportMax
             // 15 points.
             Font pLogFontNew = new Font(this.m_font.FontFamily,((float)(this.m_font.Size * nRate)),this.m_font.Style);
 			Rectangle rc = new Rectangle(rcText.Left,rcText.Top,rcText.Width,rcText.Height);
-			SizeF szf = new SizeF((float)rc.Width, (float)rc.Height);
+			SizeF szf = new SizeF(rc.Width, rc.Height);
             // Measured within the text rectangle, so the height reflects wrapping at that width.
             SizeF szTxt = g.MeasureString(this.m_strCaption, pLogFontNew, szf);
             int nOriginHeight = (int)(szTxt.Height);
@@ -883,19 +883,19 @@ namespace RalvoBex.ReportMax
                 //this is the end parital
                 if (this.m_bPartialFinished)
                 {
-                    rcf = new RectangleF((float)rcBounds.Left, rcBounds.Top + (float)m_nPartialBegin * nRate, (float)rcBounds.Width, ((float)rcBounds.Height - (float)m_nPartialBegin * nRate));
+                    rcf = new RectangleF(rcBounds.Left, rcBounds.Top + m_nPartialBegin * nRate, rcBounds.Width, (rcBounds.Height - m_nPartialBegin * nRate));
                     rgnCheckbox = new Region(rcf);
                 }
                 else
                 {
-                    rcf = new RectangleF((float)rcBounds.Left, rcBounds.Top + (float)m_nPartialBegin * nRate, (float)rcBounds.Width, ((float)m_nPartialEnd - (float)m_nPartialBegin) * nRate);
+                    rcf = new RectangleF(rcBounds.Left, rcBounds.Top + m_nPartialBegin * nRate, rcBounds.Width, (m_nPartialEnd - (float)m_nPartialBegin) * nRate);
                     rgnCheckbox = new Region(rcf);
                 }
             }
             else
             {
                 // Unlike Paint, the band is not grown by a pixel here.
-                rcf = new RectangleF((float)rcBounds.Left, (float)rcBounds.Top, (float)rcBounds.Width, (float)rcBounds.Height);
+                rcf = new RectangleF(rcBounds.Left, rcBounds.Top, rcBounds.Width, rcBounds.Height);
                 rgnCheckbox = new Region(rcf);
             }
 			{
@@ -944,7 +944,7 @@ namespace RalvoBex.ReportMax
             // A clone is used so that disposing it below leaves m_font intact.
             Font pLogFontNew = (Font)this.m_font.Clone();
 			Rectangle rc = new Rectangle(rcText.Left,rcText.Top,rcText.Width,rcText.Height);
-			SizeF szf = new SizeF((float)rc.Width, (float)rc.Height);
+			SizeF szf = new SizeF(rc.Width, rc.Height);
             SizeF szTxt = gPrinter.MeasureString(this.m_strCaption, pLogFontNew, szf);
             int nOriginHeight = (int)(szTxt.Height);
             this.m_nTextWidth = (int)(szTxt.Width);

@@ -74,11 +74,11 @@ namespace RalvoBex.ReportMax
             {
                 m_bPartialBegan             = false;
 			    int nNewHeight  = nHeight - m_nPartialBegin;
-			    int nAvailHeight = (int)viewer.m_nAvailHeight - nTop;
+			    int nAvailHeight = viewer.m_nAvailHeight - nTop;
 			    if(nAvailHeight >= nNewHeight)
 			    {
 				    nHeight				    = nNewHeight;
-				    m_nPartialEnd		    = (int)(m_nPartialBegin + nNewHeight);
+				    m_nPartialEnd		    = m_nPartialBegin + nNewHeight;
 				    m_bPartialFinished	    = true;
 				    m_bPartial			    = m_nPartialBegin > 0;
 			    }
@@ -86,7 +86,7 @@ namespace RalvoBex.ReportMax
 			    {
 				    nHeight				    = nAvailHeight;
 				    m_bPartial				= true;
-				    m_nPartialEnd			= (int)(m_nPartialBegin + nHeight);
+				    m_nPartialEnd			= m_nPartialBegin + nHeight;
 				    m_bPartialFinished	    = false;
 				    viewer.m_aPartialControls.Add(this);
 			    }
@@ -94,7 +94,7 @@ namespace RalvoBex.ReportMax
             else
             {
                 int nNewHeight              = nHeight;
-                int nAvailHeight            = (int)viewer.m_nAvailHeight - nTop;
+                int nAvailHeight            = viewer.m_nAvailHeight - nTop;
                 if (nAvailHeight >= nNewHeight)
                 {
                     nHeight                 = nNewHeight;

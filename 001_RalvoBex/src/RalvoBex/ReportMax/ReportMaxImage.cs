@@ -503,7 +503,7 @@ namespace RalvoBex.ReportMax
 			{
 				if(m_bPartialFinished)
 				{
-					RectangleF rc =	new RectangleF((float)rcBounds.Left, rcBounds.Top+(float)(m_nPartialBegin * nPercentage), (float)rcBounds.Width,
+					RectangleF rc =	new RectangleF(rcBounds.Left, rcBounds.Top+(float)(m_nPartialBegin * nPercentage), rcBounds.Width,
 									+  rcBounds.Height - (float)(m_nPartialBegin * nPercentage)) ;
 								
 					rc.Inflate(1, 1);
@@ -511,8 +511,8 @@ namespace RalvoBex.ReportMax
 				}
 				else
 				{
-					RectangleF rc =	new RectangleF((float)rcBounds.Left, rcBounds.Top+(float)(m_nPartialBegin * nPercentage), 
-									(float)rcBounds.Width, (float)((m_nPartialEnd - m_nPartialBegin) * nPercentage)) ;
+					RectangleF rc =	new RectangleF(rcBounds.Left, rcBounds.Top+(float)(m_nPartialBegin * nPercentage), 
+									rcBounds.Width, (float)((m_nPartialEnd - m_nPartialBegin) * nPercentage)) ;
 								
 					rc.Inflate(1, 1);
 					rgnClip = new Region(rc);
@@ -521,7 +521,7 @@ namespace RalvoBex.ReportMax
 			}
 			else
 			{
-				RectangleF rc =	new RectangleF((float)rcBounds.Left, (float)rcBounds.Top, (float)rcBounds.Width, (float)rcBounds.Height) ;
+				RectangleF rc =	new RectangleF(rcBounds.Left, rcBounds.Top, rcBounds.Width, rcBounds.Height) ;
 				rc.Inflate(1, 1);
 				rgnClip = new Region(rc);
 			}
@@ -652,8 +652,8 @@ namespace RalvoBex.ReportMax
 			{
 				if(m_bPartialFinished)
 				{
-					RectangleF rc =	new RectangleF((float)rcBounds.Left, 
-						rcBounds.Top+(float)(m_nPartialBegin * nScaleY), (float)rcBounds.Width,
+					RectangleF rc =	new RectangleF(rcBounds.Left, 
+						rcBounds.Top+(float)(m_nPartialBegin * nScaleY), rcBounds.Width,
 						rcBounds.Height - (float)(m_nPartialBegin * nScaleY)) ;
 								
 					rc.Inflate(1, 1);
@@ -661,9 +661,9 @@ namespace RalvoBex.ReportMax
 				}
 				else
 				{
-					RectangleF rc =	new RectangleF((float)rcBounds.Left, 
+					RectangleF rc =	new RectangleF(rcBounds.Left, 
 						rcBounds.Top+(float)(m_nPartialBegin * nScaleY), 
-						(float)rcBounds.Width, 
+						rcBounds.Width, 
 						(float)((m_nPartialEnd - m_nPartialBegin) * nScaleY)) ;
 								
 					rc.Inflate(1, 1);
@@ -673,10 +673,10 @@ namespace RalvoBex.ReportMax
 			}
 			else
 			{
-				RectangleF rc =	new RectangleF((float)rcBounds.Left, 
-					(float)rcBounds.Top, 
-					(float)rcBounds.Width, 
-					(float)rcBounds.Height) ;
+				RectangleF rc =	new RectangleF(rcBounds.Left, 
+					rcBounds.Top, 
+					rcBounds.Width, 
+					rcBounds.Height) ;
 				rc.Inflate(1, 1);
 				rgnClip = new Region(rc);
 			}

@@ -1012,7 +1012,7 @@ namespace RalvoBex.ReportMax
             {
                 if (m_bPartialFinished)
                 {
-                    RectangleF rcf = new System.Drawing.RectangleF((float)rcBounds.Left, (float)(rcBounds.Top + (m_nPartialBegin * nScaleY)), (float)rcBounds.Width, (float)(rcBounds.Height - (m_nPartialBegin * nScaleY)));
+                    RectangleF rcf = new System.Drawing.RectangleF(rcBounds.Left, (float)(rcBounds.Top + (m_nPartialBegin * nScaleY)), rcBounds.Width, (float)(rcBounds.Height - (m_nPartialBegin * nScaleY)));
 
                     rgnView = new Region(rcf);
                 }
@@ -1069,7 +1069,7 @@ namespace RalvoBex.ReportMax
                     break;
             }
 
-            Rectangle rcDraw = new Rectangle(rcBounds.Left + (int)(m_nLeftMargin * nScaleX), rcBounds.Top + (int)(m_nTopMargin * nScaleY), rcBounds.Width - (int)((float)(m_nRightMargin + m_nLeftMargin) * nScaleX), rcBounds.Height - (int)((float)(m_nBottomMargin + m_nTopMargin) * nScaleY));
+            Rectangle rcDraw = new Rectangle(rcBounds.Left + (int)(m_nLeftMargin * nScaleX), rcBounds.Top + (int)(m_nTopMargin * nScaleY), rcBounds.Width - (int)((m_nRightMargin + m_nLeftMargin) * nScaleX), rcBounds.Height - (int)((m_nBottomMargin + m_nTopMargin) * nScaleY));
 
             Brush pMyBackBrush;
             if (!m_bTransparent)

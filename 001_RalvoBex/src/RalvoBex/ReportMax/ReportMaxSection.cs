@@ -235,7 +235,7 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</TEXTBOX>");
                     strKeyValue = strBuffer.Substring(n, nEndControls - n + "</TEXTBOX>".Length);
                     ReportMaxTextbox pNew = new ReportMaxTextbox();
-                    ReportMaxControl @field = (ReportMaxControl)pNew;
+                    ReportMaxControl @field = pNew;
                     @field.m_Page = m_Page;
                     pNew.Name = "";
                     pNew.Text = pNew.Name;
@@ -247,7 +247,7 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</LABEL>");
                     strKeyValue = strBuffer.Substring(n, nEndControls -n + "</LABEL>".Length);
                     ReportMaxLabel pNew = new ReportMaxLabel();
-                    ReportMaxControl @field = (ReportMaxControl)pNew;
+                    ReportMaxControl @field = pNew;
                     @field.m_Page = m_Page;
                     pNew.Name = "";
                     pNew.Text = pNew.Name;
@@ -259,7 +259,7 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</IMAGE>");
                     strKeyValue = strBuffer.Substring(n, nEndControls -n + "</IMAGE>".Length);
                     ReportMaxImage pNew = new ReportMaxImage();
-                    ReportMaxControl @field = (ReportMaxControl)pNew;
+                    ReportMaxControl @field = pNew;
                     @field.m_Page = m_Page;
                     pNew.Name = "";
                     InitializeField(@field, strKeyValue, rmReportFieldType.rmFieldImage);
@@ -270,7 +270,7 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</CHART>");
                     strKeyValue = strBuffer.Substring(n, nEndControls -n + "</CHART>".Length);
                     ReportMaxChart pNew = new ReportMaxChart();
-                    ReportMaxControl @field = (ReportMaxControl)pNew;
+                    ReportMaxControl @field = pNew;
                     @field.m_Page = m_Page;
                     pNew.Name = "";
                     InitializeField(@field, strKeyValue, rmReportFieldType.rmFieldChart);
@@ -281,7 +281,7 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</LINE>");
                     strKeyValue = strBuffer.Substring(n, nEndControls - n + "</LINE>".Length);
                     ReportMaxLine pNew = new ReportMaxLine();
-                    ReportMaxControl @field = (ReportMaxControl)pNew;
+                    ReportMaxControl @field = pNew;
                     @field.m_Page = m_Page;
                     pNew.Name = "";
                     InitializeField(@field, strKeyValue, rmReportFieldType.rmFieldLine);
@@ -292,7 +292,7 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</SHAPE>");
                     strKeyValue = strBuffer.Substring(n, nEndControls - n + "</SHAPE>".Length);
                     ReportMaxShape pNew = new ReportMaxShape();
-                    ReportMaxControl @field = (ReportMaxControl)pNew;
+                    ReportMaxControl @field = pNew;
                     @field.m_Page = m_Page;
                     pNew.Name = "";
                     InitializeField(@field, strKeyValue, rmReportFieldType.rmFieldShape);
@@ -303,7 +303,7 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</TABLE>");
                     strKeyValue = strBuffer.Substring(n, nEndControls - n + "</TABLE>".Length);
                     ReportMaxTable pNew = new ReportMaxTable();
-                    ReportMaxControl @field = (ReportMaxControl)pNew;
+                    ReportMaxControl @field = pNew;
                     @field.m_Page = m_Page;
                     pNew.Name = "";
                     InitializeField(@field, strKeyValue, rmReportFieldType.rmFieldTable);
@@ -330,7 +330,7 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</CHECKBOX>");
                     strKeyValue = strBuffer.Substring(n, nEndControls -n + "</CHECKBOX>".Length);
                     ReportMaxCheckbox pNew = new ReportMaxCheckbox();
-                    ReportMaxControl @field = (ReportMaxControl)pNew;
+                    ReportMaxControl @field = pNew;
                     @field.m_Page = m_Page;
                     pNew.Name = "";
                     pNew.Caption = pNew.Name;
@@ -342,7 +342,7 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</PAGEBREAK>");
                     strKeyValue = strBuffer.Substring(n, nEndControls -n + "</PAGEBREAK>".Length);
                     ReportMaxPageBreak pNew = new ReportMaxPageBreak();
-                    ReportMaxControl @field = (ReportMaxControl)pNew;
+                    ReportMaxControl @field = pNew;
                     @field.m_Page = m_Page;
                     pNew.Name = "";
                     InitializeField(@field, strKeyValue, rmReportFieldType.rmFieldPageBreak);
@@ -353,7 +353,7 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</BARCODE>");
                     strKeyValue = strBuffer.Substring(n, nEndControls -n + "</BARCODE>".Length);
                     ReportMaxBarcode pNew = new ReportMaxBarcode();
-                    ReportMaxControl @field = (ReportMaxControl)pNew;
+                    ReportMaxControl @field = pNew;
                     @field.m_Page = m_Page;
                     pNew.Name = "";
                     InitializeField(@field, strKeyValue, rmReportFieldType.rmFieldBarcode);
@@ -544,7 +544,7 @@ namespace RalvoBex.ReportMax
                 bool bInsert = false;
                 for (int j = 0; j < aFields.Count; j++)
                 {
-                    if ((object)aFields[j] == (object)fieldBuddy)
+                    if (aFields[j] == fieldBuddy)
                     {
                         bInsert = true;
                         break;
@@ -651,7 +651,7 @@ namespace RalvoBex.ReportMax
                             // slot j.
                             for (int k = 0; k < m_aFields.Count; k++)
                             {
-                                if ((object)m_aFields[k] == (object)fieldBuddy)
+                                if (m_aFields[k] == fieldBuddy)
                                 {
                                     fieldBuddy = null;
                                     m_aFields.RemoveAt(k);

@@ -80,7 +80,7 @@ namespace RalvoBex.ReportMax
 			set
 			{
 				Graphics g = Graphics.FromHwnd(new IntPtr(0));
-				m_nWidth = (int)LogicalToPhysicalPoint(g,value);
+				m_nWidth = LogicalToPhysicalPoint(g, value);
 				g.Dispose();
 			}
 		}
@@ -97,7 +97,7 @@ namespace RalvoBex.ReportMax
 			{
 				// Width and Height are truncated to whole physical units.
 				Graphics g = Graphics.FromHwnd(new IntPtr(0));
-				m_nHeight = (int)LogicalToPhysicalPoint(g, value);
+				m_nHeight = LogicalToPhysicalPoint(g, value);
 				// m_nOriginalHeight is written only from this setter, so direct writes to
 				// m_nHeight leave it unchanged.
 				m_nOriginalHeight = m_nHeight; // Use this height for restore purposes
@@ -162,7 +162,7 @@ namespace RalvoBex.ReportMax
 			{
 				// A closing quote ends the pair. For example, ` Width="40"` is passed on as
 				// `Width="40"`. Text after the last closing quote is dropped.
-				if(bFindKey==false && (int)strScript[i] == 34/*"*/)
+				if(bFindKey==false && strScript[i] == 34/*"*/)
 				{
 					// key =" value "
 					sb.Append(strScript[i]);
@@ -172,7 +172,7 @@ namespace RalvoBex.ReportMax
 					bFindKey = true ;
 					nCount = 0 ;
 				}
-				else if(bFindKey==true && (int)strScript[i] == 34/*"*/)
+				else if(bFindKey==true && strScript[i] == 34/*"*/)
 				{
 					// key ="# value "
 					sb.Append(strScript[i]);
@@ -183,7 +183,7 @@ namespace RalvoBex.ReportMax
 				{
 					// Spaces are dropped only before a pair's first character, so spaces inside
 					// values survive.
-					if(nCount == 0 && (int)strScript[i] == 32)
+					if(nCount == 0 && strScript[i] == 32)
 						continue ;
 					sb.Append(strScript[i]);
 					nCount++ ;
@@ -204,17 +204,17 @@ namespace RalvoBex.ReportMax
 			{
 				// The key is the text before the first '='. The opening quote after it is skipped
 				// so that it does not end the value.
-				if(bFindKey==true && (int)strKeyValue[i] == 61/*=*/)
+				if(bFindKey==true && strKeyValue[i] == 61/*=*/)
 				{
 					strKey = sb.ToString();
 					bFindKey = false ;
-					if((int)strKeyValue[i+1] == 34)
+					if(strKeyValue[i + 1] == 34)
 						i++;
 					nCount = 0 ;
 					sb = null ;
 					sb = new System.Text.StringBuilder() ;
 				}
-				else if(bFindKey==false && (int)strKeyValue[i] == 34)
+				else if(bFindKey==false && strKeyValue[i] == 34)
 				{
 					// Finish
 					if(strKey == "Section")
@@ -224,9 +224,9 @@ namespace RalvoBex.ReportMax
 					}
 					else if(strKey == "Name"){m_strName = sb.ToString();}
 					else if(strKey == "Buddy"){Buddy = sb.ToString();}
-					else if(strKey == "BorderWidth"){BorderWidth = (short)Convert.ToInt16(sb.ToString());}
-					else if(strKey == "RoundRectCurveWidth"){RoundRectCurveWidth = (short)Convert.ToInt16(sb.ToString());}
-					else if(strKey == "RoundRectCurveHeight"){RoundRectCurveHeight = (short)Convert.ToInt16(sb.ToString());}
+					else if(strKey == "BorderWidth"){BorderWidth = Convert.ToInt16(sb.ToString());}
+					else if(strKey == "RoundRectCurveWidth"){RoundRectCurveWidth = Convert.ToInt16(sb.ToString());}
+					else if(strKey == "RoundRectCurveHeight"){RoundRectCurveHeight = Convert.ToInt16(sb.ToString());}
 					else if(strKey == "BorderStyle"){BorderStyle = (rmBorderStyle)Convert.ToInt32(sb.ToString());}
 					else if(strKey == "Type"){ShapeType = (rmShapeType)Convert.ToInt32(sb.ToString());}
 					else if(strKey == "Visible"){Visible = (Convert.ToInt16(sb.ToString())==0?false:true);}
@@ -345,7 +345,7 @@ namespace RalvoBex.ReportMax
 				{
 					// Otherwise only the band between begin and end, scaled by the zoom, is
 					// visible.
-					RectangleF rcf = new RectangleF(rcBounds.Left,(rcBounds.Top+m_nPartialBegin*nPercentage),rcBounds.Width,((float)(m_nPartialEnd-m_nPartialBegin)*nPercentage));
+					RectangleF rcf = new RectangleF(rcBounds.Left,(rcBounds.Top+m_nPartialBegin*nPercentage),rcBounds.Width,((m_nPartialEnd - m_nPartialBegin) * nPercentage));
 					rgn = new Region(rcf);
 				}
 			}
@@ -403,7 +403,7 @@ namespace RalvoBex.ReportMax
 					break;
 				case rmShapeType.rmShapeTypeRoundRect:
 					// The larger of the two curve sizes is used as the single corner size.
-					System.Drawing.Drawing2D.GraphicsPath gp = Common.CreateRoundRect(rcBounds,(int)Math.Max(m_nRoundRectCurveHeight,m_nRoundRectCurveWidth));
+					System.Drawing.Drawing2D.GraphicsPath gp = Common.CreateRoundRect(rcBounds, Math.Max(m_nRoundRectCurveHeight, m_nRoundRectCurveWidth));
 					SolidBrush sb2 = null;
 					// Fill comes before the outline so the border lies on top.
 					if(m_bTransparent==false){
@@ -509,7 +509,7 @@ namespace RalvoBex.ReportMax
 					g.DrawRectangle (pen, rcBounds);
 					break;
 				case rmShapeType.rmShapeTypeRoundRect:
-					System.Drawing.Drawing2D.GraphicsPath gp = Common.CreateRoundRect(rcBounds,(int)Math.Max(m_nRoundRectCurveHeight,m_nRoundRectCurveWidth));
+					System.Drawing.Drawing2D.GraphicsPath gp = Common.CreateRoundRect(rcBounds, Math.Max(m_nRoundRectCurveHeight, m_nRoundRectCurveWidth));
 					SolidBrush sb2 = null;
 					if(m_bTransparent==false){
 						sb2 = new SolidBrush(m_crBackColor);

@@ -252,7 +252,7 @@ namespace RalvoBex.ReportMax
             {
                 for (int i=0;i<m_FilePage.m_aSections.Count;i++)
                 {
-                    ReportMaxSection section = (ReportMaxSection) m_FilePage.m_aSections[i];
+                    ReportMaxSection section = m_FilePage.m_aSections[i];
                 }
                 m_FilePage.m_aSections.Clear();
             }
@@ -301,7 +301,7 @@ namespace RalvoBex.ReportMax
 			}
 			strKeyValue = null;
 
-			if ((int) m_nReportType == (int) rmSubReportType.rmNamed)
+			if (m_nReportType == (int) rmSubReportType.rmNamed)
 			{
 				if (m_strReportFile != "")
 				{
@@ -585,7 +585,7 @@ namespace RalvoBex.ReportMax
 
 				for (int i=0;i < m_FilePage.m_aSections.Count ;i++ )
 				{
-					section = (ReportMaxSection) m_FilePage.m_aSections[i];
+					section = m_FilePage.m_aSections[i];
 					switch (section.m_nType)
 					{
 
@@ -624,7 +624,7 @@ namespace RalvoBex.ReportMax
 
 				//count the group levels
 				nGroupLevel = 0;
-				for (int i=0;i < (int)m_FilePage.m_aSections.Count ;i++ )
+				for (int i=0;i < m_FilePage.m_aSections.Count; i++ )
 				{
 					if (m_FilePage.m_aSections[i].m_nType == rmSectionType.rmGroupHeader)
 					{
@@ -747,7 +747,7 @@ namespace RalvoBex.ReportMax
 
 						nNumRows ++;
 						vSaveRow = row;
-					} while ((j < (int)m_Dataset.Tables[0].Rows.Count ) && 
+					} while ((j < m_Dataset.Tables[0].Rows.Count) && 
 						(nNumRows < nLimitNumRows));
 
 				}
@@ -800,7 +800,7 @@ namespace RalvoBex.ReportMax
 
             for (int i = 0; i < m_PrintPage.m_aSections.Count; i++)
             {
-                section = (ReportMaxSection) m_PrintPage.m_aSections[i];
+                section = m_PrintPage.m_aSections[i];
                 nLogicalSectionHeight = nLogicalSectionHeight + section.m_nHeight;
             }
 
@@ -917,9 +917,9 @@ namespace RalvoBex.ReportMax
             int nTop;
             nTop = rcBounds.Top;
 
-			for (int k=0;k < (int)m_PrintPage.m_aSections.Count ;k++ )
+			for (int k=0;k < m_PrintPage.m_aSections.Count; k++ )
 			{
-				section = (ReportMaxSection)m_PrintPage.m_aSections[k];
+				section = m_PrintPage.m_aSections[k];
 
                 rcBoundsSection = new Rectangle(rcBounds.Left,nTop,rcBounds.Width,(int)(section.m_nHeight * nPercentage));
 
@@ -927,7 +927,7 @@ namespace RalvoBex.ReportMax
 
 				for (int i=0;i < section.m_aFields.Count;i++ )
 				{
-					ReportMaxControl control = (ReportMaxControl) section.m_aFields[i];
+					ReportMaxControl control = section.m_aFields[i];
 
 					g.SetClip(rgnSection,System.Drawing.Drawing2D.CombineMode.Replace);
 					g.SetClip(rgnControl,System.Drawing.Drawing2D.CombineMode.Intersect);
@@ -1005,9 +1005,9 @@ namespace RalvoBex.ReportMax
             int nTop;
             nTop = rcBounds.Top;
 
-			for (int k=0;k < (int)m_PrintPage.m_aSections.Count ;k++ )
+			for (int k=0;k < m_PrintPage.m_aSections.Count; k++ )
 			{
-				section = (ReportMaxSection) m_PrintPage.m_aSections[k];
+				section = m_PrintPage.m_aSections[k];
 
                 rcBoundsSection = new Rectangle(rcBounds.Left,nTop,rcBounds.Width,(int)(section.m_nHeight * nScaleY));
 
@@ -1015,7 +1015,7 @@ namespace RalvoBex.ReportMax
 
 				for (int i=0;i < section.m_aFields.Count;i++ )
 				{
-					ReportMaxControl control = (ReportMaxControl) section.m_aFields[i];
+					ReportMaxControl control = section.m_aFields[i];
 
 					g.SetClip(rgnSection,System.Drawing.Drawing2D.CombineMode.Replace);
 					g.SetClip(rgnControl,System.Drawing.Drawing2D.CombineMode.Intersect);
@@ -1056,15 +1056,15 @@ namespace RalvoBex.ReportMax
 				ReportMaxSection pSection;
             
 				//process summation
-				for (int j=0;j < (int)m_FilePage.m_aSections.Count ;j++ )
+				for (int j=0;j < m_FilePage.m_aSections.Count; j++ )
 				{
-					pSection = (ReportMaxSection)m_FilePage.m_aSections[j];
+					pSection = m_FilePage.m_aSections[j];
 					if ((pSection.m_nType == rmSectionType.rmPageFooter) || (pSection.m_nType == rmSectionType.rmGroupFooter)
 				    || (pSection.m_nType == rmSectionType.rmReportFooter))   
 					{					
 						for (int i=0;i < pSection.m_aFields.Count;i++ )
 						{
-							control = (ReportMaxControl)pSection.m_aFields[i];
+							control = pSection.m_aFields[i];
 							if (control.m_nType == rmReportFieldType.rmFieldText)
 							{
 								textbox = (ReportMaxTextbox)control;
@@ -1159,7 +1159,7 @@ namespace RalvoBex.ReportMax
 			ReportMaxTextbox textbox;
 			for (int i=0;i < Section.m_aFields.Count;i++ )
 			{
-				control = (ReportMaxControl)Section.m_aFields[i];
+				control = Section.m_aFields[i];
 				if (control.m_nType == rmReportFieldType.rmFieldText)
 				{
 					textbox = (ReportMaxTextbox)control;
@@ -1204,7 +1204,7 @@ namespace RalvoBex.ReportMax
 			//zero out the total count and total sum variable
 			for (int i=0;i < Section.m_aFields.Count;i++ )
 			{
-				control = (ReportMaxControl)Section.m_aFields[i];
+				control = Section.m_aFields[i];
 				if (control.m_nType == rmReportFieldType.rmFieldText)
 				{
 					textbox = (ReportMaxTextbox)control;
@@ -1222,10 +1222,10 @@ namespace RalvoBex.ReportMax
 
 			for (int i=0;i < Page.m_aSections.Count;i++ )
 			{
-                section = (ReportMaxSection) Page.m_aSections[i];
+                section = Page.m_aSections[i];
 				for (int j=0;j < section.m_aFields.Count;j++ )
 				{
-                    control = (ReportMaxControl)section.m_aFields[j];
+                    control = section.m_aFields[j];
 					if ((control.m_nTop + nHeight <= nAvailHeight)&&(control.m_nTop + control.m_nHeight + nHeight >= nAvailHeight))
 					{
 						nAvailHeight = nHeight + control.m_nTop;

@@ -292,12 +292,12 @@ namespace RalvoBex.ReportMax
 				// 200 at 0.5 clips from 100 below the top.
 				if(m_bPartialFinished)
 				{
-					RectangleF rcPartial = new RectangleF((float)rcBounds.Left, rcBounds.Top + (m_nPartialBegin * nPercentage), (float)rcBounds.Width, rcBounds.Height - (m_nPartialBegin * nPercentage));
+					RectangleF rcPartial = new RectangleF(rcBounds.Left, rcBounds.Top + (m_nPartialBegin * nPercentage), rcBounds.Width, rcBounds.Height - (m_nPartialBegin * nPercentage));
 					rgnPartialShow = new Region(rcPartial);
 				}
 				else
 				{
-					RectangleF rcPartial = new RectangleF((float)rcBounds.Left, rcBounds.Top + (m_nPartialBegin * nPercentage), (float)rcBounds.Width, (m_nPartialEnd - m_nPartialBegin) * nPercentage);
+					RectangleF rcPartial = new RectangleF(rcBounds.Left, rcBounds.Top + (m_nPartialBegin * nPercentage), rcBounds.Width, (m_nPartialEnd - m_nPartialBegin) * nPercentage);
 					rgnPartialShow = new Region(rcPartial);
 				}
 			}

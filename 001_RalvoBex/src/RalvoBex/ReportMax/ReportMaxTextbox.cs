@@ -374,7 +374,7 @@ namespace RalvoBex.ReportMax
             }
             set
             {
-                rmFunctionType t = (rmFunctionType)(value);
+                rmFunctionType t = value;
                 // Any value other than the three token types leaves Text unchanged, so setting
                 // None does not clear an existing token.
                 switch (t)
@@ -1298,7 +1298,7 @@ namespace RalvoBex.ReportMax
                 // MeasureString with a layout size wraps at the width in both branches. NoWrap is
                 // applied only when painting.
                 Rectangle rcText = new Rectangle(rcTxb.Left, rcTxb.Top, rcTxb.Width, rcTxb.Height);
-                SizeF sizeBounds = new SizeF((float)rcText.Width, (float)rcText.Height);
+                SizeF sizeBounds = new SizeF(rcText.Width, rcText.Height);
                 SizeF sizeFrame = DrawGraphics.MeasureString(m_strText, m_Font, sizeBounds);
                 m_nTextHeight = (int)sizeFrame.Height;
                 m_nTextWidth = (int)sizeFrame.Width;
@@ -1307,7 +1307,7 @@ namespace RalvoBex.ReportMax
             else
             {
                 Rectangle rcText = new Rectangle(rcTxb.Left, rcTxb.Top, rcTxb.Width, rcTxb.Height);
-                SizeF sizeBounds = new SizeF((float)rcText.Width, (float)rcText.Height);
+                SizeF sizeBounds = new SizeF(rcText.Width, rcText.Height);
                 SizeF sizeFrame = DrawGraphics.MeasureString(m_strText, m_Font, sizeBounds);
                 m_nTextWidth = (int)sizeFrame.Width;
                 m_nTextHeight = (int)sizeFrame.Height;
@@ -1543,7 +1543,7 @@ namespace RalvoBex.ReportMax
 
             if (m_bWrap == true || m_bMultiline == true)
             {
-                SizeF sizeBounds = new SizeF((float)rcTxb.Width, (float)rcTxb.Height);
+                SizeF sizeBounds = new SizeF(rcTxb.Width, rcTxb.Height);
                 SizeF sizeFrame = g.MeasureString(m_strText, f, sizeBounds);
                 m_nTextWidth = (int)sizeFrame.Width;
                 m_nTextHeight = (int)sizeFrame.Height;
@@ -1560,7 +1560,7 @@ namespace RalvoBex.ReportMax
             }
             else
             {
-                SizeF sizeBounds = new SizeF((float)rcTxb.Width, (float)rcTxb.Height);
+                SizeF sizeBounds = new SizeF(rcTxb.Width, rcTxb.Height);
                 SizeF sizeFrame = g.MeasureString(m_strText, f, sizeBounds);
                 m_nTextWidth = (int)sizeFrame.Width;
                 m_nTextHeight = (int)sizeFrame.Height;
@@ -1706,7 +1706,7 @@ namespace RalvoBex.ReportMax
             RectangleF rcF2 = new RectangleF(rcTxb.Left, rcTxb.Top, rcTxb.Width, rcTxb.Height);
             if (m_bWrap == true || m_bMultiline == true)
             {
-                SizeF sizeBounds = new SizeF((float)rcTxb.Width, (float)rcTxb.Height);
+                SizeF sizeBounds = new SizeF(rcTxb.Width, rcTxb.Height);
                 SizeF sizeFrame = g.MeasureString(m_strText, f, sizeBounds);
                 m_nTextWidth = (int)sizeFrame.Width;
                 m_nTextHeight = (int)sizeFrame.Height;
@@ -1720,7 +1720,7 @@ namespace RalvoBex.ReportMax
             }
             else
             {
-                SizeF sizeBounds = new SizeF((float)rcTxb.Width, (float)rcTxb.Height);
+                SizeF sizeBounds = new SizeF(rcTxb.Width, rcTxb.Height);
                 SizeF sizeFrame = g.MeasureString(m_strText, f, sizeBounds);
                 m_nTextWidth = (int)sizeFrame.Width;
                 m_nTextHeight = (int)sizeFrame.Height;

@@ -392,13 +392,13 @@ namespace RalvoBex.ReportMax
             // First print sections
             for (int i = 0; i < Report.m_PrintPage.m_aSections.Count; i++)
             {
-                Section = (ReportMaxSection)Report.m_PrintPage.m_aSections[i];
+                Section = Report.m_PrintPage.m_aSections[i];
                 // The running total is kept as a double. Only the rounded value below is used to
                 // place fields.
                 tmp_top += Section.m_nHeight;                                
                 for (int j = 0; j < Section.m_aFields.Count; j++)
                 {
-                    Field = (ReportMaxControl)Section.m_aFields[j];
+                    Field = Section.m_aFields[j];
                     System.Drawing.Point[] Points = new System.Drawing.Point[3];
                     Points[0].X = Field.m_nLeft;
                     Points[0].Y = Field.m_nTop;

@@ -140,14 +140,14 @@ namespace RalvoBex.ReportMax
 							rmHeaderSection = RalvoBex.ReportMax.Common.LocateSection(m_FilePage, rmSectionType.rmReportHeader);
 							if (rmHeaderSection != null)
 							{
-								AddReportHeader(newPage, rmHeaderSection, null, (int)nTotalHeight);
+								AddReportHeader(newPage, rmHeaderSection, null, nTotalHeight);
 							}
 						}
 
 						rmHeaderSection = RalvoBex.ReportMax.Common.LocateSection(m_FilePage, rmSectionType.rmPageHeader);
 						if (rmHeaderSection != null)
 						{
-							newPage = AddPageHeader(newPage, rmHeaderSection, null, (int)nTotalHeight);
+							newPage = AddPageHeader(newPage, rmHeaderSection, null, nTotalHeight);
 						}
 
 						// With m_nMaxRows at 0, no group or detail sections are laid out, even
@@ -166,7 +166,7 @@ namespace RalvoBex.ReportMax
 							sGroupName = rmGroupHeaderSection.Name;
 
 							// add it to output document
-							newPage = AddGroupHeader(newPage, rmGroupHeaderSection, null, (int)nTotalHeight,
+							newPage = AddGroupHeader(newPage, rmGroupHeaderSection, null, nTotalHeight,
 								sGroupName);
 
 							// Group headers are numbered from 1 upward. The loop ends at the first
@@ -185,7 +185,7 @@ namespace RalvoBex.ReportMax
 							// add it to output document
 							if (rmDetailSection != null)
 							{
-								newPage = AddDetail(newPage, rmDetailSection, null, (int)nTotalHeight);
+								newPage = AddDetail(newPage, rmDetailSection, null, nTotalHeight);
 							}
 
 							#endregion
@@ -199,7 +199,7 @@ namespace RalvoBex.ReportMax
 							while (rmGroupFooterSection != null)
 							{
 								sGroupName = rmGroupFooterSection.Name;
-								newPage = AddGroupFooter(newPage, rmGroupFooterSection, null, (int)nTotalHeight,
+								newPage = AddGroupFooter(newPage, rmGroupFooterSection, null, nTotalHeight,
 									sGroupName);
 								// the next lower group footer
 								nGroup--;
@@ -215,7 +215,7 @@ namespace RalvoBex.ReportMax
 						// add it to output document
 						if (rmFooterSection != null)
 						{
-							AddReportFooter(newPage, rmFooterSection, null, (int)nTotalHeight);
+							AddReportFooter(newPage, rmFooterSection, null, nTotalHeight);
 						}
 
 						#endregion
@@ -231,7 +231,7 @@ namespace RalvoBex.ReportMax
 							m_nAvailHeight += nFooterHeight;
 
 							// add it to output document
-							AddPageFooter(newPage, rmFooterSection, null, (int)nTotalHeight);
+							AddPageFooter(newPage, rmFooterSection, null, nTotalHeight);
 						}
 
 						#endregion
@@ -266,14 +266,14 @@ namespace RalvoBex.ReportMax
 						rmHeaderSection = RalvoBex.ReportMax.Common.LocateSection(m_FilePage, rmSectionType.rmReportHeader);
 						if (rmHeaderSection != null)
 						{
-							newPage = AddReportHeader(newPage, rmHeaderSection, dataRow, (int)nTotalHeight);
+							newPage = AddReportHeader(newPage, rmHeaderSection, dataRow, nTotalHeight);
 						}
 					}
 
 					rmHeaderSection = RalvoBex.ReportMax.Common.LocateSection(m_FilePage, rmSectionType.rmPageHeader);
 					if (rmHeaderSection != null)
 					{
-						newPage = AddPageHeader(newPage, rmHeaderSection, dataRow, (int)nTotalHeight);
+						newPage = AddPageHeader(newPage, rmHeaderSection, dataRow, nTotalHeight);
 					}
 
 					if (m_FilePage.m_nMaxRows != 0)
@@ -320,7 +320,7 @@ namespace RalvoBex.ReportMax
 												rmGroupFooterSection = RalvoBex.ReportMax.Common.LocateGroupFooter(m_FilePage, nGroup);
 												if (rmGroupFooterSection != null)
 												{
-													newPage = AddGroupFooter(newPage, rmGroupFooterSection, previousDataRow, (int)nTotalHeight, sGroupName);
+													newPage = AddGroupFooter(newPage, rmGroupFooterSection, previousDataRow, nTotalHeight, sGroupName);
 												}
 											}
 										}
@@ -349,7 +349,7 @@ namespace RalvoBex.ReportMax
 										if (rmGroupHeaderSection.m_vCurrentDataFieldValue == null ||
 											dataFieldValue.ToString() != rmGroupHeaderSection.m_vCurrentDataFieldValue.ToString())
 										{
-											newPage = AddGroupHeader(newPage, rmGroupHeaderSection, dataRow, (int)nTotalHeight,
+											newPage = AddGroupHeader(newPage, rmGroupHeaderSection, dataRow, nTotalHeight,
 												sGroupName);
 											rmGroupHeaderSection.m_vCurrentDataFieldValue = dataFieldValue;
 										}
@@ -361,7 +361,7 @@ namespace RalvoBex.ReportMax
 							rmDetailSection = RalvoBex.ReportMax.Common.LocateSection(m_FilePage, rmSectionType.rmDetail);
 							if (rmDetailSection != null)
 							{
-								newPage = AddDetail(newPage, rmDetailSection, dataRow, (int)nTotalHeight);
+								newPage = AddDetail(newPage, rmDetailSection, dataRow, nTotalHeight);
 							}
 
 							nRow++;
@@ -394,7 +394,7 @@ namespace RalvoBex.ReportMax
 						while (rmGroupFooterSection != null)
 						{
 							sGroupName = rmGroupFooterSection.Name;
-							newPage = AddGroupFooter(newPage, rmGroupFooterSection, dataRow, (int)nTotalHeight, sGroupName);
+							newPage = AddGroupFooter(newPage, rmGroupFooterSection, dataRow, nTotalHeight, sGroupName);
 
 							// the next lower group footer
 							nGroup--;
@@ -408,7 +408,7 @@ namespace RalvoBex.ReportMax
 					// add it to output document
 					if (rmFooterSection != null)
 					{
-						newPage = AddReportFooter(newPage, rmFooterSection, dataRow, (int)nTotalHeight);
+						newPage = AddReportFooter(newPage, rmFooterSection, dataRow, nTotalHeight);
 					}
 
 					rmFooterSection = RalvoBex.ReportMax.Common.LocateSection(m_FilePage, rmSectionType.rmPageFooter);
@@ -417,7 +417,7 @@ namespace RalvoBex.ReportMax
 						m_nAvailHeight += nFooterHeight;
 
 						// add it to output document
-						AddPageFooter(newPage, rmFooterSection, dataRow, (int)nTotalHeight);
+						AddPageFooter(newPage, rmFooterSection, dataRow, nTotalHeight);
 					}
 					if (dataRow != null)
 					{
@@ -506,7 +506,7 @@ namespace RalvoBex.ReportMax
 			{
 				// m_nCurrentPage must be a valid index into m_aPrintPages whenever there is at
 				// least one page.
-				pPage = (ReportMaxPage)m_aPrintPages[m_nCurrentPage];
+				pPage = m_aPrintPages[m_nCurrentPage];
 				DrawPage(pPage, g2, rc, m_nZoomPercentage);
 			}
 
@@ -548,8 +548,8 @@ namespace RalvoBex.ReportMax
 			nWidth = (int)(nWidth * nPercentage);
 			nHeight = (int)(nHeight * nPercentage);
 
-			ptAdj.X = (int)(nWidth);
-			ptAdj.Y = (int)(nHeight);
+			ptAdj.X = nWidth;
+			ptAdj.Y = nHeight;
 
 			int nScaledAdjustedWidth = ptAdj.X;
 			int nScaledAdjustedHeight = ptAdj.Y;
@@ -571,7 +571,7 @@ namespace RalvoBex.ReportMax
 			Region visualClip = null;
 			for (int i = 0; i < Page.m_aSections.Count; i++)
 			{
-				rmSection = (ReportMaxSection)Page.m_aSections[i];
+				rmSection = Page.m_aSections[i];
 
 				// Ordinary sections stack down from the top margin in list order. Each one is
 				// clipped to its own height, so its controls cannot spill into the next section.

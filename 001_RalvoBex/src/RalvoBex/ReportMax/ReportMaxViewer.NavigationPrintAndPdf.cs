@@ -165,7 +165,7 @@ namespace RalvoBex.ReportMax
                 }
                 else
                 {
-                    m_nVerticalScroll -= (int)e.Delta;
+                    m_nVerticalScroll -= e.Delta;
 
                     if (m_nVerticalScroll < 0)
                         m_nVerticalScroll = 0;
@@ -411,7 +411,7 @@ namespace RalvoBex.ReportMax
 
         public void HandlePrint(bool bUseDefaultPrinter)
         {
-            dlgPrint.PrinterSettings.Copies = (Int16)1;
+            dlgPrint.PrinterSettings.Copies = 1;
             dlgPrint.PrinterSettings.FromPage = 1;
             dlgPrint.PrinterSettings.MaximumPage = m_aPrintPages.Count;
             dlgPrint.PrinterSettings.MinimumPage = 1;
@@ -467,8 +467,8 @@ namespace RalvoBex.ReportMax
             int logicalPageHeight = GetDeviceCaps(hdc, VERTRES); // Vertical height in pixels
             e.Graphics.ReleaseHdc();
 
-            double nScaleX = (double)logicalPageWidth / (double)nOutputX;
-            double nScaleY = (double)logicalPageHeight / (double)nOutputY;
+            double nScaleX = logicalPageWidth / (double)nOutputX;
+            double nScaleY = logicalPageHeight / (double)nOutputY;
 
             // print the page
             PrintPage(printPage, e.Graphics, nScaleX, nScaleY);
@@ -597,8 +597,8 @@ namespace RalvoBex.ReportMax
             int nScrollWidthPixels = scrollDims.X;
             int nScrollHeightPixels = scrollDims.Y;
 
-            scrollDims.X = (int)(scrollDims.X * nScaling);
-            scrollDims.Y = (int)(scrollDims.Y * nScaling);
+            scrollDims.X = scrollDims.X * nScaling;
+            scrollDims.Y = scrollDims.Y * nScaling;
 
             // draw the border of the page
             Rectangle limitRect = new Rectangle(0, 0, nPageWidth, nPageHeight);
@@ -686,7 +686,7 @@ namespace RalvoBex.ReportMax
 
             f = (int)(pt[0].X);
             // draw all the sections of the page
-            int nPos = (int)page.m_nTopMargin;
+            int nPos = page.m_nTopMargin;
             double dPos = nPos;
 
             int nBottomMargin = page.m_nBottomMargin;
@@ -730,12 +730,12 @@ namespace RalvoBex.ReportMax
                     g.SetClip(reDataArea, CombineMode.Replace);
                     Control = Section.m_aFields[j];
 
-                    aPoints[0].X = (int)(Control.m_nLeft);
-                    aPoints[0].Y = (int)(Control.m_nTop);
-                    aPoints[1].X = (int)(Control.m_nWidth);
-                    aPoints[1].Y = (int)(Control.m_nHeight);
-                    aPoints[2].X = (int)((Control.m_nLeft + Control.m_nWidth));
-                    aPoints[2].Y = (int)((Control.m_nTop + Control.m_nHeight));
+                    aPoints[0].X = Control.m_nLeft;
+                    aPoints[0].Y = Control.m_nTop;
+                    aPoints[1].X = Control.m_nWidth;
+                    aPoints[1].Y = Control.m_nHeight;
+                    aPoints[2].X = (Control.m_nLeft + Control.m_nWidth);
+                    aPoints[2].Y = (Control.m_nTop + Control.m_nHeight);
 
                     Rectangle rcBounds;
                     if (Section.m_nType != rmSectionType.rmPageFooter)

@@ -314,67 +314,67 @@ namespace RalvoBex.ReportMax
 								{
 									case rmReportFieldType.rmFieldCheckbox:
 									  c2 = new ReportMaxCheckbox();
-									  c = (ReportMaxControl) c2; 
+									  c = c2; 
 									  FooterControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c2);
 									  break;
 									case rmReportFieldType.rmFieldImage:
 									  c3 = new ReportMaxImage();
-									  c = (ReportMaxControl) c3; 
+									  c = c3; 
 									  FooterControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c3);
 									  break;
 									case rmReportFieldType.rmFieldChart:
 									  c4 = new ReportMaxChart();
-									  c = (ReportMaxControl) c4; 
+									  c = c4; 
 									  FooterControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c4);
 									  break;
 									case rmReportFieldType.rmFieldLabel:
 									  c6 = new ReportMaxLabel();
-									  c = (ReportMaxControl) c6; 
+									  c = c6; 
 									  FooterControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c6);
 									  break;
 									case rmReportFieldType.rmFieldPageBreak:
 									  c11 = new ReportMaxPageBreak();
-									  c = (ReportMaxControl) c11; 
+									  c = c11; 
 									  FooterControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c11);
 									  break;
 									case rmReportFieldType.rmFieldSubReport:
 									  c7 = new ReportMaxSubReport();
-									  c = (ReportMaxControl) c7; 
+									  c = c7; 
 									  FooterControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c7);
 									  break;
 									case rmReportFieldType.rmFieldText:
 									  c8 = new ReportMaxTextbox();
-									  c = (ReportMaxControl) c8; 
+									  c = c8; 
 									  FooterControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c8);
 									  break;
 									case rmReportFieldType.rmFieldBarcode:
 									  c12 = new ReportMaxBarcode();
-									  c = (ReportMaxControl) c12; 
+									  c = c12; 
 									  FooterControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c12);
 									  break;
 									case rmReportFieldType.rmFieldShape:
 									  c9 = new ReportMaxShape();
-									  c = (ReportMaxControl) c9; 
+									  c = c9; 
 									  FooterControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c9);
 									  break;
 									case rmReportFieldType.rmFieldTable:
 									  c10 = new ReportMaxTable();
-									  c = (ReportMaxControl) c10; 
+									  c = c10; 
 									  FooterControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c10);
 									  break;
 									case rmReportFieldType.rmFieldLine:
 									  c5 = new ReportMaxLine();
-									  c = (ReportMaxControl) c5; 
+									  c = c5; 
 									  FooterControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c5);
 									  break;
@@ -741,67 +741,67 @@ namespace RalvoBex.ReportMax
 								{
 									case rmReportFieldType.rmFieldCheckbox:
 									  c2 = new ReportMaxCheckbox();
-									  c = (ReportMaxControl) c2; 
+									  c = c2; 
 									  HeaderControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c2);
 									  break;
 									case rmReportFieldType.rmFieldImage:
 									  c3 = new ReportMaxImage();
-									  c = (ReportMaxControl) c3; 
+									  c = c3; 
 									  HeaderControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c3);
 									  break;
 									case rmReportFieldType.rmFieldChart:
 									  c4 = new ReportMaxChart();
-									  c = (ReportMaxControl) c4; 
+									  c = c4; 
 									  HeaderControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c4);
 									  break;
 									case rmReportFieldType.rmFieldLabel:
 									  c6 = new ReportMaxLabel();
-									  c = (ReportMaxControl) c6; 
+									  c = c6; 
 									  HeaderControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c6);
 									  break;
 									case rmReportFieldType.rmFieldPageBreak:
 									  c11 = new ReportMaxPageBreak();
-									  c = (ReportMaxControl) c11; 
+									  c = c11; 
 									  HeaderControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c11);
 									  break;
 									case rmReportFieldType.rmFieldSubReport:
 									  c7 = new ReportMaxSubReport();
-									  c = (ReportMaxControl) c7; 
+									  c = c7; 
 									  HeaderControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c7);
 									  break;
 									case rmReportFieldType.rmFieldText:
 									  c8 = new ReportMaxTextbox();
-									  c = (ReportMaxControl) c8; 
+									  c = c8; 
 									  HeaderControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c8);
 									  break;
 									case rmReportFieldType.rmFieldBarcode:
 									  c12 = new ReportMaxBarcode();
-									  c = (ReportMaxControl) c12; 
+									  c = c12; 
 									  HeaderControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c12);
 									  break;
 									case rmReportFieldType.rmFieldShape:
 									  c9 = new ReportMaxShape();
-									  c = (ReportMaxControl) c9; 
+									  c = c9; 
 									  HeaderControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c9);
 									  break;
 									case rmReportFieldType.rmFieldTable:
 									  c10 = new ReportMaxTable();
-									  c = (ReportMaxControl) c10; 
+									  c = c10; 
 									  HeaderControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c10);
 									  break;
 									case rmReportFieldType.rmFieldLine:
 									  c5 = new ReportMaxLine();
-									  c = (ReportMaxControl) c5; 
+									  c = c5; 
 									  HeaderControl.Clone(ref c, true);
 									  ReportSection.m_aFields.Add(c5);
 									  break;

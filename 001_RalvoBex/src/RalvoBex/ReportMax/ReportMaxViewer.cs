@@ -516,7 +516,7 @@ namespace RalvoBex.ReportMax
 
         public int HandleExportPDF(string strFileName)
         {
-            Document Document = new Document((iTextSharp.text.Rectangle)Common.PageSizeIndexToEnum(m_FilePage, m_FilePage.m_nPageSizeIndex, m_FilePage.m_nOrientation));
+            Document Document = new Document(Common.PageSizeIndexToEnum(m_FilePage, m_FilePage.m_nPageSizeIndex, m_FilePage.m_nOrientation));
             if (Document == null)
             {
                 return -1;
