@@ -34,9 +34,7 @@ namespace RalvoBex.ReportMax
             // them.
             Common.ExportDrawShape(pdf, writer, cb, rmShapeType.rmShapeTypeRectangle, rcBounds, Image.BorderWidth, Image.BorderColor, Image.BackColor, Image.Transparent, 0, Image.BorderStyle);
             float left = Common.PixelToPoint(g, rcBounds.Left);
-            float right = Common.PixelToPoint(g, rcBounds.Right);
             float page_height = pdf.PageSize.Height;
-            float top = Common.PixelToPoint(g, rcBounds.Top);
             float bottom = Common.PixelToPoint(g, rcBounds.Bottom);
             // PDF y runs upward from the bottom of the page, so the pixel bottom edge is flipped.
             // For example, on an 842 pt page, a bottom 100 pt from the top becomes y = 742, which
@@ -76,9 +74,7 @@ namespace RalvoBex.ReportMax
             cb.SaveState();
 
             float left = Common.PixelToPoint(g, rcBounds.Left);
-            float right = Common.PixelToPoint(g, rcBounds.Right);
             float page_height = pdf.PageSize.Height;
-            float top = Common.PixelToPoint(g, rcBounds.Top);
             float bottom = Common.PixelToPoint(g, rcBounds.Bottom);
             bottom = page_height - bottom;
             cb.Rectangle(
@@ -121,9 +117,7 @@ namespace RalvoBex.ReportMax
             // text cannot paint over the border. For example, border 2 and margin 5 give an inset
             // of 5, and margin 0 gives 2.
             float left = Common.PixelToPoint(g, rcBounds.Left + Math.Max(Label.m_nBorderWidth, Label.m_nLeftMargin));
-            float right = Common.PixelToPoint(g, rcBounds.Right - Math.Max(Label.m_nBorderWidth, Label.m_nRightMargin));
             float page_height = pdf.PageSize.Height;
-            float top = Common.PixelToPoint(g, rcBounds.Top + Math.Max(Label.m_nBorderWidth, Label.m_nTopMargin));
             float bottom = Common.PixelToPoint(g, rcBounds.Bottom - Math.Max(Label.m_nBorderWidth, Label.m_nBottomMargin));
             bottom = page_height - bottom;
             cb.Rectangle(
@@ -150,7 +144,6 @@ namespace RalvoBex.ReportMax
             // The measured width is written back to the label as a side effect of exporting.
             Label.m_nTextWidth = (int)size2.Width;
 
-            System.Drawing.Rectangle rcTextArea;
             if (Label.Wrap)
             {
                 switch (Label.VerticalAlignment)
@@ -168,10 +161,9 @@ namespace RalvoBex.ReportMax
                         r = new System.Drawing.Rectangle(rc.Left, rc.Top + (rc.Height - caption_height) / 2, rc.Width, caption_height);
                         break;
                 }
-                rcTextArea = new System.Drawing.Rectangle(r.Left, r.Top, r.Width, r.Height);
                 // r is already exactly as tall as the text, so vertical centering inside it does
                 // not move the text.
-                Common.ExportDrawText(pdf, writer, cb, Label.Text, Label.Font, rcTextArea, Label.ForeColor, false, Label.Alignment, rmCaptionVerticalAlignment.rmVAlignCenter);
+                Common.ExportDrawText(pdf, writer, cb, Label.Text, Label.Font, r, Label.ForeColor, false, Label.Alignment, rmCaptionVerticalAlignment.rmVAlignCenter);
             }
             else
             {
@@ -187,8 +179,7 @@ namespace RalvoBex.ReportMax
                         r = new System.Drawing.Rectangle(rc.Left, rc.Top + (rc.Height - caption_height) / 2, rc.Width, caption_height);
                         break;
                 }
-                rcTextArea = new System.Drawing.Rectangle(r.Left, r.Top, r.Width, r.Height);
-                Common.ExportDrawText(pdf, writer, cb, Label.Text, Label.Font, rcTextArea, Label.ForeColor, false, Label.Alignment, rmCaptionVerticalAlignment.rmVAlignCenter);
+                Common.ExportDrawText(pdf, writer, cb, Label.Text, Label.Font, r, Label.ForeColor, false, Label.Alignment, rmCaptionVerticalAlignment.rmVAlignCenter);
             }
             cb.RestoreState();
             return 0;
@@ -387,7 +378,6 @@ namespace RalvoBex.ReportMax
             ReportMaxControl Field;
             int top = rcBounds.Top;
             double tmp_top = rcBounds.Top;
-            int tmp_left = rcBounds.Left;
             //
             // First print sections
             for (int i = 0; i < Report.m_PrintPage.m_aSections.Count; i++)
@@ -409,7 +399,7 @@ namespace RalvoBex.ReportMax
 
                     // Field coordinates are relative to their section. Adding the bounds' left
                     // edge and the section's start places them on the page.
-                    System.Drawing.Rectangle rcField = new System.Drawing.Rectangle(Points[0].X + tmp_left, top + Points[0].Y, Points[2].X - Points[0].X, Points[2].Y - Points[0].Y);
+                    System.Drawing.Rectangle rcField = new System.Drawing.Rectangle(Points[0].X + rcBounds.Left, top + Points[0].Y, Points[2].X - Points[0].X, Points[2].Y - Points[0].Y);
                     // A nested element, which can be another sub-report, is drawn inside this
                     // clip. PDF clips intersect, so it cannot draw outside this slice.
                     ExportToPDF(g, Field, Report.m_PrintPage, rcField, pdf, writer, cb);
@@ -435,9 +425,7 @@ namespace RalvoBex.ReportMax
 
             Common.ExportDrawShape(pdf, writer, cb, rmShapeType.rmShapeTypeRectangle, rcBounds, Text.BorderWidth, Text.BorderColor, Text.BackColor, Text.Transparent, 0, Text.BorderStyle);
             float left = Common.PixelToPoint(g, rcBounds.Left + Math.Max(Text.m_nBorderWidth, Text.LeftMargin));
-            float right = Common.PixelToPoint(g, rcBounds.Right - Math.Max(Text.m_nBorderWidth, Text.RightMargin));
             float page_height = pdf.PageSize.Height;
-            float top = Common.PixelToPoint(g, rcBounds.Top + Math.Max(Text.m_nBorderWidth, Text.TopMargin));
             float bottom = Common.PixelToPoint(g, rcBounds.Bottom - Math.Max(Text.m_nBorderWidth, Text.BottomMargin));
             bottom = page_height - bottom;
             cb.Rectangle(
@@ -463,7 +451,6 @@ namespace RalvoBex.ReportMax
             int caption_height = (int)size2.Height;
             Text.m_nTextWidth = (int)size2.Width;
 
-            System.Drawing.Rectangle rcTextArea;
             if (Text.Wrap || Text.Multiline)
             {
                 switch (Text.VerticalAlignment)
@@ -478,8 +465,7 @@ namespace RalvoBex.ReportMax
                         r = new System.Drawing.Rectangle(rc.Left, rc.Top + (rc.Height - caption_height) / 2, rc.Width, caption_height);
                         break;
                 }
-                rcTextArea = new System.Drawing.Rectangle(r.Left, r.Top, r.Width, r.Height);
-                Common.ExportDrawText(pdf, writer, cb, Text.Text, Text.Font, rcTextArea, Text.ForeColor, false, Text.Alignment, rmCaptionVerticalAlignment.rmVAlignCenter);
+                Common.ExportDrawText(pdf, writer, cb, Text.Text, Text.Font, r, Text.ForeColor, false, Text.Alignment, rmCaptionVerticalAlignment.rmVAlignCenter);
             }
             else
             {
@@ -495,8 +481,7 @@ namespace RalvoBex.ReportMax
                         r = new System.Drawing.Rectangle(rc.Left, rc.Top + (rc.Height - caption_height) / 2, rc.Width, caption_height);
                         break;
                 }
-                rcTextArea = new System.Drawing.Rectangle(r.Left, r.Top, r.Width, r.Height);
-                Common.ExportDrawText(pdf, writer, cb, Text.Text, Text.Font, rcTextArea, Text.ForeColor, false, Text.Alignment, rmCaptionVerticalAlignment.rmVAlignCenter);
+                Common.ExportDrawText(pdf, writer, cb, Text.Text, Text.Font, r, Text.ForeColor, false, Text.Alignment, rmCaptionVerticalAlignment.rmVAlignCenter);
             }
             cb.RestoreState();
             return 0;        
@@ -520,7 +505,7 @@ namespace RalvoBex.ReportMax
             //
             // Background
             System.Drawing.Rectangle rcBitmap = new System.Drawing.Rectangle(0, 0, rcBounds.Width, rcBounds.Height);
-            System.Drawing.Rectangle rcPrintBounds = new System.Drawing.Rectangle(Barcode.LeftMargin, Barcode.TopMargin, rcBounds.Width - Barcode.RightMargin - Barcode.LeftMargin, rcBounds.Height - Barcode.BottomMargin - Barcode.TopMargin);
+            System.Drawing.Rectangle rcWork = new System.Drawing.Rectangle(Barcode.LeftMargin, Barcode.TopMargin, rcBounds.Width - Barcode.RightMargin - Barcode.LeftMargin, rcBounds.Height - Barcode.BottomMargin - Barcode.TopMargin);
             Brush cbrush;
             // A new bitmap starts fully transparent, so skipping the fill leaves the background
             // clear.
@@ -557,9 +542,7 @@ namespace RalvoBex.ReportMax
             if (pen != Pens.Transparent) { pen.Dispose(); pen = null; }
             //
             // Draw barcode
-            Brush barbrush = new SolidBrush(Barcode.ForeColor);
             System.Drawing.Font font = new System.Drawing.Font(Barcode.Font.FontFamily, Barcode.Font.Size, Barcode.Font.Style);
-            System.Drawing.Rectangle rcWork = new System.Drawing.Rectangle(rcPrintBounds.Left, rcPrintBounds.Top, rcPrintBounds.Width, rcPrintBounds.Height);
             // Any failure while encoding is swallowed. The bitmap is then exported with only its
             // background and border.
             try
@@ -618,7 +601,6 @@ namespace RalvoBex.ReportMax
             // The catch above lets every exception through to this point, so the font is always
             // released.
             font.Dispose(); font = null;
-            barbrush.Dispose();
 
             Common.ExportDrawImage(pdf, writer, cb, bitmap, rcBounds, Barcode.Transparent, Barcode.BackColor, false, 0f);
             
@@ -655,7 +637,7 @@ namespace RalvoBex.ReportMax
         public delegate void SubReportLoadHandler(string strReport);
 
         /// <summary>
-        /// The numbers part 2's BarcodeBase compares with (centre 2, right 1); BarcodeGenerator passes them.
+        /// The numbers BarcodeBase compares with (centre 2, right 1); BarcodeGenerator passes them.
         /// </summary>
         public enum ddControlAlignType { ddCAlignLeft, ddCAlignRight, ddCAlignCenter }
 

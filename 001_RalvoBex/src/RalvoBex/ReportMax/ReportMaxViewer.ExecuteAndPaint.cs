@@ -1093,10 +1093,7 @@ namespace RalvoBex.ReportMax
 
 			// The outer page outline is always drawn. The inner frame is drawn only for a style
 			// other than none, inset by the border margins.
-			Rectangle rcNoMargins = new Rectangle(rcPage.Left, rcPage.Top, 0, 0);
-
-			rcNoMargins.Width = rcPage.Width;
-			rcNoMargins.Height = rcPage.Height;
+			Rectangle rcNoMargins = rcPage;
 
 			Pen blackPen = Pens.Black;
 			g.DrawRectangle(blackPen, rcNoMargins);

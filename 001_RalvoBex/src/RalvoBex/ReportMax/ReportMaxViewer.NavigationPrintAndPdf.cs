@@ -40,9 +40,6 @@ namespace RalvoBex.ReportMax
 
             Point scrollDims = new Point(nOutputX, nOutputY);
 
-            int nScrollWidthPixels = scrollDims.X;
-            int nScrollHeightPixels = scrollDims.Y;
-
             scrollDims.X = (int)(scrollDims.X * m_nZoomPercentage);
             scrollDims.Y = (int)(scrollDims.Y * m_nZoomPercentage);
 
@@ -446,7 +443,7 @@ namespace RalvoBex.ReportMax
             m_nCurrentPrintPage = dlgPrint.PrinterSettings.FromPage - 1;
         }
 
-        // OnPrintPage
+        // docPrint_PrintPage
         // Purpose: Prints the current page to the printer
         private void docPrint_PrintPage(object sender, System.Drawing.Printing.PrintPageEventArgs e)
         {
@@ -457,9 +454,6 @@ namespace RalvoBex.ReportMax
             int nPrintHeight = 0;
             Common.GetPageSizeDims(printPage, ref nPrintWidth, ref nPrintHeight);
 
-            int nOutputX = nPrintWidth;
-            int nOutputY = nPrintHeight;
-
             // calculate the printer scaling
             // Determine the actual height and width of the printer page (in pixels)
             IntPtr hdc = e.Graphics.GetHdc();
@@ -467,8 +461,8 @@ namespace RalvoBex.ReportMax
             int logicalPageHeight = GetDeviceCaps(hdc, VERTRES); // Vertical height in pixels
             e.Graphics.ReleaseHdc();
 
-            double nScaleX = logicalPageWidth / (double)nOutputX;
-            double nScaleY = logicalPageHeight / (double)nOutputY;
+            double nScaleX = logicalPageWidth / (double)nPrintWidth;
+            double nScaleY = logicalPageHeight / (double)nPrintHeight;
 
             // print the page
             PrintPage(printPage, e.Graphics, nScaleX, nScaleY);
@@ -511,7 +505,7 @@ namespace RalvoBex.ReportMax
 
             ReportMaxSection Section;
             ReportMaxControl Control;
-            int nPos = (Page.m_nTopMargin); ;
+            int nPos = Page.m_nTopMargin;
             Point[] aPoints = new Point[3];
             Region reDataArea = null;
             for (int i = 0; i < Page.m_aSections.Count; i++)
@@ -871,20 +865,18 @@ namespace RalvoBex.ReportMax
             SizeF stringSize = g.MeasureString(Check.Caption, font, layoutSize);
             font.Dispose();
             int nHeight = (int)stringSize.Height;
-            Check.m_nTextWidth = (int)stringSize.Width;		// set w
+            Check.m_nTextWidth = (int)stringSize.Width;
             if (Check.Wrap == true || Check.Multiline == true)
             {
                 rect = new Rectangle(rcText.Left, rcText.Top + (rcText.Height - nHeight) / 2, rcText.Width, nHeight);
                 if (Check.RightToLeft == true)
                 {
-                    Rectangle drawRect = new Rectangle(rect.Left, rect.Top, rect.Width, rect.Height);
-                    Common.ExportDrawText(pdf, writer, cb, Check.Caption, Check.Font, drawRect, Check.CaptionColor, Check.m_bRightToLeft,
+                    Common.ExportDrawText(pdf, writer, cb, Check.Caption, Check.Font, rect, Check.CaptionColor, Check.m_bRightToLeft,
                                                         rmCaptionHorizontalAlignment.rmHAlignRight, rmCaptionVerticalAlignment.rmVAlignCenter);
                 }
                 else
                 {
-                    Rectangle drawRect = new Rectangle(rect.Left, rect.Top, rect.Width, rect.Height);
-                    Common.ExportDrawText(pdf, writer, cb, Check.Caption, Check.Font, drawRect, Check.CaptionColor, Check.m_bRightToLeft,
+                    Common.ExportDrawText(pdf, writer, cb, Check.Caption, Check.Font, rect, Check.CaptionColor, Check.m_bRightToLeft,
                                                         rmCaptionHorizontalAlignment.rmHAlignLeft, rmCaptionVerticalAlignment.rmVAlignCenter);
                 }
             }
@@ -893,14 +885,12 @@ namespace RalvoBex.ReportMax
                 rect = new Rectangle(rcText.Left, rcText.Top + (rcText.Height - nHeight) / 2, rcText.Width, nHeight);
                 if (Check.RightToLeft == true)
                 {
-                    Rectangle drawRect = new Rectangle(rect.Left, rect.Top, rect.Width, rect.Height);
-                    Common.ExportDrawText(pdf, writer, cb, Check.Caption, Check.Font, drawRect, Check.CaptionColor, Check.m_bRightToLeft,
+                    Common.ExportDrawText(pdf, writer, cb, Check.Caption, Check.Font, rect, Check.CaptionColor, Check.m_bRightToLeft,
                                                         rmCaptionHorizontalAlignment.rmHAlignRight, rmCaptionVerticalAlignment.rmVAlignCenter);
                 }
                 else
                 {
-                    Rectangle drawRect = new Rectangle(rect.Left, rect.Top, rect.Width, rect.Height);
-                    Common.ExportDrawText(pdf, writer, cb, Check.Caption, Check.Font, drawRect, Check.CaptionColor, Check.m_bRightToLeft,
+                    Common.ExportDrawText(pdf, writer, cb, Check.Caption, Check.Font, rect, Check.CaptionColor, Check.m_bRightToLeft,
                                                         rmCaptionHorizontalAlignment.rmHAlignLeft, rmCaptionVerticalAlignment.rmVAlignCenter);
                 }
             }

@@ -8,7 +8,6 @@ namespace RalvoBex.ReportMax
     using System.Drawing.Imaging;
     using System.Drawing.Printing;
     using System.Windows.Forms;
-    using RalvoBex.ReportMax;
     using System.ComponentModel;
     using System.Drawing.Design;
     using System.Windows.Forms.Design;
@@ -26,7 +25,6 @@ namespace RalvoBex.ReportMax
         public string m_strReportFile = "";
         public ReportMaxPage m_FilePage = new ReportMaxPage();
         public bool m_bShowToolbar = true;
-        private System.Drawing.Rectangle _rcButton = System.Drawing.Rectangle.Empty;
         public float m_nZoomPercentage = 1.0f;
         public float m_nToolbarButtonIndex = -1;
         public bool m_bAutoExecute = true;
@@ -598,7 +596,7 @@ namespace RalvoBex.ReportMax
             }
             catch (Exception)
             {
-                return -2;
+                return (int)rmDataStatus.rmFileError;
             }
 
             if (tr != null)
@@ -618,12 +616,12 @@ namespace RalvoBex.ReportMax
         {
             if (strData.IndexOf("<?xml version=\"1.0\" encoding=\"unicode\"?>\r\n", 0) != 0)
             {
-                return -1;
+                return (int)rmDataStatus.rmInvalidRMFile;
             }
 
             if (strData.IndexOf("<REPORTMAX ") == -1)
             {
-                return -1;
+                return (int)rmDataStatus.rmInvalidRMFile;
             }
 
             int nPrevTextLen;
@@ -636,7 +634,7 @@ namespace RalvoBex.ReportMax
                 }
                 else
                 {
-                    return -1;
+                    return (int)rmDataStatus.rmInvalidRMFile;
                 }
             }
 
