@@ -135,14 +135,14 @@ namespace RalvoBex.ReportMax
 
             System.Drawing.Font font = (System.Drawing.Font)Label.Font.Clone();
             System.Drawing.Rectangle r = new System.Drawing.Rectangle(rc.Left, rc.Top, rc.Width, rc.Height);
-            SizeF size1 = new SizeF(r.Width, r.Height);
+            SizeF layoutSize = new SizeF(r.Width, r.Height);
             // Passing the layout size limits the width, so wrapped lines are counted in the
             // height.
-            SizeF size2 = g.MeasureString(Label.Text, font, size1);
+            SizeF stringSize = g.MeasureString(Label.Text, font, layoutSize);
             font.Dispose();
-            int caption_height = (int)size2.Height;
+            int caption_height = (int)stringSize.Height;
             // The measured width is written back to the label as a side effect of exporting.
-            Label.m_nTextWidth = (int)size2.Width;
+            Label.m_nTextWidth = (int)stringSize.Width;
 
             if (Label.Wrap)
             {
@@ -441,15 +441,15 @@ namespace RalvoBex.ReportMax
 
             System.Drawing.Font font = (System.Drawing.Font)Text.Font.Clone();
             System.Drawing.Rectangle r = new System.Drawing.Rectangle(rc.Left, rc.Top, rc.Width, rc.Height);
-            SizeF size1 = new SizeF(r.Width, r.Height);
-            SizeF size2;
+            SizeF layoutSize = new SizeF(r.Width, r.Height);
+            SizeF stringSize;
             if (Text.Wrap || Text.Multiline)
-                size2 = g.MeasureString(Text.Text, font, size1);
+                stringSize = g.MeasureString(Text.Text, font, layoutSize);
             else
-                size2 = g.MeasureString(Text.Text, font);
+                stringSize = g.MeasureString(Text.Text, font);
             font.Dispose();
-            int caption_height = (int)size2.Height;
-            Text.m_nTextWidth = (int)size2.Width;
+            int caption_height = (int)stringSize.Height;
+            Text.m_nTextWidth = (int)stringSize.Width;
 
             if (Text.Wrap || Text.Multiline)
             {
