@@ -1,8 +1,5 @@
-using System.Management;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
-using System.Net.Mail;
-using System.Reflection.Emit;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 using DocumentFormat.OpenXml.Spreadsheet;
@@ -146,7 +143,7 @@ namespace RalvoBex.ReportMax
         }
 
         // Every print page as a box of the paper's size; its sections stack down from the top
-        // margin and the page footer sits on the bottom margin, as part 1 draws them.
+        // margin and the page footer sits on the bottom margin, as ReportMaxViewer draws them.
         protected override void Render(HtmlTextWriter writer)
         {
             writer.Write("<style type=\"text/css\">.rmwvpage div { position: absolute; } .rmwvcss1 { overflow: hidden; white-space: nowrap; }</style>");
@@ -221,7 +218,7 @@ namespace RalvoBex.ReportMax
             }
             catch (Exception)
             {
-                return -2;
+                return (int)rmDataStatus.rmFileError;
             }
 
             if (tr != null)
@@ -241,12 +238,12 @@ namespace RalvoBex.ReportMax
         {
             if (strData.IndexOf("<?xml version=\"1.0\" encoding=\"unicode\"?>\r\n", 0) != 0)
             {
-                return -1;
+                return (int)rmDataStatus.rmInvalidRMFile;
             }
 
             if (strData.IndexOf("<REPORTMAX ") == -1)
             {
-                return -1;
+                return (int)rmDataStatus.rmInvalidRMFile;
             }
 
             int nPrevTextLen;
@@ -259,7 +256,7 @@ namespace RalvoBex.ReportMax
                 }
                 else
                 {
-                    return -1;
+                    return (int)rmDataStatus.rmInvalidRMFile;
                 }
             }
 
