@@ -434,6 +434,7 @@ namespace RalvoBex.ReportMax
 			}
 
 			ReportMaxPage pPage;
+			ReportMaxSection pSection;
 			ReportMaxControl pField;
 			ReportMaxTextbox pTextbox;
 			string sText;
@@ -448,10 +449,10 @@ namespace RalvoBex.ReportMax
 				// walk through all the fields of type 'textbox'
 				for (int j = 0; j < pPage.m_aSections.Count; j++)
 				{
-					rmFooterSection = pPage.m_aSections[j];
-					for (int i = 0; i < rmFooterSection.m_aFields.Count; i++)
+					pSection = pPage.m_aSections[j];
+					for (int i = 0; i < pSection.m_aFields.Count; i++)
 					{
-						pField = rmFooterSection.m_aFields[i];
+						pField = pSection.m_aFields[i];
 						if (pField.m_nType == rmReportFieldType.rmFieldText)
 						{
 							pTextbox = (ReportMaxTextbox)pField;

@@ -262,23 +262,23 @@ namespace RalvoBex.ReportMax
 
             string strPage = "";
 
-            int nPtr1 = 0;
+            int nPageStart = 0;
 
-            int nPtr2 = 0;
+            int nPageEnd = 0;
             int nIndex = 0;
             string strTmpScript = "";
 
             for (; ; )
             {
-                nPtr1 = strData.IndexOf("<PAGE ", nPrevTextLen);
-                nPtr2 = strData.IndexOf("</PAGE>", nPrevTextLen);
-                if ((nPtr1 == -1) || (nPtr2 == -1))
+                nPageStart = strData.IndexOf("<PAGE ", nPrevTextLen);
+                nPageEnd = strData.IndexOf("</PAGE>", nPrevTextLen);
+                if ((nPageStart == -1) || (nPageEnd == -1))
                 {
                     break;
                 }
-                strPage = strData.Substring(nPtr1);
+                strPage = strData.Substring(nPageStart);
 
-                strTmpScript = strPage.Substring(0, nPtr2 - nPtr1 + 8);
+                strTmpScript = strPage.Substring(0, nPageEnd - nPageStart + 8);
                 if (nIndex == nPageIndex)
                 {
                     m_FilePage.m_Viewer = this;
@@ -286,12 +286,12 @@ namespace RalvoBex.ReportMax
                     break;
                 }
 
-                nPrevTextLen = nPtr2 + 8;
+                nPrevTextLen = nPageEnd + 8;
                 nIndex++;
             }
 
             // No page of that index: nothing was loaded.
-            if (nPtr1 == -1 || nPtr2 == -1)
+            if (nPageStart == -1 || nPageEnd == -1)
             {
                 return -1;
             }
@@ -303,7 +303,7 @@ namespace RalvoBex.ReportMax
 
         private void InitializeSortedControls(ReportMaxSection Section)
         {
-            int vnBuddyDiffHeight;
+            int nBuddyDiffHeight;
             m_aSortedControls.Clear();
             bool bFound = false;
             for (int j = 0; j < Section.m_aFields.Count; j++)
@@ -341,8 +341,8 @@ namespace RalvoBex.ReportMax
                                 bParentPinned = true;
                                 int nPrevHeight = oBuddyControl.m_nTop + oBuddyControl.m_nHeight;
                                 int nCurHeight = Control.m_nTop;
-                                vnBuddyDiffHeight = nCurHeight - nPrevHeight;
-                                Control.m_nBuddyDiffHeight = vnBuddyDiffHeight;
+                                nBuddyDiffHeight = nCurHeight - nPrevHeight;
+                                Control.m_nBuddyDiffHeight = nBuddyDiffHeight;
                                 m_aSortedControls.Insert(k + 1, Control);
                                 break;
                             }
@@ -359,8 +359,8 @@ namespace RalvoBex.ReportMax
                                     bParentPinned = true;
                                     int nPrevHeight = oBuddyControl.m_nTop + oBuddyControl.m_nHeight;
                                     int nCurHeight = Control.m_nTop;
-                                    vnBuddyDiffHeight = nCurHeight - nPrevHeight;
-                                    Control.m_nBuddyDiffHeight = vnBuddyDiffHeight;
+                                    nBuddyDiffHeight = nCurHeight - nPrevHeight;
+                                    Control.m_nBuddyDiffHeight = nBuddyDiffHeight;
                                     m_aSortedControls.Add(oBuddyControl);
                                     m_aSortedControls.Add(Control);
                                     break;
