@@ -63,11 +63,11 @@ namespace RalvoBex.ReportMax
                 pdc.Dispose();
                 pdc = null;
 
-                double Height = (aPoints[0]).X;
+                double dHeight = (aPoints[0]).X;
                 aPoints.Clear();
                 aPoints = null;
 
-                return Height;
+                return dHeight;
             }
             set
             {
@@ -167,43 +167,43 @@ namespace RalvoBex.ReportMax
             //SECTION Information Header
             strBuffer = strScript.Substring(nStart, nEnd - nStart + 1);
 
-            int nBracketKeyValueCount = 9;
+            int nPos = 9;
             int nKeyValueCount = 0;
 
-            bool bQuote = true;
+            bool bOutsideValue = true;
 
-            // Starts at 9, the length of "<SECTION ", so the tag name is skipped. bQuote is true
+            // Starts at 9, the length of "<SECTION ", so the tag name is skipped. bOutsideValue is true
             // outside a quoted value; blanks there are dropped. Each closing quote sends one pair
             // such as Name="Detail" to ProcessKeyValueScript. A quote followed by another quote
             // does not end the value.
-            for (int i = strBuffer.Length; nBracketKeyValueCount < i; nBracketKeyValueCount++)
+            for (int nLen = strBuffer.Length; nPos < nLen; nPos++)
             {
-                if (!bQuote && (strBuffer[nBracketKeyValueCount] == '\"' && strBuffer[nBracketKeyValueCount + 1] != '\"'))
+                if (!bOutsideValue && (strBuffer[nPos] == '\"' && strBuffer[nPos + 1] != '\"'))
                 {
-                    strKeyValue += strBuffer[nBracketKeyValueCount];
+                    strKeyValue += strBuffer[nPos];
                     ProcessKeyValueScript(strKeyValue);
                     nKeyValueCount = 0;
                     strKeyValue = "";
-                    bQuote = true;
+                    bOutsideValue = true;
                 }
-                else if (bQuote && strBuffer[nBracketKeyValueCount] == '\"')
+                else if (bOutsideValue && strBuffer[nPos] == '\"')
                 {
-                    strKeyValue += strBuffer[nBracketKeyValueCount];
+                    strKeyValue += strBuffer[nPos];
                     nKeyValueCount++;
-                    bQuote = false;
+                    bOutsideValue = false;
                 }
-                else if (bQuote)
+                else if (bOutsideValue)
                 {
-                    if (strBuffer[nBracketKeyValueCount] != ' ' &&
-                     strBuffer[nBracketKeyValueCount] != '\t')
+                    if (strBuffer[nPos] != ' ' &&
+                     strBuffer[nPos] != '\t')
                     {
-                        strKeyValue += strBuffer[nBracketKeyValueCount];
+                        strKeyValue += strBuffer[nPos];
                         nKeyValueCount++;
                     }
                 }
                 else
                 {
-                    strKeyValue += strBuffer[nBracketKeyValueCount];
+                    strKeyValue += strBuffer[nPos];
                     nKeyValueCount++;
                 }
             }
@@ -541,16 +541,16 @@ namespace RalvoBex.ReportMax
             for (int i = 0; i < m_aFields.Count; i++)
             {
                 fieldBuddy = m_aFields[i];
-                bool bInsert = false;
+                bool bFound = false;
                 for (int j = 0; j < aFields.Count; j++)
                 {
                     if (aFields[j] == fieldBuddy)
                     {
-                        bInsert = true;
+                        bFound = true;
                         break;
                     }
                 }
-                if (!bInsert)
+                if (!bFound)
                 {
                     strBuddyName = fieldBuddy.Buddy;
                     if (strBuddyName == "")
