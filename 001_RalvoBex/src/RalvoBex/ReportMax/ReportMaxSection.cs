@@ -55,7 +55,7 @@ namespace RalvoBex.ReportMax
 
                 int nHeight = m_nHeight;
 
-                Graphics pdc = Graphics.FromHwnd((IntPtr)0);
+                Graphics pdc = Graphics.FromHwnd(IntPtr.Zero);
 
                 List<PointF> aPoints = new List<PointF>();
                 aPoints.Add(new Point(nHeight, 0));
@@ -75,7 +75,7 @@ namespace RalvoBex.ReportMax
 
                 List<PointF> aPoints = new List<PointF>();
                 aPoints.Add(new PointF((float)value, 0));
-                Graphics pdc = Graphics.FromHwnd((IntPtr)0);
+                Graphics pdc = Graphics.FromHwnd(IntPtr.Zero);
 
                 Page.LogicalToPhysicalPoint(pdc, ref aPoints, 1);
                 // Rounded to whole physical units.
@@ -149,8 +149,6 @@ namespace RalvoBex.ReportMax
         // Methods
         public void SetInfoScript(string strScript)
         {
-            int lpBufferSize = strScript.Length;
-
             string strKeyValue = "";
             string strBuffer = "";
 
@@ -167,7 +165,7 @@ namespace RalvoBex.ReportMax
             //SECTION Information Header
             strBuffer = strScript.Substring(nStart, nEnd - nStart + 1);
 
-            int nPos = 9;
+            int nPos = "<SECTION ".Length;
             int nKeyValueCount = 0;
 
             bool bOutsideValue = true;
@@ -216,8 +214,6 @@ namespace RalvoBex.ReportMax
             int nEndControls = strControls.IndexOf("</CONTROLS>");
             string strFullText2 = strControls.Substring(nEnd);
 
-            strControls.Substring(nEndControls);
-
             // The control list is expected to begin right after "<CONTROLS>" and a single '\n'.
             // The 11 characters skipped are counted from the start of the tag.
             nEnd += "<CONTROLS>\n".Length;
@@ -235,11 +231,11 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</TEXTBOX>");
                     strKeyValue = strBuffer.Substring(n, nEndControls - n + "</TEXTBOX>".Length);
                     ReportMaxTextbox pNew = new ReportMaxTextbox();
-                    ReportMaxControl @field = pNew;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = pNew;
+                    field.m_Page = m_Page;
                     pNew.Name = "";
                     pNew.Text = pNew.Name;
-                    InitializeField(@field, strKeyValue, rmReportFieldType.rmFieldText);
+                    InitializeField(field, strKeyValue, rmReportFieldType.rmFieldText);
                     nEndControls += "</TEXTBOX>".Length + 1;
                 }
                 else if (strBuffer.IndexOf("<LABEL ") == 0)
@@ -247,11 +243,11 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</LABEL>");
                     strKeyValue = strBuffer.Substring(n, nEndControls -n + "</LABEL>".Length);
                     ReportMaxLabel pNew = new ReportMaxLabel();
-                    ReportMaxControl @field = pNew;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = pNew;
+                    field.m_Page = m_Page;
                     pNew.Name = "";
                     pNew.Text = pNew.Name;
-                    InitializeField(@field, strKeyValue, rmReportFieldType.rmFieldLabel);
+                    InitializeField(field, strKeyValue, rmReportFieldType.rmFieldLabel);
                     nEndControls += "</LABEL>".Length + 1;
                 }
                 else if (strBuffer.IndexOf("<IMAGE ") == 0)
@@ -259,10 +255,10 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</IMAGE>");
                     strKeyValue = strBuffer.Substring(n, nEndControls -n + "</IMAGE>".Length);
                     ReportMaxImage pNew = new ReportMaxImage();
-                    ReportMaxControl @field = pNew;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = pNew;
+                    field.m_Page = m_Page;
                     pNew.Name = "";
-                    InitializeField(@field, strKeyValue, rmReportFieldType.rmFieldImage);
+                    InitializeField(field, strKeyValue, rmReportFieldType.rmFieldImage);
                     nEndControls += "</IMAGE>".Length + 1;
                 }
                 else if (strBuffer.IndexOf("<CHART ") == 0)
@@ -270,10 +266,10 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</CHART>");
                     strKeyValue = strBuffer.Substring(n, nEndControls -n + "</CHART>".Length);
                     ReportMaxChart pNew = new ReportMaxChart();
-                    ReportMaxControl @field = pNew;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = pNew;
+                    field.m_Page = m_Page;
                     pNew.Name = "";
-                    InitializeField(@field, strKeyValue, rmReportFieldType.rmFieldChart);
+                    InitializeField(field, strKeyValue, rmReportFieldType.rmFieldChart);
                     nEndControls += "</CHART>".Length + 1;
                 }
                 else if (strBuffer.IndexOf("<LINE ") == 0)
@@ -281,10 +277,10 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</LINE>");
                     strKeyValue = strBuffer.Substring(n, nEndControls - n + "</LINE>".Length);
                     ReportMaxLine pNew = new ReportMaxLine();
-                    ReportMaxControl @field = pNew;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = pNew;
+                    field.m_Page = m_Page;
                     pNew.Name = "";
-                    InitializeField(@field, strKeyValue, rmReportFieldType.rmFieldLine);
+                    InitializeField(field, strKeyValue, rmReportFieldType.rmFieldLine);
                     nEndControls += "</LINE>".Length + 1;
                 }
                 else if (strBuffer.IndexOf("<SHAPE ") == 0)
@@ -292,10 +288,10 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</SHAPE>");
                     strKeyValue = strBuffer.Substring(n, nEndControls - n + "</SHAPE>".Length);
                     ReportMaxShape pNew = new ReportMaxShape();
-                    ReportMaxControl @field = pNew;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = pNew;
+                    field.m_Page = m_Page;
                     pNew.Name = "";
-                    InitializeField(@field, strKeyValue, rmReportFieldType.rmFieldShape);
+                    InitializeField(field, strKeyValue, rmReportFieldType.rmFieldShape);
                     nEndControls += "</SHAPE>".Length + 1;
                 }
                 else if (strBuffer.IndexOf("<TABLE ") == 0)
@@ -303,10 +299,10 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</TABLE>");
                     strKeyValue = strBuffer.Substring(n, nEndControls - n + "</TABLE>".Length);
                     ReportMaxTable pNew = new ReportMaxTable();
-                    ReportMaxControl @field = pNew;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = pNew;
+                    field.m_Page = m_Page;
                     pNew.Name = "";
-                    InitializeField(@field, strKeyValue, rmReportFieldType.rmFieldTable);
+                    InitializeField(field, strKeyValue, rmReportFieldType.rmFieldTable);
                     nEndControls += "</TABLE>".Length + 1;
                 }
                 else if (strBuffer.IndexOf("<SUBREPORT ") == 0)
@@ -314,10 +310,10 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</SUBREPORT>");
                     strKeyValue = strBuffer.Substring(n, nEndControls - n + "</SUBREPORT>".Length);
                     ReportMaxSubReport pNew = new ReportMaxSubReport();
-                    ReportMaxControl @field = pNew;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = pNew;
+                    field.m_Page = m_Page;
                     pNew.Name = "";
-                    InitializeField(@field, strKeyValue, rmReportFieldType.rmFieldSubReport);
+                    InitializeField(field, strKeyValue, rmReportFieldType.rmFieldSubReport);
                     nEndControls += "</SUBREPORT>".Length + 1;
                 }
                 else if (strBuffer.IndexOf("<LIST ") == 0)
@@ -330,11 +326,11 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</CHECKBOX>");
                     strKeyValue = strBuffer.Substring(n, nEndControls -n + "</CHECKBOX>".Length);
                     ReportMaxCheckbox pNew = new ReportMaxCheckbox();
-                    ReportMaxControl @field = pNew;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = pNew;
+                    field.m_Page = m_Page;
                     pNew.Name = "";
                     pNew.Caption = pNew.Name;
-                    InitializeField(@field, strKeyValue, rmReportFieldType.rmFieldCheckbox);
+                    InitializeField(field, strKeyValue, rmReportFieldType.rmFieldCheckbox);
                     nEndControls += "</CHECKBOX>".Length + 1;
                 }
                 else if (strBuffer.IndexOf("<PAGEBREAK ") == 0)
@@ -342,10 +338,10 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</PAGEBREAK>");
                     strKeyValue = strBuffer.Substring(n, nEndControls -n + "</PAGEBREAK>".Length);
                     ReportMaxPageBreak pNew = new ReportMaxPageBreak();
-                    ReportMaxControl @field = pNew;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = pNew;
+                    field.m_Page = m_Page;
                     pNew.Name = "";
-                    InitializeField(@field, strKeyValue, rmReportFieldType.rmFieldPageBreak);
+                    InitializeField(field, strKeyValue, rmReportFieldType.rmFieldPageBreak);
                     nEndControls += "</PAGEBREAK>".Length + 1;
                 }
                 else if (strBuffer.IndexOf("<BARCODE ") == 0)
@@ -353,10 +349,10 @@ namespace RalvoBex.ReportMax
                     nEndControls = strBuffer.IndexOf("</BARCODE>");
                     strKeyValue = strBuffer.Substring(n, nEndControls -n + "</BARCODE>".Length);
                     ReportMaxBarcode pNew = new ReportMaxBarcode();
-                    ReportMaxControl @field = pNew;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = pNew;
+                    field.m_Page = m_Page;
                     pNew.Name = "";
-                    InitializeField(@field, strKeyValue, rmReportFieldType.rmFieldBarcode);
+                    InitializeField(field, strKeyValue, rmReportFieldType.rmFieldBarcode);
                     nEndControls += "</BARCODE>".Length + 1;
                 }
 
@@ -447,10 +443,7 @@ namespace RalvoBex.ReportMax
             field.m_nWidth = 200;
             field.m_nHeight = 200;
 
-            string strScript = lpBuffer;
-            field.SetInfoScript(strScript);
-
-            strScript = null;
+            field.SetInfoScript(lpBuffer);
         }
         public void Clone(ReportMaxSection copy, bool bCopyControls, bool bCopyData)
         {
@@ -473,8 +466,8 @@ namespace RalvoBex.ReportMax
                 ReportMaxControl pNew = null;
                 for (int i = 0; i < m_aFields.Count; i++)
                 {
-                    ReportMaxControl @field = this.m_aFields[i];
-                    switch (@field.m_nType)
+                    ReportMaxControl field = this.m_aFields[i];
+                    switch (field.m_nType)
                     {
                         case rmReportFieldType.rmFieldCheckbox:
                             pNew = new ReportMaxCheckbox();
@@ -510,7 +503,7 @@ namespace RalvoBex.ReportMax
                             pNew = new ReportMaxBarcode();
                             break;
                     }
-                    @field.Clone(ref pNew, bCopyData);
+                    field.Clone(ref pNew, bCopyData);
                     copy.m_aFields.Add(pNew);
                 }
             }
@@ -527,7 +520,7 @@ namespace RalvoBex.ReportMax
             int nMaxHeight = 0;
             int nAdjustHeight = 0;
             int nHeight = m_nHeight;
-            ReportMaxControl @field;
+            ReportMaxControl field;
             ReportMaxControl fieldBuddy;
             string strBuddyName;
             string strName;
@@ -606,22 +599,22 @@ namespace RalvoBex.ReportMax
             // the buddy is formatted later in this same loop.
             for (int i = 0; i < aFields.Count; i++)
             {
-                @field = aFields[i];
-                int nTempHeight = @field.FormatControl(viewer, PageIn, ref PageIn);
-                if (@field.m_nType == rmReportFieldType.rmFieldLine)
+                field = aFields[i];
+                int nTempHeight = field.FormatControl(viewer, PageIn, ref PageIn);
+                if (field.m_nType == rmReportFieldType.rmFieldLine)
                 {
                     // A zero-height line still takes up its stroke, so its border width counts
                     // toward the tallest control.
-                    if (@field.m_nHeight == 0)
+                    if (field.m_nHeight == 0)
                     {
-                        nTempHeight += ((ReportMaxLine)@field).m_nBorderWidth;
+                        nTempHeight += ((ReportMaxLine)field).m_nBorderWidth;
                     }
                 }
                 if (nTempHeight > nMaxHeight)
                 {
                     nMaxHeight = nTempHeight;
                 }
-                strName = @field.Name;
+                strName = field.Name;
                 // Walks only the run of controls directly after this one whose Buddy is this
                 // control's name; the first control that is not its buddy ends the run. Each buddy
                 // goes below this control, offset by viewer.GetBuddyDiffHeight for the buddy's own
@@ -633,14 +626,14 @@ namespace RalvoBex.ReportMax
 
                     if (strBuddyName == "" || (strBuddyName != "" && strBuddyName != strName)) break;
 
-                    if (@field.m_bPartial)
+                    if (field.m_bPartial)
                     {
                         // Once a partial control has finished, its buddy is placed just below it,
                         // the same as below a complete control.
-                        if (@field.m_bPartialFinished)
+                        if (field.m_bPartialFinished)
                         {
                             strBuddyName = fieldBuddy.Name;
-                            fieldBuddy.m_nTop = @field.m_nTop + @field.m_nHeight + viewer.GetBuddyDiffHeight(strBuddyName);
+                            fieldBuddy.m_nTop = field.m_nTop + field.m_nHeight + viewer.GetBuddyDiffHeight(strBuddyName);
                             strBuddyName = null;
                         }
                         else
@@ -666,7 +659,7 @@ namespace RalvoBex.ReportMax
                     else
                     {
                         strBuddyName = fieldBuddy.Name;
-                        fieldBuddy.m_nTop = @field.m_nTop + @field.m_nHeight + viewer.GetBuddyDiffHeight(strBuddyName);
+                        fieldBuddy.m_nTop = field.m_nTop + field.m_nHeight + viewer.GetBuddyDiffHeight(strBuddyName);
                         strBuddyName = null;
                     }
                 }
@@ -705,8 +698,8 @@ namespace RalvoBex.ReportMax
             // Format.
             for (int i = 0; i < m_aFields.Count; i++)
             {
-                ReportMaxControl @field = this.m_aFields[i];
-                @field.SetData(viewer, row);
+                ReportMaxControl field = this.m_aFields[i];
+                field.SetData(viewer, row);
             }
         }
 

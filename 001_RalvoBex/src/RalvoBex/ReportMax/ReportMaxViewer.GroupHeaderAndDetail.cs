@@ -1,16 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Drawing.Printing;
-using System.IO.Compression;
-using System.Windows.Forms.DataVisualization.Charting;
 using System.Windows.Forms;
-using DocumentFormat.OpenXml;
-using DocumentFormat.OpenXml.Packaging;
-using DocumentFormat.OpenXml.Wordprocessing;
-using DocumentFormat.OpenXml.Spreadsheet;
-using DocumentFormat.OpenXml.Drawing.Spreadsheet;
-using DrawingXML = DocumentFormat.OpenXml.Drawing;
 
 namespace RalvoBex.ReportMax
 {
@@ -521,11 +512,9 @@ namespace RalvoBex.ReportMax
 
                 PushSortedControls();
                 newSection = Common.LocateSection(m_FilePage, rmSectionType.rmPageHeader);
-                int nCurTop = nPageTop;
                 if (newSection != null)
                 {
                     NewPage = AddPageHeader(NewPage, newSection, row, nPageHeight);
-                    nCurTop = 0;
                 }
                 PopSortedControls();
 
@@ -553,7 +542,6 @@ namespace RalvoBex.ReportMax
             {
                 ReportMaxSection oldSection = newSection;
                 ReportMaxSection pageFooter = Common.LocateSection(m_FilePage, rmSectionType.rmPageFooter);
-                int nPageFooterPush = 0;
                 if (pageFooter != null)
                 {
                     PushSortedControls();
@@ -574,8 +562,6 @@ namespace RalvoBex.ReportMax
                 m_nAvailHeight = nPageHeight;
 
                 PushSortedControls();
-                if (pageFooter != null)
-                    m_nAvailHeight -= nPageFooterPush;
                 newSection = Common.LocateSection(m_FilePage, rmSectionType.rmPageHeader);
                 int nCurTop = nPageTop;
                 if (newSection != null)

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
 
-using WSrmGroups = System.Collections.Generic.SortedDictionary<string, System.Collections.Generic.SortedDictionary<double, System.Data.DataRow[]>>;
-
 namespace RalvoBex.ReportMax
 {
     public partial class ReportMaxViewer : UserControl
