@@ -211,10 +211,10 @@ namespace RalvoBex.ReportMax
                 return;
             }
 
-            String sss1 = strScript.Substring(nPoint1);
-            String sss2 = strScript.Substring(nPoint2);
+            String strFullText = strScript.Substring(nPoint1);
+            String strControls = strScript.Substring(nPoint2);
 
-            if (sss1 == null || sss1 == "" || sss2 == null || sss2 == "")
+            if (strFullText == null || strFullText == "" || strControls == null || strControls == "")
             {
                 return;
             }
@@ -227,27 +227,27 @@ namespace RalvoBex.ReportMax
             // 9 is the length of "<SECTION ", so the scan starts at the first attribute.
             int nStart = 9;
             int nIndex = 0;
-            bool nValueState = true;
+            bool bOutsideValue = true;
             // Outside quotes, spaces and tabs are dropped. Text from an opening quote to the next
             // quote that isn't followed by another quote is kept as is. Each complete key="value"
             // is applied at once, so attributes take effect in script order.
             for (int i = nStart, nLen = lpBufferSection.Length; i < nLen; ++i)
             {
-                if (!nValueState && lpBufferSection[i] == '"' && lpBufferSection[i + 1] != '"')
+                if (!bOutsideValue && lpBufferSection[i] == '"' && lpBufferSection[i + 1] != '"')
                 {
                     lpBuffer += lpBufferSection[i];
                     ProcessKeyValueScript(lpBuffer);
                     nIndex = 0;
                     lpBuffer = "";
-                    nValueState = true;
+                    bOutsideValue = true;
                 }
-                else if (nValueState && lpBufferSection[i] == '"')
+                else if (bOutsideValue && lpBufferSection[i] == '"')
                 {
                     lpBuffer += lpBufferSection[i];
                     nIndex++;
-                    nValueState = false;
+                    bOutsideValue = false;
                 }
-                else if (nValueState)
+                else if (bOutsideValue)
                 {
                     if (lpBufferSection[i] != 0x20 && lpBufferSection[i] != 0x9)
                     {
@@ -270,11 +270,11 @@ namespace RalvoBex.ReportMax
             String lpBufferControls;
             lpBufferControls = "";
 
-            nPoint1 = sss2.IndexOf("<CONTROLS>");
-            nPoint2 = sss2.IndexOf("</CONTROLS>");
-            String sss4 = sss2.Substring(nPoint2);
+            nPoint1 = strControls.IndexOf("<CONTROLS>");
+            nPoint2 = strControls.IndexOf("</CONTROLS>");
+            String sss4 = strControls.Substring(nPoint2);
 
-            lpBufferControls = sss2.Substring(nPoint1);
+            lpBufferControls = strControls.Substring(nPoint1);
             // Assumes exactly one character, a newline, right after "<CONTROLS>".
             nPoint1 += "<CONTROLS>\n".Length;
             lpBufferControls = lpBufferControls.Substring(nPoint1, nPoint2 - nPoint1);
@@ -445,11 +445,11 @@ namespace RalvoBex.ReportMax
                     nPoint2 = lpBufferSection.IndexOf("</PAGEBREAK>");
                     lpBufferFild = lpBufferSection.Substring(nSortIndex, nPoint2 - nSortIndex + "</PAGEBREAK>".Length);
 
-                    ReportMaxPageBreak break1 = new ReportMaxPageBreak();
-                    ReportMaxControl @field = break1;
+                    ReportMaxPageBreak pageBreak = new ReportMaxPageBreak();
+                    ReportMaxControl @field = pageBreak;
                     @field.m_Page = m_Page;
 
-                    break1.Name = "";
+                    pageBreak.Name = "";
                     
                     InitializeField(@field, lpBufferFild, rmReportFieldType.rmFieldPageBreak);
 

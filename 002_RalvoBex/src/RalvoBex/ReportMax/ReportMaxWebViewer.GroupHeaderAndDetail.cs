@@ -268,9 +268,9 @@ namespace RalvoBex.ReportMax
 
                 ReportMaxSection groupHeader = Section;
                 bool bAdded = false;
-                int nCount2 = newSection.m_aFields.Count;
+                int nFieldCount = newSection.m_aFields.Count;
 
-                for (int j = 0; j < nCount2; j++)
+                for (int j = 0; j < nFieldCount; j++)
                 {
                     ReportMaxControl newField = newSection.m_aFields[j];
                     if (newField.m_bPartialFinished == true)
@@ -776,9 +776,9 @@ namespace RalvoBex.ReportMax
 
                 ReportMaxSection detail = Common.LocateSection(m_FilePage, rmSectionType.rmDetail);
                 bool bAdded = false;
-                int nCount2 = newSection.m_aFields.Count;
+                int nFieldCount = newSection.m_aFields.Count;
 
-                for (int j = 0; j < nCount2; j++)
+                for (int j = 0; j < nFieldCount; j++)
                 {
                     ReportMaxControl newField = newSection.m_aFields[j];
                     if (newField.m_bPartialFinished == true)

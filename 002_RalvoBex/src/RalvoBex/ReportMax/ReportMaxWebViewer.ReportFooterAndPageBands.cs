@@ -37,18 +37,18 @@ namespace RalvoBex.ReportMax
 				}
 			}
             NewPage = ReportSection.Format(this, row, ref NewPage);
-			ReportMaxControl c1;
-			ReportMaxCheckbox c2;
-			ReportMaxImage c3;
-			ReportMaxChart c4;
-			ReportMaxLine c5;
-			ReportMaxLabel c6;
-			ReportMaxSubReport c7;
-			ReportMaxTextbox c8;
-			ReportMaxShape c9;
-			ReportMaxTable c10;
-			ReportMaxPageBreak c11;
-			ReportMaxBarcode c12;
+			ReportMaxControl NewField;
+			ReportMaxCheckbox NewCheckbox;
+			ReportMaxImage NewImage;
+			ReportMaxChart NewChart;
+			ReportMaxLine NewLine;
+			ReportMaxLabel NewLabel;
+			ReportMaxSubReport NewSubReport;
+			ReportMaxTextbox NewTextbox;
+			ReportMaxShape NewShape;
+			ReportMaxTable NewTable;
+			ReportMaxPageBreak NewPageBreak;
+			ReportMaxBarcode NewBarcode;
             int nPageTopMargin = NewPage.m_nTopMargin;
     		// Insert any partial items on page
             for (int i = 0; i < m_aPartialControls.Count; i++)
@@ -94,13 +94,13 @@ namespace RalvoBex.ReportMax
                 bool l_RemoveControl = false;
                 for (int i = 0; i < c_prev_partial.Count; i++)
                 {
-                    c1 = c_prev_partial[i];
+                    NewField = c_prev_partial[i];
 					l_RemoveControl = false;
-                    if ((c1.m_nPartialBegin < 0) || (c1.m_nPartialEnd < 0))
+                    if ((NewField.m_nPartialBegin < 0) || (NewField.m_nPartialEnd < 0))
                     {
                         for (int j = 0; j < OldSection.m_aFields.Count; j++)
                         {
-                            if (OldSection.m_aFields[j] == c1)
+                            if (OldSection.m_aFields[j] == NewField)
                             {
                                 OldSection.m_aFields.RemoveAt(j);
                                 break;
@@ -108,163 +108,163 @@ namespace RalvoBex.ReportMax
                         }
                         l_RemoveControl = true;
                     }
-                    switch (c1.m_nType)
+                    switch (NewField.m_nType)
                     {
                         case rmReportFieldType.rmFieldCheckbox:
-                            c2 = new ReportMaxCheckbox();
-							c = c2;
-                            c1.Clone(ref c, false);
-                            if (c1.m_nPartialEnd < 0)
+                            NewCheckbox = new ReportMaxCheckbox();
+							c = NewCheckbox;
+                            NewField.Clone(ref c, false);
+                            if (NewField.m_nPartialEnd < 0)
                             {
-                                c2.m_nPartialBegin = 0;
+                                NewCheckbox.m_nPartialBegin = 0;
                             }
                             else
                             {
-                                c2.m_nPartialBegin = c1.m_nPartialEnd;
+                                NewCheckbox.m_nPartialBegin = NewField.m_nPartialEnd;
                             }
-                            c2.m_nPartialEnd = -1;
-                            ReportSection.m_aFields.Add(c2);
+                            NewCheckbox.m_nPartialEnd = -1;
+                            ReportSection.m_aFields.Add(NewCheckbox);
                             break;
                         case rmReportFieldType.rmFieldImage:
-                            c3 = new ReportMaxImage();
-							c = c3;
-                            c1.Clone(ref c, false);
-                            if (c1.m_nPartialEnd < 0)
+                            NewImage = new ReportMaxImage();
+							c = NewImage;
+                            NewField.Clone(ref c, false);
+                            if (NewField.m_nPartialEnd < 0)
                             {
-                                c3.m_nPartialBegin = 0;
+                                NewImage.m_nPartialBegin = 0;
                             }
                             else
                             {
-                                c3.m_nPartialBegin = c1.m_nPartialEnd;
+                                NewImage.m_nPartialBegin = NewField.m_nPartialEnd;
                             }
-                            c3.m_nPartialEnd = -1;
-                            ReportSection.m_aFields.Add(c3);
+                            NewImage.m_nPartialEnd = -1;
+                            ReportSection.m_aFields.Add(NewImage);
                             break;
                         case rmReportFieldType.rmFieldChart:
-                            c4 = new ReportMaxChart();
-							c = c4;
-                            c1.Clone(ref c, false);
-                            if (c1.m_nPartialEnd < 0)
+                            NewChart = new ReportMaxChart();
+							c = NewChart;
+                            NewField.Clone(ref c, false);
+                            if (NewField.m_nPartialEnd < 0)
                             {
-                                c4.m_nPartialBegin = 0;
+                                NewChart.m_nPartialBegin = 0;
                             }
                             else
                             {
-                                c4.m_nPartialBegin = c1.m_nPartialEnd;
+                                NewChart.m_nPartialBegin = NewField.m_nPartialEnd;
                             }
-                            c4.m_nPartialEnd = -1;
-                            ReportSection.m_aFields.Add(c4);
+                            NewChart.m_nPartialEnd = -1;
+                            ReportSection.m_aFields.Add(NewChart);
                             break;
                         case rmReportFieldType.rmFieldLabel:
-                            c6 = new ReportMaxLabel();
-							c = c6;
-                            c1.Clone(ref c, false);
-                            if (c1.m_nPartialEnd < 0)
+                            NewLabel = new ReportMaxLabel();
+							c = NewLabel;
+                            NewField.Clone(ref c, false);
+                            if (NewField.m_nPartialEnd < 0)
                             {
-                                c6.m_nPartialBegin = 0;
+                                NewLabel.m_nPartialBegin = 0;
                             }
                             else
                             {
-                                c6.m_nPartialBegin = c1.m_nPartialEnd;
+                                NewLabel.m_nPartialBegin = NewField.m_nPartialEnd;
                             }
-                            c6.m_nPartialEnd = -1;
-                            ReportSection.m_aFields.Add(c6);
+                            NewLabel.m_nPartialEnd = -1;
+                            ReportSection.m_aFields.Add(NewLabel);
                             break;
                         case rmReportFieldType.rmFieldLine:
-                            c5 = new ReportMaxLine();
-							c = c5;
-                            c1.Clone(ref c, false);
-                            if (c1.m_nPartialEnd < 0)
+                            NewLine = new ReportMaxLine();
+							c = NewLine;
+                            NewField.Clone(ref c, false);
+                            if (NewField.m_nPartialEnd < 0)
                             {
-                                c5.m_nPartialBegin = 0;
+                                NewLine.m_nPartialBegin = 0;
                             }
                             else
                             {
-                                c5.m_nPartialBegin = c1.m_nPartialEnd;
+                                NewLine.m_nPartialBegin = NewField.m_nPartialEnd;
                             }
-                            c5.m_nPartialEnd = -1;
-                            ReportSection.m_aFields.Add(c5);
+                            NewLine.m_nPartialEnd = -1;
+                            ReportSection.m_aFields.Add(NewLine);
                             break;
                         case rmReportFieldType.rmFieldShape:
-                            c9 = new ReportMaxShape();
-							c = c9;
-                            c1.Clone(ref c, false);
-                            if (c1.m_nPartialEnd < 0)
+                            NewShape = new ReportMaxShape();
+							c = NewShape;
+                            NewField.Clone(ref c, false);
+                            if (NewField.m_nPartialEnd < 0)
                             {
-                                c9.m_nPartialBegin = 0;
+                                NewShape.m_nPartialBegin = 0;
                             }
                             else
                             {
-                                c9.m_nPartialBegin = c1.m_nPartialEnd;
+                                NewShape.m_nPartialBegin = NewField.m_nPartialEnd;
                             }
-                            c9.m_nPartialEnd = -1;
-                            ReportSection.m_aFields.Add(c9);
+                            NewShape.m_nPartialEnd = -1;
+                            ReportSection.m_aFields.Add(NewShape);
                             break;
                         case rmReportFieldType.rmFieldTable:
-                            c10 = new ReportMaxTable();
-							c = c10;
-                            c1.Clone(ref c, false);
-                            if (c1.m_nPartialEnd < 0)
+                            NewTable = new ReportMaxTable();
+							c = NewTable;
+                            NewField.Clone(ref c, false);
+                            if (NewField.m_nPartialEnd < 0)
                             {
-                                c10.m_nPartialBegin = 0;
+                                NewTable.m_nPartialBegin = 0;
                             }
                             else
                             {
-                                c10.m_nPartialBegin = c1.m_nPartialEnd;
+                                NewTable.m_nPartialBegin = NewField.m_nPartialEnd;
                             }
-                            c10.m_nPartialEnd = -1;
-                            ReportSection.m_aFields.Add(c10);
+                            NewTable.m_nPartialEnd = -1;
+                            ReportSection.m_aFields.Add(NewTable);
                             break;
                         case rmReportFieldType.rmFieldSubReport:
-                            c7 = new ReportMaxSubReport();
-							c = c7;
-                            c1.Clone(ref c, false);
-                            c7.m_nTop = nPageTopMargin - c1.m_nPartialEnd;
-                            if (c1.m_nPartialEnd < 0)
+                            NewSubReport = new ReportMaxSubReport();
+							c = NewSubReport;
+                            NewField.Clone(ref c, false);
+                            NewSubReport.m_nTop = nPageTopMargin - NewField.m_nPartialEnd;
+                            if (NewField.m_nPartialEnd < 0)
                             {
-                                c7.m_nPartialBegin = 0;
+                                NewSubReport.m_nPartialBegin = 0;
                             }
                             else
                             {
-                                c7.m_nPartialBegin = c1.m_nPartialEnd;
+                                NewSubReport.m_nPartialBegin = NewField.m_nPartialEnd;
                             }
-                            c7.m_nPartialEnd = -1;
-                            ReportSection.m_aFields.Add(c7);
+                            NewSubReport.m_nPartialEnd = -1;
+                            ReportSection.m_aFields.Add(NewSubReport);
 							break;
                         case rmReportFieldType.rmFieldText:
-                            c8 = new ReportMaxTextbox();
-							c = c8;
-                            c1.Clone(ref c, false);
-                            if (c1.m_nPartialEnd < 0)
+                            NewTextbox = new ReportMaxTextbox();
+							c = NewTextbox;
+                            NewField.Clone(ref c, false);
+                            if (NewField.m_nPartialEnd < 0)
                             {
-                                c8.m_nPartialBegin = 0;
+                                NewTextbox.m_nPartialBegin = 0;
                             }
                             else
                             {
-                                c8.m_nPartialBegin = c1.m_nPartialEnd;
+                                NewTextbox.m_nPartialBegin = NewField.m_nPartialEnd;
                             }
-                            c8.m_nPartialEnd = -1;
-                            ReportSection.m_aFields.Add(c8);
+                            NewTextbox.m_nPartialEnd = -1;
+                            ReportSection.m_aFields.Add(NewTextbox);
                             break;
 						case rmReportFieldType.rmFieldBarcode:
-							c12 = new ReportMaxBarcode();
-							c = c12;
-							c1.Clone(ref c, false);
-							if (c1.m_nPartialEnd < 0)
+							NewBarcode = new ReportMaxBarcode();
+							c = NewBarcode;
+							NewField.Clone(ref c, false);
+							if (NewField.m_nPartialEnd < 0)
 							{
-								c12.m_nPartialBegin = 0;
+								NewBarcode.m_nPartialBegin = 0;
 							}
 							else
 							{
-								c12.m_nPartialBegin = c1.m_nPartialEnd;
+								NewBarcode.m_nPartialBegin = NewField.m_nPartialEnd;
 							}
-							c12.m_nPartialEnd = -1;
-							ReportSection.m_aFields.Add(c12);
+							NewBarcode.m_nPartialEnd = -1;
+							ReportSection.m_aFields.Add(NewBarcode);
 							break;
                     }
                     if (l_RemoveControl)
                     {
-                        c1 = null;
+                        NewField = null;
                     }
                 }
                 int l_nStartHeight = m_nAvailHeight;
@@ -295,14 +295,14 @@ namespace RalvoBex.ReportMax
                     ReportSection.m_nHeight -= nMinTop;
                 }
 				ReportMaxSection ReportFooter = Common.LocateSection(m_FilePage, rmSectionType.rmReportFooter);
-				bool lHeaderAdded = false;
+				bool lFooterAdded = false;
 				int nFieldCount = ReportSection.m_aFields.Count;
 				for(int i = 0; i < nFieldCount; i++)
 				{
-					c1 = ReportSection.m_aFields[i];
-					if(c1.m_bPartialFinished)
+					NewField = ReportSection.m_aFields[i];
+					if(NewField.m_bPartialFinished)
 					{
-						string s = c1.Name;
+						string s = NewField.Name;
 						for(int j = 0; j < ReportFooter.m_aFields.Count; j++)
 						{
 							ReportMaxControl FooterControl = ReportFooter.m_aFields[j];
@@ -312,78 +312,78 @@ namespace RalvoBex.ReportMax
 								switch(FooterControl.m_nType)
 								{
 									case rmReportFieldType.rmFieldCheckbox:
-									  c2 = new ReportMaxCheckbox();
-									  c = c2; 
+									  NewCheckbox = new ReportMaxCheckbox();
+									  c = NewCheckbox; 
 									  FooterControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c2);
+									  ReportSection.m_aFields.Add(NewCheckbox);
 									  break;
 									case rmReportFieldType.rmFieldImage:
-									  c3 = new ReportMaxImage();
-									  c = c3; 
+									  NewImage = new ReportMaxImage();
+									  c = NewImage; 
 									  FooterControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c3);
+									  ReportSection.m_aFields.Add(NewImage);
 									  break;
 									case rmReportFieldType.rmFieldChart:
-									  c4 = new ReportMaxChart();
-									  c = c4; 
+									  NewChart = new ReportMaxChart();
+									  c = NewChart; 
 									  FooterControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c4);
+									  ReportSection.m_aFields.Add(NewChart);
 									  break;
 									case rmReportFieldType.rmFieldLabel:
-									  c6 = new ReportMaxLabel();
-									  c = c6; 
+									  NewLabel = new ReportMaxLabel();
+									  c = NewLabel; 
 									  FooterControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c6);
+									  ReportSection.m_aFields.Add(NewLabel);
 									  break;
 									case rmReportFieldType.rmFieldPageBreak:
-									  c11 = new ReportMaxPageBreak();
-									  c = c11; 
+									  NewPageBreak = new ReportMaxPageBreak();
+									  c = NewPageBreak; 
 									  FooterControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c11);
+									  ReportSection.m_aFields.Add(NewPageBreak);
 									  break;
 									case rmReportFieldType.rmFieldSubReport:
-									  c7 = new ReportMaxSubReport();
-									  c = c7; 
+									  NewSubReport = new ReportMaxSubReport();
+									  c = NewSubReport; 
 									  FooterControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c7);
+									  ReportSection.m_aFields.Add(NewSubReport);
 									  break;
 									case rmReportFieldType.rmFieldText:
-									  c8 = new ReportMaxTextbox();
-									  c = c8; 
+									  NewTextbox = new ReportMaxTextbox();
+									  c = NewTextbox; 
 									  FooterControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c8);
+									  ReportSection.m_aFields.Add(NewTextbox);
 									  break;
 									case rmReportFieldType.rmFieldBarcode:
-									  c12 = new ReportMaxBarcode();
-									  c = c12; 
+									  NewBarcode = new ReportMaxBarcode();
+									  c = NewBarcode; 
 									  FooterControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c12);
+									  ReportSection.m_aFields.Add(NewBarcode);
 									  break;
 									case rmReportFieldType.rmFieldShape:
-									  c9 = new ReportMaxShape();
-									  c = c9; 
+									  NewShape = new ReportMaxShape();
+									  c = NewShape; 
 									  FooterControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c9);
+									  ReportSection.m_aFields.Add(NewShape);
 									  break;
 									case rmReportFieldType.rmFieldTable:
-									  c10 = new ReportMaxTable();
-									  c = c10; 
+									  NewTable = new ReportMaxTable();
+									  c = NewTable; 
 									  FooterControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c10);
+									  ReportSection.m_aFields.Add(NewTable);
 									  break;
 									case rmReportFieldType.rmFieldLine:
-									  c5 = new ReportMaxLine();
-									  c = c5; 
+									  NewLine = new ReportMaxLine();
+									  c = NewLine; 
 									  FooterControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c5);
+									  ReportSection.m_aFields.Add(NewLine);
 									  break;
 								}
-								lHeaderAdded = true;
+								lFooterAdded = true;
 							}
 						}
 					}
 				}
-				if(lHeaderAdded)
+				if(lFooterAdded)
 				{
 					m_nAvailHeight = l_nStartHeight;
 	                c_prev_partial.Clear();
@@ -465,18 +465,18 @@ namespace RalvoBex.ReportMax
                 throw new ReportMaxCancelException();
             }
             NewPage = ReportSection.Format(this, row, ref NewPage);
-    		ReportMaxControl c1;
-			ReportMaxCheckbox c2;
-			ReportMaxImage c3;
-			ReportMaxChart c4;
-			ReportMaxLine c5;
-			ReportMaxLabel c6;
-			ReportMaxSubReport c7;
-			ReportMaxTextbox c8;
-			ReportMaxShape c9;
-			ReportMaxTable c10;
-			ReportMaxPageBreak c11;
-			ReportMaxBarcode c12;
+    		ReportMaxControl NewField;
+			ReportMaxCheckbox NewCheckbox;
+			ReportMaxImage NewImage;
+			ReportMaxChart NewChart;
+			ReportMaxLine NewLine;
+			ReportMaxLabel NewLabel;
+			ReportMaxSubReport NewSubReport;
+			ReportMaxTextbox NewTextbox;
+			ReportMaxShape NewShape;
+			ReportMaxTable NewTable;
+			ReportMaxPageBreak NewPageBreak;
+			ReportMaxBarcode NewBarcode;
             ReportMaxSection OldSection;
             int nPageTopMargin = NewPage.m_nTopMargin;
 
@@ -521,13 +521,13 @@ namespace RalvoBex.ReportMax
                 bool l_RemoveControl = false;
                 for (int i = 0; i < c_prev_partial.Count; i++)
                 {
-                    c1 = c_prev_partial[i];
+                    NewField = c_prev_partial[i];
 					l_RemoveControl = false;
-                    if ((c1.m_nPartialBegin < 0) || (c1.m_nPartialEnd < 0))
+                    if ((NewField.m_nPartialBegin < 0) || (NewField.m_nPartialEnd < 0))
                     {
                         for (int j = 0; j < OldSection.m_aFields.Count; j++)
                         {
-                            if (OldSection.m_aFields[j] == c1)
+                            if (OldSection.m_aFields[j] == NewField)
                             {
                                 OldSection.m_aFields.RemoveAt(j);
                                 break;
@@ -535,163 +535,163 @@ namespace RalvoBex.ReportMax
                         }
                         l_RemoveControl = true;
                     }
-                    switch (c1.m_nType)
+                    switch (NewField.m_nType)
                     {
                         case rmReportFieldType.rmFieldCheckbox:
-                            c2 = new ReportMaxCheckbox();
-							c = c2;
-                            c1.Clone(ref c, false);
-                            if (c1.m_nPartialEnd < 0)
+                            NewCheckbox = new ReportMaxCheckbox();
+							c = NewCheckbox;
+                            NewField.Clone(ref c, false);
+                            if (NewField.m_nPartialEnd < 0)
                             {
-                                c2.m_nPartialBegin = 0;
+                                NewCheckbox.m_nPartialBegin = 0;
                             }
                             else
                             {
-                                c2.m_nPartialBegin = c1.m_nPartialEnd;
+                                NewCheckbox.m_nPartialBegin = NewField.m_nPartialEnd;
                             }
-                            c2.m_nPartialEnd = -1;
-                            ReportSection.m_aFields.Add(c2);
+                            NewCheckbox.m_nPartialEnd = -1;
+                            ReportSection.m_aFields.Add(NewCheckbox);
                             break;
                         case rmReportFieldType.rmFieldImage:
-                            c3 = new ReportMaxImage();
-							c = c3;
-                            c1.Clone(ref c, false);
-                            if (c1.m_nPartialEnd < 0)
+                            NewImage = new ReportMaxImage();
+							c = NewImage;
+                            NewField.Clone(ref c, false);
+                            if (NewField.m_nPartialEnd < 0)
                             {
-                                c3.m_nPartialBegin = 0;
+                                NewImage.m_nPartialBegin = 0;
                             }
                             else
                             {
-                                c3.m_nPartialBegin = c1.m_nPartialEnd;
+                                NewImage.m_nPartialBegin = NewField.m_nPartialEnd;
                             }
-                            c3.m_nPartialEnd = -1;
-                            ReportSection.m_aFields.Add(c3);
+                            NewImage.m_nPartialEnd = -1;
+                            ReportSection.m_aFields.Add(NewImage);
                             break;
                         case rmReportFieldType.rmFieldChart:
-                            c4 = new ReportMaxChart();
-							c = c4;
-                            c1.Clone(ref c, false);
-                            if (c1.m_nPartialEnd < 0)
+                            NewChart = new ReportMaxChart();
+							c = NewChart;
+                            NewField.Clone(ref c, false);
+                            if (NewField.m_nPartialEnd < 0)
                             {
-                                c4.m_nPartialBegin = 0;
+                                NewChart.m_nPartialBegin = 0;
                             }
                             else
                             {
-                                c4.m_nPartialBegin = c1.m_nPartialEnd;
+                                NewChart.m_nPartialBegin = NewField.m_nPartialEnd;
                             }
-                            c4.m_nPartialEnd = -1;
-                            ReportSection.m_aFields.Add(c4);
+                            NewChart.m_nPartialEnd = -1;
+                            ReportSection.m_aFields.Add(NewChart);
                             break;
                         case rmReportFieldType.rmFieldLabel:
-                            c6 = new ReportMaxLabel();
-							c = c6;
-                            c1.Clone(ref c, false);
-                            if (c1.m_nPartialEnd < 0)
+                            NewLabel = new ReportMaxLabel();
+							c = NewLabel;
+                            NewField.Clone(ref c, false);
+                            if (NewField.m_nPartialEnd < 0)
                             {
-                                c6.m_nPartialBegin = 0;
+                                NewLabel.m_nPartialBegin = 0;
                             }
                             else
                             {
-                                c6.m_nPartialBegin = c1.m_nPartialEnd;
+                                NewLabel.m_nPartialBegin = NewField.m_nPartialEnd;
                             }
-                            c6.m_nPartialEnd = -1;
-                            ReportSection.m_aFields.Add(c6);
+                            NewLabel.m_nPartialEnd = -1;
+                            ReportSection.m_aFields.Add(NewLabel);
                             break;
                         case rmReportFieldType.rmFieldLine:
-                            c5 = new ReportMaxLine();
-							c = c5;
-                            c1.Clone(ref c, false);
-                            if (c1.m_nPartialEnd < 0)
+                            NewLine = new ReportMaxLine();
+							c = NewLine;
+                            NewField.Clone(ref c, false);
+                            if (NewField.m_nPartialEnd < 0)
                             {
-                                c5.m_nPartialBegin = 0;
+                                NewLine.m_nPartialBegin = 0;
                             }
                             else
                             {
-                                c5.m_nPartialBegin = c1.m_nPartialEnd;
+                                NewLine.m_nPartialBegin = NewField.m_nPartialEnd;
                             }
-                            c5.m_nPartialEnd = -1;
-                            ReportSection.m_aFields.Add(c5);
+                            NewLine.m_nPartialEnd = -1;
+                            ReportSection.m_aFields.Add(NewLine);
                             break;
                         case rmReportFieldType.rmFieldShape:
-                            c9 = new ReportMaxShape();
-							c = c9;
-                            c1.Clone(ref c, false);
-                            if (c1.m_nPartialEnd < 0)
+                            NewShape = new ReportMaxShape();
+							c = NewShape;
+                            NewField.Clone(ref c, false);
+                            if (NewField.m_nPartialEnd < 0)
                             {
-                                c9.m_nPartialBegin = 0;
+                                NewShape.m_nPartialBegin = 0;
                             }
                             else
                             {
-                                c9.m_nPartialBegin = c1.m_nPartialEnd;
+                                NewShape.m_nPartialBegin = NewField.m_nPartialEnd;
                             }
-                            c9.m_nPartialEnd = -1;
-                            ReportSection.m_aFields.Add(c9);
+                            NewShape.m_nPartialEnd = -1;
+                            ReportSection.m_aFields.Add(NewShape);
                             break;
                         case rmReportFieldType.rmFieldTable:
-                            c10 = new ReportMaxTable();
-							c = c10;
-                            c1.Clone(ref c, false);
-                            if (c1.m_nPartialEnd < 0)
+                            NewTable = new ReportMaxTable();
+							c = NewTable;
+                            NewField.Clone(ref c, false);
+                            if (NewField.m_nPartialEnd < 0)
                             {
-                                c10.m_nPartialBegin = 0;
+                                NewTable.m_nPartialBegin = 0;
                             }
                             else
                             {
-                                c10.m_nPartialBegin = c1.m_nPartialEnd;
+                                NewTable.m_nPartialBegin = NewField.m_nPartialEnd;
                             }
-                            c10.m_nPartialEnd = -1;
-                            ReportSection.m_aFields.Add(c10);
+                            NewTable.m_nPartialEnd = -1;
+                            ReportSection.m_aFields.Add(NewTable);
                             break;
                         case rmReportFieldType.rmFieldSubReport:
-                            c7 = new ReportMaxSubReport();
-							c = c7;
-                            c1.Clone(ref c, false);
-                            c7.m_nTop = nPageTopMargin - c1.m_nPartialEnd;
-                            if (c1.m_nPartialEnd < 0)
+                            NewSubReport = new ReportMaxSubReport();
+							c = NewSubReport;
+                            NewField.Clone(ref c, false);
+                            NewSubReport.m_nTop = nPageTopMargin - NewField.m_nPartialEnd;
+                            if (NewField.m_nPartialEnd < 0)
                             {
-                                c7.m_nPartialBegin = 0;
+                                NewSubReport.m_nPartialBegin = 0;
                             }
                             else
                             {
-                                c7.m_nPartialBegin = c1.m_nPartialEnd;
+                                NewSubReport.m_nPartialBegin = NewField.m_nPartialEnd;
                             }
-                            c7.m_nPartialEnd = -1;
-                            ReportSection.m_aFields.Add(c7);
+                            NewSubReport.m_nPartialEnd = -1;
+                            ReportSection.m_aFields.Add(NewSubReport);
 	                      break;
                         case rmReportFieldType.rmFieldText:
-                            c8 = new ReportMaxTextbox();
-							c = c8;
-                            c1.Clone(ref c, false);
-                            if (c1.m_nPartialEnd < 0)
+                            NewTextbox = new ReportMaxTextbox();
+							c = NewTextbox;
+                            NewField.Clone(ref c, false);
+                            if (NewField.m_nPartialEnd < 0)
                             {
-                                c8.m_nPartialBegin = 0;
+                                NewTextbox.m_nPartialBegin = 0;
                             }
                             else
                             {
-                                c8.m_nPartialBegin = c1.m_nPartialEnd;
+                                NewTextbox.m_nPartialBegin = NewField.m_nPartialEnd;
                             }
-                            c8.m_nPartialEnd = -1;
-                            ReportSection.m_aFields.Add(c8);
+                            NewTextbox.m_nPartialEnd = -1;
+                            ReportSection.m_aFields.Add(NewTextbox);
                             break;
 						case rmReportFieldType.rmFieldBarcode:
-							c12 = new ReportMaxBarcode();
-							c = c12;
-							c1.Clone(ref c, false);
-							if (c1.m_nPartialEnd < 0)
+							NewBarcode = new ReportMaxBarcode();
+							c = NewBarcode;
+							NewField.Clone(ref c, false);
+							if (NewField.m_nPartialEnd < 0)
 							{
-								c12.m_nPartialBegin = 0;
+								NewBarcode.m_nPartialBegin = 0;
 							}
 							else
 							{
-								c12.m_nPartialBegin = c1.m_nPartialEnd;
+								NewBarcode.m_nPartialBegin = NewField.m_nPartialEnd;
 							}
-							c12.m_nPartialEnd = -1;
-							ReportSection.m_aFields.Add(c12);
+							NewBarcode.m_nPartialEnd = -1;
+							ReportSection.m_aFields.Add(NewBarcode);
 							break;
                     }
                     if (l_RemoveControl)
                     {
-                        c1 = null;
+                        NewField = null;
                     }
                 }
                 int l_nStartHeight = m_nAvailHeight;
@@ -726,10 +726,10 @@ namespace RalvoBex.ReportMax
 				int nFieldCount = ReportSection.m_aFields.Count;
 				for(int i = 0; i < nFieldCount; i++)
 				{
-					c1 = ReportSection.m_aFields[i];
-					if(c1.m_bPartialFinished)
+					NewField = ReportSection.m_aFields[i];
+					if(NewField.m_bPartialFinished)
 					{
-						string s = c1.Name;
+						string s = NewField.Name;
 						for(int j = 0; j < PageHeader.m_aFields.Count; j++)
 						{
 							ReportMaxControl HeaderControl = PageHeader.m_aFields[j];
@@ -739,70 +739,70 @@ namespace RalvoBex.ReportMax
 								switch(HeaderControl.m_nType)
 								{
 									case rmReportFieldType.rmFieldCheckbox:
-									  c2 = new ReportMaxCheckbox();
-									  c = c2; 
+									  NewCheckbox = new ReportMaxCheckbox();
+									  c = NewCheckbox; 
 									  HeaderControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c2);
+									  ReportSection.m_aFields.Add(NewCheckbox);
 									  break;
 									case rmReportFieldType.rmFieldImage:
-									  c3 = new ReportMaxImage();
-									  c = c3; 
+									  NewImage = new ReportMaxImage();
+									  c = NewImage; 
 									  HeaderControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c3);
+									  ReportSection.m_aFields.Add(NewImage);
 									  break;
 									case rmReportFieldType.rmFieldChart:
-									  c4 = new ReportMaxChart();
-									  c = c4; 
+									  NewChart = new ReportMaxChart();
+									  c = NewChart; 
 									  HeaderControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c4);
+									  ReportSection.m_aFields.Add(NewChart);
 									  break;
 									case rmReportFieldType.rmFieldLabel:
-									  c6 = new ReportMaxLabel();
-									  c = c6; 
+									  NewLabel = new ReportMaxLabel();
+									  c = NewLabel; 
 									  HeaderControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c6);
+									  ReportSection.m_aFields.Add(NewLabel);
 									  break;
 									case rmReportFieldType.rmFieldPageBreak:
-									  c11 = new ReportMaxPageBreak();
-									  c = c11; 
+									  NewPageBreak = new ReportMaxPageBreak();
+									  c = NewPageBreak; 
 									  HeaderControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c11);
+									  ReportSection.m_aFields.Add(NewPageBreak);
 									  break;
 									case rmReportFieldType.rmFieldSubReport:
-									  c7 = new ReportMaxSubReport();
-									  c = c7; 
+									  NewSubReport = new ReportMaxSubReport();
+									  c = NewSubReport; 
 									  HeaderControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c7);
+									  ReportSection.m_aFields.Add(NewSubReport);
 									  break;
 									case rmReportFieldType.rmFieldText:
-									  c8 = new ReportMaxTextbox();
-									  c = c8; 
+									  NewTextbox = new ReportMaxTextbox();
+									  c = NewTextbox; 
 									  HeaderControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c8);
+									  ReportSection.m_aFields.Add(NewTextbox);
 									  break;
 									case rmReportFieldType.rmFieldBarcode:
-									  c12 = new ReportMaxBarcode();
-									  c = c12; 
+									  NewBarcode = new ReportMaxBarcode();
+									  c = NewBarcode; 
 									  HeaderControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c12);
+									  ReportSection.m_aFields.Add(NewBarcode);
 									  break;
 									case rmReportFieldType.rmFieldShape:
-									  c9 = new ReportMaxShape();
-									  c = c9; 
+									  NewShape = new ReportMaxShape();
+									  c = NewShape; 
 									  HeaderControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c9);
+									  ReportSection.m_aFields.Add(NewShape);
 									  break;
 									case rmReportFieldType.rmFieldTable:
-									  c10 = new ReportMaxTable();
-									  c = c10; 
+									  NewTable = new ReportMaxTable();
+									  c = NewTable; 
 									  HeaderControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c10);
+									  ReportSection.m_aFields.Add(NewTable);
 									  break;
 									case rmReportFieldType.rmFieldLine:
-									  c5 = new ReportMaxLine();
-									  c = c5; 
+									  NewLine = new ReportMaxLine();
+									  c = NewLine; 
 									  HeaderControl.Clone(ref c, true);
-									  ReportSection.m_aFields.Add(c5);
+									  ReportSection.m_aFields.Add(NewLine);
 									  break;
 								}
 								lHeaderAdded = true;

@@ -78,11 +78,11 @@ namespace RalvoBex.ReportMax
                 Section.Clone(Clone, false, false);
                 NewPage.m_aSections.Add(Clone);
 
-                bool bAdded = false;
+                bool bDeleted = false;
                 for (int i = 0; i < aPartials.Count; i++)
                 {
                     NewField = aPartials[i];
-                    bAdded = false;
+                    bDeleted = false;
                     if (NewField.m_nPartialBegin < 0 || NewField.m_nPartialEnd < 0)
                     {
                         for (int k = 0; k < Parent.m_aFields.Count; k++)
@@ -94,7 +94,7 @@ namespace RalvoBex.ReportMax
                             }
                         }
 
-                        bAdded = true;
+                        bDeleted = true;
                     }
 
                     switch (NewField.m_nType)
@@ -208,7 +208,7 @@ namespace RalvoBex.ReportMax
                     } // end switch
 
                     
-                    if (bAdded == true)
+                    if (bDeleted == true)
                     {
                         NewField = null;
                         continue;
@@ -224,22 +224,22 @@ namespace RalvoBex.ReportMax
 
                 // Correct the section height...
                 int nTopMost = Int32.MaxValue;
-                for (int frwd = 0; frwd < Clone.m_aFields.Count; frwd++)
+                for (int i = 0; i < Clone.m_aFields.Count; i++)
                 {
-                    if (Clone.m_aFields[frwd].m_nPartialBegin == 0) Clone.m_aFields[frwd].m_bPartialBegan = true;
-                    if (Clone.m_aFields[frwd].m_nType != rmReportFieldType.rmFieldSubReport && Clone.m_aFields[frwd].m_nType != rmReportFieldType.rmFieldList && Clone.m_aFields[frwd].m_nTop < nTopMost) nTopMost = Clone.m_aFields[frwd].m_nTop;
+                    if (Clone.m_aFields[i].m_nPartialBegin == 0) Clone.m_aFields[i].m_bPartialBegan = true;
+                    if (Clone.m_aFields[i].m_nType != rmReportFieldType.rmFieldSubReport && Clone.m_aFields[i].m_nType != rmReportFieldType.rmFieldList && Clone.m_aFields[i].m_nTop < nTopMost) nTopMost = Clone.m_aFields[i].m_nTop;
                 } // for
 
                 // Correct the fields
 
-                for (int back = 0; back < Clone.m_aFields.Count; back++)
+                for (int i = 0; i < Clone.m_aFields.Count; i++)
                 {
-                    if (Clone.m_aFields[back].m_nType != rmReportFieldType.rmFieldSubReport && Clone.m_aFields[back].m_nType != rmReportFieldType.rmFieldList) Clone.m_aFields[back].m_nTop -= nTopMost;
+                    if (Clone.m_aFields[i].m_nType != rmReportFieldType.rmFieldSubReport && Clone.m_aFields[i].m_nType != rmReportFieldType.rmFieldList) Clone.m_aFields[i].m_nTop -= nTopMost;
                 } // for
 
                 if (nTopMost != Int32.MaxValue) Clone.m_nHeight -= nTopMost;
 
-                ReportMaxSection NewSection = Common.LocateSection(m_FilePage, rmSectionType.rmReportHeader);
+                ReportMaxSection FileSection = Common.LocateSection(m_FilePage, rmSectionType.rmReportHeader);
 
                 bool bRepeated = false;
                 ReportMaxControl OldField;
@@ -249,9 +249,9 @@ namespace RalvoBex.ReportMax
                     if (NewField.m_bPartialFinished)
                     {
                         string strBuddy = NewField.Name;
-                        for (int j = 0; j < NewSection.m_aFields.Count; j++)
+                        for (int j = 0; j < FileSection.m_aFields.Count; j++)
                         {
-                            OldField = NewSection.m_aFields[j];
+                            OldField = FileSection.m_aFields[j];
                             string strParentName = OldField.Buddy;
 
                             if (strParentName == strBuddy)
@@ -472,11 +472,11 @@ namespace RalvoBex.ReportMax
 
                 NewPage.m_aSections.Add(Clone);
 
-                bool bAdded = false;
+                bool bDeleted = false;
                 for (int i = 0; i < aPartials.Count; i++)
                 {
                     NewField2 = aPartials[i];
-                    bAdded = false;
+                    bDeleted = false;
                     if (NewField2.m_nPartialBegin < 0 || NewField2.m_nPartialEnd < 0)
                     {
                         for (int k = 0; k < Parent.m_aFields.Count; k++)
@@ -488,7 +488,7 @@ namespace RalvoBex.ReportMax
                             }
                         }
 
-                        bAdded = true;
+                        bDeleted = true;
                     }
 
                     switch (NewField2.m_nType)
@@ -603,7 +603,7 @@ namespace RalvoBex.ReportMax
                     } // end switch
 
 
-                    if (bAdded == true)
+                    if (bDeleted == true)
                     {
                         NewField2 = null;
                         continue;
@@ -619,22 +619,22 @@ namespace RalvoBex.ReportMax
 
                 // Correct the section height...
                 int nTopMost = Int32.MaxValue;
-                for (int frwd = 0; frwd < Clone.m_aFields.Count; frwd++)
+                for (int i = 0; i < Clone.m_aFields.Count; i++)
                 {
-                    if (Clone.m_aFields[frwd].m_nPartialBegin == 0) Clone.m_aFields[frwd].m_bPartialBegan = true;
-                    if (Clone.m_aFields[frwd].m_nType != rmReportFieldType.rmFieldSubReport && Clone.m_aFields[frwd].m_nType != rmReportFieldType.rmFieldList && Clone.m_aFields[frwd].m_nTop < nTopMost) nTopMost = Clone.m_aFields[frwd].m_nTop;
+                    if (Clone.m_aFields[i].m_nPartialBegin == 0) Clone.m_aFields[i].m_bPartialBegan = true;
+                    if (Clone.m_aFields[i].m_nType != rmReportFieldType.rmFieldSubReport && Clone.m_aFields[i].m_nType != rmReportFieldType.rmFieldList && Clone.m_aFields[i].m_nTop < nTopMost) nTopMost = Clone.m_aFields[i].m_nTop;
                 } // for
 
                 // Correct the fields
 
-                for (int back = 0; back < Clone.m_aFields.Count; back++)
+                for (int i = 0; i < Clone.m_aFields.Count; i++)
                 {
-                    if (Clone.m_aFields[back].m_nType != rmReportFieldType.rmFieldSubReport && Clone.m_aFields[back].m_nType != rmReportFieldType.rmFieldList) Clone.m_aFields[back].m_nTop -= nTopMost;
+                    if (Clone.m_aFields[i].m_nType != rmReportFieldType.rmFieldSubReport && Clone.m_aFields[i].m_nType != rmReportFieldType.rmFieldList) Clone.m_aFields[i].m_nTop -= nTopMost;
                 } // for
 
                 if (nTopMost != Int32.MaxValue) Clone.m_nHeight -= nTopMost;
 
-                ReportMaxSection NewSection = Section;
+                ReportMaxSection FileSection = Section;
 
                 bool bRepeated = false;
                 ReportMaxControl OldField;
@@ -644,9 +644,9 @@ namespace RalvoBex.ReportMax
                     if (NewField2.m_bPartialFinished)
                     {
                         string strBuddy = NewField2.Name;
-                        for (int j = 0; j < NewSection.m_aFields.Count; j++)
+                        for (int j = 0; j < FileSection.m_aFields.Count; j++)
                         {
-                            OldField = NewSection.m_aFields[j];
+                            OldField = FileSection.m_aFields[j];
                             string strParentName = OldField.Buddy;
 
                             if (strParentName == strBuddy)
