@@ -188,8 +188,6 @@ namespace RalvoBex.ReportMax
 
         public void SetInfoScript(string strScript)
         {
-            int nScriptLen = strScript.Length;
-
             String lpBufferSection;
             String lpBuffer;
 
@@ -225,7 +223,7 @@ namespace RalvoBex.ReportMax
             lpBufferSection = strScript.Substring(nPoint1, nPoint2 - nPoint1 + 1);
 
             // 9 is the length of "<SECTION ", so the scan starts at the first attribute.
-            int nStart = 9;
+            int nStart = "<SECTION ".Length;
             int nIndex = 0;
             bool bOutsideValue = true;
             // Outside quotes, spaces and tabs are dropped. Text from an opening quote to the next
@@ -249,7 +247,7 @@ namespace RalvoBex.ReportMax
                 }
                 else if (bOutsideValue)
                 {
-                    if (lpBufferSection[i] != 0x20 && lpBufferSection[i] != 0x9)
+                    if (lpBufferSection[i] != ' ' && lpBufferSection[i] != '\t')
                     {
                         lpBuffer += lpBufferSection[i];
                         nIndex++;
@@ -272,7 +270,6 @@ namespace RalvoBex.ReportMax
 
             nPoint1 = strControls.IndexOf("<CONTROLS>");
             nPoint2 = strControls.IndexOf("</CONTROLS>");
-            String sss4 = strControls.Substring(nPoint2);
 
             lpBufferControls = strControls.Substring(nPoint1);
             // Assumes exactly one character, a newline, right after "<CONTROLS>".
@@ -294,15 +291,15 @@ namespace RalvoBex.ReportMax
                     lpBufferFild = lpBufferSection.Substring(nSortIndex, nPoint2 - nSortIndex + "</TEXTBOX>".Length);
                     
                     ReportMaxTextbox txt = new ReportMaxTextbox();
-                    ReportMaxControl @field = txt;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = txt;
+                    field.m_Page = m_Page;
 
                     // The name and text start empty and keep that value unless the control's own
                     // script sets them.
                     txt.Name = "";
                     txt.Text = txt.Name;
 
-                    InitializeField(@field, lpBufferFild, rmReportFieldType.rmFieldText);
+                    InitializeField(field, lpBufferFild, rmReportFieldType.rmFieldText);
                     
                     nPoint2 += "</TEXTBOX>".Length + 1;
                 }
@@ -313,13 +310,13 @@ namespace RalvoBex.ReportMax
                     lpBufferFild = lpBufferSection.Substring(nSortIndex, nPoint2 - nSortIndex + "</LABEL>".Length);
                     
                     ReportMaxLabel label = new ReportMaxLabel();
-                    ReportMaxControl @field = label;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = label;
+                    field.m_Page = m_Page;
 
                     label.Name = "";
                     label.Text = label.Name;
 
-                    InitializeField(@field, lpBufferFild, rmReportFieldType.rmFieldLabel);
+                    InitializeField(field, lpBufferFild, rmReportFieldType.rmFieldLabel);
                     
                     nPoint2 += "</LABEL>".Length + 1;
                 }
@@ -330,12 +327,12 @@ namespace RalvoBex.ReportMax
                     lpBufferFild = lpBufferSection.Substring(nSortIndex, nPoint2 - nSortIndex + "</IMAGE>".Length);
 
                     ReportMaxImage image = new ReportMaxImage();
-                    ReportMaxControl @field = image;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = image;
+                    field.m_Page = m_Page;
 
                     image.Name = "";
 
-                    InitializeField(@field, lpBufferFild, rmReportFieldType.rmFieldImage);
+                    InitializeField(field, lpBufferFild, rmReportFieldType.rmFieldImage);
                     
                     nPoint2 += "</IMAGE>".Length + 1;
                 }
@@ -346,12 +343,12 @@ namespace RalvoBex.ReportMax
                     lpBufferFild = lpBufferSection.Substring(nSortIndex, nPoint2 - nSortIndex + "</CHART>".Length);
 
                     ReportMaxChart chart = new ReportMaxChart();
-                    ReportMaxControl @field = chart;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = chart;
+                    field.m_Page = m_Page;
 
                     chart.Name = "";
 
-                    InitializeField(@field, lpBufferFild, rmReportFieldType.rmFieldChart);
+                    InitializeField(field, lpBufferFild, rmReportFieldType.rmFieldChart);
 
                     nPoint2 += "</CHART>".Length + 1;
                 }
@@ -362,11 +359,11 @@ namespace RalvoBex.ReportMax
                     lpBufferFild = lpBufferSection.Substring(nSortIndex, nPoint2 - nSortIndex + "</LINE>".Length);
 
                     ReportMaxLine line = new ReportMaxLine();
-                    ReportMaxControl @field = line;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = line;
+                    field.m_Page = m_Page;
 
                     line.Name = "";
-                    InitializeField(@field, lpBufferFild, rmReportFieldType.rmFieldLine);
+                    InitializeField(field, lpBufferFild, rmReportFieldType.rmFieldLine);
 
                     nPoint2 += "</LINE>".Length + 1;
                 }
@@ -377,11 +374,11 @@ namespace RalvoBex.ReportMax
                     lpBufferFild = lpBufferSection.Substring(nSortIndex, nPoint2 - nSortIndex + "</SHAPE>".Length);
 
                     ReportMaxShape shape = new ReportMaxShape();
-                    ReportMaxControl @field = shape;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = shape;
+                    field.m_Page = m_Page;
 
                     shape.Name = "";
-                    InitializeField(@field, lpBufferFild, rmReportFieldType.rmFieldShape);
+                    InitializeField(field, lpBufferFild, rmReportFieldType.rmFieldShape);
 
                     nPoint2 += "</SHAPE>".Length + 1;
                 }
@@ -392,12 +389,12 @@ namespace RalvoBex.ReportMax
                     lpBufferFild = lpBufferSection.Substring(nSortIndex, nPoint2 - nSortIndex + "</TABLE>".Length);
 
                     ReportMaxTable table = new ReportMaxTable();
-                    ReportMaxControl @field = table;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = table;
+                    field.m_Page = m_Page;
 
                     table.Name = "";
                     
-                    InitializeField(@field, lpBufferFild, rmReportFieldType.rmFieldTable);
+                    InitializeField(field, lpBufferFild, rmReportFieldType.rmFieldTable);
 
                     nPoint2 += "</TABLE>".Length + 1;
                 }
@@ -408,12 +405,12 @@ namespace RalvoBex.ReportMax
                     lpBufferFild = lpBufferSection.Substring(nSortIndex, nPoint2 - nSortIndex + "</SUBREPORT>".Length);
 
                     ReportMaxSubReport subr = new ReportMaxSubReport();
-                    ReportMaxControl @field = subr;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = subr;
+                    field.m_Page = m_Page;
 
                     subr.Name = "";
 
-                    InitializeField(@field, lpBufferFild, rmReportFieldType.rmFieldSubReport);
+                    InitializeField(field, lpBufferFild, rmReportFieldType.rmFieldSubReport);
 
                     nPoint2 += "</SUBREPORT>".Length + 1;
                 }
@@ -429,13 +426,13 @@ namespace RalvoBex.ReportMax
                     lpBufferFild = lpBufferSection.Substring(nSortIndex, nPoint2 - nSortIndex + "</CHECKBOX>".Length);
 
                     ReportMaxCheckbox cb = new ReportMaxCheckbox();
-                    ReportMaxControl @field = cb;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = cb;
+                    field.m_Page = m_Page;
 
                     cb.Name = "";
                     cb.Caption = cb.Name;
 
-                    InitializeField(@field, lpBufferFild, rmReportFieldType.rmFieldCheckbox);
+                    InitializeField(field, lpBufferFild, rmReportFieldType.rmFieldCheckbox);
 
                     nPoint2 += "</CHECKBOX>".Length + 1;
                 }
@@ -446,12 +443,12 @@ namespace RalvoBex.ReportMax
                     lpBufferFild = lpBufferSection.Substring(nSortIndex, nPoint2 - nSortIndex + "</PAGEBREAK>".Length);
 
                     ReportMaxPageBreak pageBreak = new ReportMaxPageBreak();
-                    ReportMaxControl @field = pageBreak;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = pageBreak;
+                    field.m_Page = m_Page;
 
                     pageBreak.Name = "";
                     
-                    InitializeField(@field, lpBufferFild, rmReportFieldType.rmFieldPageBreak);
+                    InitializeField(field, lpBufferFild, rmReportFieldType.rmFieldPageBreak);
 
                     nPoint2 += "</PAGEBREAK>".Length + 1;
                 }
@@ -462,12 +459,12 @@ namespace RalvoBex.ReportMax
                     lpBufferFild = lpBufferSection.Substring(nSortIndex, nPoint2 - nSortIndex + "</BARCODE>".Length);
 
                     ReportMaxBarcode barcode = new ReportMaxBarcode();
-                    ReportMaxControl @field = barcode;
-                    @field.m_Page = m_Page;
+                    ReportMaxControl field = barcode;
+                    field.m_Page = m_Page;
 
                     barcode.Name = "";
 
-                    InitializeField(@field, lpBufferFild, rmReportFieldType.rmFieldBarcode);
+                    InitializeField(field, lpBufferFild, rmReportFieldType.rmFieldBarcode);
 
                     nPoint2 += "</BARCODE>".Length + 1;
                 }
@@ -587,11 +584,7 @@ namespace RalvoBex.ReportMax
             field.m_nWidth = 200;
             field.m_nHeight = 200;
 
-            String strInfoScript = lpBuffer;
-
-            field.SetInfoScript(strInfoScript);
-
-            strInfoScript = null;
+            field.SetInfoScript(lpBuffer);
         }
 
 

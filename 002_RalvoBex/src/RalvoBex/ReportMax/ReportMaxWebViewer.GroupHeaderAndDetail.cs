@@ -512,11 +512,9 @@ namespace RalvoBex.ReportMax
 
                 PushSortedControls();
                 newSection = Common.LocateSection(m_FilePage, rmSectionType.rmPageHeader);
-                int nCurTop = nPageTop;
                 if (newSection != null)
                 {
                     NewPage = AddPageHeader(NewPage, newSection, row, nPageHeight);
-                    nCurTop = 0;
                 }
                 PopSortedControls();
 
@@ -544,7 +542,6 @@ namespace RalvoBex.ReportMax
             {
                 ReportMaxSection oldSection = newSection;
                 ReportMaxSection pageFooter = Common.LocateSection(m_FilePage, rmSectionType.rmPageFooter);
-                int nPageFooterPush = 0;
                 if (pageFooter != null)
                 {
                     PushSortedControls();
@@ -565,8 +562,6 @@ namespace RalvoBex.ReportMax
                 m_nAvailHeight = nPageHeight;
 
                 PushSortedControls();
-                if (pageFooter != null)
-                    m_nAvailHeight -= nPageFooterPush;
                 newSection = Common.LocateSection(m_FilePage, rmSectionType.rmPageHeader);
                 int nCurTop = nPageTop;
                 if (newSection != null)
