@@ -521,7 +521,7 @@ namespace RalvoBex.ReportMax
             int i, nLength = strKeyValue.Length, nValueCount = 0, j, k;
             StringBuilder sbValue = new StringBuilder();
             bool bKey = true;
-            string[] strLeft;
+            string[] aColor;
             string strKey = "";
 
             nLength = strKeyValue.Length;
@@ -570,41 +570,41 @@ namespace RalvoBex.ReportMax
                     else if (strKey == "BackColor")
                     {
                         char[] charsToTrim = { ' ' };
-                        strLeft = sbValue.ToString().Split(charsToTrim);
+                        aColor = sbValue.ToString().Split(charsToTrim);
                         int r = 0, g = 0, b = 0;
 
-                        r = Convert.ToInt32(strLeft[0]);
-                        g = Convert.ToInt32(strLeft[1]);
-                        b = Convert.ToInt32(strLeft[2]);
+                        r = Convert.ToInt32(aColor[0]);
+                        g = Convert.ToInt32(aColor[1]);
+                        b = Convert.ToInt32(aColor[2]);
 
                         BackColor = System.Drawing.Color.FromArgb(r, g, b);
-                        strLeft = null;
+                        aColor = null;
                     }
                     else if (strKey == "ForeColor")
                     {
                         char[] charsToTrim = { ' ' };
-                        strLeft = sbValue.ToString().Split(charsToTrim);
+                        aColor = sbValue.ToString().Split(charsToTrim);
                         int r = 0, g = 0, b = 0;
 
-                        r = Convert.ToInt32(strLeft[0]);
-                        g = Convert.ToInt32(strLeft[1]);
-                        b = Convert.ToInt32(strLeft[2]);
+                        r = Convert.ToInt32(aColor[0]);
+                        g = Convert.ToInt32(aColor[1]);
+                        b = Convert.ToInt32(aColor[2]);
 
                         ForeColor = System.Drawing.Color.FromArgb(r, g, b);
-                        strLeft = null;
+                        aColor = null;
                     }
                     else if (strKey == "BorderColor")
                     {
                         char[] charsToTrim = { ' ' };
-                        strLeft = sbValue.ToString().Split(charsToTrim);
+                        aColor = sbValue.ToString().Split(charsToTrim);
                         int r = 0, g = 0, b = 0;
 
-                        r = Convert.ToInt32(strLeft[0]);
-                        g = Convert.ToInt32(strLeft[1]);
-                        b = Convert.ToInt32(strLeft[2]);
+                        r = Convert.ToInt32(aColor[0]);
+                        g = Convert.ToInt32(aColor[1]);
+                        b = Convert.ToInt32(aColor[2]);
 
                         BorderColor = System.Drawing.Color.FromArgb(r, g, b);
-                        strLeft = null;
+                        aColor = null;
                     }
                     else if (strKey == "BorderWidth")
                     {

@@ -872,7 +872,7 @@ namespace RalvoBex.ReportMax
             }
 			// The caption is measured on a screen Graphics, not on g, so the centring and
 			// m_nTextWidth come from screen metrics.
-			Graphics gPrinter = Graphics.FromHwnd(IntPtr.Zero);		
+			Graphics gScreen = Graphics.FromHwnd(IntPtr.Zero);		
             float nRate = 1;
 			double nWidthFactor = nRate;
             RectangleF rcf;
@@ -945,7 +945,7 @@ namespace RalvoBex.ReportMax
             Font pLogFontNew = (Font)this.m_font.Clone();
 			Rectangle rc = new Rectangle(rcText.Left,rcText.Top,rcText.Width,rcText.Height);
 			SizeF szf = new SizeF(rc.Width, rc.Height);
-            SizeF szTxt = gPrinter.MeasureString(this.m_strCaption, pLogFontNew, szf);
+            SizeF szTxt = gScreen.MeasureString(this.m_strCaption, pLogFontNew, szf);
             int nOriginHeight = (int)(szTxt.Height);
             this.m_nTextWidth = (int)(szTxt.Width);
             if (this.m_bWrap || this.m_bMultiline)
@@ -1036,8 +1036,8 @@ namespace RalvoBex.ReportMax
 
 			// The screen Graphics lives for the whole method because the measurement above needs
 			// it.
-			gPrinter.Dispose();
-			gPrinter = null;
+			gScreen.Dispose();
+			gScreen = null;
         }
     }
 }

@@ -383,7 +383,7 @@ namespace RalvoBex.ReportMax
             int count = strScript.Length;
             StringBuilder sb = new StringBuilder();
             bool bCheck = true;
-            int associate = 0;
+            int nValueCount = 0;
             for (int i = 7; i < count; i++)
             {
                 if (!bCheck && strScript[i] == '"')
@@ -394,24 +394,24 @@ namespace RalvoBex.ReportMax
                     sb = new StringBuilder();
 
                     bCheck = true;
-                    associate = 0;
+                    nValueCount = 0;
                     continue;
                 }
                 else if (bCheck && strScript[i] == '"')
                 {
                     sb.Append(strScript[i]);
                     bCheck = false;
-                    associate++;
+                    nValueCount++;
                     continue;
                 }
-                if (associate == 0 && strScript[i] == ' ')
+                if (nValueCount == 0 && strScript[i] == ' ')
                 {
                     continue;
                 }
                 else
                 {
                     sb.Append(strScript[i]);
-                    associate++;
+                    nValueCount++;
                 }
             }
             sb = null;
@@ -427,14 +427,14 @@ namespace RalvoBex.ReportMax
             int count = strKeyValue.Length;
             StringBuilder sb = new StringBuilder();
             int cnt = 0;
-            bool bCheck = true;
+            bool bKey = true;
             string strKey = "";
             for (int i = 0; i < count; i++)
             {
-                if (bCheck && strKeyValue[i] == '=')
+                if (bKey && strKeyValue[i] == '=')
                 {
                     strKey = sb.ToString();
-                    bCheck = false;
+                    bKey = false;
                     // Skips the opening quote so it is not part of the value. The closing quote
                     // then ends the value.
                     if (strKeyValue[i + 1] == '"')
@@ -446,7 +446,7 @@ namespace RalvoBex.ReportMax
                     sb = new StringBuilder();
                     continue;
                 }
-                if (!bCheck && strKeyValue[i] == '"')
+                if (!bKey && strKeyValue[i] == '"')
                 {
                     if (strKey == "Section")
                     {
@@ -812,8 +812,8 @@ namespace RalvoBex.ReportMax
 
 
 
-            short bMargin = m_nBottomMargin;
-            short tMargin = m_nTopMargin;
+            short nSavedBottomMargin = m_nBottomMargin;
+            short nSavedTopMargin = m_nTopMargin;
 
             Region rgnView;
 
@@ -985,8 +985,8 @@ namespace RalvoBex.ReportMax
             stringFormat.Dispose();
             stringFormat = null;
 
-            m_nBottomMargin = bMargin;
-            m_nTopMargin = tMargin;
+            m_nBottomMargin = nSavedBottomMargin;
+            m_nTopMargin = nSavedTopMargin;
         }
 
         /// <summary>
@@ -1003,8 +1003,8 @@ namespace RalvoBex.ReportMax
 
 
 
-            short bMargin = m_nBottomMargin;
-            short tMargin = m_nTopMargin;
+            short nSavedBottomMargin = m_nBottomMargin;
+            short nSavedTopMargin = m_nTopMargin;
 
             Region rgnView;
 
@@ -1151,8 +1151,8 @@ namespace RalvoBex.ReportMax
             stringFormat.Dispose();
             stringFormat = null;
 
-            m_nBottomMargin = bMargin;
-            m_nTopMargin = tMargin;
+            m_nBottomMargin = nSavedBottomMargin;
+            m_nTopMargin = nSavedTopMargin;
         }
 
     }

@@ -846,13 +846,13 @@ namespace RalvoBex.ReportMax
                             {
                                 if (m_nFormatType == rmFormatType.rmFormatNumber)
                                 {
-                                    int nDigits = 0;
-                                    int nLeadingZeros = 0;
-                                    int nGrouping = 0;
-                                    int nDecimal = 0;
+                                    int nNumberOfDecimals = 0;
+                                    int nLeadingZero = 0;
+                                    int nUseParanthesis = 0;
+                                    int nGroupThousands = 0;
 
-                                    Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nDigits, ref nLeadingZeros, ref nGrouping, ref nDecimal);
-                                    string strNumericFormat = Common.GetNumericFormat(nDigits, nLeadingZeros, nGrouping, nDecimal);
+                                    Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands);
+                                    string strNumericFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                                     string strValue = String.Format(strNumericFormat, obj);
                                     strColumnText = strValue;
 
@@ -861,15 +861,15 @@ namespace RalvoBex.ReportMax
                                 }
                                 else if (m_nFormatType == rmFormatType.rmFormatCurrency)
                                 {
-                                    int nDigits = 0;
-                                    int nLeadingZeros = 0;
-                                    int nGrouping = 0;
-                                    int nDecimal = 0;
+                                    int nNumberOfDecimals = 0;
+                                    int nLeadingZero = 0;
+                                    int nUseParanthesis = 0;
+                                    int nGroupThousands = 0;
                                     string strCurrencySymbol = "";
                                     bool bCurrencyPrefix = true;
 
-                                    Common.ParseCurrencyFormat(m_nFormat, m_strCustomFormat, ref nDigits, ref nLeadingZeros, ref nGrouping, ref nDecimal, ref strCurrencySymbol, ref bCurrencyPrefix);
-                                    string strNumericFormat = Common.GetNumericFormat(nDigits, nLeadingZeros, nGrouping, nDecimal);
+                                    Common.ParseCurrencyFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands, ref strCurrencySymbol, ref bCurrencyPrefix);
+                                    string strNumericFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                                     string strValue = String.Format(strNumericFormat, obj);
                                     if (bCurrencyPrefix == true)
                                     {
@@ -935,13 +935,13 @@ namespace RalvoBex.ReportMax
                             {
                                 if (m_nFormatType == rmFormatType.rmFormatNumber)
                                 {
-                                    int nDigits = 0;
-                                    int nLeadingZeros = 0;
-                                    int nGrouping = 0;
-                                    int nDecimal = 0;
+                                    int nNumberOfDecimals = 0;
+                                    int nLeadingZero = 0;
+                                    int nUseParanthesis = 0;
+                                    int nGroupThousands = 0;
 
-                                    Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nDigits, ref nLeadingZeros, ref nGrouping, ref nDecimal);
-                                    string strNumericFormat = Common.GetNumericFormat(nDigits, nLeadingZeros, nGrouping, nDecimal);
+                                    Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands);
+                                    string strNumericFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                                     string strValue = String.Format(strNumericFormat, this.m_nTotalCount);
                                     strColumnText = strValue;
 
@@ -971,13 +971,13 @@ namespace RalvoBex.ReportMax
                             {
                                 if (m_nFormatType == rmFormatType.rmFormatNumber)
                                 {
-                                    int nDigits = 0;
-                                    int nLeadingZeros = 0;
-                                    int nGrouping = 0;
-                                    int nDecimal = 0;
+                                    int nNumberOfDecimals = 0;
+                                    int nLeadingZero = 0;
+                                    int nUseParanthesis = 0;
+                                    int nGroupThousands = 0;
 
-                                    Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nDigits, ref nLeadingZeros, ref nGrouping, ref nDecimal);
-                                    string strNumericFormat = Common.GetNumericFormat(nDigits, nLeadingZeros, nGrouping, nDecimal);
+                                    Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands);
+                                    string strNumericFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                                     string strValue = String.Format(strNumericFormat, this.m_nTotalSum);
                                     strColumnText = strValue;
 
@@ -986,15 +986,15 @@ namespace RalvoBex.ReportMax
                                 }
                                 else if (m_nFormatType == rmFormatType.rmFormatCurrency)
                                 {
-                                    int nDigits = 0;
-                                    int nLeadingZeros = 0;
-                                    int nGrouping = 0;
-                                    int nDecimal = 0;
+                                    int nNumberOfDecimals = 0;
+                                    int nLeadingZero = 0;
+                                    int nUseParanthesis = 0;
+                                    int nGroupThousands = 0;
                                     string strCurrencySymbol = "";
                                     bool bCurrencyPrefix = true;
 
-                                    Common.ParseCurrencyFormat(m_nFormat, m_strCustomFormat, ref nDigits, ref nLeadingZeros, ref nGrouping, ref nDecimal, ref strCurrencySymbol, ref bCurrencyPrefix);
-                                    string strNumericFormat = Common.GetNumericFormat(nDigits, nLeadingZeros, nGrouping, nDecimal);
+                                    Common.ParseCurrencyFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands, ref strCurrencySymbol, ref bCurrencyPrefix);
+                                    string strNumericFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                                     string strValue = String.Format(strNumericFormat, this.m_nTotalSum);
                                     if (bCurrencyPrefix == true)
                                     {
@@ -1038,13 +1038,13 @@ namespace RalvoBex.ReportMax
                             {
                                 if (m_nFormatType == rmFormatType.rmFormatNumber)
                                 {
-                                    int nDigits = 0;
-                                    int nLeadingZeros = 0;
-                                    int nGrouping = 0;
-                                    int nDecimal = 0;
+                                    int nNumberOfDecimals = 0;
+                                    int nLeadingZero = 0;
+                                    int nUseParanthesis = 0;
+                                    int nGroupThousands = 0;
 
-                                    Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nDigits, ref nLeadingZeros, ref nGrouping, ref nDecimal);
-                                    string strNumericFormat = Common.GetNumericFormat(nDigits, nLeadingZeros, nGrouping, nDecimal);
+                                    Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands);
+                                    string strNumericFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                                     string strValue = String.Format(strNumericFormat, nAverage);
                                     strColumnText = strValue;
 
@@ -1053,15 +1053,15 @@ namespace RalvoBex.ReportMax
                                 }
                                 else if (m_nFormatType == rmFormatType.rmFormatCurrency)
                                 {
-                                    int nDigits = 0;
-                                    int nLeadingZeros = 0;
-                                    int nGrouping = 0;
-                                    int nDecimal = 0;
+                                    int nNumberOfDecimals = 0;
+                                    int nLeadingZero = 0;
+                                    int nUseParanthesis = 0;
+                                    int nGroupThousands = 0;
                                     string strCurrencySymbol = "";
                                     bool bCurrencyPrefix = true;
 
-                                    Common.ParseCurrencyFormat(m_nFormat, m_strCustomFormat, ref nDigits, ref nLeadingZeros, ref nGrouping, ref nDecimal, ref strCurrencySymbol, ref bCurrencyPrefix);
-                                    string strNumericFormat = Common.GetNumericFormat(nDigits, nLeadingZeros, nGrouping, nDecimal);
+                                    Common.ParseCurrencyFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands, ref strCurrencySymbol, ref bCurrencyPrefix);
+                                    string strNumericFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                                     string strValue = String.Format(strNumericFormat, nAverage);
                                     if (bCurrencyPrefix == true)
                                     {
@@ -1103,13 +1103,13 @@ namespace RalvoBex.ReportMax
                                 {
                                     if (m_nFormatType == rmFormatType.rmFormatNumber)
                                     {
-                                        int nDigits = 0;
-                                        int nLeadingZeros = 0;
-                                        int nGrouping = 0;
-                                        int nDecimal = 0;
+                                        int nNumberOfDecimals = 0;
+                                        int nLeadingZero = 0;
+                                        int nUseParanthesis = 0;
+                                        int nGroupThousands = 0;
 
-                                        Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nDigits, ref nLeadingZeros, ref nGrouping, ref nDecimal);
-                                        string strNumericFormat = Common.GetNumericFormat(nDigits, nLeadingZeros, nGrouping, nDecimal);
+                                        Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands);
+                                        string strNumericFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                                         string strValue = String.Format(strNumericFormat, obj);
                                         strColumnText = strValue;
 
@@ -1118,15 +1118,15 @@ namespace RalvoBex.ReportMax
                                     }
                                     else if (m_nFormatType == rmFormatType.rmFormatCurrency)
                                     {
-                                        int nDigits = 0;
-                                        int nLeadingZeros = 0;
-                                        int nGrouping = 0;
-                                        int nDecimal = 0;
+                                        int nNumberOfDecimals = 0;
+                                        int nLeadingZero = 0;
+                                        int nUseParanthesis = 0;
+                                        int nGroupThousands = 0;
                                         string strCurrencySymbol = "";
                                         bool bCurrencyPrefix = true;
 
-                                        Common.ParseCurrencyFormat(m_nFormat, m_strCustomFormat, ref nDigits, ref nLeadingZeros, ref nGrouping, ref nDecimal, ref strCurrencySymbol, ref bCurrencyPrefix);
-                                        string strNumericFormat = Common.GetNumericFormat(nDigits, nLeadingZeros, nGrouping, nDecimal);
+                                        Common.ParseCurrencyFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands, ref strCurrencySymbol, ref bCurrencyPrefix);
+                                        string strNumericFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                                         string strValue = String.Format(strNumericFormat, obj);
                                         if (bCurrencyPrefix == true)
                                         {
@@ -1213,13 +1213,13 @@ namespace RalvoBex.ReportMax
                     {
                         if (m_nFormatType == rmFormatType.rmFormatNumber)
                         {
-                            int nDigits = 0;
-                            int nLeadingZeros = 0;
-                            int nGrouping = 0;
-                            int nDecimal = 0;
+                            int nNumberOfDecimals = 0;
+                            int nLeadingZero = 0;
+                            int nUseParanthesis = 0;
+                            int nGroupThousands = 0;
 
-                            Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nDigits, ref nLeadingZeros, ref nGrouping, ref nDecimal);
-                            string strNumericFormat = Common.GetNumericFormat(nDigits, nLeadingZeros, nGrouping, nDecimal);
+                            Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands);
+                            string strNumericFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                             string strValue = String.Format(strNumericFormat, this.m_nTotalCount);
                             strColumnText = strValue;
 
@@ -1419,8 +1419,8 @@ namespace RalvoBex.ReportMax
                 return;
             }
 
-            short nV = m_nBottomMargin;
-            short nH = m_nTopMargin;
+            short nSavedBottomMargin = m_nBottomMargin;
+            short nSavedTopMargin = m_nTopMargin;
 
             Region rgnClip;
 
@@ -1580,8 +1580,8 @@ namespace RalvoBex.ReportMax
             sf.Dispose();
             sf = null;
 
-            m_nBottomMargin = nV;
-            m_nTopMargin = nH;
+            m_nBottomMargin = nSavedBottomMargin;
+            m_nTopMargin = nSavedTopMargin;
         }
 
         /// <summary>
@@ -1601,8 +1601,8 @@ namespace RalvoBex.ReportMax
                 return;
             }
 
-            short nV = m_nBottomMargin;
-            short nH = m_nTopMargin;
+            short nSavedBottomMargin = m_nBottomMargin;
+            short nSavedTopMargin = m_nTopMargin;
 
             Region rgnClip;
             if (m_bPartial == true)
@@ -1738,8 +1738,8 @@ namespace RalvoBex.ReportMax
             sf.Dispose();
             sf = null;
 
-            m_nBottomMargin = nV;
-            m_nTopMargin = nH;
+            m_nBottomMargin = nSavedBottomMargin;
+            m_nTopMargin = nSavedTopMargin;
         }
     }
 }
