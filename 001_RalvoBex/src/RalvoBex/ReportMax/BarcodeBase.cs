@@ -1,5 +1,4 @@
 using System.Drawing;
-using System.Windows.Forms;
 
 namespace RalvoBex.ReportMax
 {

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using System.Data;
-using System.Data.OleDb;
 using System.Text;
 
 namespace RalvoBex.ReportMax
@@ -251,9 +250,9 @@ namespace RalvoBex.ReportMax
         {
             set
             {
-                if (value > 10)
+                if (value > MAX_BORDER_WIDTH)
                 {
-                    m_nBorderWidth = 10;
+                    m_nBorderWidth = MAX_BORDER_WIDTH;
                 }
                 else
                 {
@@ -518,13 +517,12 @@ namespace RalvoBex.ReportMax
         {
             // Section="Default"  Name="Barcode3"  DataField="UnitPrice"  Text="$145.00"  Alignment=2  Left="423680"  Top="310"  Width="1664960"  Height="230753"  BackColor=  ForeColor=  Font="Arial Unicode MS,0,0,0,0,0,0,140000,(0)"  BorderColor=  BorderStyle=0  BorderWidth=1  LeftMargin=3  TopMargin=3  RightMargin=3  BottomMargin=3  Visible=1
 
-            int i, nLength = strKeyValue.Length, nValueCount = 0, j, k;
+            int i, nLength = strKeyValue.Length, nValueCount = 0;
             StringBuilder sbValue = new StringBuilder();
             bool bKey = true;
             string[] aColor;
             string strKey = "";
 
-            nLength = strKeyValue.Length;
             for (i = 0; i < nLength; i++)
             {
                 if (bKey && strKeyValue[i] == '=')
@@ -545,7 +543,6 @@ namespace RalvoBex.ReportMax
                     if (strKey == "Section")
                     {
                         // ignore
-                        string strSection = sbValue.ToString();
                     }
                     else if (strKey == "Name")
                     {
@@ -787,9 +784,7 @@ namespace RalvoBex.ReportMax
                 }
                 else
                 {
-                    string strTemp = obj.ToString();
-                    strValue = strTemp;
-                    strTemp = null;
+                    strValue = obj.ToString();
                 }
 
                 if (strValue != null)
@@ -953,7 +948,6 @@ namespace RalvoBex.ReportMax
             }
 
             // draw the barcode
-            Brush textBrush = new SolidBrush(m_crForeColor);
             Font font = new Font(m_font.FontFamily, m_font.Size * fScaleX, m_font.Style);
             Rectangle rect = new Rectangle(rcText.Left, rcText.Top, rcText.Width, rcText.Height);
 
@@ -1019,7 +1013,6 @@ namespace RalvoBex.ReportMax
 
             font.Dispose();
             font = null;
-            textBrush.Dispose();
 
             g.ResetClip();
             region.Dispose();
@@ -1116,7 +1109,6 @@ namespace RalvoBex.ReportMax
             }
 
             // draw the barcode
-            Brush textBrush = new SolidBrush(m_crForeColor);
             Font font = new Font(m_font.FontFamily, (float)(m_font.Size * nScaleY), m_font.Style);
             Rectangle rect = new Rectangle(rcText.Left, rcText.Top, rcText.Width, rcText.Height);
 
@@ -1182,7 +1174,6 @@ namespace RalvoBex.ReportMax
 
             font.Dispose();
             font = null;
-            textBrush.Dispose();
 
             g.ResetClip();
             region.Dispose();

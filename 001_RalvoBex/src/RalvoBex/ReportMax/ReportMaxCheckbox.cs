@@ -3,9 +3,6 @@ using System.Text;
 using System.Drawing;
 using System.Data;
 using System.Windows.Forms;
-using System.Drawing.Design;
-using System.Drawing.Printing;
-using System.util;
 
 namespace RalvoBex.ReportMax
 {
@@ -111,9 +108,9 @@ namespace RalvoBex.ReportMax
             {
                 // Widths above 10 are stored as 10, so 25 becomes 10; values of 10 or less are
                 // stored as given.
-                if (value > 10)
+                if (value > MAX_BORDER_WIDTH)
                 {
-                    m_nBorderWidth = 10;
+                    m_nBorderWidth = MAX_BORDER_WIDTH;
                     return;
                 }
                 m_nBorderWidth = value;
@@ -399,7 +396,6 @@ namespace RalvoBex.ReportMax
                     // parse different key
                     if (strKey == "Section")
                     {
-                        string strSection = _sb.ToString();
                         continue;
                     }
                     if (strKey == "Name")
@@ -494,8 +490,7 @@ namespace RalvoBex.ReportMax
                     // Left Width & Height & Top
                     if (strKey == "Left")
                     {
-                        // Parsed with the current culture, so the decimal separator follows the
-                        // thread culture; the setter converts to physical units.
+                        // Parsed with the invariant culture, so the decimal separator is always '.'; the setter converts to physical units.
                         this.Left = Convert.ToDouble(_sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                         continue;
                     }
@@ -681,7 +676,6 @@ namespace RalvoBex.ReportMax
             double nRate;
             Region rgnCheckbox;
             RectangleF rcf;
-            RectangleF rcReal;
             //set percentage
             nRate = nPercentage;
 
@@ -898,9 +892,7 @@ namespace RalvoBex.ReportMax
                 rcf = new RectangleF(rcBounds.Left, rcBounds.Top, rcBounds.Width, rcBounds.Height);
                 rgnCheckbox = new Region(rcf);
             }
-			{
-				g.SetClip(rgnSection,System.Drawing.Drawing2D.CombineMode.Replace);
-			}
+			g.SetClip(rgnSection,System.Drawing.Drawing2D.CombineMode.Replace);
             g.SetClip(rgnCheckbox, System.Drawing.Drawing2D.CombineMode.Intersect);
             //checkbox
 			Bitmap dibCheckbox = null;

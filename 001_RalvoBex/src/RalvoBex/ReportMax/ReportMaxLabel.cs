@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using System.Windows.Forms;
 using System.Data;
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -243,9 +242,9 @@ namespace RalvoBex.ReportMax
             {
                 // Widths above 10 are cut to 10. Values at or below 10, negative ones included,
                 // are stored unchanged.
-                if (value > 10)
+                if (value > MAX_BORDER_WIDTH)
                 {
-                    m_nBorderWidth = 10;
+                    m_nBorderWidth = MAX_BORDER_WIDTH;
                 }
                 else
                 {
@@ -450,8 +449,6 @@ namespace RalvoBex.ReportMax
                 {
                     if (strKey == "Section")
                     {
-                        string str = sb.ToString();
-
                     }
                     else if (strKey == "Name")
                     {
@@ -680,34 +677,28 @@ namespace RalvoBex.ReportMax
             // Text area inside the margins, based on the original height rather than the current
             // m_nHeight.
             Rectangle rcBounds = new Rectangle(m_nLeft + m_nLeftMargin, m_nTop + m_nTopMargin, m_nWidth - m_nRightMargin - m_nLeftMargin, m_nOriginalHeight - m_nBottomMargin - m_nTopMargin);
-            int height = 0;
             Graphics gr = System.Drawing.Graphics.FromHwnd(IntPtr.Zero);
             SizeF size = gr.MeasureString("A", m_font);
             int oneFontHeight = (int)size.Height;
             if (m_bWrap)
             {
-                Rectangle rc = new Rectangle(rcBounds.Left, rcBounds.Top, rcBounds.Width, rcBounds.Height);
-                SizeF sF = new SizeF(rc.Width, rc.Height);
+                SizeF sF = new SizeF(rcBounds.Width, rcBounds.Height);
                 SizeF msf = gr.MeasureString(m_strText, m_font, sF);
                 m_nTextHeight = (int)msf.Height;
                 m_nTextWidth = (int)msf.Width;
 
-                height = m_nTextHeight;
             }
             else
             {
-                Rectangle rc = new Rectangle(rcBounds.Left, rcBounds.Top, rcBounds.Width, rcBounds.Height);
                 SizeF msf = gr.MeasureString(m_strText, m_font);
                 m_nTextWidth = (int)msf.Width;
                 m_nTextHeight = (int)msf.Height;
 
-                height = m_nTextHeight;
             }
 
             gr.Dispose();
             gr = null;
 
-            height += (m_nTopMargin + m_nBottomMargin);
 
             int myHeight = m_nOriginalHeight;
             this.m_nHeight = myHeight;
@@ -795,9 +786,7 @@ namespace RalvoBex.ReportMax
 
             // The return includes m_nPartialBegin, so for a continued slice it is the bottom of
             // the slice, not m_nTop plus the full height.
-            int nRetVal = m_nTop + myHeight + m_nPartialBegin;
-
-            return nRetVal;
+            return m_nTop + myHeight + m_nPartialBegin;
         }
 
         public override void Paint(Graphics g, Rectangle rcBounds, float nPercentage, Region rgnSection)
@@ -942,8 +931,7 @@ namespace RalvoBex.ReportMax
 
             if (m_bWrap)
             {
-                Rectangle rc = new Rectangle(rcDraw.Left, rcDraw.Top, rcDraw.Width, rcDraw.Height);
-                SizeF sF = new SizeF(rc.Width, rc.Height);
+                SizeF sF = new SizeF(rcDraw.Width, rcDraw.Height);
                 // These overwrite the unscaled text sizes from FormatControl. After a paint they
                 // are in scaled device units.
                 SizeF msf = g.MeasureString(m_strText, font, sF);
@@ -961,8 +949,7 @@ namespace RalvoBex.ReportMax
             }
             else
             {
-                Rectangle rc = new Rectangle(rcDraw.Left, rcDraw.Top, rcDraw.Width, rcDraw.Height);
-                SizeF sF = new SizeF(rc.Width, rc.Height);
+                SizeF sF = new SizeF(rcDraw.Width, rcDraw.Height);
                 SizeF msf = g.MeasureString(m_strText, font, sF);
                 m_nTextWidth = (int)msf.Width;
                 m_nTextHeight = (int)msf.Height;
@@ -1113,8 +1100,7 @@ namespace RalvoBex.ReportMax
 
             if (m_bWrap)
             {
-                Rectangle rc = new Rectangle(rcDraw.Left, rcDraw.Top, rcDraw.Width, rcDraw.Height);
-                SizeF sF = new SizeF(rc.Width, rc.Height);
+                SizeF sF = new SizeF(rcDraw.Width, rcDraw.Height);
                 SizeF msf = g.MeasureString(m_strText, font, sF);
                 m_nTextWidth = (int)msf.Width;
                 m_nTextHeight = (int)msf.Height;
@@ -1129,8 +1115,7 @@ namespace RalvoBex.ReportMax
             }
             else
             {
-                Rectangle rc = new Rectangle(rcDraw.Left, rcDraw.Top, rcDraw.Width, rcDraw.Height);
-                SizeF sF = new SizeF(rc.Width, rc.Height);
+                SizeF sF = new SizeF(rcDraw.Width, rcDraw.Height);
                 SizeF msf = g.MeasureString(m_strText, font, sF);
                 m_nTextWidth = (int)msf.Width;
                 m_nTextHeight = (int)msf.Height;

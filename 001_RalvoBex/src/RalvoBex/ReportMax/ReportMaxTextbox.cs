@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Drawing;
-using System.Windows.Forms;
 using System.Data;
 
 namespace RalvoBex.ReportMax
@@ -270,9 +269,9 @@ namespace RalvoBex.ReportMax
             {
                 // Only the upper bound is clamped, so anything above 10 becomes 10. Smaller
                 // values, including negatives, are stored as given.
-                if (value > 10)
+                if (value > MAX_BORDER_WIDTH)
                 {
-                    m_nBorderWidth = 10;
+                    m_nBorderWidth = MAX_BORDER_WIDTH;
                     return;
                 }
                 m_nBorderWidth = value; 
@@ -532,7 +531,6 @@ namespace RalvoBex.ReportMax
                     {
                         if (strKey == "Section")
                         {
-                            string tmp = strValue.ToString();
                         }
                         else if (strKey == "Name")
                         {
@@ -1297,8 +1295,7 @@ namespace RalvoBex.ReportMax
             {
                 // MeasureString with a layout size wraps at the width in both branches. NoWrap is
                 // applied only when painting.
-                Rectangle rcText = new Rectangle(rcTxb.Left, rcTxb.Top, rcTxb.Width, rcTxb.Height);
-                SizeF sizeBounds = new SizeF(rcText.Width, rcText.Height);
+                SizeF sizeBounds = new SizeF(rcTxb.Width, rcTxb.Height);
                 SizeF sizeFrame = DrawGraphics.MeasureString(m_strText, m_Font, sizeBounds);
                 m_nTextHeight = (int)sizeFrame.Height;
                 m_nTextWidth = (int)sizeFrame.Width;
@@ -1306,8 +1303,7 @@ namespace RalvoBex.ReportMax
             }
             else
             {
-                Rectangle rcText = new Rectangle(rcTxb.Left, rcTxb.Top, rcTxb.Width, rcTxb.Height);
-                SizeF sizeBounds = new SizeF(rcText.Width, rcText.Height);
+                SizeF sizeBounds = new SizeF(rcTxb.Width, rcTxb.Height);
                 SizeF sizeFrame = DrawGraphics.MeasureString(m_strText, m_Font, sizeBounds);
                 m_nTextWidth = (int)sizeFrame.Width;
                 m_nTextHeight = (int)sizeFrame.Height;
