@@ -969,13 +969,13 @@ namespace RalvoBex.ReportMax
         /// </summary>
         public void ProcessKeyValueScript(string lpKeyValue)
         {
-            int nOffset = lpKeyValue.Length;
+            int nLength = lpKeyValue.Length;
             string strBuffer = "";
             int nCounter = 0;
             bool bFirst = true;
             string strKeyBuffer = "";
 
-            for (int iTmp = 0; iTmp < nOffset; iTmp++)
+            for (int iTmp = 0; iTmp < nLength; iTmp++)
             {
                 if (bFirst && lpKeyValue[iTmp] == '=')
                 {

@@ -41,9 +41,9 @@ namespace RalvoBex.ReportMax
             get 
             {
                 Graphics graph = Graphics.FromHwnd(IntPtr.Zero);
-                double nWidth = PhysicalToLogicalPoint(graph,m_nLeft);
+                double nLeft = PhysicalToLogicalPoint(graph,m_nLeft);
                 graph.Dispose();
-                return nWidth;
+                return nLeft;
             }
             set 
             {
@@ -58,9 +58,9 @@ namespace RalvoBex.ReportMax
             get 
             {
                 Graphics graph = Graphics.FromHwnd(IntPtr.Zero);
-                double nLeft = PhysicalToLogicalPoint(graph,m_nTop);
+                double nTop = PhysicalToLogicalPoint(graph,m_nTop);
                 graph.Dispose();
-                return nLeft;
+                return nTop;
             }
             set 
             {
@@ -75,9 +75,9 @@ namespace RalvoBex.ReportMax
             get 
             {
                 Graphics graph = Graphics.FromHwnd(IntPtr.Zero);
-                double nTop = PhysicalToLogicalPoint(graph,m_nWidth);
+                double nWidth = PhysicalToLogicalPoint(graph,m_nWidth);
                 graph.Dispose();
-                return nTop;
+                return nWidth;
             }
             set 
             {
@@ -271,7 +271,7 @@ namespace RalvoBex.ReportMax
         {
             int nLen = strScript.Length;
             String strKeyValue = "";
-            int nNumQuot = 0;
+            int nKeyLen = 0;
             bool bQuot = true;
 
             for (int i= 11;i<nLen;i++)
@@ -280,23 +280,23 @@ namespace RalvoBex.ReportMax
 				{
 						strKeyValue = strKeyValue + strScript[i];
 						ProcessKeyValueScript(strKeyValue);
-						nNumQuot = 0;
+						nKeyLen = 0;
 						strKeyValue = "";
 						bQuot = true ;
 				}
 				else if ( (bQuot == true) && (strScript[i] == '"'))
 				{
                         strKeyValue = strKeyValue + strScript[i];
-						nNumQuot ++;
+						nKeyLen ++;
 						bQuot = false;
 				}
-				else if ( (nNumQuot == 0) && (strScript[i] == ' '))
+				else if ( (nKeyLen == 0) && (strScript[i] == ' '))
 				{
 				}
 				else
 				{
                         strKeyValue = strKeyValue + strScript[i];
-						nNumQuot ++;
+						nKeyLen ++;
 				}				
 			}
 			strKeyValue = null;
@@ -456,38 +456,38 @@ namespace RalvoBex.ReportMax
             if (strRecordSource != "")
             {
                 String strTemp = "";
-                int nLen = strRecordSource.IndexOf("parent.");
-                int nLen2 = 0;
+                int nParentPos = strRecordSource.IndexOf("parent.");
+                int nCopyFrom = 0;
 
-                if (nLen > -1)
+                if (nParentPos > -1)
                 {
-                    while (nLen > -1)
+                    while (nParentPos > -1)
                     {
-                        strTemp = strTemp + strRecordSource.Substring(nLen2,nLen-nLen2) ;
-                        nLen += "parent.".Length;
+                        strTemp = strTemp + strRecordSource.Substring(nCopyFrom,nParentPos-nCopyFrom) ;
+                        nParentPos += "parent.".Length;
 
-                        String strTemp1 = "";
-                        int nTemp = 0;
-                        for (int i=nLen;i<strRecordSource.Length;i++)
+                        String strFieldName = "";
+                        int nFieldLen = 0;
+                        for (int i=nParentPos;i<strRecordSource.Length;i++)
                         {
                             if (!Char.IsLetterOrDigit(strRecordSource[i]))
                             {
                                 break;
                             }
 
-                            strTemp1 = strTemp1 + strRecordSource[i];
-                            nTemp ++;
+                            strFieldName = strFieldName + strRecordSource[i];
+                            nFieldLen ++;
                         }
 
-                        if(strTemp1 != "")
+                        if(strFieldName != "")
                         {
                             Object vValue = null;
 
                             try
                             {
-                                if (row.Table.Columns.IndexOf(strTemp1) > -1)
+                                if (row.Table.Columns.IndexOf(strFieldName) > -1)
                                 {
-                                    vValue = row[strTemp1];
+                                    vValue = row[strFieldName];
                                 }
                             }
                             catch 
@@ -511,13 +511,13 @@ namespace RalvoBex.ReportMax
                             }
                         }
 
-                        nLen2 = nLen + nTemp;
-                        nLen = strRecordSource.IndexOf("parent.",nLen2);
+                        nCopyFrom = nParentPos + nFieldLen;
+                        nParentPos = strRecordSource.IndexOf("parent.",nCopyFrom);
                     }
 
-                    if (nLen2 > -1)
+                    if (nCopyFrom > -1)
                     {
-                        strTemp = strTemp + strRecordSource.Substring(nLen2);
+                        strTemp = strTemp + strRecordSource.Substring(nCopyFrom);
                     }
                    strRecordSource = strTemp;
                 }
@@ -1091,16 +1091,16 @@ namespace RalvoBex.ReportMax
 
 										if (vValue != null)
 										{    
-											String strTotalSum = vValue.ToString();
+											String strValue = vValue.ToString();
 
 											double dblTemp;
-											if ((Double.TryParse(strTotalSum,out dblTemp)) == false)
+											if ((Double.TryParse(strValue,out dblTemp)) == false)
 											{
 												dblTemp = 0.0;
 											}
 												
                                             textbox.m_nTotalSum = textbox.m_nTotalSum + dblTemp;
-											strTotalSum = null;
+											strValue = null;
 										}
 
 									}
