@@ -170,7 +170,7 @@ namespace RalvoBex.ReportMax
                     }
                 }
             }
-            sb = null; ;
+            sb = null;
         }
 
         //////////////////////////////////////

@@ -97,7 +97,6 @@ namespace RalvoBex.ReportMax
                 int nAvailHeight            = viewer.m_nAvailHeight - nTop;
                 if (nAvailHeight >= nNewHeight)
                 {
-                    nHeight                 = nNewHeight;
                     m_bPartial              = false;
                     m_nPartialBegin         = 0;
                     m_nPartialEnd           = 0;

@@ -41,10 +41,9 @@ namespace RalvoBex.ReportMax
                 Int16 nWidth = value;
                 // Widths above 10 are clamped to 10; zero and negative values pass through
                 // unchanged.
-                if (nWidth > 10)
+                if (nWidth > MAX_BORDER_WIDTH)
                 {
-                    // hardcoded max width
-                    m_nBorderWidth = nWidth = 10;
+                    m_nBorderWidth = nWidth = MAX_BORDER_WIDTH;
                 }
                 m_nBorderWidth = nWidth;
             }
@@ -176,7 +175,6 @@ namespace RalvoBex.ReportMax
                 {
                     if (strKey == "Section")
                     {
-                        string strTmp = sb.ToString();
                     }
                     else
                         if (strKey == "Name")
@@ -345,8 +343,7 @@ namespace RalvoBex.ReportMax
                     nOutsideY = m_nTop + nHeightAvailInCurrentSection;
                 }
             }
-            int nOut = nOutsideY;
-            return nOut;
+            return nOutsideY;
         }
         /// <summary>
         /// The screen draws the line the way the printer does, with the zoom as the scale.

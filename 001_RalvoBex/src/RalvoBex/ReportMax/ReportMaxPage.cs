@@ -32,7 +32,7 @@ namespace RalvoBex.ReportMax
         public int m_nBorderBottomMargin = 30;
         public Bitmap m_Image = null;
         public bool m_bInsideFrame;
-        public rmImageStyle m_nImageStyle = 0;
+        public rmImageStyle m_nImageStyle = rmImageStyle.rmImageStyleCentered;
         public int m_nLeft;
         public int m_nTop = 0;
         public bool m_bTranslucent = false;
@@ -128,10 +128,9 @@ namespace RalvoBex.ReportMax
             {
                 IntPtr hwnd;
 
-                int x = m_nWidth;
                 List<System.Drawing.PointF> arrPt = new List<System.Drawing.PointF>();
 
-                arrPt.Add(new Point(x, 0));
+                arrPt.Add(new Point(m_nWidth, 0));
                 // A zero handle gives a Graphics for the screen, so every conversion follows the
                 // screen resolution in effect when the property is used.
                 hwnd = new IntPtr();
@@ -561,7 +560,7 @@ namespace RalvoBex.ReportMax
                 Graphics g = Graphics.FromHwnd(hwnd);
                 double ret;
                 ret = PhysicalToLogicalPoint(g, m_nLeftMargin);
-                g.Dispose(); // / close the device context
+                g.Dispose(); // close the device context
                 g = null;
                 return ret;
             }
@@ -587,7 +586,7 @@ namespace RalvoBex.ReportMax
                 Graphics g = Graphics.FromHwnd(hwnd);
                 double ret;
                 ret = PhysicalToLogicalPoint(g, m_nTopMargin);
-                g.Dispose(); // / close the device context
+                g.Dispose(); // close the device context
                 g = null;
                 return ret;
             }
@@ -613,7 +612,7 @@ namespace RalvoBex.ReportMax
                 Graphics g = Graphics.FromHwnd(hwnd);
                 double ret;
                 ret = PhysicalToLogicalPoint(g, m_nRightMargin);
-                g.Dispose(); // / close the device context
+                g.Dispose(); // close the device context
                 g = null;
                 return ret;
             }
@@ -639,7 +638,7 @@ namespace RalvoBex.ReportMax
                 Graphics g = Graphics.FromHwnd(hwnd);
                 double ret;
                 ret = PhysicalToLogicalPoint(g, m_nBottomMargin);
-                g.Dispose(); // / close the device context
+                g.Dispose(); // close the device context
                 g = null;
                 return ret;
             }
@@ -1139,7 +1138,7 @@ namespace RalvoBex.ReportMax
                 }
                 else
                 {
-                    strBuffer = strBuffer + lpKeyValue.ToCharArray()[iTmp];
+                    strBuffer = strBuffer + lpKeyValue[iTmp];
                     nCounter++;
                 }
             }

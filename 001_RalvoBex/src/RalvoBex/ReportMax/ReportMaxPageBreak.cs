@@ -161,13 +161,11 @@ namespace RalvoBex.ReportMax
 		public override void Paint(Graphics g, Rectangle rcBounds, float nPercentage, Region rgnSection)
 			{		
 			// A page break draws nothing on screen or in print.
-			;
 			}
 
 		// Print method
 		public override void Print(UserControl uc, Graphics g, Rectangle rcBounds, double nScaleX, double nScaleY, Region rgnSection)
 			{
-			;
 			}
 		}
 

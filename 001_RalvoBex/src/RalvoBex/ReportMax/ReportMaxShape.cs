@@ -28,8 +28,8 @@ namespace RalvoBex.ReportMax
 			{return m_nBorderWidth;}
 			set
 			{
-				if(value > 10)
-					m_nBorderWidth = 10;
+				if(value > MAX_BORDER_WIDTH)
+					m_nBorderWidth = MAX_BORDER_WIDTH;
 				else
 					m_nBorderWidth = value ;
 			}
@@ -162,7 +162,7 @@ namespace RalvoBex.ReportMax
 			{
 				// A closing quote ends the pair. For example, ` Width="40"` is passed on as
 				// `Width="40"`. Text after the last closing quote is dropped.
-				if(bFindKey==false && strScript[i] == 34/*"*/)
+				if(bFindKey==false && strScript[i] == '"')
 				{
 					// key =" value "
 					sb.Append(strScript[i]);
@@ -172,7 +172,7 @@ namespace RalvoBex.ReportMax
 					bFindKey = true ;
 					nCount = 0 ;
 				}
-				else if(bFindKey==true && strScript[i] == 34/*"*/)
+				else if(bFindKey==true && strScript[i] == '"')
 				{
 					// key ="# value "
 					sb.Append(strScript[i]);
@@ -183,7 +183,7 @@ namespace RalvoBex.ReportMax
 				{
 					// Spaces are dropped only before a pair's first character, so spaces inside
 					// values survive.
-					if(nCount == 0 && strScript[i] == 32)
+					if(nCount == 0 && strScript[i] == ' ')
 						continue ;
 					sb.Append(strScript[i]);
 					nCount++ ;
@@ -204,23 +204,22 @@ namespace RalvoBex.ReportMax
 			{
 				// The key is the text before the first '='. The opening quote after it is skipped
 				// so that it does not end the value.
-				if(bFindKey==true && strKeyValue[i] == 61/*=*/)
+				if(bFindKey==true && strKeyValue[i] == '=')
 				{
 					strKey = sb.ToString();
 					bFindKey = false ;
-					if(strKeyValue[i + 1] == 34)
+					if(strKeyValue[i + 1] == '"')
 						i++;
 					nCount = 0 ;
 					sb = null ;
 					sb = new System.Text.StringBuilder() ;
 				}
-				else if(bFindKey==false && strKeyValue[i] == 34)
+				else if(bFindKey==false && strKeyValue[i] == '"')
 				{
 					// Finish
 					if(strKey == "Section")
 					{
 						// The section name is read but not stored.
-						String strSectionName = sb.ToString();
 					}
 					else if(strKey == "Name"){m_strName = sb.ToString();}
 					else if(strKey == "Buddy"){Buddy = sb.ToString();}
@@ -324,7 +323,7 @@ namespace RalvoBex.ReportMax
 		// Painting phase
 		public override void Paint(Graphics g,Rectangle rcBounds,float nPercentage,Region rgnSection)
 		{
-			double scaleY = (double)nPercentage ; // don't use m_dbViewerHeight,because ChartViewer height ruins the report.
+			double scaleY = (double)nPercentage ;
 			if(m_bVisible==false)
 				return ;
 			// A partial slice with no height draws nothing.

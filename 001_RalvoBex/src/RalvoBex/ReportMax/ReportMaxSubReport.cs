@@ -160,7 +160,7 @@ namespace RalvoBex.ReportMax
             }
             catch (Exception)
             {
-                return -2;
+                return (int)rmDataStatus.rmFileError;
             }
 
             if (reader != null)
@@ -178,12 +178,12 @@ namespace RalvoBex.ReportMax
         {
             if (strScript.IndexOf("<?xml version=\"1.0\" encoding=\"unicode\"?>\r\n", 0) != 0 )
             {
-                return -1;
+                return (int)rmDataStatus.rmInvalidRMFile;
             }
 
             if (strScript.IndexOf("<REPORTMAX ") == -1)
             {
-                return -1;
+                return (int)rmDataStatus.rmInvalidRMFile;
             }
 
             //skip the first two lines
@@ -197,12 +197,11 @@ namespace RalvoBex.ReportMax
                 }
                 else
                 {
-                    return -1;
+                    return (int)rmDataStatus.rmInvalidRMFile;
                 }
             }
 
             int nBegin = 0, nEnd = 0;
-	        bool bFirst = true;
             int nCurrentPage = 0;
        	    String strTemp = "";
 
@@ -213,15 +212,9 @@ namespace RalvoBex.ReportMax
 
                 if ( (nBegin == -1) || (nEnd == -1))
                 {
-                    if (bFirst)
-                    {
-                        break;
-                    }
-
                     break;
                 }
 
-		        bFirst = false;
 		        strTemp = strScript.Substring(nBegin,nEnd - nBegin + 8);
        	
 
@@ -250,10 +243,6 @@ namespace RalvoBex.ReportMax
         {
             if ((m_bOriginal) && (m_FilePage != null))
             {
-                for (int i=0;i<m_FilePage.m_aSections.Count;i++)
-                {
-                    ReportMaxSection section = m_FilePage.m_aSections[i];
-                }
                 m_FilePage.m_aSections.Clear();
             }
 
@@ -301,7 +290,7 @@ namespace RalvoBex.ReportMax
 			}
 			strKeyValue = null;
 
-			if (m_nReportType == (int) rmSubReportType.rmNamed)
+			if (m_nReportType == rmSubReportType.rmNamed)
 			{
 				if (m_strReportFile != "")
 				{
@@ -593,15 +582,13 @@ namespace RalvoBex.ReportMax
 							AddReportHeader(viewer,m_PrintPage, section , null );
 							break;
 						case rmSectionType.rmGroupHeader:
-                            String strGroupName0 = section.Name;;
-							AddGroupHeader(viewer,m_PrintPage, section , null,strGroupName0);
+							AddGroupHeader(viewer,m_PrintPage, section , null,section.Name);
 							break;
 						case rmSectionType.rmDetail:
 							AddDetail(viewer,m_PrintPage, section , null );
 							break;
 						case rmSectionType.rmGroupFooter:
-                            String strGroupName1 = section.Name;
-							AddGroupFooter(viewer,m_PrintPage, section , null,strGroupName1);
+							AddGroupFooter(viewer,m_PrintPage, section , null,section.Name);
 							break;
 						case rmSectionType.rmReportFooter:
 							AddReportFooter(viewer,m_PrintPage, section , null );
@@ -847,7 +834,6 @@ namespace RalvoBex.ReportMax
 
                 if (nAvailHeight >= nWholeRemainingHeight)
                 {
-					nHeight = nWholeRemainingHeight;
 					m_bPartial = false;
                     m_nPartialBegin = 0;
                     m_nPartialEnd = 0;

@@ -42,7 +42,7 @@ namespace RalvoBex.ReportMax
 		internal string m_strBuddy = "";
 
 		// Control properties
-		public short BorderWidth { get { return m_nBorderWidth; } set { if(value > 10) m_nBorderWidth = 10; else m_nBorderWidth = value; } }
+		public short BorderWidth { get { return m_nBorderWidth; } set { if(value > MAX_BORDER_WIDTH) m_nBorderWidth = MAX_BORDER_WIDTH; else m_nBorderWidth = value; } }
 		public short ColCount { get { return m_sColCount; } set { m_sColCount = value; } }
 		public short RowCount { get { return m_sRowCount; } set { m_sRowCount = value; } }
 		public Color BorderColor { get { return m_crBorderColor; } set { m_crBorderColor = value; } }
@@ -655,5 +655,5 @@ namespace RalvoBex.ReportMax
 			rgnPartialShow = null;
 			}
 		}
-	};
+	}
 }
