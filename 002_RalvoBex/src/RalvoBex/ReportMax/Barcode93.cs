@@ -159,12 +159,12 @@ namespace RalvoBex.ReportMax
         }
         private int P_GetCheckDigits(int nIndex, string pszCode)
         {
-            int i, iLoop, iValue;
+            int i, iSum, iWeight;
             int iFirst, iSecond;
             iFirst = 0;
             iSecond = 0;
-            iValue = 1;
-            iLoop = 0;
+            iWeight = 1;
+            iSum = 0;
             int l = pszCode.Length;
             i = l - 1;
             while (i > -1)
@@ -172,52 +172,52 @@ namespace RalvoBex.ReportMax
                 P_AscIItoCode93Sequence(pszCode[i], ref iFirst, ref iSecond);
                 if (iSecond != -1)
                 {
-                    iLoop += iValue * iSecond;
-                    iValue++;
-                    if (iValue > 20)
+                    iSum += iWeight * iSecond;
+                    iWeight++;
+                    if (iWeight > 20)
                     {
-                        iValue = 1;
+                        iWeight = 1;
                     }
                 }
-                iLoop += iValue * iFirst;
-                iValue++;
-                if (iValue > 20)
+                iSum += iWeight * iFirst;
+                iWeight++;
+                if (iWeight > 20)
                 {
-                    iValue = 1;
+                    iWeight = 1;
                 }
 
                 i--;
             }
-            nIndex = P_GetBarSpace93(nIndex, iLoop % 47);
+            nIndex = P_GetBarSpace93(nIndex, iSum % 47);
             if (nIndex == 0)
                 return 0;
 
             // 번들링 K
             //---
-            iValue = 2;
-            iLoop = iLoop % 47;
+            iWeight = 2;
+            iSum = iSum % 47;
             i = l - 1;
             while (i > -1)
             {
                 P_AscIItoCode93Sequence(pszCode[i], ref iFirst, ref iSecond);
                 if (iSecond != -1)
                 {
-                    iLoop += iValue * iSecond;
-                    iValue++;
-                    if (iValue > 15)
+                    iSum += iWeight * iSecond;
+                    iWeight++;
+                    if (iWeight > 15)
                     {
-                        iValue = 1;
+                        iWeight = 1;
                     }
                 }
-                iLoop += iValue * iFirst;
-                iValue++;
-                if (iValue > 15)
+                iSum += iWeight * iFirst;
+                iWeight++;
+                if (iWeight > 15)
                 {
-                    iValue = 1;
+                    iWeight = 1;
                 }
                 i--;
             }
-            nIndex = P_GetBarSpace93(nIndex, iLoop % 47);
+            nIndex = P_GetBarSpace93(nIndex, iSum % 47);
             if (nIndex == 0)
                 return 0;
 
