@@ -34,7 +34,7 @@ namespace RalvoBex.ReportMax
                 iLastIndex = iIndex;
             }
             //得到长度，记录在i_LenBuf
-            i_LenBuf = (iIndex - 0);
+            i_LenBuf = iIndex;
             code = null;
             return true;
         }
@@ -145,12 +145,11 @@ namespace RalvoBex.ReportMax
            };
 
             int i = 0, iLoopCount = 0;
-            IntString[] pt = as_ISTable;
             IntString its;
             iLoopCount = 44;
             for (i = 0; i < iLoopCount; i++)
             {
-                its = pt[i];
+                its = as_ISTable[i];
                 if (its.ch == ch)
                 {
                     for (int j = 0; j < 10; j++)

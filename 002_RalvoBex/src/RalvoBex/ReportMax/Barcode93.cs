@@ -28,7 +28,6 @@ namespace RalvoBex.ReportMax
             Clear();
 
             int iLen = pszCode.Length;
-            int i = 0;
             int k = 0;
 
             // Start *
@@ -71,7 +70,7 @@ namespace RalvoBex.ReportMax
             if (k == 0)
                 return false;
 
-            i_LenBuf = k - i;
+            i_LenBuf = k;
 
             return true;
         }

@@ -1491,9 +1491,8 @@ namespace RalvoBex.ReportMax
 
 				value = key.GetValue(valueName).ToString();
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
-				string msgTest = e.Message;
 			}
 		}
 	}

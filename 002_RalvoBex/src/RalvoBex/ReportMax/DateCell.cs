@@ -22,10 +22,7 @@ namespace RalvoBex.ReportMax
 
            CellValue cellValue = new CellValue();
 
-           double date1 = dateTime.ToOADate();
-           string s1 = date1.ToString(CultureInfo.InvariantCulture);
-
-           cellValue.Text = s1;
+           cellValue.Text = dateTime.ToOADate().ToString(CultureInfo.InvariantCulture);
 
            CellValue = cellValue;
        }

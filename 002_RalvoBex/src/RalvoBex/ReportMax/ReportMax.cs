@@ -1,12 +1,4 @@
 using System.Collections.Generic;
-using System.Management;
-using System.Windows.Forms;
-using System.Windows.Forms.DataVisualization.Charting;
-using System.Net.Mail;
-using System.Reflection.Emit;
-using DocumentFormat.OpenXml;
-using DocumentFormat.OpenXml.Wordprocessing;
-using DocumentFormat.OpenXml.Spreadsheet;
 using System.Data;
 
 namespace RalvoBex.ReportMax
@@ -28,7 +20,7 @@ namespace RalvoBex.ReportMax
     public delegate void SubReportLoadHandler(string strReport);
     ////-- * Event SubReportStart **
     public delegate void SubReportStartHandler(string strReport, ReportMaxPage FilePage);
-    ////-- * Event SubReportsectionFormat **
+    ////-- * Event SubReport_Detail_Format **
     public delegate void SubReportDetailFormatHandler(string strReport, ReportMaxSection Section, DataRow row);
     ////-- * Event SubReportGroupHeaderFormat *-- 
     public delegate void SubReportGroupHeaderFormatHandler(string strReport, ReportMaxSection Detail, DataRow row,
@@ -36,7 +28,7 @@ namespace RalvoBex.ReportMax
     ////-- * Event SubReportGroupFooterFormat *-- 
     public delegate void SubReportGroupFooterFormatHandler(string strReport, ReportMaxSection Detail, DataRow row,
         string strGroupName);
-    ////-- * Event SubReportFormat **
+    ////-- * Events SubReport_ReportHeader_Format, SubReport_ReportFooter_Format **
     public delegate void SubReportReportHeaderFormatHandler(string strReport, ReportMaxPage FilePage);
     public delegate void SubReportReportFooterFormatHandler(string strReport, ReportMaxPage FilePage);
 

@@ -11,7 +11,7 @@ namespace Org.BouncyCastle.Utilities.Zlib
         private const int NMAX = 5552;
 
         // The original C code loops through the buffer with the start pointer
-        // (or reference, bufIndex in this implmentation), the end pointer omitted
+        // (or reference, index in this implementation), the end pointer omitted
         // and the leftover (or remaining) data length (k).
         internal long adler32(long adler, byte[] buf, int index, int len)
         {

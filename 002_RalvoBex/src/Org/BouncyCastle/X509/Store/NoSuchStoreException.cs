@@ -3,8 +3,9 @@ using System;
 namespace Org.BouncyCastle.X509.Store
 {
     /// <summary>
-    /// Adds no state. Each constructor passes its arguments to GeneralSecurityException (the
-    /// served BouncyCastle has no X509StoreException), so handlers catching that base also catch this.
+    /// Adds no state. Each constructor passes its arguments to GeneralSecurityException
+    /// (BouncyCastle.Cryptography, which iTextSharp.LGPLv2.Core references, has no X509StoreException),
+    /// so handlers catching that base also catch this.
     /// </summary>
     internal class NoSuchStoreException
         : Org.BouncyCastle.Security.GeneralSecurityException
