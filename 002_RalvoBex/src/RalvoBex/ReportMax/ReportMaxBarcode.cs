@@ -439,25 +439,25 @@ namespace RalvoBex.ReportMax
             // Control: Label1 "Section=12 Name="Label1" LeftMargin=1 TopMargin=1 RightMargin=1 BottomMargin=1 Left=1 Top=1 Width=20 Height=5 BackColor="white" ForeColor="Black" BorderStyle="0" BorderWidth="1" BorderColor="Black" Alignment="0" Font="0 Arial 0 0 0 120 0 54(,)" TextType="0" Text="" Visible=1"
 			int nLen = strScript.Length;
 			System.Text.StringBuilder sbBuffer = new System.Text.StringBuilder();
-			bool bFirstTokenWithColon = true;
+			bool bIsKeyPart = true;
 			int nCount = 0;
 			for (int i = 9; i < nLen; i++)	// 9 : getting rid of "Control: "
 			{
 				// The second quote closes the value, so a value cannot itself contain a double
 				// quote.
-				if (!bFirstTokenWithColon && strScript[i] == '"')
+				if (!bIsKeyPart && strScript[i] == '"')
 				{
 					sbBuffer.Append(strScript[i]);
 					ProcessKeyValueScript(sbBuffer.ToString());
 					sbBuffer = null;
 					sbBuffer = new System.Text.StringBuilder();
-					bFirstTokenWithColon = true;
+					bIsKeyPart = true;
 					nCount = 0;
 				}
-				else if ((bFirstTokenWithColon) && (strScript[i] == '"'))
+				else if ((bIsKeyPart) && (strScript[i] == '"'))
 				{
 					sbBuffer.Append(strScript[i]);
-					bFirstTokenWithColon = false;
+					bIsKeyPart = false;
 					++nCount;
 				}
                 else if ((nCount == 0) && (strScript[i] == ' '))

@@ -460,13 +460,13 @@ namespace RalvoBex.ReportMax
                         {
                             fs = fs | FontStyle.Strikeout;
                         }
-                        // This local m_font hides the field. The field is set through the Font
+                        // The field is set through the Font
                         // property, which stores what Common.ReportMaxGetFontResource returns
                         // rather than this argument, and the local is disposed right after.
-                        Font m_font = new Font(strName, (float)iSize / 10000, fs, GraphicsUnit.Point);
-                        Font = m_font;
-                        m_font.Dispose();
-                        m_font = null;
+                        Font font = new Font(strName, (float)iSize / 10000, fs, GraphicsUnit.Point);
+                        Font = font;
+                        font.Dispose();
+                        font = null;
                     }
                     continue;
                 }
@@ -662,12 +662,12 @@ namespace RalvoBex.ReportMax
             // ----------------
             System.Drawing.SolidBrush brCaption = new System.Drawing.SolidBrush(m_crCaptionColor);
             // The caption font is scaled by nScaleY and made anew on each call, which is why it is
-            // disposed below. This local name hides the field.
-            System.Drawing.Font m_font = new Font(this.m_font.FontFamily, (float)(this.m_font.Size * nScaleY), this.m_font.Style);
+            // disposed below.
+            System.Drawing.Font font = new Font(this.m_font.FontFamily, (float)(this.m_font.Size * nScaleY), this.m_font.Style);
 
             rcLabel = new Rectangle(rcLabel.Left, rcLabel.Top, rcLabel.Width, rcLabel.Height);
             SizeF szCalc = new SizeF(rcLabel.Width, rcLabel.Height);
-            SizeF szActual = g.MeasureString(m_strCaption, m_font, szCalc);
+            SizeF szActual = g.MeasureString(m_strCaption, font, szCalc);
             int nTextHeight = (int)(szActual.Height);
             // m_nTextWidth keeps the caption width measured at this print scale.
             this.m_nTextWidth = (int)(szActual.Width);
@@ -690,7 +690,7 @@ namespace RalvoBex.ReportMax
                         StringFormat strFormat = new StringFormat(StringFormatFlags.DirectionRightToLeft);
                         strFormat.LineAlignment = StringAlignment.Center;
                         RectangleF rcl = new RectangleF(rcText.Left, rcText.Top, rcText.Width, rcText.Height);
-                        g.DrawString(m_strCaption, m_font, brCaption, rcl, strFormat);
+                        g.DrawString(m_strCaption, font, brCaption, rcl, strFormat);
                         strFormat.Dispose();
                     };
                 }
@@ -701,7 +701,7 @@ namespace RalvoBex.ReportMax
                         StringFormat strFormat = new StringFormat();
                         strFormat.LineAlignment = StringAlignment.Center;
                         RectangleF rcl = new RectangleF(rcText.Left, rcText.Top, rcText.Width, rcText.Height);
-                        g.DrawString(m_strCaption, m_font, brCaption, rcl, strFormat);
+                        g.DrawString(m_strCaption, font, brCaption, rcl, strFormat);
                         strFormat.Dispose();
                     };
                 }
@@ -715,7 +715,7 @@ namespace RalvoBex.ReportMax
                 StringFormat strFormat = new StringFormat(StringFormatFlags.DirectionRightToLeft);
                 strFormat.LineAlignment = StringAlignment.Center;
                 RectangleF rcl = new RectangleF(rcLabel.Left, rcLabel.Top, rcLabel.Width, rcLabel.Height);
-                g.DrawString(m_strCaption, m_font, brCaption, rcl, strFormat);
+                g.DrawString(m_strCaption, font, brCaption, rcl, strFormat);
                 strFormat.Dispose();
             }
             else
@@ -723,11 +723,11 @@ namespace RalvoBex.ReportMax
                 StringFormat strFormat = new StringFormat();
                 strFormat.LineAlignment = StringAlignment.Center;
                 RectangleF rcl = new RectangleF(rcLabel.Left, rcLabel.Top, rcLabel.Width, rcLabel.Height);
-                g.DrawString(m_strCaption, m_font, brCaption, rcl, strFormat);
+                g.DrawString(m_strCaption, font, brCaption, rcl, strFormat);
                 strFormat.Dispose();
             }                
-            m_font.Dispose();
-            m_font = null;
+            font.Dispose();
+            font = null;
             brCaption.Dispose();
             brCaption = null;
 

@@ -398,24 +398,24 @@ namespace RalvoBex.ReportMax
 
             StringBuilder sb = new StringBuilder();
 
-            bool bSpecialChar = true;
+            bool bIsKeyPart = true;
             int nCharCount = 0;
 
             for (int i = 7; i < nLength; i++)
             {
-                if ( bSpecialChar == false && strScript[i] == '\"' )
+                if ( bIsKeyPart == false && strScript[i] == '\"' )
                 {
                     sb.Append( strScript[i] );
                     ProcessKeyValueScript( sb.ToString() );
                     sb = null;
                     sb = new StringBuilder();
-                    bSpecialChar = true;
+                    bIsKeyPart = true;
                     nCharCount = 0;
                 }
-                else if (  bSpecialChar == true && strScript[i] == '\"' )
+                else if (  bIsKeyPart == true && strScript[i] == '\"' )
                 {
                     sb.Append( strScript[i] );
-                    bSpecialChar = false;
+                    bIsKeyPart = false;
                     nCharCount++;
                 }
                 else if ( !( nCharCount == 0 && strScript[i] == ' ') )

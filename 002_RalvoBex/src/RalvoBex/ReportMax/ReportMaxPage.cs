@@ -766,23 +766,23 @@ namespace RalvoBex.ReportMax
 
             m_aSections.Clear();
 
-            int nClipRectBegin = strImage.IndexOf("<SECTION ");
-            int nClipRectEnd = strImage.IndexOf("</SECTION>");
+            int nSectionBegin = strImage.IndexOf("<SECTION ");
+            int nSectionEnd = strImage.IndexOf("</SECTION>");
 
-            nClipPageEnd = nClipRectBegin;
+            nClipPageEnd = nSectionBegin;
 
             ReportMaxSection section;
-            while (nClipRectBegin > -1 && nClipRectEnd > -1)
+            while (nSectionBegin > -1 && nSectionEnd > -1)
             {
-                strSection = strImage.Substring(nClipRectBegin, nClipRectEnd - nClipRectBegin + 10);
+                strSection = strImage.Substring(nSectionBegin, nSectionEnd - nSectionBegin + 10);
                 section = new ReportMaxSection();
                 section.m_Page = this;
                 this.m_aSections.Add(section);
                 section.SetInfoScript(strSection);
 
-                nClipPageEnd = nClipRectEnd + 10;
-                nClipRectBegin = strImage.IndexOf("<SECTION ", nClipPageEnd);
-                nClipRectEnd = strImage.IndexOf("</SECTION>", nClipPageEnd);
+                nClipPageEnd = nSectionEnd + 10;
+                nSectionBegin = strImage.IndexOf("<SECTION ", nClipPageEnd);
+                nSectionEnd = strImage.IndexOf("</SECTION>", nClipPageEnd);
             }
 
             strSection = "";

@@ -809,27 +809,27 @@ namespace RalvoBex.ReportMax
                     }else if(m_nFormat != 0){
                         if(m_nFormatType == rmFormatType.rmFormatNumber)
                         {
-                            int nThousandSeparator = 0;
-                            int nDecimal = 0;
-                            int nNegativeNumberFormat = 0;
-                            int nLeadingZeroes = 0;
+                            int nNumberOfDecimals = 0;
+                            int nLeadingZero = 0;
+                            int nUseParanthesis = 0;
+                            int nGroupThousands = 0;
 
-                            Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nThousandSeparator, ref nDecimal, ref nNegativeNumberFormat, ref nLeadingZeroes);
-                            string strFormat = Common.GetNumericFormat(nThousandSeparator, nDecimal, nNegativeNumberFormat, nLeadingZeroes);
+                            Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands);
+                            string strFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                             string strTemp = String.Format(strFormat, objData);
                             strData = strTemp;
                             strFormat = null;
                             strTemp = null;
                         }else if(m_nFormatType == rmFormatType.rmFormatCurrency){
-                            int nThousandSeparator = 0;
-                            int nDecimal = 0;
-                            int nNegativeNumberFormat = 0;
-                            int nLeadingZeroes = 0;
+                            int nNumberOfDecimals = 0;
+                            int nLeadingZero = 0;
+                            int nUseParanthesis = 0;
+                            int nGroupThousands = 0;
                             string strCurrencySymbol = "";
                             bool bBefore = true;
 
-                            Common.ParseCurrencyFormat(m_nFormat, m_strCustomFormat, ref nThousandSeparator, ref nDecimal, ref nNegativeNumberFormat, ref nLeadingZeroes, ref strCurrencySymbol, ref bBefore);
-                            string strFormat = Common.GetNumericFormat(nThousandSeparator, nDecimal, nNegativeNumberFormat, nLeadingZeroes);
+                            Common.ParseCurrencyFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands, ref strCurrencySymbol, ref bBefore);
+                            string strFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                             string strTemp = String.Format(strFormat, objData);
 
                             if(bBefore == true)
@@ -870,13 +870,13 @@ namespace RalvoBex.ReportMax
                         {
                             if(m_nFormatType == rmFormatType.rmFormatNumber)
                             {
-                                int nThousandSeparator = 0;
-                                int nDecimal = 0;
-                                int nNegativeNumberFormat = 0;
-                                int nLeadingZeroes = 0;
+                                int nNumberOfDecimals = 0;
+                                int nLeadingZero = 0;
+                                int nUseParanthesis = 0;
+                                int nGroupThousands = 0;
 
-                                Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nThousandSeparator, ref nDecimal, ref nNegativeNumberFormat, ref nLeadingZeroes);
-                                string strFormat = Common.GetNumericFormat(nThousandSeparator, nDecimal, nNegativeNumberFormat, nLeadingZeroes);
+                                Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands);
+                                string strFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                                 string strTemp = String.Format(strFormat, m_nTotalCount);
                                 strData = strTemp;
                                 strFormat = null;
@@ -901,27 +901,27 @@ namespace RalvoBex.ReportMax
                         {
                             if(m_nFormatType == rmFormatType.rmFormatNumber)
                             {
-                                int nThousandSeparator = 0;
-                                int nDecimal = 0;
-                                int nNegativeNumberFormat = 0;
-                                int nLeadingZeroes = 0;
+                                int nNumberOfDecimals = 0;
+                                int nLeadingZero = 0;
+                                int nUseParanthesis = 0;
+                                int nGroupThousands = 0;
 
-                                Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nThousandSeparator, ref nDecimal, ref nNegativeNumberFormat, ref nLeadingZeroes);
-                                string strFormat = Common.GetNumericFormat(nThousandSeparator, nDecimal, nNegativeNumberFormat, nLeadingZeroes);
+                                Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands);
+                                string strFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                                 string strTemp = String.Format(strFormat, m_nTotalSum);
                                 strData = strTemp;
                                 strFormat = null;
                                 strTemp = null;
                             }else if(m_nFormatType == rmFormatType.rmFormatCurrency){
-                                int nThousandSeparator = 0;
-                                int nDecimal = 0;
-                                int nNegativeNumberFormat = 0;
-                                int nLeadingZeroes = 0;
+                                int nNumberOfDecimals = 0;
+                                int nLeadingZero = 0;
+                                int nUseParanthesis = 0;
+                                int nGroupThousands = 0;
                                 string strCurrencySymbol = "";
                                 bool bBefore = true;
 
-                                Common.ParseCurrencyFormat(m_nFormat, m_strCustomFormat, ref nThousandSeparator, ref nDecimal, ref nNegativeNumberFormat, ref nLeadingZeroes, ref strCurrencySymbol, ref bBefore);
-                                string strFormat = Common.GetNumericFormat(nThousandSeparator, nDecimal, nNegativeNumberFormat, nLeadingZeroes);
+                                Common.ParseCurrencyFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands, ref strCurrencySymbol, ref bBefore);
+                                string strFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                                 string strTemp = String.Format(strFormat, m_nTotalSum);
 
                                 if(bBefore == true)
@@ -961,27 +961,27 @@ namespace RalvoBex.ReportMax
                         {
                             if(m_nFormatType == rmFormatType.rmFormatNumber)
                             {
-                                int nThousandSeparator = 0;
-                                int nDecimal = 0;
-                                int nNegativeNumberFormat = 0;
-                                int nLeadingZeroes = 0;
+                                int nNumberOfDecimals = 0;
+                                int nLeadingZero = 0;
+                                int nUseParanthesis = 0;
+                                int nGroupThousands = 0;
 
-                                Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nThousandSeparator, ref nDecimal, ref nNegativeNumberFormat, ref nLeadingZeroes);
-                                string strFormat = Common.GetNumericFormat(nThousandSeparator, nDecimal, nNegativeNumberFormat, nLeadingZeroes);
+                                Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands);
+                                string strFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                                 string strTemp = String.Format(strFormat, dbAverage);
                                 strData = strTemp;
                                 strFormat = null;
                                 strTemp = null;
                             }else if(m_nFormatType == rmFormatType.rmFormatCurrency){
-                                int nThousandSeparator = 0;
-                                int nDecimal = 0;
-                                int nNegativeNumberFormat = 0;
-                                int nLeadingZeroes = 0;
+                                int nNumberOfDecimals = 0;
+                                int nLeadingZero = 0;
+                                int nUseParanthesis = 0;
+                                int nGroupThousands = 0;
                                 string strCurrencySymbol = "";
                                 bool bBefore = true;
 
-                                Common.ParseCurrencyFormat(m_nFormat, m_strCustomFormat, ref nThousandSeparator, ref nDecimal, ref nNegativeNumberFormat, ref nLeadingZeroes, ref strCurrencySymbol, ref bBefore);
-                                string strFormat = Common.GetNumericFormat(nThousandSeparator, nDecimal, nNegativeNumberFormat, nLeadingZeroes);
+                                Common.ParseCurrencyFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands, ref strCurrencySymbol, ref bBefore);
+                                string strFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                                 string strTemp = String.Format(strFormat, dbAverage);
 
                                 if(bBefore == true)
@@ -1016,27 +1016,27 @@ namespace RalvoBex.ReportMax
                         }else if(m_nFormat != 0){
                             if(m_nFormatType == rmFormatType.rmFormatNumber)
                             {
-                                int nThousandSeparator = 0;
-                                int nDecimal = 0;
-                                int nNegativeNumberFormat = 0;
-                                int nLeadingZeroes = 0;
+                                int nNumberOfDecimals = 0;
+                                int nLeadingZero = 0;
+                                int nUseParanthesis = 0;
+                                int nGroupThousands = 0;
 
-                                Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nThousandSeparator, ref nDecimal, ref nNegativeNumberFormat, ref nLeadingZeroes);
-                                string strFormat = Common.GetNumericFormat(nThousandSeparator, nDecimal, nNegativeNumberFormat, nLeadingZeroes);
+                                Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands);
+                                string strFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                                 string strTemp = String.Format(strFormat, objData);
                                 strData = strTemp;
                                 strFormat = null;
                                 strTemp = null;
                             }else if(m_nFormatType == rmFormatType.rmFormatCurrency){
-                                int nThousandSeparator = 0;
-                                int nDecimal = 0;
-                                int nNegativeNumberFormat = 0;
-                                int nLeadingZeroes = 0;
+                                int nNumberOfDecimals = 0;
+                                int nLeadingZero = 0;
+                                int nUseParanthesis = 0;
+                                int nGroupThousands = 0;
                                 string strCurrencySymbol = "";
                                 bool bBefore = true;
 
-                                Common.ParseCurrencyFormat(m_nFormat, m_strCustomFormat, ref nThousandSeparator, ref nDecimal, ref nNegativeNumberFormat, ref nLeadingZeroes, ref strCurrencySymbol, ref bBefore);
-                                string strFormat = Common.GetNumericFormat(nThousandSeparator, nDecimal, nNegativeNumberFormat, nLeadingZeroes);
+                                Common.ParseCurrencyFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands, ref strCurrencySymbol, ref bBefore);
+                                string strFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                                 string strTemp = String.Format(strFormat, objData);
 
                                 if(bBefore == true)
@@ -1100,13 +1100,13 @@ namespace RalvoBex.ReportMax
                     {
                         if(m_nFormatType == rmFormatType.rmFormatNumber)
                         {
-                            int nThousandSeparator = 0;
-                            int nDecimal = 0;
-                            int nNegativeNumberFormat = 0;
-                            int nLeadingZeroes = 0;
+                            int nNumberOfDecimals = 0;
+                            int nLeadingZero = 0;
+                            int nUseParanthesis = 0;
+                            int nGroupThousands = 0;
 
-                            Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nThousandSeparator, ref nDecimal, ref nNegativeNumberFormat, ref nLeadingZeroes);
-                            string strFormat = Common.GetNumericFormat(nThousandSeparator, nDecimal, nNegativeNumberFormat, nLeadingZeroes);
+                            Common.ParseNumberFormat(m_nFormat, m_strCustomFormat, ref nNumberOfDecimals, ref nLeadingZero, ref nUseParanthesis, ref nGroupThousands);
+                            string strFormat = Common.GetNumericFormat(nNumberOfDecimals, nLeadingZero, nUseParanthesis, nGroupThousands);
                             string strTemp = String.Format(strFormat, m_nTotalCount);
                             strData = strTemp;
                             strFormat = null;
