@@ -246,8 +246,8 @@ namespace RalvoBex.ReportMax
             set
             {
 				// Widths above 10 are stored as 10; zero and negative values are kept as given.
-				if (value > 10)
-					m_nBorderWidth = 10;
+				if (value > MAX_BORDER_WIDTH)
+					m_nBorderWidth = MAX_BORDER_WIDTH;
 				else
 					m_nBorderWidth = value;
             }
@@ -377,7 +377,7 @@ namespace RalvoBex.ReportMax
             }
             set
             {
-                m_nPDF417ColCount = value; ;
+                m_nPDF417ColCount = value;
             }
         }
 
@@ -441,7 +441,7 @@ namespace RalvoBex.ReportMax
 			System.Text.StringBuilder sbBuffer = new System.Text.StringBuilder();
 			bool bIsKeyPart = true;
 			int nCount = 0;
-			for (int i = 9; i < nLen; i++)	// 9 : getting rid of "Control: "
+			for (int i = 9; i < nLen; i++)	// 9 : getting rid of "<BARCODE "
 			{
 				// The second quote closes the value, so a value cannot itself contain a double
 				// quote.
@@ -505,7 +505,6 @@ namespace RalvoBex.ReportMax
 				{
                     if (strKey == "Section")
                     {
-                        string src = sbBuffer.ToString();
                     }
 					else if (strKey == "Name")
 					{
@@ -920,8 +919,6 @@ namespace RalvoBex.ReportMax
 				pen = null;
 			}
 
-			Brush fgbrush = new SolidBrush(m_crForeColor);
-
 			// The font size is scaled by nScaleY only.
 			Font printfont = new Font(m_font.FontFamily, m_font.Size * (float)nScaleY, m_font.Style);
 			Rectangle rcdrawrect = new Rectangle(rcText.Left, rcText.Top, rcText.Width, rcText.Height);
@@ -983,7 +980,6 @@ namespace RalvoBex.ReportMax
 
 			printfont.Dispose();
 			printfont = null;
-			fgbrush.Dispose();
 			// ResetClip leaves no clip at all, not the clip that was in place before Print.
 			g.ResetClip();
 			rgnRect.Dispose();

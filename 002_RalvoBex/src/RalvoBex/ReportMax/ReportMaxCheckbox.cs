@@ -3,14 +3,9 @@ using System.Data;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Printing;
-using System.IO.Compression;
-using System.Resources;
 using System.Text;
-using System.CodeDom;
-using System.CodeDom.Compiler;
 using System.Web.UI;
 using System.Windows.Forms;
-using System.Windows;
 
 namespace RalvoBex.ReportMax
 {
@@ -82,9 +77,9 @@ namespace RalvoBex.ReportMax
             set
             {
                 // Maximum width = 10
-                if (value > 10)
+                if (value > MAX_BORDER_WIDTH)
                 {
-                    m_nBorderWidth = 10;
+                    m_nBorderWidth = MAX_BORDER_WIDTH;
                     return;
                 }
                 m_nBorderWidth = value;
@@ -147,7 +142,7 @@ namespace RalvoBex.ReportMax
             set { m_bMultiline = value; }
         }
 
-        public new double Left
+        public double Left
         {
             get
             {
@@ -166,7 +161,7 @@ namespace RalvoBex.ReportMax
             }
         }
 
-        public new double Top
+        public double Top
         {
             get
             {
@@ -183,7 +178,7 @@ namespace RalvoBex.ReportMax
             }
         }
 
-        public new double Width
+        public double Width
         {
             get
             {
@@ -200,7 +195,7 @@ namespace RalvoBex.ReportMax
             }            
         }
 
-        public new double Height
+        public double Height
         {
             get
             {
@@ -306,7 +301,6 @@ namespace RalvoBex.ReportMax
                 {
                     if (strKey == "Section")
                     {                       
-                        sb.ToString();
                         continue;
                     }
                     if (strKey == "Name")
@@ -665,20 +659,16 @@ namespace RalvoBex.ReportMax
             // disposed below.
             System.Drawing.Font font = new Font(this.m_font.FontFamily, (float)(this.m_font.Size * nScaleY), this.m_font.Style);
 
-            rcLabel = new Rectangle(rcLabel.Left, rcLabel.Top, rcLabel.Width, rcLabel.Height);
             SizeF szCalc = new SizeF(rcLabel.Width, rcLabel.Height);
             SizeF szActual = g.MeasureString(m_strCaption, font, szCalc);
             int nTextHeight = (int)(szActual.Height);
             // m_nTextWidth keeps the caption width measured at this print scale.
             this.m_nTextWidth = (int)(szActual.Width);
 
-            int iUsedHeight;
-
             if (m_bWrap || m_bMultiline)
             {
                 Rectangle rcText = new Rectangle(rcLabel.Left, rcLabel.Top, rcLabel.Width, rcLabel.Height);
-                iUsedHeight = rcText.Height;
-                rcText.Y = rcLabel.Top + (iUsedHeight - nTextHeight) / 2;
+                rcText.Y = rcLabel.Top + (rcText.Height - nTextHeight) / 2;
                 rcText.Height = nTextHeight;
                 Region rText = new Region(rcLabel);
                 // The clip narrows the section and slice clip set above to the label rectangle.

@@ -259,9 +259,9 @@ namespace RalvoBex.ReportMax
             }
             set
             {
-                if ( value > 10 )
+                if ( value > MAX_BORDER_WIDTH )
                 {
-                    m_nBorderWidth = 10;
+                    m_nBorderWidth = MAX_BORDER_WIDTH;
                 }
                 else
                 {
@@ -456,7 +456,6 @@ namespace RalvoBex.ReportMax
                 {
                     if ( strKey == "Section" )
                     {
-                        string strSectionKey = sb.ToString();
                     }
                     else if ( strKey == "Name" )
                     {
@@ -693,38 +692,30 @@ namespace RalvoBex.ReportMax
                 return 0;
 
             Rectangle rcBound = new Rectangle( m_nLeft + m_nLeftMargin, m_nTop + m_nTopMargin , m_nWidth - m_nRightMargin - m_nLeftMargin , m_nOriginalHeight - m_nBottomMargin - m_nTopMargin );
-            int nHeight;
 
             Graphics gfx = Graphics.FromHwnd(System.IntPtr.Zero);
             SizeF size = gfx.MeasureString("A", m_font);
 
-            Rectangle tmpBound;
             SizeF theSize;
             SizeF size2;
 
             if (m_bWrap)
             {
-                tmpBound = new Rectangle(rcBound.Left, rcBound.Top, rcBound.Width, rcBound.Height);
-                theSize = new SizeF(tmpBound.Width, tmpBound.Height);
+                theSize = new SizeF(rcBound.Width, rcBound.Height);
                 size2 = gfx.MeasureString( m_strText, m_font, theSize);
                 m_nTextHeight = (int)size2.Height;
                 m_nTextWidth = (int)size2.Width;
-                nHeight = m_nTextHeight;
             }
             else
             {
-                tmpBound = new Rectangle(rcBound.Left, rcBound.Top, rcBound.Width, rcBound.Height);
                 size2 = gfx.MeasureString( m_strText, m_font);
                 m_nTextWidth = (int)size2.Width;
                 m_nTextHeight = (int)size2.Height;
-                nHeight = m_nTextHeight;
             }
 
             gfx.Dispose();
 
             gfx = null;
-
-            nHeight += (m_nTopMargin + m_nBottomMargin);
 
             int ht = m_nOriginalHeight;
             m_nHeight = ht;

@@ -107,9 +107,8 @@ namespace RalvoBex.ReportMax
         {
             get
             {
-                int width = m_nWidth;
                 List<PointF> points = new List<PointF>();
-                points.Add(new Point(width, 0));
+                points.Add(new Point(m_nWidth, 0));
                 Graphics g = Graphics.FromHwnd((IntPtr)0);
                 PhysicalToLogicalPoint(g, ref points, 1);
                 g.Dispose();
@@ -127,7 +126,7 @@ namespace RalvoBex.ReportMax
                 LogicalToPhysicalPoint(g, ref points, 1);
                 g.Dispose();
                 g = null;
-                this.m_nWidth += (int)Math.Round(points[0].X) - this.m_nWidth;
+                this.m_nWidth = (int)Math.Round(points[0].X);
                 points.Clear();
                 points = null;
             }
@@ -656,11 +655,9 @@ namespace RalvoBex.ReportMax
         // Set the object info script
         public void SetInfoScript(string strScript)
         {
-            int rLen = strScript.Length;
             char[] p;
             int nLen = 0;
             int nPos, nPos2;
-            string strKeyValue = "";
             string strPage = "";
             string strSection = "";
 
@@ -682,13 +679,12 @@ namespace RalvoBex.ReportMax
 
             nClipPageEnd = strPage.Length;
 
-            int nI = 6;
             int nKeyLen = 0;
             bool bSkipSpace = true;
 
             string strKey = "";
 
-            for (int i = nClipPageEnd, j = nI; j < i; j++)
+            for (int i = nClipPageEnd, j = 6; j < i; j++)
             {
                 // end key value pair element
 
@@ -769,8 +765,6 @@ namespace RalvoBex.ReportMax
             int nSectionBegin = strImage.IndexOf("<SECTION ");
             int nSectionEnd = strImage.IndexOf("</SECTION>");
 
-            nClipPageEnd = nSectionBegin;
-
             ReportMaxSection section;
             while (nSectionBegin > -1 && nSectionEnd > -1)
             {
@@ -786,7 +780,6 @@ namespace RalvoBex.ReportMax
             }
 
             strSection = "";
-            strKeyValue = "";
             strPage = "";
         }
 
@@ -798,7 +791,6 @@ namespace RalvoBex.ReportMax
             int nKeyLen = 0;
             bool bKey = true;
             string key = "";
-            string nval;
 
             for (int j = 0; j < nKLen; j++)
             {
@@ -917,7 +909,6 @@ namespace RalvoBex.ReportMax
                     nKeyLen++;
                 }
             }
-            nval = null;
             key = null;
             strKeyValue = null;
             lpKeyValue = null;

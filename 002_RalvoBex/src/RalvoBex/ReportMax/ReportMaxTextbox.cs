@@ -2,10 +2,8 @@ using System;
 using System.Text;
 using System.Data;
 using System.Drawing;
-using System.Diagnostics;
 using System.Windows.Forms;
 using System.Web.UI;
-using RalvoBex.ReportMax;
 
 namespace RalvoBex.ReportMax
 {
@@ -316,9 +314,9 @@ namespace RalvoBex.ReportMax
             }
             set
             {
-                if(value > 10)
+                if(value > MAX_BORDER_WIDTH)
                 {
-                    m_nBorderWidth = 10;
+                    m_nBorderWidth = MAX_BORDER_WIDTH;
                 }else{
                     m_nBorderWidth = value;
                 }
@@ -561,7 +559,6 @@ namespace RalvoBex.ReportMax
 
                     if(strKey == "Section")
                     {
-                        string strSection = sbKeyValue.ToString();
                     }else if(strKey == "Name"){
                         m_strName = sbKeyValue.ToString();
                     }else if(strKey == "DataField"){
@@ -611,33 +608,25 @@ namespace RalvoBex.ReportMax
 
                         // Set Left
 
-                        double dbLeft = Convert.ToDouble(sbKeyValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
-
-                        Left = dbLeft;
+                        Left = Convert.ToDouble(sbKeyValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
                     }else if(strKey == "Top"){
 
                         // Set Top
 
-                        double dbTop = Convert.ToDouble(sbKeyValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
-
-                        Top = dbTop;
+                        Top = Convert.ToDouble(sbKeyValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
                     }else if(strKey == "Width"){
 
                         // Set Width
 
-                        double dbWidth = Convert.ToDouble(sbKeyValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
-
-                        Width = dbWidth;
+                        Width = Convert.ToDouble(sbKeyValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
                     }else if(strKey == "Height"){
 
                         // Set Height
 
-                        double dbHeight = Convert.ToDouble(sbKeyValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
-
-                        Height = dbHeight;
+                        Height = Convert.ToDouble(sbKeyValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 
                     }else if(strKey == "Alignment"){
                         Alignment = (rmCaptionHorizontalAlignment)Convert.ToInt32(sbKeyValue.ToString());
@@ -1160,7 +1149,6 @@ namespace RalvoBex.ReportMax
             }
             
             Rectangle rcBounds;
-            Rectangle rcTemp;
             Graphics g = Graphics.FromHwnd(new IntPtr(0));
             SizeF szMeasure = g.MeasureString("A", m_Font);
             float nFontHeight = szMeasure.Height;
@@ -1174,14 +1162,12 @@ namespace RalvoBex.ReportMax
             // Calculate height
             if(m_bWrap == true || m_bMultiline == true)
             {
-                Rectangle rcLayout = new Rectangle(rcBounds.Left, rcBounds.Top, rcBounds.Width, rcBounds.Height);
-                SizeF szLayout = new SizeF(rcLayout.Width, rcLayout.Height);
+                SizeF szLayout = new SizeF(rcBounds.Width, rcBounds.Height);
                 SizeF szText = g.MeasureString(m_strText, m_Font, szLayout);
                 m_nTextHeight = (int)szText.Height;
                 m_nTextWidth = (int)szText.Width;
                 nExpectedExtentY = m_nTextHeight;
             }else{
-                Rectangle rcLayout = new Rectangle(rcBounds.Left, rcBounds.Top, rcBounds.Width, rcBounds.Height);
                 SizeF szText = g.MeasureString(m_strText, m_Font);
                 m_nTextWidth = (int)szText.Width;
                 m_nTextHeight = (int)szText.Height;
