@@ -243,11 +243,11 @@ namespace RalvoBex.ReportMax
 			// image data
 			nTagInfoBegin = strInfoData.IndexOf("<IMG>");
 			nTagInfoEnd = strInfoData.IndexOf("</IMG>");
-			string  strData2 = strInfoData.Substring(nTagInfoBegin);
+			string  strImgData = strInfoData.Substring(nTagInfoBegin);
 			strData = (nTagInfoEnd > -1) ? strInfoData.Substring(nTagInfoEnd) : "";
 			strInfo = "" ;
 			if(nTagInfoBegin > -1 && nTagInfoEnd > -1)
-				strInfo = strData2.Substring(5, nTagInfoEnd-nTagInfoBegin-5);
+				strInfo = strImgData.Substring(5, nTagInfoEnd-nTagInfoBegin-5);
 			Image = null;
 
 			if(strInfo != "")
@@ -282,19 +282,19 @@ namespace RalvoBex.ReportMax
 		{
 		
             int     nKeyLen = strKeyValue.Length;
-			StringBuilder strKey = new StringBuilder() ;
+			StringBuilder sb = new StringBuilder() ;
 
 			int     nCount = 0;
 			bool    bKey = true;
-			string  strKeyType = "";
+			string  strKey = "";
 
 			for(int i = 0; i < nKeyLen; i ++)
 			{
 				if(bKey && strKeyValue[i] == '=')
 				{
-					strKeyType = strKey.ToString() ;
-					strKey = null;
-					strKey = new StringBuilder() ;
+					strKey = sb.ToString() ;
+					sb = null;
+					sb = new StringBuilder() ;
 
 					bKey = false;
 					if(strKeyValue[i+1] == '"')
@@ -304,22 +304,22 @@ namespace RalvoBex.ReportMax
 				}
 				else if(!bKey && strKeyValue[i] == '"')
 				{
-					if(strKeyType == "Section")
+					if(strKey == "Section")
 					{
-						strKey.ToString() ;
+						sb.ToString() ;
 					}
-					else if(strKeyType == "Name")
+					else if(strKey == "Name")
 					{
-						m_strName = strKey.ToString() ;
+						m_strName = sb.ToString() ;
 					}
-					else if(strKeyType == "DataField")
+					else if(strKey == "DataField")
 					{
-						DataField = strKey.ToString() ;
+						DataField = sb.ToString() ;
 					}
-					else if(strKeyType == "BackColor")
+					else if(strKey == "BackColor")
 					{
 						char[] chSpace = {' '};
-						string[] bits = strKey.ToString().Split(chSpace);
+						string[] bits = sb.ToString().Split(chSpace);
 						int r = 0, g = 0, b = 0;
 						r = System.Convert.ToInt32(bits[0]);
 						g = System.Convert.ToInt32(bits[1]);
@@ -327,10 +327,10 @@ namespace RalvoBex.ReportMax
 						BackColor = Color.FromArgb(r, g, b);
 						bits = null;
 					}
-					else if(strKeyType == "BorderColor")
+					else if(strKey == "BorderColor")
 					{
 						char[] chSpace = {' '};
-						string[] bits = strKey.ToString().Split(chSpace);
+						string[] bits = sb.ToString().Split(chSpace);
 						int r = 0, g = 0, b = 0;
 						r = System.Convert.ToInt32(bits[0]);
 						g = System.Convert.ToInt32(bits[1]);
@@ -338,62 +338,62 @@ namespace RalvoBex.ReportMax
 						BorderColor = Color.FromArgb(r, g, b);
 						bits = null;
 					}
-					else if(strKeyType == "Left")
+					else if(strKey == "Left")
 					{
-						Left = System.Convert.ToDouble(strKey.ToString(), System.Globalization.CultureInfo.InvariantCulture);
+						Left = System.Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
-					else if(strKeyType == "Top")
+					else if(strKey == "Top")
 					{
-						Top = System.Convert.ToDouble(strKey.ToString(), System.Globalization.CultureInfo.InvariantCulture);
+						Top = System.Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
-					else if(strKeyType == "Width")
+					else if(strKey == "Width")
 					{
-						Width = System.Convert.ToDouble(strKey.ToString(), System.Globalization.CultureInfo.InvariantCulture);
+						Width = System.Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
-					else if(strKeyType == "Height")
+					else if(strKey == "Height")
 					{
-						Height = System.Convert.ToDouble(strKey.ToString(), System.Globalization.CultureInfo.InvariantCulture);
+						Height = System.Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
 					}
-					else if(strKeyType == "Buddy")
+					else if(strKey == "Buddy")
 					{
-						Buddy = strKey.ToString() ;
+						Buddy = sb.ToString() ;
 					}
-					else if(strKeyType == "SizeMode")
+					else if(strKey == "SizeMode")
 					{
-						SizeMode = (rmImageSizeMode)System.Convert.ToInt32(strKey.ToString());					
+						SizeMode = (rmImageSizeMode)System.Convert.ToInt32(sb.ToString());					
 					}
-					else if(strKeyType == "BorderWidth")
+					else if(strKey == "BorderWidth")
 					{
-						BorderWidth = System.Convert.ToInt16(strKey.ToString());		
+						BorderWidth = System.Convert.ToInt16(sb.ToString());		
 					}
-					else if(strKeyType == "BorderStyle")
+					else if(strKey == "BorderStyle")
 					{
-						BorderStyle = (rmBorderStyle)System.Convert.ToInt32(strKey.ToString());		
+						BorderStyle = (rmBorderStyle)System.Convert.ToInt32(sb.ToString());		
 					}
-					else if(strKeyType == "TranslucencyLevel")
+					else if(strKey == "TranslucencyLevel")
 					{
-						TranslucencyLevel = System.Convert.ToInt16(strKey.ToString());		
+						TranslucencyLevel = System.Convert.ToInt16(sb.ToString());		
 					}
-					else if(strKeyType == "Visible")
+					else if(strKey == "Visible")
 					{
-						Visible = (System.Convert.ToInt16(strKey.ToString()) == 0 ? false : true);		
+						Visible = (System.Convert.ToInt16(sb.ToString()) == 0 ? false : true);		
 					}
-					else if(strKeyType == "Transparent")
+					else if(strKey == "Transparent")
 					{
-						Transparent= (System.Convert.ToInt16(strKey.ToString()) == 0 ? false : true);		
+						Transparent= (System.Convert.ToInt16(sb.ToString()) == 0 ? false : true);		
 					}
-					else if(strKeyType == "Translucent")
+					else if(strKey == "Translucent")
 					{
-						Translucent = (System.Convert.ToInt16(strKey.ToString()) == 0 ? false : true);		
+						Translucent = (System.Convert.ToInt16(sb.ToString()) == 0 ? false : true);		
 					}
-					else if(strKeyType == "Scale")
+					else if(strKey == "Scale")
 					{
-						Scale = System.Convert.ToDouble(strKey.ToString(), System.Globalization.CultureInfo.InvariantCulture);			
+						Scale = System.Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);			
 					}
-					else if(strKeyType == "TransparentColor")
+					else if(strKey == "TransparentColor")
 					{
 						char[] chSpace = {' '};
-						string[] bits = strKey.ToString().Split(chSpace);
+						string[] bits = sb.ToString().Split(chSpace);
 						int r = 0, g = 0, b = 0;
 						r = System.Convert.ToInt32(bits[0]);
 						g = System.Convert.ToInt32(bits[1]);
@@ -404,16 +404,16 @@ namespace RalvoBex.ReportMax
 				
 				
 					nCount = 0;
-					strKey = null;
-					strKey = new StringBuilder() ;
+					sb = null;
+					sb = new StringBuilder() ;
 				}
 				else
 				{
-					strKey.Append(strKeyValue[i]);
+					sb.Append(strKeyValue[i]);
 					nCount ++;
 				}
 			}
-			strKey = null;
+			sb = null;
 		}				
 
 		public override void Clone(ref ReportMaxControl copy, bool bCopyData)

@@ -52,34 +52,34 @@ namespace RalvoBex.ReportMax
             }
         }
         // The page whose units X1, Y1, X2 and Y2 are given in
-        ReportMaxPage Helper
+        ReportMaxPage Page
         {
             get { return m_Page; }
         }
         public double X1
         {
-            get { return Helper.PhysicalToLogicalPoint(m_nLeft); }
+            get { return Page.PhysicalToLogicalPoint(m_nLeft); }
             // Keeps m_nWidth non-negative with m_nLeft as the smaller x. The Y1 and Y2 setters do
             // the same for m_nTop and m_nHeight.
-            set { m_nLeft = Helper.LogicalToPhysicalPoint(value); if (m_nWidth < 0) { m_nLeft += m_nWidth; m_nWidth = -m_nWidth; } }
+            set { m_nLeft = Page.LogicalToPhysicalPoint(value); if (m_nWidth < 0) { m_nLeft += m_nWidth; m_nWidth = -m_nWidth; } }
         }
         public double Y1
         {
-            get { return Helper.PhysicalToLogicalPoint(m_nTop); }
-            set { m_nTop = Helper.LogicalToPhysicalPoint(value); if (m_nHeight < 0) { m_nTop += m_nHeight; m_nHeight = -m_nHeight; } }
+            get { return Page.PhysicalToLogicalPoint(m_nTop); }
+            set { m_nTop = Page.LogicalToPhysicalPoint(value); if (m_nHeight < 0) { m_nTop += m_nHeight; m_nHeight = -m_nHeight; } }
         }
         public double X2
         {
-            get { return Helper.PhysicalToLogicalPoint(m_nWidth + m_nLeft); }
+            get { return Page.PhysicalToLogicalPoint(m_nWidth + m_nLeft); }
             // Width is stored relative to the current m_nLeft, so X1 must be set before X2.
             // Setting X1 afterwards moves the start without changing the width. A negative result
             // swaps the ends: left 100 and an X2 converting to 40 give left 40, width 60.
-            set { m_nWidth = Helper.LogicalToPhysicalPoint(value); m_nWidth -= m_nLeft; if (m_nWidth < 0) { m_nLeft += m_nWidth; m_nWidth = -m_nWidth; } }
+            set { m_nWidth = Page.LogicalToPhysicalPoint(value); m_nWidth -= m_nLeft; if (m_nWidth < 0) { m_nLeft += m_nWidth; m_nWidth = -m_nWidth; } }
         }
         public double Y2
         {
-            get { return Helper.PhysicalToLogicalPoint(m_nHeight + m_nTop); }
-            set { m_nHeight = Helper.LogicalToPhysicalPoint(value); m_nHeight -= m_nTop; if (m_nHeight < 0) { m_nTop += m_nHeight; m_nHeight = -m_nHeight; } }
+            get { return Page.PhysicalToLogicalPoint(m_nHeight + m_nTop); }
+            set { m_nHeight = Page.LogicalToPhysicalPoint(value); m_nHeight -= m_nTop; if (m_nHeight < 0) { m_nTop += m_nHeight; m_nHeight = -m_nHeight; } }
         }
         public bool Visible
         {

@@ -1126,8 +1126,8 @@ namespace RalvoBex.ReportMax
 			section_temp.SetData( viewer, row );
 
 			//Format event
-			string strSectionName = this.Name;
-			viewer.FireSubReportDetailFormatEvent( strSectionName, section_temp, row );
+			string strSubReportName = this.Name;
+			viewer.FireSubReportDetailFormatEvent( strSubReportName, section_temp, row );
 			
 			section_temp.Format( viewer, row, ref Page );
 		}
@@ -1181,8 +1181,8 @@ namespace RalvoBex.ReportMax
 			section_temp.SetData( viewer, row );
 				
 			//Format event
-			string strSectionName = this.Name;
-			viewer.FireSubReportGroupHeaderFormat( strSectionName, section_temp, row, strGroupName);
+			string strSubReportName = this.Name;
+			viewer.FireSubReportGroupHeaderFormat( strSubReportName, section_temp, row, strGroupName);
 			
 			section_temp.Format( viewer, row, ref Page );
 		}
@@ -1195,8 +1195,8 @@ namespace RalvoBex.ReportMax
 			section_temp.SetData( viewer, row );
 			
 			//Format event
-			string strSectionName = this.Name;
-			viewer.FireSubReportGroupFooterFormat( strSectionName, section_temp, row, strGroupName );
+			string strSubReportName = this.Name;
+			viewer.FireSubReportGroupFooterFormat( strSubReportName, section_temp, row, strGroupName );
 			
 			section_temp.Format( viewer, row, ref Page );
 			

@@ -422,7 +422,7 @@ namespace RalvoBex.ReportMax
 
 			// Calculate Proper Width And Height...
 			string strColor = Common.ColorToJavascript(m_crBorderColor);
-			string strBorderWidth = "solid " + m_nBorderWidth.ToString() + "px " + strColor;
+			string strBorder = "solid " + m_nBorderWidth.ToString() + "px " + strColor;
 
 			if(m_bPartial) // This is Partialed Field
 			{
@@ -455,13 +455,13 @@ namespace RalvoBex.ReportMax
 
 			// Render Borders...
 			if(m_bShowLeftLine)
-				writer.AddStyleAttribute("border-left", strBorderWidth);
+				writer.AddStyleAttribute("border-left", strBorder);
 			if(m_bShowTopLine)
-				writer.AddStyleAttribute("border-top", strBorderWidth);
+				writer.AddStyleAttribute("border-top", strBorder);
 			if(m_bShowRightLine)
-				writer.AddStyleAttribute("border-right", strBorderWidth);
+				writer.AddStyleAttribute("border-right", strBorder);
 			if(m_bShowBottomLine)
-				writer.AddStyleAttribute("border-bottom", strBorderWidth);
+				writer.AddStyleAttribute("border-bottom", strBorder);
 
 			writer.RenderBeginTag(HtmlTextWriterTag.Div);
 
@@ -566,9 +566,9 @@ namespace RalvoBex.ReportMax
 					}
 
 					if(m_bShowColSeparator && c1 < m_sColCount - 1)
-						writer.AddStyleAttribute("border-right", strBorderWidth);
+						writer.AddStyleAttribute("border-right", strBorder);
 					if(m_bShowRowSeparator && r1 < m_sRowCount - 1)
-						writer.AddStyleAttribute("border-bottom", strBorderWidth);
+						writer.AddStyleAttribute("border-bottom", strBorder);
 
 					// Render Inner Cells...
 					writer.RenderBeginTag(HtmlTextWriterTag.Td);
@@ -650,17 +650,17 @@ namespace RalvoBex.ReportMax
 
 				int nTotalWidth = 0;
 		
-				int col;
+				int nColWidthPos;
 				short c1;
 
 				int cw;
 
-				col = 0;
+				nColWidthPos = 0;
 				nTotalWidth = 0;
 				for(c1 = 0; c1 < m_sColCount - 1; c1 ++)
 				{
 					// Prepare for parsing
-					if(col >= m_strColWidth.Length) // 더이상 파라미터가 없음
+					if(nColWidthPos >= m_strColWidth.Length) // 더이상 파라미터가 없음
 					{
 						// Distribute unhandled widths by column to column
 						cw = (rcBounds.Width - nTotalWidth) / (m_sColCount - c1);
@@ -670,15 +670,15 @@ namespace RalvoBex.ReportMax
 					{
 						int string_len = 0;
 						strWidth = "";
-						while(col < m_strColWidth.Length)
+						while(nColWidthPos < m_strColWidth.Length)
 						{
-							if(m_strColWidth[col] == ';' || m_strColWidth[col] == ',')
+							if(m_strColWidth[nColWidthPos] == ';' || m_strColWidth[nColWidthPos] == ',')
 							{
-								col++;
+								nColWidthPos++;
 								break;
 							}
-							strWidth = strWidth + m_strColWidth[col];
-							col++;
+							strWidth = strWidth + m_strColWidth[nColWidthPos];
+							nColWidthPos++;
 							string_len++;
 						}
 						cw = Convert.ToInt16(strWidth);
@@ -706,13 +706,13 @@ namespace RalvoBex.ReportMax
 				int rc;
 				short r1;
 
-				int row = 0;
+				int nRowWidthPos = 0;
 				nTotalHeight = 0;
 
 				for(r1 = 0; r1 < m_sRowCount - 1; r1++)
 				{
 					// Prepare for parsing
-					if(row >= m_strRowWidth.Length) // 더이상 파라미터가 없음
+					if(nRowWidthPos >= m_strRowWidth.Length) // 더이상 파라미터가 없음
 					{
 						// Distribute unhandled widths by column to column
 						rc = (rcBounds.Height - nTotalHeight) / (m_sRowCount - r1);
@@ -722,15 +722,15 @@ namespace RalvoBex.ReportMax
 					{
 						int string_len = 0;
 						strHeight = "";
-						while(row < m_strRowWidth.Length)
+						while(nRowWidthPos < m_strRowWidth.Length)
 						{
-							if(m_strRowWidth[row] == ';' || m_strRowWidth[row] == ',')
+							if(m_strRowWidth[nRowWidthPos] == ';' || m_strRowWidth[nRowWidthPos] == ',')
 							{
-								row++;
+								nRowWidthPos++;
 								break;
 							}
-							strHeight = strHeight + m_strRowWidth[row];
-							row++;
+							strHeight = strHeight + m_strRowWidth[nRowWidthPos];
+							nRowWidthPos++;
 							string_len++;
 						}
 						rc = Convert.ToInt16(strHeight);
