@@ -171,7 +171,7 @@ namespace RalvoBex.ReportMax
                     }
                 }
             }
-            sb = null; ;
+            sb = null;
         }
 
         //////////////////////////////////////

@@ -129,8 +129,8 @@ namespace RalvoBex.ReportMax
 		public short BorderWidth
 		{
 			get{ return m_nBorderWidth;}
-			set{ if(value > 10)
-				 {	m_nBorderWidth = 10;
+			set{ if(value > MAX_BORDER_WIDTH)
+				 {	m_nBorderWidth = MAX_BORDER_WIDTH;
 					return;
 				 }
 				 m_nBorderWidth = value;
@@ -181,7 +181,6 @@ namespace RalvoBex.ReportMax
          #endregion
 		public override void SetInfoScript(string strScript)
 		{
-			int     nScriptLen = strScript.Length;
 			string  strInfo = "";
 			string  strData = "";
 
@@ -193,7 +192,6 @@ namespace RalvoBex.ReportMax
 				return;
 
 			// getting dimension string
-			string  strLine = strScript.Substring(nTagLineBegin) ;
 			string  strInfoData = strScript.Substring(nTagInfoBegin);
 			strInfo = strScript.Substring(nTagLineBegin, nTagInfoBegin - nTagLineBegin+1) ;
 
@@ -244,7 +242,6 @@ namespace RalvoBex.ReportMax
 			nTagInfoBegin = strInfoData.IndexOf("<IMG>");
 			nTagInfoEnd = strInfoData.IndexOf("</IMG>");
 			string  strImgData = strInfoData.Substring(nTagInfoBegin);
-			strData = (nTagInfoEnd > -1) ? strInfoData.Substring(nTagInfoEnd) : "";
 			strInfo = "" ;
 			if(nTagInfoBegin > -1 && nTagInfoEnd > -1)
 				strInfo = strImgData.Substring(5, nTagInfoEnd-nTagInfoBegin-5);
@@ -431,7 +428,6 @@ namespace RalvoBex.ReportMax
 
 			imgNew.Transparent = Transparent;
 			imgNew.DataField = DataField;
-			imgNew.m_bTranslucent = Translucent;
 			imgNew.TransparentColor = TransparentColor;
 			imgNew.Scale = Scale;
 			imgNew.m_image = (Image == null) ? null : (Bitmap)Image.Clone();
@@ -440,7 +436,6 @@ namespace RalvoBex.ReportMax
 			imgNew.TranslucencyLevel = TranslucencyLevel;
 			imgNew.Translucent = Translucent;
 			imgNew.SizeMode = SizeMode;
-			imgNew.Scale = Scale;
 			imgNew.m_bOriginal = false; // not original
 
 		}
@@ -540,7 +535,7 @@ namespace RalvoBex.ReportMax
 			writer.RenderBeginTag(HtmlTextWriterTag.Div);
 
 			// draw image: the bitmap goes into the page as a PNG data URI, stretched over the
-			// bounds or centred at its size times Scale, as Paint draws it in part 1
+			// bounds or centred at its size times Scale, as Paint draws it in ReportMaxViewer
 			if(m_image != null)
 			{
 				Bitmap im = new Bitmap(m_image);

@@ -43,10 +43,10 @@ namespace RalvoBex.ReportMax
                 Int16 nWidth = value;
                 // Widths above 10 are clamped to 10; zero and negative values pass through
                 // unchanged.
-                if (nWidth > 10)
+                if (nWidth > MAX_BORDER_WIDTH)
                 {
                     // hardcoded max width
-                    m_nBorderWidth = nWidth = 10;
+                    m_nBorderWidth = nWidth = MAX_BORDER_WIDTH;
                 }
                 m_nBorderWidth = nWidth;
             }
@@ -167,7 +167,6 @@ namespace RalvoBex.ReportMax
                 {
                     if (strKey == "Section")
                     {
-                        string strTmp = sb.ToString();
                     }
                     else
                         if (strKey == "Name")
@@ -336,8 +335,7 @@ namespace RalvoBex.ReportMax
                     nOutsideY = m_nTop + nHeightAvailInCurrentSection;
                 }
             }
-            int nOut = nOutsideY;
-            return nOut;
+            return nOutsideY;
         }
         public override void Paint(ReportMaxWebViewer viewer, HtmlTextWriter writer, Rectangle rcBounds)
         {

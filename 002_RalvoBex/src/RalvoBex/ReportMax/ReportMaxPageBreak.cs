@@ -127,7 +127,7 @@ namespace RalvoBex.ReportMax
                     }
                     else if (strKey == "Top")
                     {
-                        this.Top = (double)Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
+                        this.Top = Convert.ToDouble(sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                     }
 
                 }

@@ -37,8 +37,8 @@ namespace RalvoBex.ReportMax
 		{
 			set
 			{
-				if( value > 10)
-					m_nBorderWidth = 10;
+				if( value > MAX_BORDER_WIDTH)
+					m_nBorderWidth = MAX_BORDER_WIDTH;
 				else
 					m_nBorderWidth = value;
 			}

@@ -261,7 +261,6 @@ namespace RalvoBex.ReportMax
 				{
 					if(strKey == "Section")
 					{
-						string strSection = strBuf.ToString();
 					}
 					else if(strKey == "Name")
 					{
@@ -428,7 +427,7 @@ namespace RalvoBex.ReportMax
 			{
 				if(m_bPartialFinished)
 					rcBorder = new Rectangle(rcBounds.Left, rcBounds.Top + m_nPartialBegin, rcBounds.Width, rcBounds.Height - m_nPartialBegin);
-				else // ! m_bPartialEnded...
+				else // ! m_bPartialFinished...
 					rcBorder = new Rectangle(rcBounds.Left, rcBounds.Top + m_nPartialBegin, rcBounds.Width, m_nPartialEnd - m_nPartialBegin);
 			}
 			else
@@ -600,7 +599,7 @@ namespace RalvoBex.ReportMax
 						rcBounds.Width, rcBounds.Height - (float)(m_nPartialBegin * nScaleY));
 					rgnBorder = new Region(rcf);
 				}
-				else // ! m_bPartialEnded...
+				else // ! m_bPartialFinished...
 				{
 					RectangleF rcf = new RectangleF(rcBounds.Left, rcBounds.Top + (float)(m_nPartialBegin * nScaleY), 
 						rcBounds.Width, (float)((m_nPartialEnd - m_nPartialBegin) * nScaleY));
