@@ -686,19 +686,16 @@ namespace RalvoBex.ReportMax
                 SizeF msf = gr.MeasureString(m_strText, m_font, sF);
                 m_nTextHeight = (int)msf.Height;
                 m_nTextWidth = (int)msf.Width;
-
             }
             else
             {
                 SizeF msf = gr.MeasureString(m_strText, m_font);
                 m_nTextWidth = (int)msf.Width;
                 m_nTextHeight = (int)msf.Height;
-
             }
 
             gr.Dispose();
             gr = null;
-
 
             int myHeight = m_nOriginalHeight;
             this.m_nHeight = myHeight;
