@@ -518,7 +518,6 @@ namespace RalvoBex.ReportMax
             }
 
             int nMaxHeight = 0;
-            int nAdjustHeight = 0;
             int nHeight = m_nHeight;
             ReportMaxControl field;
             ReportMaxControl fieldBuddy;
